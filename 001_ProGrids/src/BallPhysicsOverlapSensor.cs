@@ -1,0 +1,6 @@
+/// <summary>
+/// Sensor for overlapping BallPhysics components.
+/// </summary>
+public class BallPhysicsOverlapSensor : OverlapSensor<BallPhysics>
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Uses the base sensor behaviour unchanged.
+/// </summary>
+public class CarryPlatformSensor : Sensor<CarryPlatform>
+{
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Implemented by parts that belong to an EntityPhysics.
+/// </summary>
+public interface IEntityPart
+{
+	EntityPhysics GetEntityPhysics();
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Order in which candidate locations are picked.
+/// </summary>
+public enum LocationSortType
+{
+	Nearest,
+	Furthest,
+	Random
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Sensor for overlapping MoveOnPath components.
+/// </summary>
+public class MoveOnPathOverlapSensor : OverlapSensor<MoveOnPath>
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Sensor for overlapping PlayerPhysics components.
+/// </summary>
+public class PlayerPhysicsOverlapSensor : OverlapSensor<PlayerPhysics>
+{
+}

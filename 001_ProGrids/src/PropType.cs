@@ -1,0 +1,9 @@
+/// <summary>
+/// Values are implicit and ordered: 0 None, then left and right casts.
+/// </summary>
+public enum PropType
+{
+	None,
+	LeftFootCast,
+	RightFootCast
+}

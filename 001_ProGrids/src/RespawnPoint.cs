@@ -1,0 +1,7 @@
+/// <summary>
+/// A SpawnPoint type with no added behaviour.
+/// </summary>
+public class RespawnPoint : SpawnPoint
+{
+    
+}

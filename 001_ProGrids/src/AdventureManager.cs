@@ -158,7 +158,7 @@ public class AdventureManager : Singleton<AdventureManager>, ISaveable
 
     void OnValidate()
     {
-        EnumelUtils.ValidateData(_npcFriends);
+        EnumelUtils.ValidateData<CharacterType, NPCFriends>(_npcFriends);
     }
 
     public static StoryQuest GetStoryQuest(QuestType questType)
@@ -462,11 +462,11 @@ public class AdventureManager : Singleton<AdventureManager>, ISaveable
                 bool allComplete = true;
                 StatGroup sg = PlatformServices.GetGameSave().GetGlobalStats();
                 int completed = Mathf.FloorToInt(sg.GetStat(GameStats.CompletedAllQuests));
-                // All stats from ChimeraAdventureCompleted to ProposalAdventureCompleted must
+                // All stats from CompletedMiseryLovesCompany to CompletedFuryWorry must
                 // exceed the current CompletedAllQuests count, and a missing stat fails the check.
                 // With completed = 1, every quest needs a stat of at least 2, so each full sweep
                 // of the quests is counted once.
-                for (int i = (int)GameStats.ChimeraAdventureCompleted; i <= (int)GameStats.ProposalAdventureCompleted; i++)
+                for (int i = (int)GameStats.CompletedMiseryLovesCompany; i <= (int)GameStats.CompletedFuryWorry; i++)
                 {
                     float f = 0;
                     if (!sg.GetStats().TryGetValue(i, out f) || f <= completed)
@@ -630,7 +630,7 @@ public class AdventureManager : Singleton<AdventureManager>, ISaveable
         {
             Debug.Log("No random offscreen location found");
         }
-        return sortType == LocationSortType.Closest ? closestTag : farthestTag;
+        return sortType == LocationSortType.Nearest ? closestTag : farthestTag;
     }
 
     public static QuestLocationTag GetOpenLocationTag()

@@ -7,6 +7,6 @@ public class ArenaModeSelectPayload : ArenaModePayload
 {
     public override GameStateType GetAssociatedGameStateType()
     {
-        return GameStateType.VSModeSelect;
+        return GameStateType.ArenaModeSelect;
     }
 }

@@ -27,7 +27,7 @@ public class AudioVars
                 return junkyardSong;
             case GameScenes.TINY_TOKYO:
                 return tinyTokyoSong;
-            case GameScenes.OVERWORLD:
+            case GameScenes.Overworld:
                 return overworldSong;
             default:
                 Debug.LogError(string.Format("No matching clip for {0}", gameScene));

@@ -33,9 +33,9 @@ public class BashfulBirthdayQuest : SimpleStoryQuest {
 		peck.SetFollowedActor(GetLeadPlayer());
 
 		Biome arenaBiome = _assignedBiome;
-		// Village and None have no arena, so another allowed biome is drawn until one fits. If the
+		// Hub and None have no arena, so another allowed biome is drawn until one fits. If the
 		// allowed list holds only those two, this never ends.
-		while (arenaBiome == Biome.None || arenaBiome == Biome.Village) {
+		while (arenaBiome == Biome.None || arenaBiome == Biome.Hub) {
 			arenaBiome = AdventureManager.AllowedBiomes().Random();
 		}
 		// Stays null if no entrance tag matches the chosen biome.
@@ -108,9 +108,9 @@ public class BashfulBirthdayQuest : SimpleStoryQuest {
 		spawnedNPCs.Add(PlayerManager.SpawnNPC(new PlayerInfo(CharacterType.Spit, SkinType.Spit), Singleton<AdventureManager>.instance.transform));
 		spawnedNPCs.Add(PlayerManager.SpawnNPC(new PlayerInfo(CharacterType.Scout, SkinType.Scout), Singleton<AdventureManager>.instance.transform));
 		for (int i = 0; i < spawnedNPCs.Count; i++) {
-			// Each NPC snaps to a different offscreen location: OffscreenOverworldA, then each
+			// Each NPC snaps to a different offscreen location: ArenaNPC, then each
 			// following enum value in turn.
-			spawnedNPCs[i].SnapToLocation((QuestLocation)(int)QuestLocation.OffscreenOverworldA + i, snapToNearest: true);
+			spawnedNPCs[i].SnapToLocation((QuestLocation)(int)QuestLocation.ArenaNPC + i);
 		}
 		// Added to _npcs so GetNPC and RegisterNPCAI can find the spawned characters.
 		_npcs.AddRange(spawnedNPCs);

@@ -22,7 +22,7 @@ public class BiomeMusicTransition : EvreNix
 
         // Real time keeps the shared timeline running when the time scale changes.
         _startTime = Time.realtimeSinceStartup;
-        _songLength = Tweakables.Audio.GetSceneSongClip(GameScenes.OVERWORLD).length;
+        _songLength = Tweakables.Audio.GetSceneSongClip(GameScenes.Overworld).length;
     }
 
     void OnTriggerEnter(Collider other)

@@ -263,11 +263,11 @@ public class BreakableBuilding : EvreNix {
         }
         
         // wait
-        var soccerMode = GameManager.GSM.GetCurrentModeType() == GameStateType.SOCCER;
+        var soccerMode = GameManager.GSM.GetCurrentModeType() == GameStateType.Soccer;
         yield return new WaitForSeconds(soccerMode ? _soccerRepairWaitTime : _repairWaitTime);
         
         // repair
-        var sumoMode = GameManager.GSM.GetCurrentModeType() == GameStateType.SUMO;
+        var sumoMode = GameManager.GSM.GetCurrentModeType() == GameStateType.Sumo;
         // Sumo mode rises the spike trap from the repair offset; other modes raise the building
         // from the smaller spike height.
         var repairHeight = sumoMode ? _repairHeightOffset : _spikeRepairHeight;

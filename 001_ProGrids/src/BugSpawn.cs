@@ -20,7 +20,7 @@ public class BugSpawn : EvreNix
 			used = true;
 			GameObject spawnedBug = _bugPrefab.Spawn(ObjectPool.instance.transform);
 
-			if (GameManager.GSM.IsInState(GameStateType.BugBounty))
+			if (GameManager.GSM.IsInState(GameStateType.Coinz))
 			{
 				// Golden bugs exist only in the bug bounty mode.
 				if (Random.value < Tweakables.GameModes.goldBugChance) //	chance to be golden bug.

@@ -94,9 +94,9 @@ public class CrabManager : Singleton<CrabManager>
     void SpawnCrab(CrabWalkSpline spline)
     {
         Crab crab = _crabPrefab.Spawn(ObjectPool.instance.transform);
-        // In ChickenDinner, a chance to add a coin. The existing-component check matters because
+        // In Coinz, a chance to add a coin. The existing-component check matters because
         // pooled crabs keep components they were given earlier.
-        if (GameManager.GSM.IsInState(GameStateType.ChickenDinner) &&
+        if (GameManager.GSM.IsInState(GameStateType.Coinz) &&
             crab.GetComponent<CritterCoin>() == null &&
             UnityEngine.Random.value < Tweakables.GameModes.goldCrabChance)
         {

@@ -39,7 +39,7 @@ public class DebugManager : MonoBehaviour
 
         // Creates a "set<name>" console command for each public static prefs property, lowercased
         // with underscores removed, so "Skip_Menu" becomes "setskipmenu".
-        if ((SausageSoccerPrefs.buildMode & BuildMode.DebugCommands) != 0 && !commandsAdded)
+        if ((SausageSoccerPrefs.buildMode & BuildMode.Dev) != 0 && !commandsAdded)
         {
             var commandDictionary = new Dictionary<string, Tilde.Console.CommandEntry>();
 
@@ -289,7 +289,7 @@ public class DebugManager : MonoBehaviour
             if (Input.GetKeyDown(KeyCode.Backslash))
             {
                 // Ends the day and reloads the overworld from a clean state stack.
-                if (GameManager.GSM.AnyStateActive(new GameStateType[] { GameStateType.Overworld, GameStateType.QuestLevel }))
+                if (GameManager.GSM.AnyStateActive(new GameStateType[] { GameStateType.Overworld, GameStateType.AdventureTutorial }))
                 {
                     AdventureManager.FinishQuestDay();
                     GameManager.GSM.ClearGameStates();

@@ -541,7 +541,7 @@ public class EntityPhysics : ActorPhysics
 	public virtual void SetVelocity(VelocityType type, Vector3 inVelocity)
 	{
 		// VelocityType is a bit mask; only All also overwrites the rigidbody velocity.
-		if (WadeUtils.CheckBit((int)type, (int)VelocityType.Voluntary))
+		if (WadeUtils.CheckBit((int)type, (int)VelocityType.Controlled))
 		{
 			this._controlledVelocity = inVelocity;
 		}
@@ -557,7 +557,7 @@ public class EntityPhysics : ActorPhysics
 
 	public virtual void ZeroVelocity(VelocityType type = VelocityType.All)
 	{
-		if (WadeUtils.CheckBit((int)type, (int)VelocityType.Voluntary))
+		if (WadeUtils.CheckBit((int)type, (int)VelocityType.Controlled))
 		{
 			this._controlledVelocity = Vector3.zero;
 		}

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Wade.TwitchChatter;
 
 [Serializable]
 public struct FinaleMedalInfo

@@ -47,10 +47,9 @@ public class GameEvents : Singleton<GameEvents> {
     }
 
     /// <summary>
-    /// Only listeners registered for exactly T run; the event is cast to T, so passing a mismatched
-    /// event throws.
+    /// Only listeners registered for exactly T run.
     /// </summary>
-    public static void Dispatch<T>(GameEventBase inEvent) where T : GameEventBase {
+    public static void Dispatch<T>(T inEvent) where T : GameEventBase {
         if (!Singleton<GameEvents>.DoesExist()) {
             return;
         }

@@ -60,19 +60,19 @@ public class GameManager : Singleton<GameManager>
 
 	private List<GameStateType> _allowedGameModes = new List<GameStateType>()
 	{
-		GameStateType.SSC_Classic,
+		GameStateType.Soccer,
 		GameStateType.CaptureTheFlag, 
-		GameStateType.Bahtar,
-		GameStateType.Karu,
-		GameStateType.ScrotumScramble
+		GameStateType.Sumo,
+		GameStateType.PaintBall,
+		GameStateType.Coinz
 	};
 
 	private List<GameScenes> _allowedArenas = new List<GameScenes>()
 	{
-		GameScenes.SSC_Classic_Arena_00,
-		GameScenes.SSC_Classic_Arena_01,
-		GameScenes.SSC_Classic_Arena_02,
-		GameScenes.SSC_Classic_Arena_03
+		GameScenes.AQUARIUM,
+		GameScenes.BUG_MUSEUM,
+		GameScenes.JUNKYARD,
+		GameScenes.TINY_TOKYO
 	};
 
 	private SSCStateManager _gameStateManager;

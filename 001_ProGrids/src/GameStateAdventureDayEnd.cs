@@ -185,7 +185,7 @@ public class GameStateAdventureDayEnd : SSCGameState
             allowShowLabel = true,
             rootGameStateType = GetRootGameStateType(),
             skipPlayerSelect = true,
-            level = GameScenes.AdventureOverworld
+            level = GameScenes.Overworld
         };
         // Pops first so the overworld replaces this state on the stack rather than sitting on top
         // of it.

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Fabric;
 using LinqTools;
 using UnityEngine;
-using Utils;
 
 /// <summary>
 /// Campaign closing state: awards a medal per award type, runs a tie-break match against the NPC
@@ -363,7 +362,7 @@ public class GameStateAdventureFinale : SSCGameState
 		yield return player.ChangeHatCoinsFast(numCoins);
 
 		// Close the curtain
-		yield return _finalePayload.OpenCurtain();
+		yield return _finalePayload.OpenCurtain(false);
 
 		// Destroy all spawned players
 		spawnedPlayers = PlayerManager.GetSpawnedPlayers();
@@ -440,7 +439,7 @@ public class GameStateAdventureFinale : SSCGameState
 		yield return GetDialoguePanel().ReadDialogue(enterTieDialogue, FacingMode.Stay);
 
 		// Setup dialogue choice
-		var modeOptions = GameManager.allowedGameModes.Where(gst => gst != GameStateType.HideAndSeek).OrderBy(x => UnityEngine.Random.value).Take(3).ToList();
+		var modeOptions = GameManager.allowedGameModes.Where(gst => gst != GameStateType.CaptureTheFlag).OrderBy(x => UnityEngine.Random.value).Take(3).ToList();
 		var chooseModeDialogue = _finalePayload.GetCharacterTieDialogueSet(npcCharacter).pickModeDialogue;
 		chooseModeDialogue[0].character = npcCharacter;
 		chooseModeDialogue[0].chunkType = DialogueChunk.ChunkType.Choice;
@@ -526,9 +525,9 @@ public class GameStateAdventureFinale : SSCGameState
 			{
 				// Here I insert the win descritipion based on who won
 				tieBreakOverDialogue.RemoveAt(i);
-				// Generic is used when the player wins, so a character-specific description
+				// None (the Bud description) is used when the player wins, so a character-specific description
 				// applies only to an NPC win.
-				var winSafeCharacter = playerWins ? CharacterType.Generic : npcCharacter;
+				var winSafeCharacter = playerWins ? CharacterType.None : npcCharacter;
 				var winDescriptionDialgoue = _finalePayload.GetCharacterWinDescriptionDialogue(winSafeCharacter);
 				for (var j = 0; j < winDescriptionDialgoue.Length; j++)
 				{

@@ -24,7 +24,7 @@ public class GameStateAdventureTutorial : GameStateOverworld
 		for (var i = 0; i < _goToLevelTriggers.Length; i++)
 		{
 			var trigger = _goToLevelTriggers[i];
-			trigger.gameObject.SetActive(trigger.GetGameState() == GameStateType.HubGym);
+			trigger.gameObject.SetActive(trigger.GetGameState() == GameStateType.GymTutorial);
 		}
 
 		// Don't die, let us sticky around between scenes (just in case)

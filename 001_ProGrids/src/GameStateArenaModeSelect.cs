@@ -17,7 +17,7 @@ public class GameStateArenaModeSelect : GameStateArenaMode
 
 	public override GameStateType GetAssociatedGameStateType()
 	{
-		return GameStateType.GameModeSelect;
+		return GameStateType.ArenaModeSelect;
 	}
 
 	protected override IEnumerator SetupUI()
@@ -87,7 +87,7 @@ public class GameStateArenaModeSelect : GameStateArenaMode
 		List<PlayerInfo> playerInfos = PlayerManager.GetPlayerInfos();
 		// Team spawns are built from the player list before the players are spawned onto them.
 		GetArenaModePayload().arenaSpawnPayload.SetupTeamSpawns(playerInfos);
-		_spawnedPlayers = PlayerManager.SpawnPlayersOnTeams(playerInfos, GetArenaModePayload().arenaSpawnPayload.teamSpawnMap, GameStateType.SpawnPlayers);
+		_spawnedPlayers = PlayerManager.SpawnPlayersOnTeams(playerInfos, GetArenaModePayload().arenaSpawnPayload.teamSpawnMap, GameStateType.ArenaModeSelect);
 		yield return StartCoroutine(SetupCamera());
 		_finishedLoading = true;
 		// Pausing is allowed only after loading finishes; the request is keyed on this state so

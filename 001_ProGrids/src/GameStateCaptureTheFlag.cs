@@ -62,7 +62,7 @@ public class GameStateCaptureTheFlag : GameStateGameMode
         GameEvents.RemoveListener<GameEventPlayerKilled>(OnPlayerDeath);
     }
 
-    protected override GameModePayload GetGameModePayloadPrefab() { return GetArenaModePayloadPrefab(); }
+    protected override GameModePayload GetGameModePayloadPrefab() { return GetArenaModePayloadPrefab() as GameModePayload; }
 
     protected override ArenaModePayload SpawnArenaModePayload()
     {

@@ -61,7 +61,7 @@ public class GameStateCredits : GameStatePlayMode
 		for (int i = 0; i < playerInfos.Count; i++)
 		{
 			// Needs at least as many panel spawn points as players.
-			Player player = PlayerManager.SpawnPlayer(playerInfos[i], spawnPoints[i].transform, GameStateType.SpawnPlayers);
+			Player player = PlayerManager.SpawnPlayer(playerInfos[i], spawnPoints[i].transform, GameStateType.Credits);
 			GameEvents.Dispatch(GameEventPlayerSpawned.Create(player));
 		}
 		yield return GetLoadSavePanel().Hide();

@@ -79,8 +79,8 @@ public abstract class GameStateGameMode : GameStateArenaMode
 
     protected override IEnumerator SetupPlayers()
     {
-        if (SausageSoccerPrefs.skipMenu && !IsRootGameStateType(GameStateType.LevelEditor) &&
-            !IsRootGameStateType(GameStateType.ModdedQuest))
+        if (SausageSoccerPrefs.skipMenu && !IsRootGameStateType(GameStateType.AdventureFinale) &&
+            !IsRootGameStateType(GameStateType.Overworld))
         {
             if (PlayerManager.HasPlayerCache())
             {
@@ -403,12 +403,12 @@ public abstract class GameStateGameMode : GameStateArenaMode
     public override void OnPauseState(GameStateType toStateType)
     {
         // Pausing
-        if (toStateType == GameStateType.Pause)
+        if (toStateType == GameStateType.PauseMenu)
         {
             // Halves music volume while paused; the request is removed by context on unpause.
             GameSounds.musicVolumeLens.AddRequest(new LensHandle<float>(this, 0.5f));
         }
-        else if (toStateType == GameStateType.Instructions)
+        else if (toStateType == GameStateType.TeamSelect)
         {
             GameSounds.PostMusicEvent(GameSounds.GetArenaMusic(_level), Fabric.EventAction.StopSound);
         }
@@ -417,11 +417,11 @@ public abstract class GameStateGameMode : GameStateArenaMode
     public override void OnUnpauseState(GameStateType fromStateType)
     {
         // Unpausing
-        if (fromStateType == GameStateType.Pause)
+        if (fromStateType == GameStateType.PauseMenu)
         {
             GameSounds.musicVolumeLens.RemoveRequestsWithContext(this);
         }
-        else if (fromStateType == GameStateType.Instructions)
+        else if (fromStateType == GameStateType.TeamSelect)
         {
             GameSounds.PostMusicEvent(GameSounds.GetArenaMusic(_level));
         }

@@ -22,7 +22,7 @@ public class GameStateHatShopTutorial : GameStateSideRoom
         hatSelectTrigger.GetHatCartRoot().SetActive(false);
 
         // Replaces whatever root state OnEnterState took from the params or prefs.
-        _rootGameStateType = GameStateType.HalftimeHome;
+        _rootGameStateType = GameStateType.Overworld;
         QuestLocationTag tutorialLocationTag = AdventureManager.GetLocationTag(QuestLocation.HatShopTutorial);
         PlayerNPCInput scoutNPC = PlayerManager.SpawnNPC(new PlayerInfo(CharacterType.Scout), tutorialLocationTag.transform);
         scoutNPC.GetPlayer().GetPhysics().rigidbody.isKinematic = true;

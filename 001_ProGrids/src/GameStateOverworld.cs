@@ -85,7 +85,7 @@ public class GameStateOverworld : GameStatePlayMode
 		}
 
 		// Reset so GetRootGameStateType falls back to Overworld for states pushed from here on.
-		_rootGameStateType = GameStateType.Invalid;
+		_rootGameStateType = GameStateType.NONE;
 
 		PlayerManager.ClearNPCAI();
 
@@ -162,14 +162,14 @@ public class GameStateOverworld : GameStatePlayMode
 
 		_finishedSpawning = true;
 
-		// Every trigger is found here, including inactive ones, and then only Adventure and
-		// Creative triggers are switched on.
+		// Every trigger is found here, including inactive ones, and then only ArenaModeSelect and
+		// SideRoom triggers are switched on.
 		_goToLevelTriggers = Object.FindObjectsOfType<GoToLevelTrigger>();
 
 		for (int i = 0; i < _goToLevelTriggers.Length; i++)
 		{
 			GameStateType gameStateType = _goToLevelTriggers[i].GetGameState();
-			bool active = gameStateType == GameStateType.Adventure || gameStateType == GameStateType.Creative;
+			bool active = gameStateType == GameStateType.ArenaModeSelect || gameStateType == GameStateType.SideRoom;
 			_goToLevelTriggers[i].gameObject.SetActive(active);
 		}
 

@@ -4,7 +4,7 @@ public class GameStatePaintBall : GameStateGameMode
 {
     public override GameStateType GetAssociatedGameStateType()
     {
-        return GameStateType.Paintball;
+        return GameStateType.PaintBall;
     }
 
     /// <summary>

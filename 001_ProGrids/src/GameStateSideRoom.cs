@@ -35,7 +35,7 @@ public class GameStateSideRoom : GameStatePlayMode
         {
             _level = SausageSoccerPrefs.levelOverride;
             _skipPlayerSelect = true;
-            _rootGameStateType = GameStateType.WorldMap;
+            _rootGameStateType = GameStateType.Overworld;
         }
     }
 
@@ -67,8 +67,8 @@ public class GameStateSideRoom : GameStatePlayMode
 
         var playerInfos = PlayerManager.GetPlayerInfos();
         _spawnPayload.SetupTeamSpawns(playerInfos);
-        // Players spawn with WorldMap as the state type, not this room's own type.
-        _spawnedPlayers = PlayerManager.SpawnPlayersOnTeams(playerInfos, _spawnPayload.teamSpawnMap, GameStateType.WorldMap);
+        // Players spawn with Overworld as the state type, not this room's own type.
+        _spawnedPlayers = PlayerManager.SpawnPlayersOnTeams(playerInfos, _spawnPayload.teamSpawnMap, GameStateType.Overworld);
 
         // try to snap the camera to the player immediately
         CameraManager.SnapToTarget();

@@ -40,7 +40,7 @@ public class GameStateSoccer : GameStateGameMode
 
             if (_totalSpawnedBalls <= setScore + _spawnedBalls.Count)
             {
-                if(_level == GameScenes.SOCCER_AQUARIUM && Singleton<PlatformServices>.DoesExist())
+                if(_level == GameScenes.AQUARIUM && Singleton<PlatformServices>.DoesExist())
                 {
                     PlatformServices.GetGameSave().UpdateStat(GameStats.AquariumSoccerLostNoBalls, 1);
                 }

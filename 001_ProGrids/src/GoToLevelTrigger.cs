@@ -4,7 +4,7 @@ using System.Collections;
 public class GoToLevelTrigger : InteractTrigger
 {
     [SerializeField] private GameScenes _levelToLoad = GameScenes.TastyTerrace_Type1;
-    [SerializeField] private GameStateType _gameState = GameStateType.GameModeKnockout;
+    [SerializeField] private GameStateType _gameState = GameStateType.Sumo;
     [SerializeField] private TeamSpawn _teamSpawn = default;
     private Coroutine _goToLevelRoutine;
     private GameStatePlayModeParams _overridePlayModeParams;

@@ -70,7 +70,7 @@ public class HatRollTrigger : InteractTrigger
 
 	public override GameSound GetInteractSound()
 	{
-		return playerManualInput ? GameSound.SFX_UI_Select_01 : GameSound.SFX_UI_Click;
+		return playerManualInput ? GameSound.SFX_UI_Confirm : GameSound.SFX_UI_Click;
 	}
 
 	private void Awake()
@@ -270,7 +270,7 @@ public class HatRollTrigger : InteractTrigger
 		player.GetInput().bottomControlLens.RemoveRequestsWithContext(this);
 		// The roll count only goes up in the hat shop state, so a roll elsewhere leaves the next
 		// roll priced and chosen as a first roll.
-		if (GameManager.GSM.IsInState(GameStateType.Level_Hat_Shop))
+		if (GameManager.GSM.IsInState(GameStateType.HatShopTutorial))
 			AdventureManager.Progress.SetRelative("HatShopRollForHats", 1);
 		UIManager.GetPanel<PanelPauseMenu>().pauseAllowedLens.RemoveRequestsWithContext(this);
 

@@ -32,7 +32,7 @@ public abstract class InteractTrigger : EvreNix
 			enabled &&
 			gameObject.activeInHierarchy &&
 			(allowMultipleUses || !_beenUsed) &&
-			!GameManager.GSM.IsStateActive(GameStateType.Level_Director) &&
+			!GameManager.GSM.IsStateActive(GameStateType.AdventureFinale) &&
 			(!input ||
 			(input.HasBottomControl() &&
 			(_usingPlayer == input.GetPlayer() || _usingPlayer == null) &&

@@ -68,7 +68,7 @@ public class JumpPad : EvreNix
         }
         if ((bool)value && (!_useCooldown || !_entitiesOnCooldown.Contains(value)))
         {
-            value.DoJump(_jumpForce, pushUnits: false);
+            value.DoJump(_jumpForce, relative: false);
             StartCoroutine(SpecificEntityJumpCooldownRoutine(value));
         }
     }

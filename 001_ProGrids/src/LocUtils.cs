@@ -7,7 +7,7 @@ public static class LocUtils
     /// On a missing term, this logs a warning and returns the term itself, so a miss never yields
     /// an empty string.
     /// </summary>
-    public static string Translate(string term, bool fixForRTL = true, int maxLineLengthForRTL = 0, bool ignoreRTLnumbers = true, bool applyParameters = false, GameObject localParametersRoot = null, string overrideLanguage = null)
+    public static string Translate(this string term, bool fixForRTL = true, int maxLineLengthForRTL = 0, bool ignoreRTLnumbers = true, bool applyParameters = false, GameObject localParametersRoot = null, string overrideLanguage = null)
     {
         string translation = string.Empty;
         bool success = LocalizationManager.TryGetTranslation(term,

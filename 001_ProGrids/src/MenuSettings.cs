@@ -282,7 +282,7 @@ public class MenuSettings : ISaveable {
 		}
 		// Outside the standard build the commentary setting is always taken from the unlock flag,
 		// whatever was saved.
-		if (SausageSoccerPrefs.buildMode != BuildMode.Standard) {
+		if (SausageSoccerPrefs.buildMode != BuildMode.Release) {
 			commentaryEnabled = SausageSoccerPrefs.unlockCommentary;
 		}
 	}

@@ -7,7 +7,7 @@ using UnityEngine;
 public class ModeSelectTrigger : InteractTrigger
 {
 	private Coroutine _selectModeRoutine;
-	[SerializeField] private GameStateType _modeToLoad = GameStateType.Mode_Hoops;
+	[SerializeField] private GameStateType _modeToLoad = GameStateType.Soccer;
 
 	public override string GetInteractionName()
 	{

@@ -7,6 +7,6 @@ public class PaintPayload : GameModePayload
 {
     public override GameStateType GetAssociatedGameStateType()
     {
-        return GameStateType.Paint;
+        return GameStateType.PaintBall;
     }
 }

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Cameras;
 
 /// <summary>
 /// Match results screen: tweens in the winner title and scores, waits for any button, tweens out,

@@ -107,7 +107,7 @@ public class PanelLoadSave : PanelBase
 		_characterIcon.rectTransform.anchoredPosition += finalAnchorPos;
 	}
 
-	public Coroutine LoadScene(GameScenes scene, UnityEngine.SceneManagement.LoadSceneMode mode)
+	public Coroutine LoadScene(GameScenes scene, UnityEngine.SceneManagement.LoadSceneMode mode = UnityEngine.SceneManagement.LoadSceneMode.Single)
 	{
 		return StartCoroutine(LoadSceneRoutine(scene, mode));
 	}

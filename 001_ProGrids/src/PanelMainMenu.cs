@@ -11,7 +11,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using WadeUtilsInternal;
 
 public class PanelMainMenu : PanelBase {
     #region Fields
@@ -203,7 +202,7 @@ public class PanelMainMenu : PanelBase {
                 PlayerManager.CachePlayerInfos();
 
                 GameManager.GSM.PopGameState();
-                GameManager.GSM.PushGameState<GameStateOverworld>(new GameStatePlayModeParams { rootGameStateType = GameStateType.BossRush_Menu });
+                GameManager.GSM.PushGameState<GameStateOverworld>(new GameStatePlayModeParams { rootGameStateType = GameStateType.MainMenu });
             }
         });
         _modePage.GetOptionButton(2).onClick.AddListener(() => {
@@ -220,10 +219,10 @@ public class PanelMainMenu : PanelBase {
                 _lastInputTime = Time.time;
             }
         });
-        RegisterArenaButton(_arenaPage.GetOptionButton(0), GameScenes.Arena01);
-        RegisterArenaButton(_arenaPage.GetOptionButton(1), GameScenes.Arena02);
-        RegisterArenaButton(_arenaPage.GetOptionButton(2), GameScenes.Arena03);
-        RegisterArenaButton(_arenaPage.GetOptionButton(3), GameScenes.Arena04);
+        RegisterArenaButton(_arenaPage.GetOptionButton(0), GameScenes.AQUARIUM);
+        RegisterArenaButton(_arenaPage.GetOptionButton(1), GameScenes.BUG_MUSEUM);
+        RegisterArenaButton(_arenaPage.GetOptionButton(2), GameScenes.JUNKYARD);
+        RegisterArenaButton(_arenaPage.GetOptionButton(3), GameScenes.TINY_TOKYO);
 
         _modePage.GetOptionButton(3).onClick.AddListener(() => {
             if (SceneManager.GetActiveScene().isLoaded && !OnInputCooldown()) {
@@ -269,10 +268,10 @@ public class PanelMainMenu : PanelBase {
         }
 
         for (int i = 0; i < _arenaPage.GetOptionButtons().Count; ++i) {
-            // Arena buttons map by position to consecutive GameScenes values starting at Arena01.
+            // Arena buttons map by position to consecutive GameScenes values starting at AQUARIUM.
             // So the arena page's button order, and the four RegisterArenaButton calls, must
             // follow that enum order.
-            GameScenes scene = (GameScenes)(i + (int)GameScenes.Arena01);
+            GameScenes scene = (GameScenes)(i + (int)GameScenes.AQUARIUM);
             bool unlocked = PlatformServices.GetGameSave().IsArenaUnlocked(scene);
             _arenaPage.GetOptionButton(i).interactable = unlocked;
             // A locked arena shows the LOCKED text and cannot be clicked. The original label is
@@ -369,8 +368,8 @@ public class PanelMainMenu : PanelBase {
                 PlatformServices.GetGameSave().UpdateStat(GameStats.StartAdditionalSeason, 1);
             }
             GameManager.GSM.PopGameState();
-            GameStatePlayModeParams gameStateParams = new GameStatePlayModeParams { rootGameStateType = GameStateType.BossRush_Menu };
-            GameStateType gameState = ((newGame) ? GameStateType.AdventureMode_TutorialTransition : GameStateType.AdventureMode_LoadSequence);
+            GameStatePlayModeParams gameStateParams = new GameStatePlayModeParams { rootGameStateType = GameStateType.MainMenu };
+            GameStateType gameState = ((newGame) ? GameStateType.AdventureTutorial : GameStateType.Overworld);
             GameManager.GSM.PushGameState(gameState, gameStateParams);
         }
     }
@@ -488,7 +487,7 @@ public class PanelMainMenu : PanelBase {
             // A locked arena shows the shared locked image and the ??? text instead of its own
             // preview.
             if (newPage == _arenaPage) {
-                GameScenes arenaScene = (GameScenes)((int)GameScenes.Arena01 + buttonIndex);
+                GameScenes arenaScene = (GameScenes)((int)GameScenes.AQUARIUM + buttonIndex);
                 if (!PlatformServices.GetGameSave().IsArenaUnlocked(arenaScene)) {
                     optionUnlocked = false;
                     previewImage = _lockedPreviewImage;

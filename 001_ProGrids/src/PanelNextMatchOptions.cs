@@ -56,7 +56,7 @@ public class PanelNextMatchOptions : PanelBase
         if(currentModeState)
         {
             bool isQuestPlay = false;
-            if(currentModeState.IsRootGameStateType(GameStateType.OverworldQuest))
+            if(currentModeState.IsRootGameStateType(GameStateType.Overworld))
             {
                 if(currentModeState.ownerQuest)
                 {
@@ -85,7 +85,7 @@ public class PanelNextMatchOptions : PanelBase
             {
                 SpawnButton("MODE SELECT", OnClickReturnToModeSelect);
                 
-                if(!currentModeState.IsRootGameStateType(GameStateType.OverworldQuest))
+                if(!currentModeState.IsRootGameStateType(GameStateType.Overworld))
                 {
                     SpawnButton("MAIN MENU", OnClickReturnToMenu);
                 }
@@ -206,18 +206,18 @@ public class PanelNextMatchOptions : PanelBase
         // teams as they are.
         switch(nextModeType)
         {
-            case GameStateType.TwoTeam:
+            case GameStateType.Soccer:
             {
                 PlayerManager.instance.ShuffleTwoTeams();
             } break;
-            case GameStateType.FreeForAll:
-            case GameStateType.FourTeam:
+            case GameStateType.PaintBall:
+            case GameStateType.CaptureTheFlag:
             {
                 //This only supports 4 teams of 1 members
                 //Also no teams at all
                 PlayerManager.instance.ShuffleFourTeams();
             } break;
-            case GameStateType.TeamLimitedGame:
+            case GameStateType.Sumo:
             case GameStateType.Overworld:
             {
                 PlayerManager.instance.ShuffleFullRandomTeams();
@@ -256,18 +256,18 @@ public class PanelNextMatchOptions : PanelBase
         // mode is pushed again.
         switch(currentGameStateType)
         {
-            case GameStateType.TwoTeam:
+            case GameStateType.Soccer:
             {
                 PlayerManager.instance.ShuffleTwoTeams();
             } break;
-            case GameStateType.FreeForAll:
-            case GameStateType.FourTeam:
+            case GameStateType.PaintBall:
+            case GameStateType.CaptureTheFlag:
             {
                 //This only supports 4 teams of 1 members
                 //Also no teams at all
                 PlayerManager.instance.ShuffleFourTeams();
             } break;
-            case GameStateType.TeamLimitedGame:
+            case GameStateType.Sumo:
             case GameStateType.Overworld:
             {
                 PlayerManager.instance.ShuffleFullRandomTeams();
@@ -310,10 +310,10 @@ public class PanelNextMatchOptions : PanelBase
         List<PlayerInfo> playerInfos = PlayerManager.GetPlayerInfos();
         bool teamSelectRequired = false;
         // Teams are kept, but if any player's teamID cannot exist in the new mode, team select is
-        // forced. TwoTeam allows IDs 0–1, and FreeForAll and FourTeam allow 0–3.
+        // forced. Soccer allows IDs 0–1, and PaintBall and CaptureTheFlag allow 0–3.
         switch(nextModeType)
         {
-            case GameStateType.TwoTeam:
+            case GameStateType.Soccer:
             {
                 //Look for any orphaned team IDs
                 //If any exist, we need to re-select teams
@@ -326,8 +326,8 @@ public class PanelNextMatchOptions : PanelBase
                     }
                 }
             } break;
-            case GameStateType.FreeForAll:
-            case GameStateType.FourTeam:
+            case GameStateType.PaintBall:
+            case GameStateType.CaptureTheFlag:
             {
                 //Look for any orphaned team IDs
                 //If any exist, we need to re-select teams
@@ -378,7 +378,7 @@ public class PanelNextMatchOptions : PanelBase
 
         // Quest-owned matches always return to the Hub scene. Otherwise the hub is entered from
         // the level just played.
-        GameScenes prevLevel = GameScenes.Hub;
+        GameScenes prevLevel = GameScenes.EntranceHub;
         GameStateGameMode currentGameMode = GameManager.GSM.GetStackedState<GameStateGameMode>();
         if(currentGameMode && !currentGameMode.ownerQuest)
         {
@@ -388,9 +388,9 @@ public class PanelNextMatchOptions : PanelBase
         PlayerManager.CachePlayerInfos();
         GameManager.GSM.PopGameState(2);
         GameStatePlayModeParams hubParams = new GameStatePlayModeParams();
-        hubParams.level = GameScenes.QuestSelect;
+        hubParams.level = GameScenes.Overworld;
         hubParams.fromLevel = prevLevel;
-        hubParams.rootGameStateType = GameStateType.OverworldQuest;
+        hubParams.rootGameStateType = GameStateType.Overworld;
         hubParams.skipPlayerSelect = true; //We don't allow changes for mode select after a match
         hubParams.allowShowLabel = false;
         GameManager.GSM.PushGameState<GameStateOverworld>(hubParams);

@@ -210,7 +210,7 @@ public class PanelPauseMenu : PanelBase
         //two end scenarios decide whether to return to hub, arena mode select, or non
         GameStatePlayMode rootPlayMode = GameManager.GSM.GetStackedState<GameStatePlayMode>();
 
-        if (GameManager.GSM.AnyStateActive(new GameStateType[] { GameStateType.QuestGameMode, GameStateType.ArenaMode }) &&
+        if (GameManager.GSM.AnyStateActive(new GameStateType[] { GameStateType.Overworld, GameStateType.ArenaModeSelect }) &&
              !AdventureManager.HasQuestInProgress())
         {
              AddMenuButton("PLAYER SELECT", OnClickPlayerSelect);
@@ -219,11 +219,11 @@ public class PanelPauseMenu : PanelBase
         if (rootPlayMode)
         {
             GameStateGameMode rootGameMode = rootPlayMode as GameStateGameMode;
-            if (rootGameMode && !rootGameMode.ownerQuest && !rootGameMode.IsRootGameStateType(GameStateType.QuestGameModeSoloTable))
+            if (rootGameMode && !rootGameMode.ownerQuest && !rootGameMode.IsRootGameStateType(GameStateType.AdventureFinale))
                 AddMenuButton("MODE SELECT", OnClickModeSelect);
 
             //try to return to hub
-            if (rootPlayMode.IsRootGameStateType(GameStateType.QuestGameMode) &&
+            if (rootPlayMode.IsRootGameStateType(GameStateType.Overworld) &&
                    (rootGameMode == null || rootGameMode.ownerQuest == null))
                     AddMenuButton("GO TO HUB", OnClickHub);
             else
@@ -290,7 +290,7 @@ public class PanelPauseMenu : PanelBase
         {
             skipPlayerSelect = true,
             fromLevel = GameManager.GSM.GetStackedState<GameStatePlayMode>().GetLevelToLoad(),
-            rootGameStateType = GameStateType.QuestGameMode
+            rootGameStateType = GameStateType.Overworld
         };
         // The level is read from the stacked play mode before ClearGameStates, because that state
         // is gone afterwards.
@@ -341,7 +341,7 @@ public class PanelPauseMenu : PanelBase
         GameManager.GSM.PopGameState();
         GameStatePlayModeParams returnParams = null;
         GameStateType gameStateType = GameManager.GSM.GetActiveState().GetAssociatedGameStateType();
-        if (gameStateType == GameStateType.QuestGameMode)
+        if (gameStateType == GameStateType.Overworld)
         {
             returnParams = new GameStatePlayModeParams
             {
@@ -351,7 +351,7 @@ public class PanelPauseMenu : PanelBase
         }
         else
         {
-            // Outside QuestGameMode, the active state is read as GameStateArenaMode.
+            // Outside the overworld, the active state is read as GameStateArenaMode.
             returnParams = new GameStatePlayModeParams
             {
                 level = GameManager.GSM.GetActiveState<GameStateArenaMode>().GetLevelToLoad(),

@@ -114,7 +114,7 @@ public class PanelPlayerSelect : PanelCursorTokenBase
 		this.SetupPlayerSlots();
 		this.CheckIfReadyToStart();
 
-		bool showBack = GameManager.GSM.GetActiveState().IsRootGameStateType(GameStateType.Title) || !overworldMode;
+		bool showBack = GameManager.GSM.GetActiveState().IsRootGameStateType(GameStateType.MainMenu) || !overworldMode;
 		this._backButtonRect.gameObject.SetActive(showBack);
 
 		UIManager.RefreshPlatformIcons(this, null);
@@ -210,7 +210,7 @@ public class PanelPlayerSelect : PanelCursorTokenBase
 			}
 			// Players without an input device are treated as bots. Both states are then moved
 			// straight on to character picking.
-			WidgetPlayerSlot.SlotState inState = (!playerInfos[i].HasInputDevice()) ? WidgetPlayerSlot.SlotState.Bot : WidgetPlayerSlot.SlotState.Human;
+			WidgetPlayerSlot.SlotState inState = (!playerInfos[i].HasInputDevice()) ? WidgetPlayerSlot.SlotState.AddBot : WidgetPlayerSlot.SlotState.AddPlayer;
 			WidgetPlayerSlot widgetPlayerSlot = this.SpawnSlotInState(inState);
 			widgetPlayerSlot.SetInfo(playerInfos[i]);
 			widgetPlayerSlot.SetState(WidgetPlayerSlot.SlotState.PickCharacter);

@@ -139,7 +139,7 @@ public class PanelUnlockProgress : PanelBase
 					yield return StartCoroutine(ShowPaneRoutine(false));
 					GameManager.GSM.PushGameState<GameStateUnlockReward>(null);
 					// Waits for the reward state to close before the pane comes back in.
-					while(GameManager.GSM.IsStateActive(GameStateType.UNLOCK_REWARDS))
+					while(GameManager.GSM.IsStateActive(GameStateType.UnlockReward))
 					{
 						yield return null;
 					}

@@ -559,11 +559,11 @@ public class PanelUnlockReward : PanelBase
 
         // Maps progress into one of nine sound steps 0..8; the post-increment uses the hit count
         // before this hit. Example: 12 required hits, 11 hits so far gives floor(11/12*9)=8. The
-        // Min keeps a full bar from reaching step 9, which would run past COM_Loot_Step_8.
+        // Min keeps a full bar from reaching step 9, which would run past SFX_Misc_UnlockStep9.
         int step = Mathf.Min(8, Mathf.FloorToInt((float)(_smashNumHits++)/(float)(_smashRequiredHits) * 9f));
-        // Relies on COM_Loot_Step_0..8 being consecutive enum values, so step is added to the
+        // Relies on SFX_Misc_UnlockStep1..9 being consecutive enum values, so step is added to the
         // first one.
-        GameSound gs0 = (GameSound)((int)GameSound.COM_Loot_Step_0 + step);
+        GameSound gs0 = (GameSound)((int)GameSound.SFX_Misc_UnlockStep1 + step);
 
         // A step already playing is not restarted, so repeated hits inside one step keep a single
         // continuous sound.
@@ -573,7 +573,7 @@ public class PanelUnlockReward : PanelBase
 
             // Only one step of this layer should sound at a time, so every other active step is
             // stopped.
-            for(int i = (int)GameSound.COM_Loot_Step_0; i <= (int)GameSound.COM_Loot_Step_8; i++)
+            for(int i = (int)GameSound.SFX_Misc_UnlockStep1; i <= (int)GameSound.SFX_Misc_UnlockStep9; i++)
             {
                 if(i != (int)gs0 && GameSounds.IsEventActive((GameSound)i))
                 {
@@ -582,9 +582,9 @@ public class PanelUnlockReward : PanelBase
             }    
         }
 
-        // Same offset applied to the second layer, which relies on COM_Loot_Step_0_1..0_1_8 also
+        // Same offset applied to the second layer, which relies on SFX_Misc_UnlockSyncedStep1..9 also
         // being consecutive.
-        GameSound gs1 = (GameSound)((int)GameSound.COM_Loot_Step_0_1 + step);
+        GameSound gs1 = (GameSound)((int)GameSound.SFX_Misc_UnlockSyncedStep1 + step);
         if(!GameSounds.IsEventActive(gs1))
         {
             GameSounds.PostEvent2D(gs1);
@@ -596,7 +596,7 @@ public class PanelUnlockReward : PanelBase
             // not leave silence.
             if(GameSounds.IsEventActive(gs1))
             {
-                for(int i = (int)GameSound.COM_Loot_Step_0_1; i <= (int)GameSound.COM_Loot_Step_0_1_8; i++)
+                for(int i = (int)GameSound.SFX_Misc_UnlockSyncedStep1; i <= (int)GameSound.SFX_Misc_UnlockSyncedStep9; i++)
                 {
                     if(i != (int)gs1 && GameSounds.IsEventActive((GameSound)i))
                     {
@@ -765,9 +765,9 @@ public class PanelUnlockReward : PanelBase
         _showWidgetsRoutine = StartCoroutine(ShowRewardWidgetsRoutine(true));
         yield return _showWidgetsRoutine;
 
-        // This range assumes that both step layers are contiguous from COM_Loot_Step_0 to
-        // COM_Loot_Step_0_1_8.
-        for(int i = (int)GameSound.COM_Loot_Step_0; i <= (int)GameSound.COM_Loot_Step_0_1_8; i++)
+        // This range assumes that both step layers are contiguous from SFX_Misc_UnlockStep1 to
+        // SFX_Misc_UnlockSyncedStep9.
+        for(int i = (int)GameSound.SFX_Misc_UnlockStep1; i <= (int)GameSound.SFX_Misc_UnlockSyncedStep9; i++)
         {
             if(GameSounds.IsEventActive((GameSound)i))
             {

@@ -231,8 +231,8 @@ public class PlayerManager : Singleton<PlayerManager>
     GameStateGameMode gameModeState =
         GameManager.GSM.GetStackedState<GameStateGameMode>();
     bool inGame = gameModeState && gameModeState.GetStartedMatch();
-    bool inAdventure = GameManager.GSM.IsInState(GameStateType.Adventure);
-    bool inArcade = GameManager.GSM.IsInState(GameStateType.Arcade);
+    bool inAdventure = GameManager.GSM.IsInState(GameStateType.Overworld);
+    bool inArcade = GameManager.GSM.IsInState(GameStateType.ArenaModeSelect);
 
     if (inGame || inAdventure || inArcade) {
       // Check for joins
@@ -370,7 +370,7 @@ public class PlayerManager : Singleton<PlayerManager>
   public void ShuffleTwoTeams() {
     _playerInfos = _playerInfos.OrderBy(pi => UnityEngine.Random.value.CompareTo(UnityEngine.Random.value)).ToList<PlayerInfo>();
     for (int i = 0; i < _playerInfos.Count; i++) {
-      _playerInfos[i].teamID = (i % 2) == 0 ? TeamID.TeamA : TeamID.TeamB;
+      _playerInfos[i].teamID = (i % 2) == 0 ? TeamID.Red : TeamID.Blue;
     }
   }
 
@@ -635,7 +635,7 @@ public class PlayerManager : Singleton<PlayerManager>
 
   public static Player SpawnPlayer(PlayerInfo playerInfo,
                                    Transform parent,
-                                   GameStateType gameStateType = GameStateType.None) {
+                                   GameStateType gameStateType = GameStateType.NONE) {
     Player player = _SpawnPlayerInternal(playerInfo, parent);
     // Add input
     if (playerInfo.inputDevice == null) {
@@ -652,7 +652,7 @@ public class PlayerManager : Singleton<PlayerManager>
     // Dummy players are never registered as spawned, so joins, lead player and lock calls ignore
     // them.
     Player player = _SpawnPlayerInternal(playerInfo);
-    AssignAIForMode(player, GameStateType.None);
+    AssignAIForMode(player, GameStateType.NONE);
     return player;
   }
 
@@ -716,16 +716,16 @@ public class PlayerManager : Singleton<PlayerManager>
       case GameStateType.CaptureTheFlag:
         inPlayer.transform.parent.gameObject.AddComponent<PlayerAICaptureTheFlag>();
         break;
-      case GameStateType.Obstacles:
+      case GameStateType.Coinz:
         inPlayer.transform.parent.gameObject.AddComponent<PlayerAICoinz>();
         break;
       case GameStateType.Sumo:
         inPlayer.transform.parent.gameObject.AddComponent<PlayerAISumo>();
         break;
-      case GameStateType.Paint:
+      case GameStateType.PaintBall:
         inPlayer.transform.parent.gameObject.AddComponent<PlayerAIPaint>();
         break;
-      case GameStateType.Adventure:
+      case GameStateType.Overworld:
         inPlayer.transform.parent.gameObject.AddComponent<PlayerAIOverworld>();
         break;
       default:

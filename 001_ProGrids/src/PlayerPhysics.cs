@@ -167,6 +167,9 @@ public class PlayerPhysics : EntityPhysics, IPlayerPart
 		// set the physics material for this body part
 		collider.material = Tweakables.Player.buttPhysicsMaterial;
 
+		// Looks up the body now, as the movement and jump code reads _bodyController directly.
+		GetBody();
+
 		// register our physics states 
 		RegisterState(PhysicsStateType.Grounded, GetState<PlayerGroundedState>());
 		// Every state a ChangeState call can name must be registered here, before the default

@@ -184,7 +184,7 @@ public class PlayerPoundState : PlayerPhysicsState
 
         // Only in the Score game state does the pound paint the ground in the team colour, once
         // for each surface under the player.
-        if (GameManager.GSM.IsInState(GameStateType.Score))
+        if (GameManager.GSM.IsInState(GameStateType.PaintBall))
         {
             int hitCount = Physics.RaycastNonAlloc(
                                GetPhysics().transform.position + Vector3.up * 0.1f,

@@ -121,7 +121,7 @@ public class PlayerSausage : PlayerBodyPiece
     /// <param name="moveVec">X/Y to force us with</param>
     /// <param name="triggerVec">Up/Down to apply additional force to</param>
     /// <param name="forceScale">Scale applied to all base force values</param>
-    public void Move(Vector2 moveVec, Vector2 triggerVec, float forceScale)
+    public void Move(Vector2 moveVec, Vector2 triggerVec, float forceScale = 1f)
     {
         // This overload always drives the head rigidbody at a force scale of 1 and ignores the
         // forceScale passed in.

@@ -10,8 +10,8 @@ public class PlayerSave : ISaveable {
     [SerializeField] private string _name = string.Empty;
 	private List<int> _unlockedHats = new List<int>(5){
 		(int) HatType.None,
-		(int) HatType.Top,
-		(int) HatType.Cop,
+		(int) HatType.TopHat,
+		(int) HatType.CaptainsHat,
 		(int) HatType.Bowler
 	};
 
@@ -21,21 +21,21 @@ public class PlayerSave : ISaveable {
 
 	// we use ints because it is easier to save in json
     private static readonly Dictionary<int, int>  DefaultRebindMap = new Dictionary<int, int>(16) {
-		{(int)InputType.CONTROLLER_LEFT, (int)InputControlType.LeftStickLeft},
-		{(int)InputType.CONTROLLER_RIGHT, (int)InputControlType.LeftStickRight},
-		{(int)InputType.CONTROLLER_UP, (int)InputControlType.LeftStickUp},
-		{(int)InputType.CONTROLLER_DOWN, (int)InputControlType.LeftStickDown},
-		{(int)InputType.CONTROLLER_LEFT2, (int)InputControlType.RightStickLeft},
-		{(int)InputType.CONTROLLER_RIGHT2, (int)InputControlType.RightStickRight},
-		{(int)InputType.CONTROLLER_UP2, (int)InputControlType.RightStickUp},
-		{(int)InputType.CONTROLLER_DOWN2, (int)InputControlType.RightStickDown},
-		{(int)InputType.CONTROLLER_JUMP, (int)InputControlType.Action1},
-		{(int)InputType.CONTROLLER_JUMP2, (int)InputControlType.Action2},
-		{(int)InputType.CONTROLLER_SPECIAL, (int)InputControlType.Action3},
-		{(int)InputType.CONTROLLER_SPECIAL2, (int)InputControlType.Action4},
-		{(int)InputType.CONTROLLER_SPECIAL4, (int)InputControlType.RightTrigger},
-		{(int)InputType.CONTROLLER_SPECIAL3, (int)InputControlType.LeftTrigger},
-		{(int)InputType.CONTROLLER_OPTIONS, (int)InputControlType.Command}
+		{(int)PlayerInput.InputType.MoveX, (int)InputControlType.LeftStickLeft},
+		{(int)PlayerInput.InputType.MoveX2, (int)InputControlType.LeftStickRight},
+		{(int)PlayerInput.InputType.MoveY, (int)InputControlType.LeftStickUp},
+		{(int)PlayerInput.InputType.MoveY2, (int)InputControlType.LeftStickDown},
+		{(int)PlayerInput.InputType.SwingX, (int)InputControlType.RightStickLeft},
+		{(int)PlayerInput.InputType.SwingX2, (int)InputControlType.RightStickRight},
+		{(int)PlayerInput.InputType.SwingY, (int)InputControlType.RightStickUp},
+		{(int)PlayerInput.InputType.SwingY2, (int)InputControlType.RightStickDown},
+		{(int)PlayerInput.InputType.Jump, (int)InputControlType.Action1},
+		{(int)PlayerInput.InputType.Jump2, (int)InputControlType.Action2},
+		{(int)PlayerInput.InputType.Dash, (int)InputControlType.Action3},
+		{(int)PlayerInput.InputType.Dash2, (int)InputControlType.Action4},
+		{(int)PlayerInput.InputType.Lift, (int)InputControlType.RightTrigger},
+		{(int)PlayerInput.InputType.Drop, (int)InputControlType.LeftTrigger},
+		{(int)PlayerInput.InputType.Pause, (int)InputControlType.Command}
     };
     
 	/// <summary>

@@ -314,7 +314,7 @@ public abstract class Quest : EvreNix {
 		GameStateGameModeParams modeParams = new GameStateGameModeParams() {
 			ownerQuest = this,
 			level = AdventureManager.GetBiomeAssociatedArena(matchBiome),
-			rootGameStateType = GameStateType.GSOverworld,
+			rootGameStateType = GameStateType.Overworld,
 			skipTeamSelect = true,
 			matchResults = _matchResults
 		};
@@ -326,11 +326,11 @@ public abstract class Quest : EvreNix {
 		// Capture is rerolled whenever there are fewer than four participants. Banned modes are
 		// always rerolled.
 		while (_bannedGameModes.Contains(gameMode) ||
-		      PlayerManager.GetPlayerInfos().Count < 4 && gameMode == GameStateType.GSCapture) {
+		      PlayerManager.GetPlayerInfos().Count < 4 && gameMode == GameStateType.CaptureTheFlag) {
 			gameMode = GameManager.allowedGameModes.Random();
 		}
 
-		if (GameManager.GSM.IsInState(GameStateType.GSOverworld)) {
+		if (GameManager.GSM.IsInState(GameStateType.Overworld)) {
 			// Save off our last poses
 			foreach (Player wadePlayer in PlayerManager.GetSpawnedPlayers())
 				wadePlayer.GetInfo().lastOverworldPose = new PoseInfo(wadePlayer.GetPhysics().transform.position, wadePlayer.GetPhysics().transform.rotation);
@@ -345,17 +345,17 @@ public abstract class Quest : EvreNix {
 
 			// Override mode if requested by twitch sdk
 			GameStateType requestedGameMode = TwitchManager.GetRequestedMode();
-			if (requestedGameMode != GameStateType.None) {
+			if (requestedGameMode != GameStateType.NONE) {
 				gameMode = requestedGameMode;
 			}
 		}
 
-		// The overworld state is popped and the match pushed. Waiting for GSOverworld below
+		// The overworld state is popped and the match pushed. Waiting for Overworld below
 		// therefore resumes only after the match returns to the overworld.
 		GameManager.GSM.PopGameState();
 
 		GameManager.GSM.PushGameState(gameMode, modeParams);
-		yield return new WaitForGameState(GameStateType.GSOverworld);
+		yield return new WaitForGameState(GameStateType.Overworld);
 
 		// Reset everything
 		foreach (KeyValuePair<PlayerInfo,TeamID> keyValues in playerInfoToPrevTeamIDMap) {

@@ -19,9 +19,9 @@ public abstract class SSCGameState : GameStateBase
 	{}
 
 	/// <summary>
-	/// Invalid means this state is its own root.
+	/// NONE means this state is its own root.
 	/// </summary>
-	public GameStateType GetRootGameStateType() { return _rootGameStateType == GameStateType.Invalid ? GetAssociatedGameStateType() : _rootGameStateType; }
+	public GameStateType GetRootGameStateType() { return _rootGameStateType == GameStateType.NONE ? GetAssociatedGameStateType() : _rootGameStateType; }
 	public bool IsRootGameStateType(GameStateType inRootGameStateType) { return _rootGameStateType == inRootGameStateType; }
 
 	protected PanelLoadSave GetLoadSavePanel()

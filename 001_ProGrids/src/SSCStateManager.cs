@@ -12,7 +12,7 @@ public class SSCStateManager : GameStateManager<SSCGameState>
     [System.Serializable]
     private class ArenaPayloadData
     {
-        public GameScenes scene = GameScenes.BrawlStadium;
+        public GameScenes scene = GameScenes.AQUARIUM;
         public ArenaSpawnPayload spawnPayload = default;
         public ArenaModePayload[] modePayloads = default;
     }

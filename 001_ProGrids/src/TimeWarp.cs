@@ -24,7 +24,7 @@ public class WaitForGameStateEnd : CustomYieldInstruction
 
 public class WaitForGameState : CustomYieldInstruction
 {
-    GameStateType _targetState = GameStateType.All;
+    GameStateType _targetState = GameStateType.NONE;
 
     public WaitForGameState(GameStateType targetState)
     {

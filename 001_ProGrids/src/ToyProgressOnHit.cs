@@ -3,7 +3,7 @@ using UnityEngine;
 public class ToyProgressOnHit : EvreNix {
     private void Awake() {
         // Without a toy type this component has nothing to record, so it removes itself.
-        if (_toyType == ToyType.Null)
+        if (_toyType == ToyType.None)
             Destroy(this);
     }
 

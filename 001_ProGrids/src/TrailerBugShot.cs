@@ -126,8 +126,8 @@ public class TrailerBugShot : Singleton<TrailerBugShot>
 		Singleton<TrailerBugShot>.instance._selectionIndex = 1;
 		PlayerManager.SetAIActive(true);
 		Destroy(Singleton<TrailerBugShot>.instance._player.GetComponent<PlayerBugKickAI>());
-		// Gives the player kickBall AI again in place of the kick AI.
-		PlayerManager.AssignAIForMode(Singleton<TrailerBugShot>.instance._player, GameStateType.kickBall);
+		// Gives the player soccer AI again in place of the kick AI.
+		PlayerManager.AssignAIForMode(Singleton<TrailerBugShot>.instance._player, GameStateType.Soccer);
 	}
 
 	public static void ThrowBall()

@@ -59,7 +59,7 @@ public class TrailerCrabShot : Singleton<TrailerCrabShot>
 
 
             Destroy(_player.GetComponent<PlayerCrabKickAI>());
-            PlayerManager.AssignAIForMode(_player, GameStateType.attackMode);
+            PlayerManager.AssignAIForMode(_player, GameStateType.Sumo);
 
             MoveOnPath[] paths = FindObjectsOfType<MoveOnPath>();
             foreach (MoveOnPath path in paths)

@@ -15,7 +15,7 @@ public class TrashBotExplodeState : TrashBotPhysicsState
 	{
 		base.Enter(inParams);
 		// The camera only follows the burst when no comic report state is showing.
-		if (!GameManager.GSM.AnyStateActive(new GameStateType[] { GameStateType.ComicReport, GameStateType.ComicReportResults }))
+		if (!GameManager.GSM.AnyStateActive(new GameStateType[] { GameStateType.AdventureDayEnd, GameStateType.GameOver }))
 		{
 			CameraManager.RegisterFollowTarget(GetPhysics().transform, 1f);
 		}
@@ -49,7 +49,7 @@ public class TrashBotExplodeState : TrashBotPhysicsState
 		
 		yield return GetBot().GrowToBurst();
 	
-		if (!GameManager.GSM.AnyStateActive(new GameStateType[] { GameStateType.ComicReport, GameStateType.ComicReportResults }))
+		if (!GameManager.GSM.AnyStateActive(new GameStateType[] { GameStateType.AdventureDayEnd, GameStateType.GameOver }))
 		{
 			// Wait for the bot to turn and face the camera
 			Vector3 toCam = Singleton<CameraManager>.instance.transform.position - GetBot().transform.position;

@@ -53,7 +53,7 @@ public class TwitchManager : Singleton<TwitchManager> {
 	}
 
 	public static GameScenes GetRequestedArena() {
-		GameScenes requestedArena = GameScenes.SOCITY;
+		GameScenes requestedArena = GameScenes.None;
 		if (instance._arenaRequests.Count > 0) {
 			requestedArena = instance._arenaRequests.Random();
 		}
@@ -309,7 +309,7 @@ public class TwitchManager : Singleton<TwitchManager> {
 
 	public void NextSport(GameStateType gameState) {
 		// Requests count only in adventure mode and for modes inside this enum range.
-		if (SausageSoccerPrefs.adventureMode && gameState >= GameStateType.SAUSAGE_BALL_MATCH && gameState <= GameStateType.SUPER_SAUSAGE_SOCCER) {
+		if (SausageSoccerPrefs.adventureMode && gameState >= GameStateType.PaintBall && gameState <= GameStateType.Soccer) {
 			// Asking again for a mode already listed wipes the list and leaves just that mode.
 			if (_modeRequests.Contains(gameState)) {
 				_modeRequests.Clear();
@@ -330,7 +330,7 @@ public class TwitchManager : Singleton<TwitchManager> {
 	public void NextArena(GameScenes arena) {
 		// Same rule as modes: adventure mode only, arenas in this enum range, and a repeat request
 		// wipes the list.
-		if (SausageSoccerPrefs.adventureMode && arena >= GameScenes.CORNERSTADIUM && arena <= GameScenes.ISLANDS) {
+		if (SausageSoccerPrefs.adventureMode && arena >= GameScenes.AQUARIUM && arena <= GameScenes.TINY_TOKYO) {
 			if (_arenaRequests.Contains(arena)) {
 				_arenaRequests.Clear();
 			}

@@ -112,7 +112,7 @@ public class UnlockBookTrigger : InteractTrigger
             player.GetInput().bottomControlLens.RemoveRequestsWithContext(this);
         }
 
-        if (GameManager.GSM.IsInState(GameStateType.HallOfHeroes))
+        if (GameManager.GSM.IsInState(GameStateType.UnlockHallTutorial))
         {
             // Opening a book only counts toward progress inside the Hall of Heroes.
             AdventureManager.Progress.SetRelative("UnlockHallOpenBooks", 1);

@@ -13,7 +13,7 @@ public class WidgetArenaOption : EvreNix
     private RawImage _lockPatternImage;
     [SerializeField]
     [UnityEngine.Serialization.FormerlySerializedAs("_gameScene")]
-    private GameScenes _levelToLoad = GameScenes.Battle_Stadium;
+    private GameScenes _levelToLoad = GameScenes.AQUARIUM;
     public GameScenes GetLevelToLoad()
     {
         return _levelToLoad;

@@ -72,7 +72,7 @@ public class WidgetArenaSelect : WidgetFollowTarget
         if(_playerInfo)
         {
             bool openingMenu = _openRoutine != null,
-                enteringArena = GameManager.GSM.IsInState(GameStateType.XML_ENTER_ARENA),
+                enteringArena = GameManager.GSM.IsInState(GameStateType.TeamSelect),
                 goingToLevel = _goToLevelRoutine != null;
             // Input is ignored while opening or closing, while entering an arena, or while a load
             // is underway.
@@ -147,7 +147,7 @@ public class WidgetArenaSelect : WidgetFollowTarget
         yield return new WaitForSecondsRealtime(0.7f);
 
         GameManager.GSM.PopGameState();
-        GameManager.GSM.PushGameState(GameStateType.XML_PLAY_MODE, nextStateParams);
+        GameManager.GSM.PushGameState(GameStateType.ArenaModeSelect, nextStateParams);
 
         gameObject.SetActive(false);
 

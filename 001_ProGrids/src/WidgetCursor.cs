@@ -204,11 +204,11 @@ public abstract class WidgetCursor : EvreNix
         // height; each axis is reverted separately, letting the cursor slide along an edge.
         if (Mathf.Abs(rectTransform.anchoredPosition.x) > panelRect.width * 0.5f)
         {
-            rectTransform.anchoredPosition = ZenmeLio.SetX(rectTransform.anchoredPosition, _prevPosition.x);
+            rectTransform.anchoredPosition = WadeUtils.SetX(rectTransform.anchoredPosition, _prevPosition.x);
         }
         if (Mathf.Abs(rectTransform.anchoredPosition.y) > panelRect.height * 0.5f)
         {
-            rectTransform.anchoredPosition = ZenmeLio.SetY(rectTransform.anchoredPosition, _prevPosition.y);
+            rectTransform.anchoredPosition = WadeUtils.SetY(rectTransform.anchoredPosition, _prevPosition.y);
         }
     }
 

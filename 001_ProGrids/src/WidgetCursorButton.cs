@@ -76,11 +76,11 @@ public class WidgetCursorButton : EvreNix
         {
             if (_fillY)
             {
-                _fillRect.sizeDelta = ZenmeLio.SetY(_fillRect.sizeDelta, 0);
+                _fillRect.sizeDelta = WadeUtils.SetY(_fillRect.sizeDelta, 0);
             }
             else
             {
-                _fillRect.sizeDelta = ZenmeLio.SetX(_fillRect.sizeDelta, 0);
+                _fillRect.sizeDelta = WadeUtils.SetX(_fillRect.sizeDelta, 0);
             }
         }
     }
@@ -108,7 +108,7 @@ public class WidgetCursorButton : EvreNix
         {
             _anyDevicePressing = false;
 
-            Vec2Range bounds = ZenmeLio.GetBounds(rectTransform, ref _fillCorners);
+            Vec2Range bounds = WadeUtils.GetBounds(rectTransform, ref _fillCorners);
             List<WidgetCursor> cursors = GetOwnerPanel().GetActiveCursors();
             for (int i=0; i<cursors.Count; ++i)
             {
@@ -211,11 +211,11 @@ public class WidgetCursorButton : EvreNix
                     float alpha = Mathf.Clamp01(_fillTimer / _fillTime);
                     if (_fillY)
                     {
-                        _fillRect.offsetMax = ZenmeLio.SetY(_fillRect.offsetMax, alpha * _initSize.y);
+                        _fillRect.offsetMax = WadeUtils.SetY(_fillRect.offsetMax, alpha * _initSize.y);
                     }
                     else
                     {
-                        _fillRect.offsetMax = ZenmeLio.SetX(_fillRect.offsetMax, alpha * _initSize.x);
+                        _fillRect.offsetMax = WadeUtils.SetX(_fillRect.offsetMax, alpha * _initSize.x);
                     }
                 }
             }

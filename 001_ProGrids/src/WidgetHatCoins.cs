@@ -9,7 +9,6 @@ using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
 using TMPro;
 
-using DraneTec;
 using UnityEngine.UI;
 
 /// <summary>

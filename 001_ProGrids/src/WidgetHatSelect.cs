@@ -267,9 +267,9 @@ public class WidgetHatSelect : WidgetFollowTarget
             bool opening = _openRoutine != null;
             bool changePage = _changePageRoutine != null;
             bool canInput = Time.time - _lastInputTime >= Tweakables.UI.inputCooldownTime;
-            bool isLive = GameManager.GSM.IsInState(GameStateType.StateLive);
+            bool isLive = GameManager.GSM.IsInState(GameStateType.PauseMenu);
 
-            // Input is ignored during animations and while the game is live.
+            // Input is ignored during animations and while the pause menu is on top.
             bool busy = opening || changePage || isLive;
             if (busy)
             {
@@ -278,7 +278,7 @@ public class WidgetHatSelect : WidgetFollowTarget
 
             if (_playerInfo.inputDevice.Action1.WasPressed)
             {
-                if(GameManager.GSM.IsStateActive(GameStateType.StateTutorialAdventureHatShop))
+                if(GameManager.GSM.IsStateActive(GameStateType.HatShopTutorial))
                 {
                     AdventureManager.Progress.Set("HatShopHasEquippedHat", true);
                 }

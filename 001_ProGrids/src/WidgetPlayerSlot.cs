@@ -4,7 +4,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using WadeUtils.InControls;
 
 /// <summary>
 /// Player-setup slot. Each SlotState maps to one page GameObject, and only the current state's page

@@ -1,5 +1,4 @@
 using UnityEngine;
-using WadeUtils;
 
 /// <summary>
 /// Team-select cursor. It resolves its owner panel lazily and caches the result.

@@ -2,7 +2,6 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using WadeUtils;
 
 public class WidgetTeamSelectToken : WidgetToken
 {

@@ -252,7 +252,7 @@ public class GizmosImmediate : AutoSingleton<GizmosImmediate> {
         DrawLine(inFrom, inFrom + inDirection, inText, inLiveTime);
     }
 
-    public static void DrawLine(Vector3 inFrom, Vector3 inTo, string inText, float inLiveTime = 0) {
+    public static void DrawLine(Vector3 inFrom, Vector3 inTo, string inText = null, float inLiveTime = 0) {
         // The line takes the current Gizmos.color, so set the color before calling.
         Line tLineGizmo = new Line {
             from = inFrom,
@@ -293,7 +293,7 @@ public class GizmosImmediate : AutoSingleton<GizmosImmediate> {
         }
     }
     
-    public static void DrawSphere(Vector3 inCenter, float inRadius, string inText, float inLiveTime = 0) {
+    public static void DrawSphere(Vector3 inCenter, float inRadius, string inText = null, float inLiveTime = 0) {
         Sphere tSphereGizmo = new Sphere {
             center = inCenter,
             radius = inRadius,

@@ -1,0 +1,194 @@
+// The host: does the engine's part for the game's scripts. It registers the scenes, attaches a controller, loads
+// FirstLoad, runs frames at a fixed step, and reads typed lines: host verbs, or the game's console commands.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using InControl;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+	public static class Program
+	{
+		public const float FrameTime = 1f / 60f;
+		static readonly List<InputDevice> _devices = new List<InputDevice>();
+		static string _lastStates = "";
+
+		public static int Main(string[] args)
+		{
+			string dataPath = Environment.GetEnvironmentVariable("SSC_DATA_PATH");
+			for (int i = 0; i + 1 < args.Length; i++)
+			{
+				if (args[i] == "--data")
+				{
+					dataPath = args[i + 1];
+				}
+			}
+			Boot(string.IsNullOrEmpty(dataPath) ? Path.Combine(Path.GetTempPath(), "ssc-host") : dataPath);
+			Console.WriteLine("[host] save file " + (File.Exists(HostScenes.SaveFilePath) ? "present: " : "missing: ") + HostScenes.SaveFilePath);
+			Console.WriteLine("[host] active panels: " + HostScenes.DescribePanels());
+
+			string line;
+			while (!Application.isQuitRequested && (line = Console.ReadLine()) != null)
+			{
+				line = line.Trim();
+				if (line.Length == 0 || line.StartsWith("#"))
+				{
+					continue;
+				}
+				Console.WriteLine("> " + line);
+				try
+				{
+					Run(line);
+				}
+				catch (Exception e)
+				{
+					Console.WriteLine("[host] " + e.GetType().Name + ": " + e.Message);
+				}
+			}
+			if (Application.isQuitRequested)
+			{
+				Console.WriteLine("[host] the game quit");
+			}
+			return 0;
+		}
+
+		/// <summary>Sets the data folder, registers the scenes, attaches one controller and runs frames until the boot has settled.</summary>
+		public static void Boot(string dataPath)
+		{
+			Directory.CreateDirectory(dataPath);
+			Application.persistentDataPath = dataPath;
+			HostScenes.Register();
+			foreach (InputDevice device in InputManager.Devices.ToList())
+			{
+				InputManager.DetachDevice(device);
+			}
+			_devices.Clear();
+			_lastStates = "";
+			AttachDevice("Controller 1");
+			UnityEngine.SceneManagement.SceneManager.LoadScene(GameScenes.FirstLoad.ToString());
+			// FirstLoader waits 1.5 s of real time and the platform loads the save; a few seconds covers both.
+			Advance(5f);
+		}
+
+		/// <summary>Runs frames for the given time at the fixed step, printing every change of the game-state stack.</summary>
+		public static void Advance(float seconds)
+		{
+			int frames = Math.Max(1, (int)Math.Round(seconds / FrameTime));
+			for (int i = 0; i < frames && !Application.isQuitRequested; i++)
+			{
+				EngineLoop.RunFrame(FrameTime);
+				string states = HostScenes.DescribeStates();
+				if (states != _lastStates)
+				{
+					_lastStates = states;
+					Console.WriteLine("[state] " + states);
+				}
+			}
+		}
+
+		public static InputDevice AttachDevice(string name)
+		{
+			var device = new InputDevice(name);
+			_devices.Add(device);
+			InputManager.AttachDevice(device);
+			return device;
+		}
+
+		static InputDevice Device(string number)
+		{
+			return _devices[int.Parse(number, CultureInfo.InvariantCulture) - 1];
+		}
+
+		static float Number(string text)
+		{
+			return float.Parse(text, CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>Runs one typed line: a host verb, or else a console command for the game.</summary>
+		public static void Run(string line)
+		{
+			string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			switch (words[0].ToLowerInvariant())
+			{
+				case "wait":
+					Advance(words.Length > 1 ? Number(words[1]) : FrameTime);
+					break;
+				case "press":
+					Device(words[1]).SetControlValue(ControlType(words[2]), 1f);
+					Advance(FrameTime);
+					Device(words[1]).SetControlValue(ControlType(words[2]), 0f);
+					Advance(FrameTime);
+					break;
+				case "hold":
+					Device(words[1]).SetControlValue(ControlType(words[2]), 1f);
+					Advance(FrameTime);
+					break;
+				case "release":
+					Device(words[1]).SetControlValue(ControlType(words[2]), 0f);
+					Advance(FrameTime);
+					break;
+				case "stick":
+					Device(words[1]).SetStick(words[2] != "right", new Vector2(Number(words[3]), Number(words[4])));
+					Advance(FrameTime);
+					break;
+				case "attach":
+					AttachDevice(words.Length > 1 ? string.Join(" ", words.Skip(1)) : "Controller " + (_devices.Count + 1));
+					Console.WriteLine("[host] device " + _devices.Count + " attached");
+					Advance(FrameTime);
+					break;
+				case "detach":
+					InputManager.DetachDevice(Device(words[1]));
+					Advance(FrameTime);
+					break;
+				case "key":
+					var key = (KeyCode)Enum.Parse(typeof(KeyCode), words[1], true);
+					Input.SetKey(key, true);
+					Advance(FrameTime);
+					Input.SetKey(key, false);
+					Advance(FrameTime);
+					break;
+				case "click":
+					Click(string.Join(" ", words.Skip(1)));
+					Advance(FrameTime);
+					break;
+				case "states":
+					Console.WriteLine("[state] " + HostScenes.DescribeStates());
+					Console.WriteLine("[host] active panels: " + HostScenes.DescribePanels());
+					break;
+				case "quit":
+					Application.Quit();
+					break;
+				default:
+					string output = Tilde.Console.instance.RunCommand(line);
+					if (!string.IsNullOrEmpty(output))
+					{
+						Console.WriteLine(output);
+					}
+					Advance(FrameTime);
+					break;
+			}
+		}
+
+		static InputControlType ControlType(string name)
+		{
+			return (InputControlType)Enum.Parse(typeof(InputControlType), name, true);
+		}
+
+		/// <summary>Clicks the active, interactable button on the GameObject of that name, as a pointer would.</summary>
+		static void Click(string name)
+		{
+			Button button = UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == name && b.interactable);
+			if (!button)
+			{
+				Console.WriteLine("[host] no active button named " + name);
+				return;
+			}
+			button.onClick.Invoke();
+		}
+	}
+}

@@ -1,0 +1,164 @@
+// Stand-in for UnityEngine.AI (NavMesh, NavMeshHit, NavMeshPath, NavMeshPathStatus, NavMeshAgent,
+// NavMeshObstacle): there is no baked navigation mesh, so the whole world counts as walkable:
+// sampling finds the point asked for, a path is the straight line from start to end, and an
+// agent holds its settings and destination without walking.
+using System.Collections.Generic;
+
+namespace UnityEngine.AI
+{
+	public enum NavMeshPathStatus
+	{
+		PathComplete = 0,
+		PathPartial = 1,
+		PathInvalid = 2
+	}
+
+	public struct NavMeshHit
+	{
+		public Vector3 position { get; set; }
+		public Vector3 normal { get; set; }
+		public float distance { get; set; }
+		public int mask { get; set; }
+		public bool hit { get; set; }
+	}
+
+	public class NavMeshPath
+	{
+		private Vector3[] _corners = new Vector3[0];
+
+		public NavMeshPathStatus status { get; private set; } = NavMeshPathStatus.PathInvalid;
+		public Vector3[] corners => (Vector3[])_corners.Clone();
+
+		public int GetCornersNonAlloc(Vector3[] results)
+		{
+			int count = Mathf.Min(results.Length, _corners.Length);
+			System.Array.Copy(_corners, results, count);
+			return count;
+		}
+
+		public void ClearCorners()
+		{
+			_corners = new Vector3[0];
+			status = NavMeshPathStatus.PathInvalid;
+		}
+
+		internal void SetStraight(Vector3 start, Vector3 end)
+		{
+			_corners = new[] { start, end };
+			status = NavMeshPathStatus.PathComplete;
+		}
+	}
+
+	public static class NavMesh
+	{
+		public const int AllAreas = -1;
+
+		/// <summary>Unity's built-in areas and the project's own, by index.</summary>
+		private static readonly List<string> s_areaNames = new List<string> { "Walkable", "Not Walkable", "Jump", "Road" };
+
+		/// <summary>The area index of a name, or -1 when there is no such area.</summary>
+		public static int GetAreaFromName(string areaName) => s_areaNames.IndexOf(areaName);
+
+		/// <summary>Finds the point itself: every point is on the (absent) mesh.</summary>
+		public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
+		{
+			hit = new NavMeshHit { position = sourcePosition, normal = Vector3.up, distance = 0f, mask = 1, hit = true };
+			return true;
+		}
+
+		/// <summary>The straight line from source to target, complete.</summary>
+		public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
+		{
+			path.SetStraight(sourcePosition, targetPosition);
+			return true;
+		}
+	}
+
+	public class NavMeshAgent : Behaviour
+	{
+		private Vector3? _nextPosition;
+		private Vector3? _destination;
+
+		public float speed = 3.5f;
+		public float angularSpeed = 120f;
+		public float acceleration = 8f;
+		public float stoppingDistance;
+		public float baseOffset;
+		public float radius = 0.5f;
+		public float height = 2f;
+		public bool updatePosition = true;
+		public bool updateRotation = true;
+		public bool autoBraking = true;
+		public bool isStopped;
+		public int areaMask = NavMesh.AllAreas;
+
+		/// <summary>Nothing moves the agent, so its velocity is zero.</summary>
+		public Vector3 velocity => Vector3.zero;
+
+		/// <summary>Paths are worked out at once.</summary>
+		public bool pathPending => false;
+
+		public bool isOnNavMesh => isActiveAndEnabled;
+		public bool hasPath => _destination.HasValue;
+
+		/// <summary>The agent's simulated position: its transform's, unless set apart from it.</summary>
+		public Vector3 nextPosition
+		{
+			get { return _nextPosition ?? transform.position; }
+			set
+			{
+				_nextPosition = value;
+				if (updatePosition)
+					transform.position = value;
+			}
+		}
+
+		public Vector3 destination
+		{
+			get { return _destination ?? nextPosition; }
+			set { SetDestination(value); }
+		}
+
+		/// <summary>The straight path from where the agent is to its destination.</summary>
+		public NavMeshPath path
+		{
+			get
+			{
+				NavMeshPath result = new NavMeshPath();
+				if (_destination.HasValue)
+					result.SetStraight(nextPosition, _destination.Value);
+				return result;
+			}
+		}
+
+		/// <summary>Straight-line distance to the destination; 0 with no path.</summary>
+		public float remainingDistance => _destination.HasValue ? Vector3.Distance(nextPosition, _destination.Value) : 0f;
+
+		public bool SetDestination(Vector3 target)
+		{
+			if (!isOnNavMesh)
+				return false;
+			_destination = target;
+			return true;
+		}
+
+		public void ResetPath() { _destination = null; }
+
+		public bool Warp(Vector3 newPosition)
+		{
+			_nextPosition = null;
+			transform.position = newPosition;
+			return true;
+		}
+	}
+
+	public class NavMeshObstacle : Behaviour
+	{
+		public bool carving;
+		public bool carveOnlyStationary = true;
+		public Vector3 center;
+		public Vector3 size = Vector3.one;
+		public float radius = 0.5f;
+		public float height = 2f;
+	}
+}

@@ -57,6 +57,7 @@ namespace Host
 			SceneManager.RegisterScene(GameScenes.BaseScene.ToString(), (int)GameScenes.BaseScene, BuildBaseScene);
 			SceneManager.RegisterScene(GameScenes.Managers.ToString(), (int)GameScenes.Managers, BuildManagers);
 			SceneManager.RegisterScene(GameScenes.Main.ToString(), (int)GameScenes.Main, BuildMain);
+			SetupHooks.RegisterScenes();
 		}
 
 		/// <summary>The state stack from bottom to top, e.g. "Overworld > PauseMenu".</summary>
@@ -128,6 +129,8 @@ namespace Host
 			// The assets' blank prefabs are made again when an earlier load's copies are gone.
 			SceneFiller.Fill(Tweakables, null, 0);
 			SceneFiller.Fill(Prefs, null, 0);
+			SetupHooks.SetUp(Tweakables);
+			SetupHooks.SetUp(Prefs);
 
 			GameObject audio = SceneFiller.Child(root, "Fabric");
 			SceneFiller.Add<Fabric.EventManager>(audio);

@@ -33,7 +33,7 @@ namespace Host
 			return go;
 		}
 
-		/// <summary>Adds a component of type T and fills its serialized fields.</summary>
+		/// <summary>Adds a component of type T, fills its serialized fields and runs the setup hooks for its type.</summary>
 		public static T Add<T>(GameObject go, params (string field, object value)[] values) where T : Component
 		{
 			return (T)Add(go, typeof(T), values);
@@ -51,6 +51,7 @@ namespace Host
 				Set(component, field, value);
 			}
 			Fill(component, go, 0);
+			SetupHooks.SetUp(component);
 			return component;
 		}
 

@@ -128,7 +128,6 @@ namespace Host
 			GameObject root = SceneFiller.Child(null, "Managers", false);
 			// The assets' blank prefabs are made again when an earlier load's copies are gone.
 			SceneFiller.Fill(Tweakables, null, 0);
-			SceneFiller.Fill(Prefs, null, 0);
 			SetupHooks.SetUp(Tweakables);
 			SetupHooks.SetUp(Prefs);
 

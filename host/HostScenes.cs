@@ -126,7 +126,10 @@ namespace Host
 		static void BuildManagers()
 		{
 			GameObject root = SceneFiller.Child(null, "Managers", false);
-			// The assets' blank prefabs are made again when an earlier load's copies are gone.
+			// Each boot starts from the assets as saved, as a new process loads them; their blank prefabs are made
+			// again for this boot.
+			SceneFiller.ResetFields(Tweakables);
+			SceneFiller.ResetFields(Prefs);
 			SceneFiller.Fill(Tweakables, null, 0);
 			SetupHooks.SetUp(Tweakables);
 			SetupHooks.SetUp(Prefs);
@@ -144,6 +147,7 @@ namespace Host
 			SceneFiller.Add<TimeManager>(SceneFiller.Child(root, "TimeManager"));
 			SceneFiller.Add<TildeManager>(SceneFiller.Child(root, "TildeManager"));
 			SceneFiller.Add<TaskManager>(SceneFiller.Child(root, "TaskManager"));
+			SceneFiller.Add<TagManager>(SceneFiller.Child(root, "TagManager"));
 			SceneFiller.Add<GameEvents>(SceneFiller.Child(root, "GameEvents"));
 			SceneFiller.Add<ScoreManager>(SceneFiller.Child(root, "ScoreManager"));
 			SceneFiller.Add<InteractManager>(SceneFiller.Child(root, "InteractManager"));

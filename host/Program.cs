@@ -27,6 +27,13 @@ namespace Host
 				{
 					dataPath = args[i + 1];
 				}
+				if (args[i] == "--trello")
+				{
+					// The Trello replacement on 127.0.0.1 (port 0: a free one); the bug-report tool posts to it.
+					var trello = TrelloReplacement.TrelloServer.Start(int.Parse(args[i + 1], CultureInfo.InvariantCulture), Console.Out);
+					Environment.SetEnvironmentVariable(DebugSetup.TrelloAddressVariable, trello.ApiAddress);
+					Console.WriteLine("[host] Trello replacement at " + trello.ApiAddress);
+				}
 			}
 			Boot(string.IsNullOrEmpty(dataPath) ? Path.Combine(Path.GetTempPath(), "ssc-host") : dataPath);
 			Console.WriteLine("[host] save file " + (File.Exists(HostScenes.SaveFilePath) ? "present: " : "missing: ") + HostScenes.SaveFilePath);
@@ -118,6 +125,10 @@ namespace Host
 				case "wait":
 					Advance(words.Length > 1 ? Number(words[1]) : FrameTime);
 					break;
+				case "sleep":
+					// Real time passes with no frames run, e.g. for the Trello replacement to answer.
+					System.Threading.Thread.Sleep(TimeSpan.FromSeconds(Number(words[1])));
+					break;
 				case "press":
 					Device(words[1]).SetControlValue(ControlType(words[2]), 1f);
 					Advance(FrameTime);
@@ -137,6 +148,15 @@ namespace Host
 					Advance(FrameTime);
 					break;
 				case "attach":
+					int known;
+					if (words.Length == 2 && int.TryParse(words[1], out known) && known >= 1 && known <= _devices.Count)
+					{
+						// The same controller plugged in again, with its GUID.
+						InputManager.AttachDevice(Device(words[1]));
+						Console.WriteLine("[host] device " + known + " attached again");
+						Advance(FrameTime);
+						break;
+					}
 					AttachDevice(words.Length > 1 ? string.Join(" ", words.Skip(1)) : "Controller " + (_devices.Count + 1));
 					Console.WriteLine("[host] device " + _devices.Count + " attached");
 					Advance(FrameTime);
@@ -146,19 +166,43 @@ namespace Host
 					Advance(FrameTime);
 					break;
 				case "key":
-					var key = (KeyCode)Enum.Parse(typeof(KeyCode), words[1], true);
-					Input.SetKey(key, true);
+					// Several keys are pressed together, e.g. "key LeftShift Minus".
+					KeyCode[] keys = words.Skip(1).Select(w => (KeyCode)Enum.Parse(typeof(KeyCode), w, true)).ToArray();
+					Array.ForEach(keys, k => Input.SetKey(k, true));
 					Advance(FrameTime);
-					Input.SetKey(key, false);
+					Array.ForEach(keys, k => Input.SetKey(k, false));
+					Advance(FrameTime);
+					break;
+				case "type":
+					Type(words[1], string.Join(" ", words.Skip(2)));
+					Advance(FrameTime);
+					break;
+				case "chat":
+					if (!TwitchManager.GetChatClient().ReceiveChat(words[1], string.Join(" ", words.Skip(2))))
+					{
+						Console.WriteLine("[host] no Twitch channel joined: the chat line is lost");
+					}
 					Advance(FrameTime);
 					break;
 				case "click":
 					Click(string.Join(" ", words.Skip(1)));
 					Advance(FrameTime);
 					break;
+				case "move":
+					// A navigation move on the selected UI object, as the input module sends for a pad or arrow key.
+					UnityEngine.EventSystems.EventSystem.current.Move((UnityEngine.EventSystems.MoveDirection)Enum.Parse(typeof(UnityEngine.EventSystems.MoveDirection), words[1], true));
+					Advance(FrameTime);
+					break;
+				case "trigger":
+					Trigger(words[1], words[2]);
+					Advance(FrameTime);
+					break;
 				case "states":
 					Console.WriteLine("[state] " + HostScenes.DescribeStates());
 					Console.WriteLine("[host] active panels: " + HostScenes.DescribePanels());
+					break;
+				case "debug":
+					DebugSetup.PrintStatus();
 					break;
 				case "quit":
 					Application.Quit();
@@ -174,9 +218,62 @@ namespace Host
 			}
 		}
 
+		/// <summary>
+		/// Sends OnTriggerEnter to the active object of the first name (or "Name/Part") with the other object's
+		/// collider, as the physics engine would when the other enters its trigger.
+		/// </summary>
+		static void Trigger(string name, string otherName)
+		{
+			GameObject go = FindNamed(name);
+			GameObject other = FindNamed(otherName);
+			Collider collider = other ? other.GetComponentInChildren<Collider>() : null;
+			if (!go || !collider)
+			{
+				Console.WriteLine("[host] no active " + (go ? otherName + " with a collider" : name));
+				return;
+			}
+			go.SendMessage("OnTriggerEnter", collider, SendMessageOptions.DontRequireReceiver);
+		}
+
+		/// <summary>An active object by name, or "Name/Part" for the first active object named Part below it.</summary>
+		static GameObject FindNamed(string path)
+		{
+			string[] parts = path.Split('/');
+			GameObject go = GameObject.Find(parts[0]);
+			for (int i = 1; i < parts.Length && go; i++)
+			{
+				Transform part = go.GetComponentsInChildren<Transform>().FirstOrDefault(t => t.name == parts[i]);
+				go = part ? part.gameObject : null;
+			}
+			return go;
+		}
+
 		static InputControlType ControlType(string name)
 		{
 			return (InputControlType)Enum.Parse(typeof(InputControlType), name, true);
+		}
+
+		/// <summary>Types into the active input field of that name as a keyboard would: focus, text, end of the edit.</summary>
+		static void Type(string name, string text)
+		{
+			InputField field = UnityEngine.Object.FindObjectsOfType<InputField>().FirstOrDefault(f => f.name == name && f.interactable);
+			TMPro.TMP_InputField tmpField = UnityEngine.Object.FindObjectsOfType<TMPro.TMP_InputField>().FirstOrDefault(f => f.name == name && f.interactable);
+			if (field)
+			{
+				field.ActivateInputField();
+				field.text = text;
+				field.DeactivateInputField();
+			}
+			else if (tmpField)
+			{
+				tmpField.ActivateInputField();
+				tmpField.text = text;
+				tmpField.DeactivateInputField();
+			}
+			else
+			{
+				Console.WriteLine("[host] no active input field named " + name);
+			}
 		}
 
 		/// <summary>Clicks the active, interactable button on the GameObject of that name, as a pointer would.</summary>

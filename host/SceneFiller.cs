@@ -66,6 +66,22 @@ namespace Host
 			info.SetValue(target, value);
 		}
 
+		/// <summary>Gives an asset back the field values of a newly made one of its type.</summary>
+		public static void ResetFields(ScriptableObject asset)
+		{
+			ScriptableObject fresh = ScriptableObject.CreateInstance(asset.GetType());
+			for (Type t = asset.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+			{
+				foreach (FieldInfo field in t.GetFields(Fields))
+				{
+					if (!field.IsStatic)
+					{
+						field.SetValue(asset, field.GetValue(fresh));
+					}
+				}
+			}
+		}
+
 		public static object Get(object target, string field)
 		{
 			return FindField(target.GetType(), field).GetValue(target);

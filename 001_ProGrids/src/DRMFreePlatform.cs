@@ -50,6 +50,7 @@ public class DRMFreePlatform : Platform {
         }
 
         // Load achievement data off node, since PlayerData stores its achievements in an unreasonable format
+        _achievementData = PlatformServices.LocalAchievementData;
         for (int i = 0; i < _achievementData.Length && i < node["Achievements"].Count; i++) {
             _achievementData[i].unlocked = node["Achievements"][i]["unlocked"].AsBool;
         }

@@ -72,6 +72,18 @@ public class GameSave : ISaveable
 	};
 
 	/// <summary>
+	/// The quick-play arenas after the stadium (AQUARIUM, always open), as the main menu's arena page
+	/// and the hub's arena select list them; they are won through the sequence before the biome
+	/// arenas.
+	/// </summary>
+	private static readonly GameScenes[] _unlockableQuickPlayArenas = new GameScenes[]
+	{
+		GameScenes.BUG_MUSEUM,
+		GameScenes.JUNKYARD,
+		GameScenes.TINY_TOKYO,
+	};
+
+	/// <summary>
 	/// The biomes whose arenas are won through the sequence, in the order they are won.
 	/// </summary>
 	private static readonly Biome[] _unlockableBiomes = new Biome[]
@@ -178,7 +190,8 @@ public class GameSave : ISaveable
 	}
 
 	/// <summary>
-	/// The stadium arena is always open; the biome arenas follow as they are unlocked.
+	/// The stadium arena is always open; the other quick-play arenas and the biome arenas follow as
+	/// they are unlocked.
 	/// </summary>
 	public List<GameScenes> GetUnlockedArenas()
 	{
@@ -444,7 +457,7 @@ public class GameSave : ISaveable
 
 	private static List<GameScenes> GetUnlockableArenas()
 	{
-		List<GameScenes> arenas = new List<GameScenes>();
+		List<GameScenes> arenas = new List<GameScenes>(_unlockableQuickPlayArenas);
 		for (int i = 0; i < _unlockableBiomes.Length; i++)
 		{
 			arenas.Add(AdventureManager.GetBiomeAssociatedArena(_unlockableBiomes[i]));
@@ -517,7 +530,7 @@ public class GameSave : ISaveable
 			_unlockedCharacters.Add(_defaultCharacters[i]);
 			_unlockedSkins.Add(GetBaseSkin(_defaultCharacters[i]));
 		}
-		_unlockedArenas.Add(AdventureManager.GetBiomeAssociatedArena(Biome.Hub));
+		_unlockedArenas.Add(GameScenes.AQUARIUM);
 	}
 	#endregion // Unlocks
 

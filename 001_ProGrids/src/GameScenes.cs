@@ -40,5 +40,13 @@ public enum GameScenes
 	ArenaLoader_Hollywood,
 	ArenaLoader_Jungle,
 	ArenaLoader_Kabob,
-	ArenaLoader_Sea
+	ArenaLoader_Sea,
+
+	/// <summary>
+	/// The hub's side rooms, named by the GoToLevelTriggers that lead there: the gym, the hat shop
+	/// and the unlock hall.
+	/// </summary>
+	Gym,
+	HatShop,
+	UnlockHall
 }

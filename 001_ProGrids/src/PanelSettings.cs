@@ -627,7 +627,7 @@ public class PanelSettings : PanelBase
 		{
 			var buttonIndex = i;
 			_rebindInputButtons[i].onClick.AddListener(() => { OnSelectInputToRebind(buttonIndex); });
-			_rebindInputLabels[i] = _rebindInputButtons[i].GetComponentInChildren<TextMeshProUGUI>(); 
+			_rebindInputLabels[i] = _rebindInputButtons[i].GetComponentInChildren<TextMeshProUGUI>(true); 
 		}
 
         for (int i = 0; i < playerSaves.Count; i++)
@@ -641,7 +641,7 @@ public class PanelSettings : PanelBase
 			rebindSaveButton.onClick.AddListener(() => { OnSelectSaveToRebind(buttonIndex); });
 
 			_rebindSaveButtons.Add(rebindSaveButton);
-			_rebindSaveLabels[i] = _rebindSaveButtons[i].GetComponentInChildren<TextMeshProUGUI>();
+			_rebindSaveLabels[i] = _rebindSaveButtons[i].GetComponentInChildren<TextMeshProUGUI>(true);
 			_rebindSaveLabels[i].text = playerSaves[i].GetName();
 		}
 

@@ -255,9 +255,10 @@ public class PlayerManager : Singleton<PlayerManager>
         }
         if (minPlayer) {
           minPlayer.GetInfo().inputDevice = activeDevice;
-          // Unity's Destroy waits until the end of the frame, so GetInput still returns the old
-          // bot input below and its lenses can be copied onto the manual input.
-          Destroy(minPlayer.GetInput());
+          // The manual input's Awake makes it the player's input, so the bot input is kept here
+          // for its lenses to be copied below; Destroy removes it at the end of the frame.
+          PlayerInput botInput = minPlayer.GetInput();
+          Destroy(botInput);
           List<PlayerSave> playerSaves =
               PlatformServices.GetPlayerSaves();
           // Gives the joiner the first platform save that no PlayerInfo holds yet. With no free
@@ -279,10 +280,10 @@ public class PlayerManager : Singleton<PlayerManager>
           // destroyed.
           PlayerManualInput manualInput =
             minPlayer.transform.parent.AddComponent<PlayerManualInput>();
-          manualInput.topControlLens = minPlayer.GetInput().topControlLens;
-          manualInput.bottomControlLens = minPlayer.GetInput().bottomControlLens;
-          manualInput.fullControlLens = minPlayer.GetInput().fullControlLens;
-          manualInput.flipSticksLens = minPlayer.GetInput().flipSticksLens;
+          manualInput.topControlLens = botInput.topControlLens;
+          manualInput.bottomControlLens = botInput.bottomControlLens;
+          manualInput.fullControlLens = botInput.fullControlLens;
+          manualInput.flipSticksLens = botInput.flipSticksLens;
         }
       }
     }

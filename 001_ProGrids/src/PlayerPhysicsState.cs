@@ -53,10 +53,30 @@ public abstract class PlayerPhysicsState : EntityPhysicsState
 	}
 
 	/// <summary>
-	/// Switches to the dash state on a dash press, when dashing is allowed and off cooldown.
+	/// Switches to the dash state on a dash press, when dashing is allowed and off cooldown. With an
+	/// interact trigger in reach the dash button interacts instead: a press starts the interaction,
+	/// and letting go ends it (a trigger that fills while held stops filling).
 	/// </summary>
 	protected void CheckDashInput()
 	{
+		PlayerManualInput manualInput = GetInput() as PlayerManualInput;
+		if (manualInput)
+		{
+			if (manualInput.IsInteracting() && !manualInput.AnyDashHeld())
+			{
+				manualInput.SetInteracting(false);
+			}
+
+			if (manualInput.HasTargetInteract())
+			{
+				if (manualInput.AnyDashPressed())
+				{
+					manualInput.SetInteracting(true);
+				}
+				return;
+			}
+		}
+
 		if (!GetInput().AnyDashPressed() || !GetPhysics().canDashLens)
 		{
 			return;

@@ -27,7 +27,8 @@ public class ObjectPool : AutoSingleton<ObjectPool>
 
 	/// <summary>
 	/// Hands out a copy of prefab under parent (the pool when null) at the given local position and
-	/// rotation, active. A reused copy also gets the prefab's local scale back.
+	/// rotation, active as the prefab is: callers switch a prefab off first when the copy must not
+	/// wake before they have set it up. A reused copy also gets the prefab's local scale back.
 	/// </summary>
 	public static GameObject Spawn(GameObject prefab, Transform parent, Vector3 localPosition, Quaternion localRotation)
 	{
@@ -52,7 +53,7 @@ public class ObjectPool : AutoSingleton<ObjectPool>
 		spawned.transform.localPosition = localPosition;
 		spawned.transform.localRotation = localRotation;
 		pool._spawnedObjects[spawned.GetInstanceID()] = new SpawnedObject { instance = spawned, prefabID = prefabID };
-		spawned.SetActive(true);
+		spawned.SetActive(prefab.activeSelf);
 		return spawned;
 	}
 

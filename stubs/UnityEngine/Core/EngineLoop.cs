@@ -612,7 +612,7 @@ namespace UnityEngine
 		internal static List<GameObject> Subtree(GameObject root, bool includeInactive)
 		{
 			var result = new List<GameObject>();
-			if (includeInactive || root.activeInHierarchy) AddSubtree(root.m_Transform, includeInactive, result);
+			if (includeInactive || root.activeInHierarchy || root.activeInPrefab) AddSubtree(root.m_Transform, includeInactive, result);
 			return result;
 		}
 

@@ -60,6 +60,20 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>Active in a prefab asset: it and its parents are active up to a prefab root (lookups treat it as active).</summary>
+		internal bool activeInPrefab
+		{
+			get
+			{
+				if (m_Destroyed) return false;
+				for (Transform t = m_Transform; ; t = t.m_Parent)
+				{
+					if (!t.m_GameObject.m_ActiveSelf) return false;
+					if ((object)t.m_Parent == null) return t.m_GameObject.m_IsPrefab;
+				}
+			}
+		}
+
 		public void SetActive(bool value)
 		{
 			if (m_Destroyed || m_ActiveSelf == value) return;
@@ -201,7 +215,7 @@ namespace UnityEngine
 		{
 			for (Transform t = m_Transform; (object)t != null; t = t.m_Parent)
 			{
-				if (!includeInactive && !t.m_GameObject.activeInHierarchy) continue;
+				if (!includeInactive && !t.m_GameObject.activeInHierarchy && !t.m_GameObject.activeInPrefab) continue;
 				foreach (Component c in t.m_GameObject.m_Components)
 					if (c is T found) return found;
 			}
@@ -212,7 +226,7 @@ namespace UnityEngine
 		{
 			for (Transform t = m_Transform; (object)t != null; t = t.m_Parent)
 			{
-				if (!t.m_GameObject.activeInHierarchy) continue;
+				if (!t.m_GameObject.activeInHierarchy && !t.m_GameObject.activeInPrefab) continue;
 				foreach (Component c in t.m_GameObject.m_Components)
 					if (type.IsInstanceOfType(c)) return c;
 			}

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Physics and its value types (RaycastHit, ContactPoint, Collision,
 // PhysicMaterial, ForceMode, QueryTriggerInteraction, RigidbodyConstraints): no physics world
-// exists here, so every cast and overlap finds nothing. Collisions and triggers are sent by whoever
+// exists here, so every cast and overlap finds nothing but the host's floor (Physics.floor). Collisions and triggers are sent by whoever
 // plays the physics part (host or tests) as messages carrying these values.
 using System;
 
@@ -126,42 +126,68 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>Scene queries against a world with no physics bodies: nothing is ever found.</summary>
+	/// <summary>
+	/// Scene queries against a world with no physics bodies: nothing is ever found, except the one flat floor a host
+	/// may lay (floor).
+	/// </summary>
 	public static class Physics
 	{
 		public const int DefaultRaycastLayers = ~(1 << 2);
 		public const int AllLayers = ~0;
 
+		/// <summary>
+		/// Host hook: a flat floor at the height of this collider's transform, the only body in the world. While it is
+		/// set and alive, a ray cast straight down from at or above that height, within its length, hits it; every
+		/// other query still finds nothing. It goes with its scene.
+		/// </summary>
+		public static Collider floor;
+
+		/// <summary>The floor hit of a downward ray, if the ray reaches it.</summary>
+		static bool HitFloor(Vector3 origin, Vector3 direction, float maxDistance, out RaycastHit hit)
+		{
+			hit = new RaycastHit();
+			if (floor == null || direction.y >= 0f || Mathf.Abs(direction.x) > 1e-4f || Mathf.Abs(direction.z) > 1e-4f)
+				return false;
+			float height = floor.transform.position.y;
+			float distance = (origin.y - height) / -direction.normalized.y;
+			if (origin.y < height - 1e-4f || distance > maxDistance)
+				return false;
+			hit = new RaycastHit { point = new Vector3(origin.x, height, origin.z), normal = Vector3.up, distance = Mathf.Max(0f, distance), collider = floor };
+			return true;
+		}
+
 		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
-		/// <summary>Back to the default gravity (for EngineLoop.Reset).</summary>
-		internal static void ResetInternal() { gravity = new Vector3(0f, -9.81f, 0f); }
+		/// <summary>Back to the default gravity and no floor (for EngineLoop.Reset).</summary>
+		internal static void ResetInternal() { gravity = new Vector3(0f, -9.81f, 0f); floor = null; }
 
 		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
-			return false;
+			return HitFloor(origin, direction, maxDistance, out _);
 		}
 
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
-			hitInfo = new RaycastHit();
-			return false;
+			return HitFloor(origin, direction, maxDistance, out hitInfo);
 		}
 
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
-			hitInfo = new RaycastHit();
-			return false;
+			return HitFloor(ray.origin, ray.direction, maxDistance, out hitInfo);
 		}
 
 		public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
-			return 0;
+			RaycastHit hit;
+			if (results == null || results.Length == 0 || !HitFloor(origin, direction, maxDistance, out hit))
+				return 0;
+			results[0] = hit;
+			return 1;
 		}
 
 		public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
-			return 0;
+			return RaycastNonAlloc(ray.origin, ray.direction, results, maxDistance, layerMask, queryTriggerInteraction);
 		}
 
 		public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)

@@ -1,0 +1,807 @@
+// The free hub and the adventure: the Overworld, the gym, hat shop and unlock hall side rooms, the day-end news show,
+// the finale stage and the credits, each registered with the objects the code looks up there (hat cart, payloads,
+// level, hat-roll, unlock-book and commentary triggers, quest location, entrance, biome gate and explore tags, respawn
+// points); the spawn payloads these scenes add to SSCStateManager; AdventureManager's story-quest prefabs, chat lines
+// and NPC friends; the adventure widgets in Tweakables; the quest, day-end and credits panels. Dialogue lines are
+// one placeholder line per dialogue the scene would hold. Art is blank.
+// The host also plays the physics part these jobs need (there is no physics here): `reach <object or character>
+// [player]` puts a player at an object and sends its interact sensor the trigger message walking in would send, and
+// `progress <key> <value>` sets an adventure progress key as the gym's targets, buttons and bags would; the rooms lay a
+// floor (Physics.floor) and the bodies on it move at their velocity. `adventure` prints the day, the quests, the
+// progress keys and where the players and NPCs are.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Host
+{
+	public static class AdventureSetup
+	{
+		/// <summary>The characters each story quest places, quest giver first (the ones its code looks up).</summary>
+		static readonly Dictionary<QuestType, CharacterType[]> QuestCharacters = new Dictionary<QuestType, CharacterType[]>
+		{
+			{ QuestType.Story_ArtIsSuffering, new[] { CharacterType.Peck, CharacterType.Spit } },
+			{ QuestType.Story_BadWrap, new[] { CharacterType.Sniff, CharacterType.Flop } },
+			{ QuestType.Story_BashfulBirthday, new[] { CharacterType.Peck, CharacterType.Piotr } },
+			{ QuestType.Story_BuriedTreasure, new[] { CharacterType.Young, CharacterType.Spit } },
+			{ QuestType.Story_CastAway, new[] { CharacterType.Remmy, CharacterType.Young } },
+			{ QuestType.Story_ChallengeChaser, new[] { CharacterType.Young } },
+			{ QuestType.Story_ExpertAdvice, new[] { CharacterType.Piotr, CharacterType.Jaws } },
+			{ QuestType.Story_FashionBashin, new[] { CharacterType.Piotr, CharacterType.BonBon } },
+			{ QuestType.Story_FuryWorry, new[] { CharacterType.Hedgie, CharacterType.Allie } },
+			{ QuestType.Story_GottaSlowDown, new[] { CharacterType.Hedgie, CharacterType.Young } },
+			{ QuestType.Story_HideAndScout, new[] { CharacterType.Scout, CharacterType.Remmy } },
+			{ QuestType.Story_LostAndFound, new[] { CharacterType.Remmy, CharacterType.Sniff } },
+			{ QuestType.Story_MakeoverTakeover, new[] { CharacterType.BonBon, CharacterType.Sniff } },
+			{ QuestType.Story_MiseryLovesCompany, new[] { CharacterType.Piotr, CharacterType.Peck } },
+			{ QuestType.Story_MixtapeMixup, new[] { CharacterType.Flop } },
+			{ QuestType.Story_OutfitOutrun, new[] { CharacterType.BonBon, CharacterType.Young } },
+			{ QuestType.Story_PeculiarPackage, new[] { CharacterType.Hedgie, CharacterType.Jaws } },
+			{ QuestType.Story_PiotrsSecret, new[] { CharacterType.Remmy, CharacterType.Piotr } },
+			{ QuestType.Story_ProblematicPoem, new[] { CharacterType.Spit, CharacterType.BonBon } },
+			{ QuestType.Story_RaceHorse, new[] { CharacterType.Piotr, CharacterType.Young } },
+			{ QuestType.Story_RapRevisionist, new[] { CharacterType.Flop, CharacterType.BonBon } },
+			{ QuestType.Story_SadShopper, new[] { CharacterType.BonBon, CharacterType.Peck } },
+			{ QuestType.Story_SchemeTeam, new[] { CharacterType.Remmy, CharacterType.Jaws } },
+			{ QuestType.Story_SneakSuit, new[] { CharacterType.BonBon, CharacterType.Remmy } },
+			{ QuestType.Story_SpitsPoem, new[] { CharacterType.Spit, CharacterType.Flop } },
+			{ QuestType.Story_TheLastHotdog, new[] { CharacterType.Allie, CharacterType.Scout } },
+		};
+
+		/// <summary>The side rooms and the state their entrance in the hub leads to.</summary>
+		static readonly (GameScenes level, GameStateType state, Vector3 position)[] HubDoors =
+		{
+			(GameScenes.Gym, GameStateType.GymTutorial, new Vector3(-20f, 0f, 10f)),
+			(GameScenes.HatShop, GameStateType.SideRoom, new Vector3(20f, 0f, 10f)),
+			(GameScenes.UnlockHall, GameStateType.SideRoom, new Vector3(0f, 0f, 25f)),
+			(GameScenes.AQUARIUM, GameStateType.ArenaModeSelect, new Vector3(0f, 0f, -25f)),
+			(GameScenes.Overworld, GameStateType.AdventureTutorial, new Vector3(5f, 0f, 0f)),
+		};
+
+		#region Hooks
+
+		[RegistersScenes]
+		static void Register()
+		{
+			SceneManager.RegisterScene(GameScenes.Overworld.ToString(), (int)GameScenes.Overworld, BuildOverworld);
+			SceneManager.RegisterScene(GameScenes.Gym.ToString(), (int)GameScenes.Gym, BuildGym);
+			SceneManager.RegisterScene(GameScenes.HatShop.ToString(), (int)GameScenes.HatShop, BuildHatShop);
+			SceneManager.RegisterScene(GameScenes.UnlockHall.ToString(), (int)GameScenes.UnlockHall, BuildUnlockHall);
+			SceneManager.RegisterScene(GameScenes.AdventureDayEndScene.ToString(), (int)GameScenes.AdventureDayEndScene, BuildDayEnd);
+			SceneManager.RegisterScene(GameScenes.AdventureFinale.ToString(), (int)GameScenes.AdventureFinale, BuildFinale);
+			SceneManager.RegisterScene(GameScenes.CreditsScene.ToString(), (int)GameScenes.CreditsScene, BuildCredits);
+
+			EngineLoop.BeforeUpdate -= MoveBodies;
+			EngineLoop.BeforeUpdate += MoveBodies;
+
+			Tilde.Console.instance.AddCommands(new Dictionary<string, Tilde.Console.CommandEntry>
+			{
+				{ "reach", new Tilde.Console.CommandEntry(Reach) },
+				{ "progress", new Tilde.Console.CommandEntry(SetProgress) },
+				{ "adventure", new Tilde.Console.CommandEntry(Describe) },
+			});
+		}
+
+		/// <summary>The adventure widgets the triggers, quests and coin counters spawn; kept where another part set them.</summary>
+		[SetsUp(typeof(Tweakables))]
+		static void SetUpTweakables(Tweakables tweakables)
+		{
+			var ui = (GameUIVars)SceneFiller.Get(tweakables, "_ui");
+			ui.interactPrefab = ui.interactPrefab ? ui.interactPrefab : InteractWidgetPrefab();
+			ui.questNPCPrefab = ui.questNPCPrefab ? ui.questNPCPrefab : TextFollowPrefab("QuestNPCWidget");
+			ui.textFollowPrefab = ui.textFollowPrefab ? ui.textFollowPrefab : TextFollowPrefab("TextFollowWidget");
+			ui.hatCoinsPrefab = ui.hatCoinsPrefab ? ui.hatCoinsPrefab : HatCoinsPrefab();
+			ui.hatSelectPrefab = ui.hatSelectPrefab ? ui.hatSelectPrefab : HatSelectPrefab();
+			ui.unlockBookPrefab = ui.unlockBookPrefab ? ui.unlockBookPrefab : UnlockBookPrefab();
+			if (!ui.physicsTextPrefab)
+			{
+				GameObject text = UIPrefab("PhysicsText");
+				text.AddComponent<BoxCollider>();
+				text.AddComponent<Rigidbody>();
+				text.AddComponent<DynamicOnHit>();
+				ui.physicsTextPrefab = text.AddComponent<TextMeshProUGUI>();
+			}
+
+			// Walking keeps full control until knock-back takes it away (the NPCs walk the hub with it).
+			foreach (string field in new[] { "_player", "_entity" })
+			{
+				var entity = (EntityVars)SceneFiller.Get(tweakables, field);
+				if (entity.involuntaryVelocityControlCurve.length == 0)
+				{
+					entity.involuntaryVelocityControlCurve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 0f));
+				}
+			}
+
+			var adventure = (AdventureVars)SceneFiller.Get(tweakables, "_adventure");
+			if (!adventure.questTriggerPrefab)
+			{
+				GameObject trigger = GameObject.CreatePrefab("QuestStartTrigger");
+				trigger.AddComponent<BoxCollider>().isTrigger = true;
+				// Its own kinematic body, so the trigger is found from its collider when it rides on an NPC.
+				trigger.AddComponent<Rigidbody>().isKinematic = true;
+				adventure.questTriggerPrefab = SceneFiller.Add<QuestStartTrigger>(trigger);
+			}
+		}
+
+		/// <summary>One story-quest prefab per quest type, the chat lines NPCs say and each NPC's friends.</summary>
+		[SetsUp(typeof(AdventureManager))]
+		static void SetUpAdventureManager(AdventureManager manager)
+		{
+			var quests = new List<StoryQuest>();
+			foreach (KeyValuePair<QuestType, CharacterType[]> entry in QuestCharacters)
+			{
+				string className = entry.Key.ToString().Replace("Story_", "") + "Quest";
+				Type type = typeof(StoryQuest).Assembly.GetType(className);
+				GameObject prefab = GameObject.CreatePrefab(className);
+				var quest = (StoryQuest)SceneFiller.Add(prefab, type,
+					("_questType", entry.Key),
+					("_characterSetups", entry.Value.Select(c => new Quest.CharacterSetup { character = c }).ToArray()));
+				Lines(quest, entry.Value[0], 0);
+				quests.Add(quest);
+			}
+			SceneFiller.Set(manager, "_storyQuests", quests.ToArray());
+
+			CharacterType[] npcs = QuestCharacters.Values.SelectMany(c => c).Distinct().ToArray();
+			var cache = ScriptableObject.CreateInstance<ChatDialogueCache>();
+			cache.name = "ChatDialogueCache";
+			cache.hintChatDialogues.Add(Chat("Hint", CharacterType.None));
+			SceneFiller.Set(cache, "_characterChatDialogues", npcs.Select(c =>
+			{
+				var entry = new ChatDialogueCache.CharacterChatDialogues { enumType = c };
+				entry.dialogues.Add(Chat(c + " chat", c));
+				return entry;
+			}).ToList());
+			SceneFiller.Set(cache, "_biomeChatDialogues", Enum.GetValues(typeof(Biome)).Cast<Biome>().Select(b =>
+			{
+				var entry = new ChatDialogueCache.BiomeChatDialogues { enumType = b };
+				entry.dialogues.Add(Chat(b + " chat", CharacterType.None));
+				return entry;
+			}).ToList());
+			SceneFiller.Set(manager, "_chatDialogueCache", cache);
+
+			SceneFiller.Set(manager, "_npcFriends", npcs.Select(c =>
+			{
+				var friends = new AdventureManager.NPCFriends { enumType = c };
+				friends.friends.AddRange(npcs.Where(f => f != c).Take(2));
+				return friends;
+			}).ToList());
+		}
+
+		/// <summary>
+		/// The spawn payloads of the hub and its side rooms, appended to the arenas' entries (the arena setup fills
+		/// the array for the arenas).
+		/// </summary>
+		[SetsUp(typeof(SSCStateManager))]
+		static void SetUpStateManager(SSCStateManager manager)
+		{
+			Type dataType = typeof(SSCStateManager).GetNestedType("ArenaPayloadData", BindingFlags.NonPublic);
+			var current = (Array)SceneFiller.Get(manager, "_arenaPayloadData") ?? Array.CreateInstance(dataType, 0);
+			var scenes = new[] { GameScenes.Overworld, GameScenes.Gym, GameScenes.HatShop, GameScenes.UnlockHall };
+			var all = Array.CreateInstance(dataType, current.Length + scenes.Length);
+			Array.Copy(current, all, current.Length);
+			for (int i = 0; i < scenes.Length; i++)
+			{
+				object data = Activator.CreateInstance(dataType, true);
+				dataType.GetField("scene").SetValue(data, scenes[i]);
+				dataType.GetField("spawnPayload").SetValue(data, SpawnPayloadPrefab(scenes[i]));
+				dataType.GetField("modePayloads").SetValue(data, new ArenaModePayload[0]);
+				all.SetValue(data, current.Length + i);
+			}
+			SceneFiller.Set(manager, "_arenaPayloadData", all);
+		}
+
+		/// <summary>
+		/// The hub's camera parts: the spawn point riding with the camera (a straggler respawns there unseen) and the
+		/// top-down history camera the hub switches on.
+		/// </summary>
+		[SetsUp(typeof(CameraManager))]
+		static void SetUpCameraManager(CameraManager camera)
+		{
+			if (!camera.GetComponentInChildren<SpawnPoint>(true))
+			{
+				SpawnPoint<SpawnPoint>(camera.gameObject, "CameraSpawnPoint", Vector3.zero);
+			}
+			if (!camera.GetComponentInChildren<HistoryRender>(true))
+			{
+				GameObject history = SceneFiller.Child(camera.gameObject, "HistoryCamera");
+				history.AddComponent<Camera>().orthographic = true;
+				history.AddComponent<HistoryRender>().enabled = false;
+			}
+		}
+
+		/// <summary>The task list (one anchor template with the task widget in a vertical layout) and the quest-complete pane.</summary>
+		[SetsUp(typeof(PanelQuest))]
+		static void SetUpPanelQuest(PanelQuest panel)
+		{
+			GameObject layout = SceneFiller.Child(panel.gameObject, "TaskLayout");
+			layout.AddComponent<RectTransform>();
+			layout.AddComponent<VerticalLayoutGroup>();
+			GameObject anchor = SceneFiller.Child(layout, "TaskAnchor");
+			RectTransform anchorRect = anchor.AddComponent<RectTransform>();
+			GameObject task = SceneFiller.Child(anchor, "WidgetQuestTask");
+			task.AddComponent<RectTransform>();
+			SceneFiller.Add<WidgetQuestTask>(task, ("_colorSets", new[]
+			{
+				new WidgetQuestTask.ColorSet { background = Color.yellow, pattern = Color.white },
+				new WidgetQuestTask.ColorSet { background = Color.cyan, pattern = Color.white },
+			}));
+			SceneFiller.Set(panel, "_taskAnchorTemplate", anchorRect);
+			Tweens(panel, "_questCompletePane", "_progressText");
+		}
+
+		[SetsUp(typeof(PanelDayEnd))]
+		static void SetUpPanelDayEnd(PanelDayEnd panel)
+		{
+			Tweens(panel, "_islandExploredProgressText", "_matchesPlayedProgressText", "_stuffUnlockedProgressText", "_winRatingProgressText");
+			foreach (string field in new[] { "_islandExploredTween", "_matchesPlayedTween", "_stuffUnlockedTween", "_winRatingTween", "_continueButtonTween" })
+			{
+				SceneFiller.Set(panel, field, SceneFiller.Add<ScaleTween>(SceneFiller.Child(panel.gameObject, field.TrimStart('_'))));
+			}
+		}
+
+		/// <summary>The credit panes (a layout of names) and the spawn points the players drop in at.</summary>
+		[SetsUp(typeof(PanelCredits))]
+		static void SetUpPanelCredits(PanelCredits panel)
+		{
+			GameObject panes = SceneFiller.Child(panel.gameObject, "CreditPanes");
+			RectTransform panesRect = panes.AddComponent<RectTransform>();
+			GameObject pane = SceneFiller.Child(panes, "Pane");
+			pane.AddComponent<RectTransform>();
+			pane.AddComponent<VerticalLayoutGroup>();
+			SceneFiller.Child(pane, "Title").AddComponent<TextMeshProUGUI>().text = "Credits";
+			SceneFiller.Set(panel, "_creditPanesRoot", panesRect);
+			SceneFiller.Set(panel, "_spawnPoints", Enumerable.Range(0, 4)
+				.Select(i => SpawnPoint<SpawnPoint>(panel.gameObject, "CreditsSpawn" + i, new Vector3(i * 2f, 0f, 0f))).ToArray());
+			SceneFiller.Set(panel, "_songClip", AudioClip.Create("CreditsSong", 44100 * 30, 1, 44100, false));
+		}
+
+		#endregion
+
+		#region Scenes
+
+		/// <summary>
+		/// The hub: the hat cart, the entrance sets (one per level the hub is entered from), the doors to the side
+		/// rooms and arenas, one gate per biome, the explore zones, a quest location with its sub-locations for
+		/// every hub and biome location, respawn points, the tutorial payload and the hub activities.
+		/// </summary>
+		static void BuildOverworld()
+		{
+			Floor();
+			GameObject root = SceneFiller.Child(null, "Overworld");
+			HatCart(root, new Vector3(10f, 0f, 0f));
+
+			var entrances = new[] { GameScenes.EntranceHub, GameScenes.Gym, GameScenes.HatShop, GameScenes.UnlockHall, GameScenes.Overworld };
+			for (int i = 0; i < entrances.Length; i++)
+			{
+				GameObject set = SceneFiller.Child(root, "Entrance" + entrances[i]);
+				set.transform.position = new Vector3(i * 3f, 0f, -3f);
+				for (int j = 0; j < 4; j++)
+				{
+					SceneFiller.Child(set, "Spawn" + j).transform.localPosition = new Vector3(j, 0f, 0f);
+				}
+				SceneFiller.Add<EntranceSpawnsTag>(set, ("_level", entrances[i]));
+			}
+
+			foreach (var door in HubDoors)
+			{
+				Door(root, "To" + door.level + "_" + door.state, door.position, door.level, door.state);
+			}
+
+			foreach (Biome biome in new[] { Biome.Jungle, Biome.Sea, Biome.Desert, Biome.Hollywood })
+			{
+				GameObject gate = SceneFiller.Child(root, biome + "Gate");
+				gate.transform.position = new Vector3((int)biome * 30f, 0f, 50f);
+				gate.AddComponent<BoxCollider>();
+				SceneFiller.Add<BiomeGate>(gate, ("_biome", biome));
+			}
+
+			var trackers = new[] { ExploreTracker.HubFront, ExploreTracker.HubCenter, ExploreTracker.JungleEntrance, ExploreTracker.SeaEntrance };
+			for (int i = 0; i < trackers.Length; i++)
+			{
+				GameObject zone = SceneFiller.Child(root, "Explore" + trackers[i]);
+				zone.transform.position = new Vector3(i * 10f, 0f, 60f);
+				zone.AddComponent<BoxCollider>().size = new Vector3(10f, 4f, 10f * (i + 1));
+				SceneFiller.Add<ExploreTrackerZone>(zone, ("_tracker", trackers[i]));
+			}
+
+			int index = 0;
+			foreach (QuestLocation location in Enum.GetValues(typeof(QuestLocation)).Cast<QuestLocation>())
+			{
+				if (location == QuestLocation.None || location.ToString().Contains("Tutorial") && location != QuestLocation.AdventureTutorial)
+				{
+					continue;
+				}
+				Vector3 position;
+				if (location == QuestLocation.AdventureTutorial)
+				{
+					position = new Vector3(3f, 0f, 8f);
+				}
+				else if (location == QuestLocation.HubGym)
+				{
+					position = new Vector3(-17f, 0f, 8f);
+				}
+				else
+				{
+					position = new Vector3((index % 8) * 12f - 42f, 0f, 20f + (index / 8) * 12f);
+					index++;
+				}
+				LocationTag(root, location, position);
+			}
+
+			for (int i = 0; i < 3; i++)
+			{
+				SpawnPoint<RespawnPoint>(root, "RespawnPoint" + i, new Vector3(i * 20f, 0f, 0f));
+			}
+
+			Lines(SceneFiller.Add<AdventureTutorialPayload>(SceneFiller.Child(root, "AdventureTutorialPayload")), CharacterType.Scout, 0);
+
+			HubActivities(root);
+		}
+
+		/// <summary>The gym: the hat cart, Scout's two spots, the highlights and the exit to the hat shop.</summary>
+		static void BuildGym()
+		{
+			Floor();
+			GameObject root = SceneFiller.Child(null, "Gym");
+			HatCart(root, new Vector3(8f, 0f, 0f));
+			SideRoomSpots(root);
+			LocationTag(root, QuestLocation.GymTutorialTargetGame, new Vector3(0f, 0f, 10f));
+			LocationTag(root, QuestLocation.GymTutorialPunchingBags, new Vector3(10f, 0f, 10f));
+			GoToLevelTrigger exit = Door(root, "GymExit", new Vector3(0f, 0f, -8f), GameScenes.HatShop, GameStateType.HatShopTutorial);
+			var payload = SceneFiller.Add<GymTutorialPayload>(SceneFiller.Child(root, "GymTutorialPayload"), ("_exitTrigger", exit));
+			Lines(payload, CharacterType.Scout, 0);
+			exit.gameObject.SetActive(false);
+		}
+
+		/// <summary>
+		/// The hat shop: the hat cart, the roll machine, Scout's spot and the exit (on to the unlock hall in the
+		/// tutorial; a second door leads back to the hub).
+		/// </summary>
+		static void BuildHatShop()
+		{
+			Floor();
+			GameObject root = SceneFiller.Child(null, "HatShop");
+			HatCart(root, new Vector3(6f, 0f, 0f));
+			SideRoomSpots(root);
+			LocationTag(root, QuestLocation.HatShopTutorial, new Vector3(0f, 0f, 8f));
+
+			GameObject roll = SceneFiller.Child(root, "HatRollTrigger");
+			roll.transform.position = new Vector3(-6f, 0f, 0f);
+			roll.AddComponent<BoxCollider>().isTrigger = true;
+			var rollTrigger = SceneFiller.Add<HatRollTrigger>(roll);
+			SceneFiller.Set(rollTrigger, "allowMultipleUses", true);
+			Tweens(rollTrigger, "_lootBox");
+			Lines(rollTrigger, CharacterType.None, 0);
+
+			GoToLevelTrigger exit = Door(root, "HatShopExit", new Vector3(0f, 0f, -8f), GameScenes.UnlockHall, GameStateType.UnlockHallTutorial);
+			Door(root, "HatShopToHub", new Vector3(4f, 0f, -8f), GameScenes.Overworld, GameStateType.Overworld);
+			Lines(SceneFiller.Add<HatShopTutorialPayload>(SceneFiller.Child(root, "HatShopTutorialPayload"), ("_exitTrigger", exit)), CharacterType.Scout, 0);
+		}
+
+		/// <summary>The unlock hall: one book per unlock type, Scout's spot and the door back to the hub.</summary>
+		static void BuildUnlockHall()
+		{
+			Floor();
+			GameObject root = SceneFiller.Child(null, "UnlockHall");
+			SideRoomSpots(root);
+			LocationTag(root, QuestLocation.UnlockHallTutorial, new Vector3(0f, 0f, 8f));
+			UnlockType[] types = Enum.GetValues(typeof(UnlockType)).Cast<UnlockType>().ToArray();
+			for (int i = 0; i < types.Length; i++)
+			{
+				GameObject book = SceneFiller.Child(root, types[i] + "Book");
+				book.transform.position = new Vector3(-6f + i * 4f, 0f, 4f);
+				book.AddComponent<BoxCollider>().isTrigger = true;
+				GameObject canvas = SceneFiller.Child(book, "BookCanvas");
+				canvas.AddComponent<RectTransform>();
+				SceneFiller.Add<UnlockBookTrigger>(book, ("_bookCanvas", canvas.AddComponent<Canvas>()), ("_unlockType", types[i]));
+			}
+			Door(root, "UnlockHallExit", new Vector3(0f, 0f, -8f), GameScenes.Overworld, GameStateType.Overworld);
+		}
+
+		/// <summary>The living room with the news show: camera poses, the news cameras, Dirk's spot and the show's lines.</summary>
+		static void BuildDayEnd()
+		{
+			Floor();
+			GameObject root = SceneFiller.Child(null, "AdventureDayEnd");
+			GameObject news = SceneFiller.Child(root, "WidgetTVNews");
+			news.AddComponent<RectTransform>();
+			var headline = SceneFiller.Child(news, "Headline").AddComponent<TextMeshProUGUI>();
+			headline.gameObject.AddComponent<ScaleTween>();
+			var tv = SceneFiller.Add<WidgetTVNews>(news, ("_headlineText", headline));
+			Camera[] cams = Enumerable.Range(0, 3).Select(i => SceneFiller.Child(root, "NewsCam" + i).AddComponent<Camera>()).ToArray();
+			var payload = SceneFiller.Add<AdventureDayEndPayload>(SceneFiller.Child(root, "AdventureDayEndPayload"),
+				("_widgetTVNews", tv), ("_newsCams", cams),
+				("_dayIntroDialogues", Enumerable.Range(0, AdventureManager.DaysInSeason + 1).Select(i => new AdventureDayEndPayload.DayIntroDialogue()).ToArray()));
+			Lines(payload, CharacterType.Dirk, 0);
+		}
+
+		/// <summary>The finale stage: the podium and tie-breaker poses, the camera sets, the award lines and the curtains.</summary>
+		static void BuildFinale()
+		{
+			Floor();
+			GameObject root = SceneFiller.Child(null, "AdventureFinaleStage");
+			var weights = Enum.GetValues(typeof(CharacterType)).Cast<CharacterType>().Where(c => c != CharacterType.None)
+				.Select(c => new FinaleNPCAwardWeights { enumType = c }).ToList();
+			var payload = SceneFiller.Add<AdventureFinalePayload>(SceneFiller.Child(root, "AdventureFinalePayload"), ("_npcAwardWeights", weights));
+			string[] awards = { "_athleticismAward", "_sportsmanshipAward", "_curiosityAward", "_styleAward" };
+			for (int i = 0; i < awards.Length; i++)
+			{
+				SceneFiller.Set(SceneFiller.Get(payload, awards[i]), "_awardType", (AwardType)i);
+			}
+			Lines(payload, CharacterType.Dirk, 0);
+		}
+
+		/// <summary>The credits play on PanelCredits; the scene itself only holds the floor.</summary>
+		static void BuildCredits()
+		{
+			Floor();
+		}
+
+		#endregion
+
+		#region Scene pieces
+
+		/// <summary>
+		/// The hub's activities: an NPC-free chat post, a dig spot, a commentary bubble and the hat-coin toys.
+		/// </summary>
+		static void HubActivities(GameObject root)
+		{
+			GameObject commentary = SceneFiller.Child(root, "CommentaryTrigger");
+			commentary.transform.position = new Vector3(-10f, 0f, 0f);
+			commentary.AddComponent<BoxCollider>().isTrigger = true;
+			SceneFiller.Add<CommentaryTrigger>(commentary, ("_commentarySound", FirstSound("SFX_Commentary_")));
+
+			GameObject dig = SceneFiller.Child(root, "DigTrigger");
+			dig.transform.position = new Vector3(-15f, 0f, 0f);
+			dig.AddComponent<BoxCollider>().isTrigger = true;
+			SceneFiller.Add<DigTrigger>(dig);
+		}
+
+		static DialogueWrapper Chat(string line, CharacterType speaker)
+		{
+			return new DialogueWrapper { dialogue = new[] { new DialogueChunk(line, speaker) } };
+		}
+
+		static GameSound FirstSound(string prefix)
+		{
+			return Enum.GetValues(typeof(GameSound)).Cast<GameSound>().FirstOrDefault(s => s.ToString().StartsWith(prefix, StringComparison.Ordinal));
+		}
+
+		static void HatCart(GameObject root, Vector3 position)
+		{
+			GameObject cart = SceneFiller.Child(root, "HatSelectTrigger");
+			cart.transform.position = position;
+			cart.AddComponent<BoxCollider>().isTrigger = true;
+			SceneFiller.Add<HatSelectTrigger>(cart, ("_hatCartRoot", SceneFiller.Child(cart, "HatCart")), ("_ignoreColliders", new Collider[0]));
+		}
+
+		static GoToLevelTrigger Door(GameObject root, string name, Vector3 position, GameScenes level, GameStateType state)
+		{
+			GameObject door = SceneFiller.Child(root, name);
+			door.transform.position = position;
+			door.AddComponent<BoxCollider>().isTrigger = true;
+			return SceneFiller.Add<GoToLevelTrigger>(door, ("_levelToLoad", level), ("_gameState", state));
+		}
+
+		/// <summary>A side room's respawn point (its players spawn from the room's spawn payload).</summary>
+		static void SideRoomSpots(GameObject root)
+		{
+			SpawnPoint<RespawnPoint>(root, "RespawnPoint", new Vector3(0f, 0f, -2f));
+		}
+
+		/// <summary>A quest location with its Left, Right and Player1..4 sub-locations around it.</summary>
+		static QuestLocationTag LocationTag(GameObject root, QuestLocation location, Vector3 position)
+		{
+			GameObject tag = SceneFiller.Child(root, location.ToString());
+			tag.transform.position = position;
+			foreach (QuestSubLocation sub in Enum.GetValues(typeof(QuestSubLocation)).Cast<QuestSubLocation>().Where(s => s != QuestSubLocation.Random))
+			{
+				GameObject go = SceneFiller.Child(tag, sub.ToString());
+				go.transform.localPosition = new Vector3(-3f + (int)sub, 0f, sub == QuestSubLocation.Left || sub == QuestSubLocation.Right ? 0f : -2f);
+				SceneFiller.Add<QuestSubLocationTag>(go, ("_subLocation", sub));
+			}
+			return SceneFiller.Add<QuestLocationTag>(tag, ("_location", location));
+		}
+
+		static T SpawnPoint<T>(GameObject parent, string name, Vector3 position) where T : SpawnPoint
+		{
+			GameObject go = SceneFiller.Child(parent, name);
+			go.transform.position = position;
+			go.AddComponent<BoxCollider>().isTrigger = true;
+			return SceneFiller.Add<T>(go);
+		}
+
+		/// <summary>A room's spawn payload prefab: four spawn points in a row and the room's camera settings.</summary>
+		static ArenaSpawnPayload SpawnPayloadPrefab(GameScenes scene)
+		{
+			GameObject prefab = GameObject.CreatePrefab(scene + "SpawnPayload");
+			SpawnPoint[] points = Enumerable.Range(0, 4).Select(i => SpawnPoint<SpawnPoint>(prefab, "Spawn" + i, new Vector3(i * 1.5f, 0f, 0f))).ToArray();
+			return SceneFiller.Add<ArenaSpawnPayload>(prefab, ("_spawnPoints", points));
+		}
+
+		#endregion
+
+		#region Widget prefabs
+
+		static GameObject UIPrefab(string name)
+		{
+			GameObject prefab = GameObject.CreatePrefab(name);
+			prefab.AddComponent<RectTransform>();
+			return prefab;
+		}
+
+		static WidgetInteract InteractWidgetPrefab()
+		{
+			GameObject prefab = UIPrefab("WidgetInteract");
+			prefab.AddComponent<WidgetFollowTarget>();
+			return SceneFiller.Add<WidgetInteract>(prefab);
+		}
+
+		static WidgetTextFollowTarget TextFollowPrefab(string name)
+		{
+			GameObject prefab = UIPrefab(name);
+			prefab.AddComponent<CameraDistanceScale>();
+			SceneFiller.Child(prefab, "Text").AddComponent<TextMeshProUGUI>();
+			return SceneFiller.Add<WidgetTextFollowTarget>(prefab);
+		}
+
+		static WidgetHatCoins HatCoinsPrefab()
+		{
+			GameObject prefab = UIPrefab("WidgetHatCoins");
+			prefab.AddComponent<CameraDistanceScale>();
+			GameObject coin = SceneFiller.Child(prefab, "Coin");
+			coin.AddComponent<ScaleTween>();
+			SceneFiller.Child(coin, "Sparkle").AddComponent<ParticleSystem>();
+			GameObject plusOne = SceneFiller.Child(prefab, "PlusOne");
+			plusOne.AddComponent<TextMeshProUGUI>();
+			var widget = SceneFiller.Add<WidgetHatCoins>(prefab, ("_coinTemplate", coin), ("_plusOneTemplate", plusOne));
+			Tweens(widget, "_coinRoot", "_plusTotalText");
+			SceneFiller.Set(widget, "_plusTotalTween", ((Component)SceneFiller.Get(widget, "_plusTotalText")).GetComponent<ScaleTween>());
+			SceneFiller.Set(widget, "_distanceScaler", prefab.GetComponent<CameraDistanceScale>());
+			return widget;
+		}
+
+		static WidgetHatSelect HatSelectPrefab()
+		{
+			GameObject prefab = UIPrefab("WidgetHatSelect");
+			GameObject option = SceneFiller.Child(prefab, "HatOption");
+			option.AddComponent<RectTransform>();
+			var template = SceneFiller.Add<WidgetHatOption>(option);
+			GameObject slots = SceneFiller.Child(prefab, "HatSlots");
+			RectTransform slotLayout = slots.AddComponent<RectTransform>();
+			for (int i = 0; i < 12; i++)
+			{
+				GameObject slot = SceneFiller.Child(slots, "Slot" + i);
+				slot.AddComponent<RectTransform>();
+				slot.transform.localPosition = new Vector3((i % 6) * 100f, -(i / 6) * 100f, 0f);
+			}
+			return SceneFiller.Add<WidgetHatSelect>(prefab, ("_hatOptionTemplate", template), ("_hatSlotLayout", slotLayout));
+		}
+
+		static WidgetUnlockBook UnlockBookPrefab()
+		{
+			GameObject prefab = UIPrefab("WidgetUnlockBook");
+			SceneFiller.Child(prefab, "BookCamera").AddComponent<Camera>();
+			GameObject scroll = SceneFiller.Child(prefab, "Scroll");
+			scroll.AddComponent<RectTransform>();
+			scroll.AddComponent<ScrollRect>();
+			GameObject slot = SceneFiller.Child(prefab, "Slot");
+			slot.AddComponent<RectTransform>();
+			var template = SceneFiller.Add<WidgetUnlockBookSlot>(slot);
+			return SceneFiller.Add<WidgetUnlockBook>(prefab, ("_slotTemplate", template));
+		}
+
+		/// <summary>Puts a ScaleTween on the objects of the named fields, as the code looks one up there.</summary>
+		static void Tweens(Component component, params string[] fields)
+		{
+			foreach (string field in fields)
+			{
+				var target = (Component)SceneFiller.Get(component, field);
+				if (target && !target.GetComponent<ScaleTween>())
+				{
+					target.gameObject.AddComponent<ScaleTween>();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Gives every empty dialogue of the object (and of the serializable objects it holds) one line, named after
+		/// the field, spoken by the given character.
+		/// </summary>
+		static void Lines(object target, CharacterType speaker, int depth)
+		{
+			if (target == null || depth > 3)
+			{
+				return;
+			}
+			for (Type t = target.GetType(); t != null && t.Assembly == typeof(Quest).Assembly; t = t.BaseType)
+			{
+				foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (field.IsStatic || !(field.IsPublic || field.IsDefined(typeof(SerializeField), true)))
+					{
+						continue;
+					}
+					object value = field.GetValue(target);
+					if (field.FieldType == typeof(DialogueChunk[]))
+					{
+						var chunks = (DialogueChunk[])value;
+						if (chunks == null || chunks.Length == 0)
+						{
+							field.SetValue(target, new[] { new DialogueChunk(t.Name + "." + field.Name.TrimStart('_'), speaker) });
+						}
+					}
+					else if (value is Array array && field.FieldType.GetElementType().IsDefined(typeof(SerializableAttribute), false) && !field.FieldType.GetElementType().IsValueType)
+					{
+						foreach (object item in array)
+						{
+							Lines(item, speaker, depth + 1);
+						}
+					}
+					else if (value != null && !(value is UnityEngine.Object) && field.FieldType.IsClass && field.FieldType.IsDefined(typeof(SerializableAttribute), false)
+						&& field.FieldType.Assembly == typeof(Quest).Assembly)
+					{
+						Lines(value, speaker, depth + 1);
+					}
+				}
+			}
+		}
+
+		#endregion
+
+		#region Physics part
+
+		/// <summary>The room's floor: the ground the players and NPCs stand and walk on.</summary>
+		static void Floor()
+		{
+			GameObject floor = SceneFiller.Child(null, "Floor");
+			floor.AddComponent<BoxCollider>().size = new Vector3(1000f, 0.1f, 1000f);
+			Physics.floor = floor.GetComponent<Collider>();
+		}
+
+		/// <summary>
+		/// While a room with a floor is loaded, the players' and NPCs' bodies move across it at the velocity their
+		/// movement code gives them (the walk a physics engine would play).
+		/// </summary>
+		static void MoveBodies()
+		{
+			if (!Physics.floor)
+			{
+				return;
+			}
+			float height = Physics.floor.transform.position.y;
+			foreach (PlayerPhysics body in UnityEngine.Object.FindObjectsOfType<PlayerPhysics>())
+			{
+				Rigidbody rigidbody = body.GetComponent<Rigidbody>();
+				if (!rigidbody || rigidbody.isKinematic)
+				{
+					continue;
+				}
+				Vector3 velocity = rigidbody.velocity;
+				Vector3 position = body.transform.position + new Vector3(velocity.x, 0f, velocity.z) * Time.deltaTime;
+				position.y = height;
+				body.transform.position = position;
+			}
+		}
+
+		/// <summary>
+		/// reach &lt;object or NPC character&gt; [player]: puts the player (1 = the first spawned) beside the named object
+		/// or NPC, and, if an interact trigger is there, sends the player's interact sensor the trigger message that
+		/// walking into its collider would send.
+		/// </summary>
+		static string Reach(string[] args)
+		{
+			if (args.Length == 0)
+			{
+				return "reach <object or character> [player]";
+			}
+			int number = args.Length > 1 ? int.Parse(args[1], CultureInfo.InvariantCulture) : 1;
+			List<Player> players = PlayerManager.GetSpawnedPlayers().Where(p => p.GetInfo().IsHuman()).ToList();
+			if (number < 1 || number > players.Count)
+			{
+				return "no player " + number;
+			}
+			Player player = players[number - 1];
+
+			Transform target = null;
+			CharacterType character;
+			if (Enum.TryParse(args[0], true, out character))
+			{
+				PlayerNPCInput npc = PlayerManager.GetNPC(character, true);
+				target = npc ? npc.transform : null;
+			}
+			if (!target)
+			{
+				GameObject go = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
+					.FirstOrDefault(g => g.name == args[0] && g.activeInHierarchy);
+				target = go ? go.transform : null;
+			}
+			if (!target)
+			{
+				return "nothing named " + args[0];
+			}
+
+			// Walking away leaves the triggers the player stood in.
+			InteractTriggerSensor sensor = player.GetPayload().GetComponentInChildren<InteractTriggerSensor>();
+			if (sensor)
+			{
+				foreach (InteractTrigger left in sensor.GetSensed().Distinct().ToList())
+				{
+					if (left.GetComponent<Collider>())
+					{
+						sensor.gameObject.SendMessage("OnTriggerExit", left.GetComponent<Collider>(), SendMessageOptions.DontRequireReceiver);
+					}
+				}
+			}
+
+			Transform body = player.GetPhysics().transform;
+			body.position = target.position + new Vector3(0.5f, 0f, 0.5f);
+
+			InteractTrigger trigger = target.GetComponentsInChildren<InteractTrigger>().FirstOrDefault(t => t.CanBeUsed(null))
+				?? target.GetComponentInChildren<InteractTrigger>();
+			if (trigger && trigger.isActiveAndEnabled && trigger.GetComponent<Collider>())
+			{
+				if (sensor)
+				{
+					sensor.gameObject.SendMessage("OnTriggerEnter", trigger.GetComponent<Collider>(), SendMessageOptions.DontRequireReceiver);
+				}
+				return "player " + number + " at " + trigger.name + " (" + trigger.GetInteractionName() + ")";
+			}
+			return "player " + number + " at " + target.name;
+		}
+
+		/// <summary>
+		/// adventure: the day, the quests of the day (started, done), the progress keys and each human player's place,
+		/// hat and hat coins.
+		/// </summary>
+		static string Describe(string[] args)
+		{
+			var lines = new List<string>();
+			lines.Add("day " + AdventureManager.GetCurrentDay() + ", quests today: "
+				+ string.Join(", ", AdventureManager.GetActiveQuestMap().Keys) + "; in progress: "
+				+ (AdventureManager.QuestInProgress ? AdventureManager.QuestInProgress.GetQuestType().ToString() : "none")
+				+ "; done today: " + string.Join(", ", AdventureManager.GetQuestTypesCompleteToday()));
+			var values = (IDictionary)SceneFiller.Get(AdventureManager.Progress, "_values");
+			lines.Add("progress: " + string.Join(", ", values.Keys.Cast<string>().OrderBy(k => k).Select(k => k + "=" + values[k])));
+			foreach (Player player in PlayerManager.GetSpawnedPlayers())
+			{
+				PlayerInfo info = player.GetInfo();
+				lines.Add((info.IsHuman() ? "player " : "npc ") + info.character + " at " + player.GetPhysics().transform.position
+					+ (info.saveData ? ", hat " + info.hat + ", hat coins " + info.saveData.hatCoins + ", hats unlocked " + info.saveData.GetUnlockedHats().Count() : ""));
+			}
+			foreach (PlayerNPCInput npc in AdventureManager.GetActiveNPCs())
+			{
+				lines.Add("npc " + npc.GetPlayer().GetInfo().character + " at " + npc.transform.position + (npc.IsGoingToTarget() ? " (walking)" : ""));
+			}
+			return string.Join("\n", lines);
+		}
+
+		/// <summary>progress &lt;key&gt; &lt;int or true/false&gt;: sets an adventure progress key.</summary>
+		static string SetProgress(string[] args)
+		{
+			if (args.Length < 2)
+			{
+				return "progress <key> <value>";
+			}
+			bool flag;
+			if (bool.TryParse(args[1], out flag))
+			{
+				AdventureManager.Progress.Set(args[0], flag);
+			}
+			else
+			{
+				AdventureManager.Progress.Set(args[0], int.Parse(args[1], CultureInfo.InvariantCulture));
+			}
+			return args[0] + " = " + args[1];
+		}
+
+		#endregion
+	}
+}

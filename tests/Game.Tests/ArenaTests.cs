@@ -1,0 +1,355 @@
+using System;
+using System.Linq;
+using Host;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The arena lobby, the five match modes, game over with unlock XP and rewards, next match, pause and bots, driven
+	/// through the game's states with the host's arena scenes. Triggers are sent as the physics engine would.
+	/// </summary>
+	public class ArenaTests : GameTest, IDisposable
+	{
+		const GameScenes Arena = GameScenes.AQUARIUM;
+
+		/// <summary>The AI a bot gets in each mode (PlayerManager.AssignAIForMode).</summary>
+		static readonly System.Collections.Generic.Dictionary<GameStateType, Type> BotAI = new System.Collections.Generic.Dictionary<GameStateType, Type>
+		{
+			{ GameStateType.Soccer, typeof(PlayerAISoccer) }, { GameStateType.Sumo, typeof(PlayerAISumo) },
+			{ GameStateType.CaptureTheFlag, typeof(PlayerAICaptureTheFlag) }, { GameStateType.Coinz, typeof(PlayerAICoinz) },
+			{ GameStateType.PaintBall, typeof(PlayerAIPaint) }, { GameStateType.ArenaModeSelect, typeof(PlayerAIInput) },
+		};
+
+		readonly System.Collections.Generic.List<string> _exceptions = new System.Collections.Generic.List<string>();
+
+		public ArenaTests()
+		{
+			Application.logMessageReceived += OnLog;
+		}
+
+		void OnLog(string message, string stackTrace, LogType type)
+		{
+			if (type == LogType.Exception)
+			{
+				_exceptions.Add(message + "\n" + stackTrace);
+			}
+		}
+
+		public new void Dispose()
+		{
+			Application.logMessageReceived -= OnLog;
+			base.Dispose();
+		}
+
+		/// <summary>The frames so far threw nothing.</summary>
+		void AssertRanClean()
+		{
+			Assert.Equal(new string[0], _exceptions.ToArray());
+		}
+
+		/// <summary>The bots (no device) run the mode's AI.</summary>
+		static void AssertBotsRun(GameStateType mode)
+		{
+			Player[] bots = PlayerManager.GetSpawnedPlayers().Where(p => !p.GetInfo().IsHuman()).ToArray();
+			Assert.NotEmpty(bots);
+			Assert.All(bots, bot => Assert.Equal(BotAI[mode], bot.GetInput().GetType()));
+		}
+
+		/// <summary>
+		/// Boots and leaves the players as player select does: controller 1 (with the first profile) on the first
+		/// team, then one bot per further team.
+		/// </summary>
+		void Join(params TeamID[] teams)
+		{
+			// The time lens is static: a request left by an earlier test in this process would outlive the engine reset.
+			((System.Collections.IList)SceneFiller.Get(TimeManager.timeLens, "_requests")).Clear();
+			TimeManager.timeLens.EvaluateRequests();
+			Boot();
+			for (int i = 0; i < teams.Length; i++)
+			{
+				PlayerInfo info = i == 0 ? PlayerManager.RegisterDevice(InControl.InputManager.Devices[0]) : PlayerManager.RegisterAI();
+				info.playerNumber = i;
+				info.teamID = teams[i];
+				info.skinData = PlayerManager.GetSkinData(new[] { SkinType.Scout, SkinType.Peck, SkinType.Piotr, SkinType.Jaws }[i % 4]);
+				if (i == 0)
+				{
+					info.saveData = PlatformServices.GetPlayerSaves()[0];
+				}
+			}
+		}
+
+		/// <summary>Starts a match in the arena as a ModeSelectTrigger does and runs past the countdown.</summary>
+		GameStateGameMode Play(GameStateType mode)
+		{
+			GameManager.GSM.ClearGameStates();
+			GameManager.GSM.PushGameState(mode, new GameStateGameModeParams { level = Arena, skipTeamSelect = true });
+			Advance(8f);
+			var state = GameManager.GSM.GetActiveState<GameStateGameMode>();
+			Assert.True(state.GetStartedMatch());
+			AssertBotsRun(mode);
+			AssertRanClean();
+			return state;
+		}
+
+		static void Trigger(Component receiver, Component other)
+		{
+			receiver.gameObject.SendMessage("OnTriggerEnter", other.GetComponentInChildren<Collider>(), SendMessageOptions.DontRequireReceiver);
+		}
+
+		static int Score(TeamID team)
+		{
+			return GameManager.GetTeam(team).currentScore;
+		}
+
+		static Player Human()
+		{
+			return PlayerManager.GetSpawnedPlayers().First(p => p.GetInfo().IsHuman());
+		}
+
+		/// <summary>Runs the clock out and returns the winner the game over screen gets.</summary>
+		Team EndMatch()
+		{
+			Program.Run("settimer 0");
+			Advance(0.1f);
+			Assert.True(GameManager.GSM.IsInState(GameStateType.GameOver));
+			var results = (MatchResults)SceneFiller.Get(UIManager.GetPanel<PanelGameOver>(), "_matchResults");
+			AssertRanClean();
+			return results.GetWinner();
+		}
+
+		[Fact]
+		public void LobbySpawnsThePlayersAndAModeTriggerStartsItsMode()
+		{
+			Join(TeamID.Red, TeamID.Blue);
+			PlayerManager.CachePlayerInfos();
+			GameManager.GSM.ClearGameStates();
+			GameManager.GSM.PushGameState(GameStateType.ArenaModeSelect, new GameStatePlayModeParams { level = Arena, skipPlayerSelect = true });
+			Advance(3f);
+			Assert.Equal(2, PlayerManager.GetSpawnedPlayers().Count);
+			AssertBotsRun(GameStateType.ArenaModeSelect);
+
+			var trigger = UnityEngine.Object.FindObjectsOfType<ModeSelectTrigger>().First(t => t.name == "SumoModeSelect");
+			Trigger(Human().GetPayload().GetComponentInChildren<InteractTriggerSensor>(), trigger);
+			Advance(0.1f);
+			Program.Run("press 1 Action3");
+			Advance(3f);
+
+			// The mode asks for team select first, as it does after the lobby.
+			Assert.True(GameManager.GSM.IsInState(GameStateType.TeamSelect));
+			var sumo = GameManager.GSM.GetStackedState<GameStateSumo>();
+			Assert.NotNull(sumo);
+			Assert.Equal(Arena, sumo.GetLevelToLoad());
+			AssertRanClean();
+		}
+
+		[Fact]
+		public void SoccerGoalScoresForTheGoalsTeamAndTheLeaderWinsWhenTimeRunsOut()
+		{
+			Join(TeamID.Red, TeamID.Blue);
+			Play(GameStateType.Soccer);
+			Ball ball = UnityEngine.Object.FindObjectOfType<Ball>();
+
+			Trigger(GameObject.Find("RedGoal").GetComponent<BallGoal>(), ball);
+
+			Assert.Equal(1, Score(TeamID.Red));
+			Assert.Equal(0, Score(TeamID.Blue));
+			Assert.Equal(TeamID.Red, EndMatch().teamID);
+		}
+
+		[Fact]
+		public void ATiedMatchGoesToOvertimeUntilFirstPlaceIsAlone()
+		{
+			Join(TeamID.Red, TeamID.Blue);
+			Play(GameStateType.Soccer);
+
+			Program.Run("settimer 0");
+			Advance(1f);
+			Assert.True(GameManager.GSM.IsInState(GameStateType.Soccer));
+			Assert.True(((TMPro.TextMeshProUGUI)SceneFiller.Get(UIManager.GetPanel<PanelGameMode>(), "_suddenDeathText")).gameObject.activeSelf);
+
+			Trigger(GameObject.Find("BlueGoal").GetComponent<BallGoal>(), UnityEngine.Object.FindObjectOfType<Ball>());
+			Advance(0.1f);
+			Assert.True(GameManager.GSM.IsInState(GameStateType.GameOver));
+		}
+
+		[Fact]
+		public void SumoDeathsCostLivesAndTheLastTeamStandingWins()
+		{
+			Join(TeamID.Red, TeamID.Blue);
+			Play(GameStateType.Sumo);
+			Assert.Equal(4, Score(TeamID.Blue));
+			Player bot = PlayerManager.GetSpawnedPlayers().First(p => !p.GetInfo().IsHuman());
+
+			bot.Kill();
+			Advance(0.1f);
+			Assert.Equal(3, Score(TeamID.Blue));
+			Assert.Contains(bot, PlayerManager.GetSpawnedPlayers());
+			Assert.True(GameManager.GSM.IsInState(GameStateType.Sumo));
+
+			for (int i = 0; i < 3; i++)
+			{
+				Advance(4f);
+				bot.Kill();
+			}
+			Advance(0.1f);
+			Assert.True(GameManager.GSM.IsInState(GameStateType.GameOver));
+			var results = (MatchResults)SceneFiller.Get(UIManager.GetPanel<PanelGameOver>(), "_matchResults");
+			Assert.Equal(TeamID.Red, results.GetWinner().teamID);
+		}
+
+		[Fact]
+		public void CapturingTheEnemyFlagAtYourGoalScores()
+		{
+			Join(TeamID.Red, TeamID.Blue);
+			Play(GameStateType.CaptureTheFlag);
+			Player human = Human();
+			Flag blueFlag = UnityEngine.Object.FindObjectsOfType<Flag>().First(f => f.GetTeamID() == TeamID.Blue);
+			FlagGoal redGoal = UnityEngine.Object.FindObjectsOfType<FlagGoal>().First(g => g.GetTeamID() == TeamID.Red);
+
+			Trigger(blueFlag.GetComponentInChildren<PlayerSensor>(), human.GetPhysics());
+			Assert.Same(blueFlag, human.GetCarriedFlag());
+			Trigger(redGoal, human.GetPhysics());
+
+			Assert.Equal(1, Score(TeamID.Red));
+			Assert.False(human.HasCarryingFlag());
+			Assert.Equal(TeamID.Red, EndMatch().teamID);
+		}
+
+		[Fact]
+		public void CoinsCollectedAddTheirValueAndDamageDropsThem()
+		{
+			Join(TeamID.Red, TeamID.Blue);
+			Play(GameStateType.Coinz);
+			Player human = Human();
+			Assert.NotNull(human.GetCoinCollector());
+
+			Coin coin = Tweakables.GameModes.coinPrefab.Spawn(ObjectPool.instance.transform, human.GetPhysics().transform.position);
+			coin.coinDefinition = CoinDefinition.Gold;
+			Advance(3f);
+			Assert.Equal(CoinDefinition.Gold.scoreValue, Score(TeamID.Red));
+
+			int coins = UnityEngine.Object.FindObjectsOfType<Coin>().Length;
+			human.GetPhysics().DealDamage(4);
+			Assert.True(UnityEngine.Object.FindObjectsOfType<Coin>().Length > coins);
+			Assert.Equal(TeamID.Red, EndMatch().teamID);
+		}
+
+		[Fact]
+		public void PaintedPixelsOverAHundredAreTheTeamScore()
+		{
+			Join(TeamID.Red, TeamID.Blue);
+			Play(GameStateType.PaintBall);
+			var hit = new RaycastHit { lightmapCoord = new Vector2(0.5f, 0.5f) };
+
+			PaintManager.PaintRenderer(GameObject.Find("Ground").transform, hit, 10, TeamID.Blue);
+			Advance(0.1f);
+
+			Assert.True(Score(TeamID.Blue) > 0);
+			Assert.Equal(0, Score(TeamID.Red));
+			Assert.Equal(TeamID.Blue, EndMatch().teamID);
+		}
+
+		/// <summary>A won soccer match, its game over screen passed.</summary>
+		void WinSoccerMatch()
+		{
+			Join(TeamID.Red, TeamID.Blue);
+			Play(GameStateType.Soccer);
+			Trigger(GameObject.Find("RedGoal").GetComponent<BallGoal>(), UnityEngine.Object.FindObjectOfType<Ball>());
+			EndMatch();
+			Advance(2f);
+		}
+
+		[Fact]
+		public void GameOverShowsTheRankingAndCountsTheWin()
+		{
+			WinSoccerMatch();
+
+			var winner = (WidgetTextDisplay)SceneFiller.Get(UIManager.GetPanel<PanelGameOver>(), "_winnerText");
+			Assert.Equal("RED TEAM WINS!", winner.GetDisplayText().text);
+			Assert.Equal(1f, PlatformServices.GetGameSave().GetGlobalStat(GameStats.MatchesPlayed));
+			Assert.Equal(1f, PlatformServices.GetGameSave().GetGlobalStat(GameStats.MatchesWon));
+			Assert.True(GameManager.GSM.IsInState(GameStateType.GameOver));
+		}
+
+		[Fact]
+		public void GameOverGivesTheMatchXPAndMovesToNextMatch()
+		{
+			WinSoccerMatch();
+			Program.Run("press 1 Action1");
+			Advance(2f);
+
+			GameSave save = PlatformServices.GetGameSave();
+			Assert.Equal(1200f / save.GetRequiredXP(), save.GetCurrentXPRatio(), 3);
+			Program.Run("press 1 Action1");
+			Advance(1f);
+			Assert.True(GameManager.GSM.IsInState(GameStateType.NextMatchSelect));
+		}
+
+		[Fact]
+		public void AFullBarRevealsTheNextUnlockAfterTheSmashAndCommitsIt()
+		{
+			WinSoccerMatch();
+			GameSave save = PlatformServices.GetGameSave();
+			save.AddUnlockXP(save.GetRequiredXP() - 100);
+			Program.Run("press 1 Action1");
+			Advance(2f);
+			Assert.True(GameManager.GSM.IsInState(GameStateType.UnlockReward));
+			Assert.Equal(1, save.GetProgressLevel());
+
+			var panel = UIManager.GetPanel<PanelUnlockReward>();
+			var rewardPane = (RectTransform)SceneFiller.Get(panel, "_rewardPane");
+			Advance(1f);
+			for (int i = 0; i < 12; i++)
+			{
+				Assert.False(rewardPane.gameObject.activeSelf);
+				Program.Run("press 1 Action2");
+				Advance(0.2f);
+			}
+			Advance(3f);
+			Assert.True(rewardPane.gameObject.activeSelf);
+			Assert.Equal("BROWN SCOUT", ((TMPro.TextMeshProUGUI)SceneFiller.Get(panel, "_rewardPaneText")).text);
+			Assert.True(save.IsSkinTypeUnlocked(SkinType.ScoutBrown));
+			Program.Run("press 1 Action1");
+			Advance(2f);
+			Assert.False(GameManager.GSM.IsStateActive(GameStateType.UnlockReward));
+		}
+
+		[Fact]
+		public void ShuffleModePlaysAnotherAllowedModeWithTheSamePlayers()
+		{
+			WinSoccerMatch();
+			Program.Run("press 1 Action1");
+			Advance(2f);
+			Program.Run("press 1 Action1");
+			Advance(2f);
+
+			Program.Run("click ShuffleModeButton");
+			Advance(4f);
+
+			GameStateType mode = GameManager.GSM.GetActiveState().GetAssociatedGameStateType();
+			Assert.NotEqual(GameStateType.Soccer, mode);
+			Assert.Contains(mode, GameManager.allowedGameModes);
+			Assert.Equal(2, PlayerManager.GetPlayerInfos().Count);
+		}
+
+		[Fact]
+		public void PauseStopsTimeUntilResumed()
+		{
+			Join(TeamID.Red, TeamID.Blue);
+			Play(GameStateType.Soccer);
+
+			Program.Run("press 1 Command");
+			Advance(1f);
+			Assert.True(GameManager.GSM.IsInState(GameStateType.PauseMenu));
+			Assert.Equal(0f, Time.timeScale);
+
+			UIManager.GetPanel<PanelPauseMenu>().OnClickResume();
+			Advance(1f);
+			Assert.True(GameManager.GSM.IsInState(GameStateType.Soccer));
+			Assert.Equal(1f, Time.timeScale);
+		}
+
+	}
+}

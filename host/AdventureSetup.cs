@@ -86,6 +86,7 @@ namespace Host
 				{ "reach", new Tilde.Console.CommandEntry(Reach) },
 				{ "progress", new Tilde.Console.CommandEntry(SetProgress) },
 				{ "adventure", new Tilde.Console.CommandEntry(Describe) },
+				{ "seed", new Tilde.Console.CommandEntry(Seed) },
 			});
 		}
 
@@ -234,6 +235,12 @@ namespace Host
 			}));
 			SceneFiller.Set(panel, "_taskAnchorTemplate", anchorRect);
 			Tweens(panel, "_questCompletePane", "_progressText");
+			var pane = (Component)SceneFiller.Get(panel, "_questCompletePane");
+			SceneFiller.Set(panel, "_questCompleteTextTween", SceneFiller.Add<ScaleTween>(SceneFiller.Child(pane.gameObject, "QuestCompleteText")));
+			foreach (string star in new[] { "_topStar", "_bottomStar" })
+			{
+				((Component)SceneFiller.Get(panel, star)).gameObject.AddComponent<Shadow>();
+			}
 		}
 
 		[SetsUp(typeof(PanelDayEnd))]
@@ -412,6 +419,7 @@ namespace Host
 			GameObject root = SceneFiller.Child(null, "AdventureDayEnd");
 			GameObject news = SceneFiller.Child(root, "WidgetTVNews");
 			news.AddComponent<RectTransform>();
+			news.AddComponent<Canvas>();
 			var headline = SceneFiller.Child(news, "Headline").AddComponent<TextMeshProUGUI>();
 			headline.gameObject.AddComponent<ScaleTween>();
 			var tv = SceneFiller.Add<WidgetTVNews>(news, ("_headlineText", headline));
@@ -456,7 +464,17 @@ namespace Host
 			GameObject commentary = SceneFiller.Child(root, "CommentaryTrigger");
 			commentary.transform.position = new Vector3(-10f, 0f, 0f);
 			commentary.AddComponent<BoxCollider>().isTrigger = true;
-			SceneFiller.Add<CommentaryTrigger>(commentary, ("_commentarySound", FirstSound("SFX_Commentary_")));
+			GameObject bubble = SceneFiller.Child(commentary, "Bubble");
+			var bubbleRenderer = bubble.AddComponent<MeshRenderer>();
+			var shell = SceneFiller.Child(bubble, "Shell").AddComponent<MeshRenderer>();
+			var glow = SceneFiller.Child(bubble, "Glow").AddComponent<ParticleSystemRenderer>();
+			foreach (Renderer renderer in new Renderer[] { bubbleRenderer, shell, glow })
+			{
+				renderer.sharedMaterial = new Material((Shader)null);
+			}
+			SceneFiller.Add<CommentaryTrigger>(commentary, ("_commentarySound", FirstSound("SFX_Commentary_")),
+				("_bubble", bubble.transform), ("_bubbleTween", SceneFiller.Add<ScaleTween>(bubble)),
+				("_bubbleRenderer", bubbleRenderer), ("_bubbleShellRenderer", shell), ("_bubbleGlowVFX", glow));
 
 			GameObject dig = SceneFiller.Child(root, "DigTrigger");
 			dig.transform.position = new Vector3(-15f, 0f, 0f);
@@ -770,6 +788,13 @@ namespace Host
 				+ "; done today: " + string.Join(", ", AdventureManager.GetQuestTypesCompleteToday()));
 			var values = (IDictionary)SceneFiller.Get(AdventureManager.Progress, "_values");
 			lines.Add("progress: " + string.Join(", ", values.Keys.Cast<string>().OrderBy(k => k).Select(k => k + "=" + values[k])));
+			PanelDialogue dialogue = UIManager.GetPanel<PanelDialogue>();
+			if (dialogue.gameObject.activeInHierarchy)
+			{
+				lines.Add("dialogue: " + string.Join(" | ", dialogue.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text).Where(t => t.Length > 0)));
+			}
+			var tasks = (IEnumerable<QuestTask>)SceneFiller.Get(TaskManager.instance, "_activeTasks");
+			lines.Add("tasks: " + string.Join(", ", tasks.Select(t => SceneFiller.Get(t, "_text") + (t.IsFinished() ? " (done)" : ""))));
 			foreach (Player player in PlayerManager.GetSpawnedPlayers())
 			{
 				PlayerInfo info = player.GetInfo();
@@ -781,6 +806,17 @@ namespace Host
 				lines.Add("npc " + npc.GetPlayer().GetInfo().character + " at " + npc.transform.position + (npc.IsGoingToTarget() ? " (walking)" : ""));
 			}
 			return string.Join("\n", lines);
+		}
+
+		/// <summary>seed &lt;int&gt;: seeds the engine's random numbers, so a run's random picks (quests, finale modes) repeat.</summary>
+		static string Seed(string[] args)
+		{
+			if (args.Length < 1)
+			{
+				return "seed <int>";
+			}
+			UnityEngine.Random.InitState(int.Parse(args[0], CultureInfo.InvariantCulture));
+			return "seed " + args[0];
 		}
 
 		/// <summary>progress &lt;key&gt; &lt;int or true/false&gt;: sets an adventure progress key.</summary>

@@ -34,7 +34,7 @@ namespace Host
 			Resources.Register("Paintmaps/Paintmap-0", paintMap);
 		}
 
-		/// <summary>The arena's own ground: a lightmapped floor the paint lands on and the cash cloud's path.</summary>
+		/// <summary>The arena's own ground: a lightmapped floor the paint lands on, the cash cloud's path and the arena's hazards.</summary>
 		static void BuildArena(GameScenes arena)
 		{
 			GameObject ground = SceneFiller.Child(null, "Ground");
@@ -47,6 +47,7 @@ namespace Host
 			GameObject path = SceneFiller.Child(null, "CashCloudPath");
 			path.AddComponent<BezierSpline>();
 			SceneFiller.Add<CashCloudPath>(path);
+			ArenaHazards.Build(arena);
 		}
 
 		/// <summary>A UI child on a RectTransform with the component, its fields filled as the scene holds them.</summary>

@@ -110,19 +110,31 @@ namespace Host
 			return go.AddComponent<T>();
 		}
 
-		/// <summary>The host's "debug" verb: build mode, time scale, gravity, language, Twitch channels and overlay, achievements.</summary>
+		/// <summary>The host's "debug" verb: build mode, time scale, gravity, language, the match clock, players and hats, Twitch channels and overlay, the platform and achievements.</summary>
 		public static void PrintStatus()
 		{
 			Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "[debug] build {0}, time scale {1:0.###}, gravity {2}, language {3}",
 				SausageSoccerPrefs.buildMode, Time.timeScale, Physics.gravity, I2.Loc.LocalizationManager.CurrentLanguage));
+			GameStateGameMode match = GameManager.DoesExist() ? GameManager.GSM.GetStackedState<GameStateGameMode>() : null;
+			if (match)
+			{
+				Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "[debug] match time left {0:0.0} s", SceneFiller.Get(match, "_modeTimeRemaining")));
+			}
+			if (PlayerManager.DoesExist() && PlayerManager.GetSpawnedPlayers().Count > 0)
+			{
+				Console.WriteLine("[debug] players: " + string.Join(", ", PlayerManager.GetSpawnedPlayers().Select(p => p.GetInfo()).Select(info =>
+					info.GetShortName() + " " + info.hat + (info.saveData ? " " + info.saveData.hatCoins + " coins" : ""))));
+			}
 			if (TwitchManager.DoesExist())
 			{
 				var overlay = UIManager.GetPanel<PanelTwitch>().GetComponentsInChildren<TextMeshProUGUI>(false).Select(t => t.text).Where(t => t.Length > 0);
 				Console.WriteLine("[debug] twitch channels: " + string.Join(", ", TwitchManager.GetChatClient().JoinedChannels)
 					+ "; overlay: " + string.Join(" | ", overlay));
 			}
-			if (PlatformServices.DoesExist())
+			if (PlatformServices.DoesExist() && PlatformServices.CurrentPlatform)
 			{
+				Console.WriteLine("[debug] platform " + PlatformServices.CurrentPlatform.GetType().Name + ", initialised " + PlatformServices.CurrentPlatform.IsInitialized()
+					+ ", start-up finished " + GameManager.finishedStartUp);
 				Console.WriteLine("[debug] achievements: " + string.Join(", ",
 					PlatformServices.LocalAchievementData.Select(a => a.name + (a.unlocked ? " unlocked" : " locked"))));
 			}

@@ -276,10 +276,13 @@ namespace Host
 			}
 		}
 
-		/// <summary>Clicks the active, interactable button on the GameObject of that name, as a pointer would.</summary>
+		/// <summary>Clicks the active, interactable button on the GameObject of that name (else with that label), as a pointer would.</summary>
 		static void Click(string name)
 		{
-			Button button = UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == name && b.interactable);
+			Button[] buttons = UnityEngine.Object.FindObjectsOfType<Button>().Where(b => b.interactable).ToArray();
+			// A button the game clones from a template (the pause menu's) is found by its label.
+			Button button = buttons.FirstOrDefault(b => b.name == name)
+				?? buttons.FirstOrDefault(b => b.GetComponentInChildren<TMPro.TextMeshProUGUI>()?.text == name);
 			if (!button)
 			{
 				Console.WriteLine("[host] no active button named " + name);

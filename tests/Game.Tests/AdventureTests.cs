@@ -14,6 +14,10 @@ namespace Game.Tests
 			SausageSoccerPrefs.skipMenu = false;
 			SausageSoccerPrefs.skinOverride = null;
 			SausageSoccerPrefs.adventureMode = false;
+			SausageSoccerPrefs.overrideSeasonDay = false;
+			SausageSoccerPrefs.seasonDay = 0;
+			SausageSoccerPrefs.questOverrides = new QuestType[0];
+			SausageSoccerPrefs.buildMode = BuildMode.Release;
 			Dispose();
 		}
 
@@ -32,6 +36,29 @@ namespace Game.Tests
 				Program.Run("press 1 Action1");
 				Advance(1.5f);
 			}
+		}
+
+		/// <summary>
+		/// The quick start into the hub on the given season day with one story quest (Misery Loves Company) and the
+		/// dev build's day-end shortcut (left shift + Y).
+		/// </summary>
+		void BootQuestDay(int day)
+		{
+			BootQuickStart("adventureMode = true\noverrideSeasonDay = true\nseasonDay = " + day
+				+ "\nquestOverrides = Story_MiseryLovesCompany\nbuildMode = Dev\n");
+			Program.Run("loadmode overworld");
+			Advance(8f);
+		}
+
+		/// <summary>Presses on through the dialogue (and panels that wait for any button) until the condition holds.</summary>
+		static void ReadUntil(Func<bool> condition, int maxPresses = 40)
+		{
+			for (int i = 0; i < maxPresses && !condition(); i++)
+			{
+				Program.Run("press 1 Action1");
+				Advance(2f);
+			}
+			Assert.True(condition());
 		}
 
 		[Fact]
@@ -56,6 +83,119 @@ namespace Game.Tests
 
 			Assert.True(GameManager.GSM.IsInState(GameStateType.GymTutorial));
 			Assert.True(AdventureManager.Progress.GetBool("AdventureVisitGym"));
+		}
+
+		[Fact]
+		public void AQuestStartedAtItsGiverCreditsItsHatCoinsOnceItsTaskIsDone()
+		{
+			BootQuestDay(1);
+			// Agreeing with Piotr earlier (the key his chat sets) skips this quest's match.
+			Program.Run("progress MiseryLovesCompanyQuest.HelpPiotr true");
+			Program.Run("reach Piotr");
+			Program.Run("press 1 Action3");
+			Advance(6f);
+			Quest quest = AdventureManager.QuestInProgress;
+			Assert.Equal(QuestType.Story_MiseryLovesCompany, quest.GetQuestType());
+
+			ReadDialogue(2);
+			Assert.True(TaskManager.AnyTasksWithContext(quest));
+			Program.Run("reach Peck");
+			Advance(3f);
+			Assert.False(TaskManager.AnyTasksWithContext(quest));
+			ReadDialogue(5);
+			Advance(5f);
+
+			Assert.Equal(new[] { QuestType.Story_MiseryLovesCompany }, AdventureManager.GetQuestTypesCompleteToday());
+			Assert.Null(AdventureManager.QuestInProgress);
+			Assert.True(quest.GetHatCoins() > 0);
+			Assert.Equal(quest.GetHatCoins(), PlayerManager.GetSpawnedPlayers().Single().GetInfo().saveData.hatCoins);
+		}
+
+		[Fact]
+		public void EndingTheDayCreditsItsQuestsAndTheNewsShowLeadsToTheNextDay()
+		{
+			BootQuestDay(1);
+			Program.Run("key LeftShift Y");
+			Advance(8f);
+
+			Assert.True(GameManager.GSM.IsInState(GameStateType.AdventureDayEnd));
+			Assert.Equal(new[] { QuestType.Story_MiseryLovesCompany }, AdventureManager.GetQuestTypesCompleteToday());
+			ReadUntil(() => UIManager.GetPanel<PanelDayEnd>().gameObject.activeSelf);
+			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.Overworld));
+			Advance(3f);
+
+			Assert.Equal(2, AdventureManager.GetCurrentDay());
+			Assert.Empty(AdventureManager.GetQuestTypesCompleteToday());
+			Assert.Equal(new[] { QuestType.Story_MiseryLovesCompany }, AdventureManager.GetActiveQuestMap().Keys.ToArray());
+		}
+
+		/// <summary>
+		/// Medals: athleticism by matches won per played (over .8 first), sportsmanship by the share of NPCs helped
+		/// (over .5 first, over .4 second), curiosity by the island explored (none: third), style by hats unlocked
+		/// (over 8 first); first pays 15 coins, second 10, third 5. Winning the tie-breaker pays 20 more.
+		/// </summary>
+		[Fact]
+		public void TheFinaleAwardsMedalsByTheSeasonsStatsThenTheCreditsReturnToTheMenu()
+		{
+			BootQuestDay(AdventureManager.DaysInSeason);
+			GameSave save = PlatformServices.GetGameSave();
+			save.UpdateStat(GameStats.MatchesPlayed, 10f);
+			save.UpdateStat(GameStats.MatchesWon, 9f);
+			save.UpdateStat(GameStats.HatsUnlocked, 9f);
+			PlayerInfo info = PlayerManager.GetPlayerInfos().Single();
+			// Ending the day credits the quest: Piotr helped, Peck hurt (one of two NPCs helped). The seed makes the
+			// three tie-breaker modes on offer (three of the four allowed, CTF aside) include Soccer.
+			Program.Run("seed 3");
+			Program.Run("key LeftShift Y");
+			Advance(8f);
+			Assert.True(GameManager.GSM.IsInState(GameStateType.AdventureFinale));
+
+			var responses = (System.Collections.Generic.List<TMPro.TextMeshProUGUI>)SceneFiller.Get(UIManager.GetPanel<PanelDialogue>(), "_spawnedResponses");
+			ReadUntil(() => responses.Count > 0);
+			Assert.Equal(15 + 10 + 5 + 15, info.saveData.hatCoins);
+
+			// The tie-breaker: the player picks Soccer and scores for red.
+			int soccer = responses.FindIndex(r => r.text == "Soccer");
+			Assert.True(soccer >= 0);
+			for (int i = 0; i < soccer; i++)
+			{
+				Program.Run("stick 1 left 0 -1");
+				Advance(0.1f);
+				Program.Run("stick 1 left 0 0");
+				Advance(0.1f);
+			}
+			Program.Run("press 1 Action1");
+			Advance(8f);
+			Assert.True(GameManager.GSM.IsInState(GameStateType.Soccer));
+			Program.Run("settimer 2");
+			Program.Run("trigger RedGoal SoccerBall(Clone)");
+			Advance(5f);
+			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.NextMatchSelect));
+			Advance(2f);
+			Program.Run("click NextMatchButton(Clone)");
+			Advance(8f);
+
+			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.Credits));
+			Assert.Equal(15 + 10 + 5 + 15 + 20, info.saveData.hatCoins);
+			Assert.Equal(0, AdventureManager.GetCurrentDay());
+			Assert.Equal(1f, save.GetGlobalStat(GameStats.WinAdventureMode));
+			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.MainMenu));
+		}
+
+		[Fact]
+		public void TheDashPressAtACommentaryBubblePlaysItAndMarksItHeard()
+		{
+			BootQuestDay(1);
+			CommentaryTrigger bubble = UnityEngine.Object.FindObjectOfType<CommentaryTrigger>();
+			var sound = (GameSound)SceneFiller.Get(bubble, "_commentarySound");
+			Assert.False(PlatformServices.GetGameSave().HasHeardCommentary(sound));
+
+			Program.Run("reach CommentaryTrigger");
+			Program.Run("press 1 Action3");
+			Advance(1f);
+
+			Assert.True(PlatformServices.GetGameSave().HasHeardCommentary(sound));
+			Assert.Equal(sound, CommentaryTrigger._lastPlayedSound);
 		}
 
 		[Fact]

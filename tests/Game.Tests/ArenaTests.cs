@@ -81,10 +81,10 @@ namespace Game.Tests
 		}
 
 		/// <summary>Starts a match in the arena as a ModeSelectTrigger does and runs past the countdown.</summary>
-		GameStateGameMode Play(GameStateType mode)
+		GameStateGameMode Play(GameStateType mode, GameScenes arena = Arena)
 		{
 			GameManager.GSM.ClearGameStates();
-			GameManager.GSM.PushGameState(mode, new GameStateGameModeParams { level = Arena, skipTeamSelect = true });
+			GameManager.GSM.PushGameState(mode, new GameStateGameModeParams { level = arena, skipTeamSelect = true });
 			Advance(8f);
 			var state = GameManager.GSM.GetActiveState<GameStateGameMode>();
 			Assert.True(state.GetStartedMatch());
@@ -168,10 +168,23 @@ namespace Game.Tests
 			Advance(1f);
 			Assert.True(GameManager.GSM.IsInState(GameStateType.Soccer));
 			Assert.True(((TMPro.TextMeshProUGUI)SceneFiller.Get(UIManager.GetPanel<PanelGameMode>(), "_suddenDeathText")).gameObject.activeSelf);
+			// Sudden death: each ball spawner adds a ball every 4 to 6 seconds.
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<Ball>());
+			Advance(6f);
+			Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<Ball>().Length);
 
 			Trigger(GameObject.Find("BlueGoal").GetComponent<BallGoal>(), UnityEngine.Object.FindObjectOfType<Ball>());
 			Advance(0.1f);
 			Assert.True(GameManager.GSM.IsInState(GameStateType.GameOver));
+		}
+
+		[Fact]
+		public void MoreThanFourPlayersPlaySoccerOnTheArenas4v4Payload()
+		{
+			Join(TeamID.Red, TeamID.Blue, TeamID.Red, TeamID.Blue, TeamID.Red);
+			Play(GameStateType.Soccer);
+			Assert.Equal(5, PlayerManager.GetSpawnedPlayers().Count);
+			Assert.True(UnityEngine.Object.FindObjectOfType<SoccerPayload>().IsBigMatch());
 		}
 
 		[Fact]
@@ -332,6 +345,111 @@ namespace Game.Tests
 			Assert.NotEqual(GameStateType.Soccer, mode);
 			Assert.Contains(mode, GameManager.allowedGameModes);
 			Assert.Equal(2, PlayerManager.GetPlayerInfos().Count);
+		}
+
+		/// <summary>
+		/// Each arena's hazards (crabs, tentacle, geyser; rolly and rhino bugs; trash bots, pipes and garbage; traffic,
+		/// buildings, train) run through a match; the spawners have spawned.
+		/// </summary>
+		[Theory]
+		[InlineData(GameScenes.AQUARIUM, typeof(Crab))]
+		[InlineData(GameScenes.BUG_MUSEUM, typeof(RollyBug))]
+		[InlineData(GameScenes.JUNKYARD, typeof(TrashBot))]
+		[InlineData(GameScenes.TINY_TOKYO, typeof(TinyVehicle))]
+		public void ArenaHazardsRunTheirFramesThroughAMatch(GameScenes arena, Type spawned)
+		{
+			Join(TeamID.Red, TeamID.Blue);
+			Play(GameStateType.Soccer, arena);
+			Advance(20f);
+			Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType(spawned));
+			AssertRanClean();
+		}
+
+		[Fact]
+		public void ABuildingBreaksOnItsThirdHitAndIsRebuiltOnceThePiecesSettle()
+		{
+			Join(TeamID.Red, TeamID.Blue);
+			Play(GameStateType.Soccer, GameScenes.TINY_TOKYO);
+			GameObject building = GameObject.Find("BreakableBuilding0");
+			GameObject standing = building.transform.Find("Building").gameObject;
+			Rigidbody[] pieces = building.GetComponentsInChildren<Rigidbody>(true);
+			var ballHit = new Collision(UnityEngine.Object.FindObjectOfType<Ball>().GetComponent<Collider>(), Vector3.forward);
+			void HitThreeTimes()
+			{
+				for (int i = 0; i < 3; i++)
+				{
+					Assert.True(standing.activeSelf);
+					building.SendMessage("OnCollisionEnter", ballHit);
+					Advance(1f);
+				}
+				Assert.False(standing.activeSelf);
+			}
+
+			HitThreeTimes();
+			Assert.All(pieces, piece => Assert.True(piece.gameObject.activeSelf && !piece.isKinematic));
+
+			// The pieces come to rest; they sink (2 s), and after soccer's wait (15 s) the building grows back (2 s)
+			// and counts its hits afresh.
+			Array.ForEach(pieces, piece => piece.Sleep());
+			Advance(16f);
+			Assert.False(standing.activeSelf);
+			Advance(5f);
+			Assert.All(pieces, piece => Assert.False(piece.gameObject.activeSelf));
+			HitThreeTimes();
+			AssertRanClean();
+		}
+
+		/// <summary>Pauses with controller 1 and returns the pause menu's button labels.</summary>
+		static string[] Pause()
+		{
+			Program.Run("press 1 Command");
+			Advance(1f);
+			Assert.True(GameManager.GSM.IsInState(GameStateType.PauseMenu));
+			return UIManager.GetPanel<PanelPauseMenu>().GetComponentsInChildren<UnityEngine.UI.Button>()
+				.Select(b => b.GetComponentInChildren<TMPro.TextMeshProUGUI>().text).ToArray();
+		}
+
+		static void ClickPauseButton(string label)
+		{
+			UIManager.GetPanel<PanelPauseMenu>().GetComponentsInChildren<UnityEngine.UI.Button>()
+				.First(b => b.GetComponentInChildren<TMPro.TextMeshProUGUI>().text == label).onClick.Invoke();
+			Advance(4f);
+		}
+
+		[Fact]
+		public void PauseMenuButtonsOpenSettingsAndReturnToModeSelectPlayerSelectAndTheMainMenu()
+		{
+			Join(TeamID.Red, TeamID.Blue);
+			Play(GameStateType.Soccer);
+
+			Assert.Equal(new[] { "RESUME", "MODE SELECT", "MAIN MENU", "SETTINGS" }, Pause());
+			ClickPauseButton("SETTINGS");
+			Assert.True(UIManager.GetPanel<PanelSettings>().gameObject.activeSelf);
+			ClickPauseButton("RESUME");
+			Assert.True(GameManager.GSM.IsInState(GameStateType.PauseMenu));
+			Program.Run("press 1 Action2");
+			Advance(1f);
+			Assert.False(UIManager.GetPanel<PanelSettings>().gameObject.activeSelf);
+
+			// Mode select: the lobby of the same arena with the same players.
+			ClickPauseButton("MODE SELECT");
+			Assert.True(GameManager.GSM.IsInState(GameStateType.ArenaModeSelect));
+			Assert.Equal(Arena, GameManager.GSM.GetActiveState<GameStateArenaMode>().GetLevelToLoad());
+			Assert.Equal(2, PlayerManager.GetSpawnedPlayers().Count);
+
+			Assert.Equal(new[] { "RESUME", "PLAYER SELECT", "MAIN MENU", "SETTINGS" }, Pause());
+			ClickPauseButton("PLAYER SELECT");
+			Assert.True(GameManager.GSM.IsInState(GameStateType.PlayerSelect));
+			Assert.True(GameManager.GSM.IsStateActive(GameStateType.ArenaModeSelect));
+
+			// Player select starts the lobby again; from there the main menu.
+			Program.Run("press 1 Command");
+			Advance(4f);
+			Assert.True(GameManager.GSM.IsInState(GameStateType.ArenaModeSelect));
+			Pause();
+			ClickPauseButton("MAIN MENU");
+			Assert.True(GameManager.GSM.IsInState(GameStateType.MainMenu));
+			AssertRanClean();
 		}
 
 		[Fact]

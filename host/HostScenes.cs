@@ -60,7 +60,7 @@ namespace Host
 			SetupHooks.RegisterScenes();
 		}
 
-		/// <summary>The state stack from bottom to top, e.g. "Overworld > PauseMenu".</summary>
+		/// <summary>The state stack from the top down, e.g. "PauseMenu > Overworld".</summary>
 		public static string DescribeStates()
 		{
 			if (!GameManager.DoesExist() || !GameManager.GSM)

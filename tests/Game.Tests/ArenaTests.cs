@@ -10,7 +10,7 @@ namespace Game.Tests
 	/// The arena lobby, the five match modes, game over with unlock XP and rewards, next match, pause and bots, driven
 	/// through the game's states with the host's arena scenes. Triggers are sent as the physics engine would.
 	/// </summary>
-	public class ArenaTests : GameTest, IDisposable
+	public class ArenaTests : GameTest
 	{
 		const GameScenes Arena = GameScenes.AQUARIUM;
 
@@ -21,33 +21,6 @@ namespace Game.Tests
 			{ GameStateType.CaptureTheFlag, typeof(PlayerAICaptureTheFlag) }, { GameStateType.Coinz, typeof(PlayerAICoinz) },
 			{ GameStateType.PaintBall, typeof(PlayerAIPaint) }, { GameStateType.ArenaModeSelect, typeof(PlayerAIInput) },
 		};
-
-		readonly System.Collections.Generic.List<string> _exceptions = new System.Collections.Generic.List<string>();
-
-		public ArenaTests()
-		{
-			Application.logMessageReceived += OnLog;
-		}
-
-		void OnLog(string message, string stackTrace, LogType type)
-		{
-			if (type == LogType.Exception)
-			{
-				_exceptions.Add(message + "\n" + stackTrace);
-			}
-		}
-
-		public new void Dispose()
-		{
-			Application.logMessageReceived -= OnLog;
-			base.Dispose();
-		}
-
-		/// <summary>The frames so far threw nothing.</summary>
-		void AssertRanClean()
-		{
-			Assert.Equal(new string[0], _exceptions.ToArray());
-		}
 
 		/// <summary>The bots (no device) run the mode's AI.</summary>
 		static void AssertBotsRun(GameStateType mode)

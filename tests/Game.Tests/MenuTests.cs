@@ -16,29 +16,8 @@ namespace Game.Tests
 	/// The main menu, the settings panel with its controls rebind, return to menu and the save file, driven by clicks
 	/// and controller presses on the host's BaseScene, as the host program does.
 	/// </summary>
-	public class MenuTests : GameTest, IDisposable
+	public class MenuTests : GameTest
 	{
-		readonly List<string> _exceptions = new List<string>();
-
-		public MenuTests()
-		{
-			Application.logMessageReceived += OnLog;
-		}
-
-		void OnLog(string message, string stackTrace, LogType type)
-		{
-			if (type == LogType.Exception)
-			{
-				_exceptions.Add(message + "\n" + stackTrace);
-			}
-		}
-
-		public new void Dispose()
-		{
-			Application.logMessageReceived -= OnLog;
-			base.Dispose();
-		}
-
 		/// <summary>Boots to the main menu's title, as a fresh start of the game shows it.</summary>
 		void BootToTitle()
 		{
@@ -94,7 +73,7 @@ namespace Game.Tests
 
 			Assert.True(GameManager.GSM.IsStateActive(GameStateType.ArenaModeSelect));
 			Assert.Equal(new[] { InControl.InputManager.ActiveDevice }, PlayerManager.GetPlayerInfos().Select(i => i.inputDevice));
-			Assert.Empty(_exceptions);
+			AssertRanClean();
 		}
 
 		[Theory]
@@ -197,7 +176,7 @@ namespace Game.Tests
 			Advance(1f);
 			Assert.False(UIManager.GetPanel<PanelSettings>().gameObject.activeSelf);
 			Assert.True(GameObject.Find("QuickPlayButton").GetComponent<Button>().interactable);
-			Assert.Empty(_exceptions);
+			AssertRanClean();
 		}
 
 		[Fact]

@@ -8,7 +8,8 @@
 // [player]` puts a player at an object and sends its interact sensor the trigger message walking in would send, and
 // `progress <key> <value>` sets an adventure progress key as the gym's targets, buttons and bags would; the rooms lay a
 // floor (Physics.floor) and the bodies on it move at their velocity. `adventure` prints the day, the quests, the
-// progress keys and where the players and NPCs are.
+// progress keys, the open dialogue and its choices, the quest tasks and where the players and NPCs are; `seed <n>`
+// seeds the engine's random numbers so a run's random picks (the finale's tie-breaker modes) repeat.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -36,9 +36,6 @@ namespace Game.Tests
 		/// </summary>
 		void Join(params TeamID[] teams)
 		{
-			// The time lens is static: a request left by an earlier test in this process would outlive the engine reset.
-			((System.Collections.IList)SceneFiller.Get(TimeManager.timeLens, "_requests")).Clear();
-			TimeManager.timeLens.EvaluateRequests();
 			Boot();
 			for (int i = 0; i < teams.Length; i++)
 			{

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -22,8 +24,27 @@ namespace Game.Tests
 		protected GameTest()
 		{
 			EngineLoop.Reset();
+			ClearStaticLenses();
 			DataPath = Path.Combine(Path.GetTempPath(), "ssc-tests", Guid.NewGuid().ToString("N"));
 			Application.logMessageReceived += OnLog;
+		}
+
+		/// <summary>
+		/// The game's static lenses (time scale, music volume, cursor …) live for the process, as the game runs once per
+		/// process; each test starts them with no requests, as a new process would.
+		/// </summary>
+		static void ClearStaticLenses()
+		{
+			var lenses = typeof(GameManager).Assembly.GetTypes()
+				.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+				.Where(f => !f.FieldType.ContainsGenericParameters && f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(LensManager<>))
+				.Select(f => f.GetValue(null))
+				.Where(lens => lens != null);
+			foreach (object lens in lenses)
+			{
+				((System.Collections.IList)SceneFiller.Get(lens, "_requests")).Clear();
+				lens.GetType().GetMethod("EvaluateRequests").Invoke(lens, null);
+			}
 		}
 
 		void OnLog(string message, string stackTrace, LogType type)

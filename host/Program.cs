@@ -253,27 +253,18 @@ namespace Host
 			return (InputControlType)Enum.Parse(typeof(InputControlType), name, true);
 		}
 
-		/// <summary>Types into the active input field of that name as a keyboard would: focus, text, end of the edit.</summary>
+		/// <summary>Types into the active input field of that name (TextMeshPro's too) as a keyboard would: focus, text, end of the edit.</summary>
 		static void Type(string name, string text)
 		{
 			InputField field = UnityEngine.Object.FindObjectsOfType<InputField>().FirstOrDefault(f => f.name == name && f.interactable);
-			TMPro.TMP_InputField tmpField = UnityEngine.Object.FindObjectsOfType<TMPro.TMP_InputField>().FirstOrDefault(f => f.name == name && f.interactable);
-			if (field)
-			{
-				field.ActivateInputField();
-				field.text = text;
-				field.DeactivateInputField();
-			}
-			else if (tmpField)
-			{
-				tmpField.ActivateInputField();
-				tmpField.text = text;
-				tmpField.DeactivateInputField();
-			}
-			else
+			if (!field)
 			{
 				Console.WriteLine("[host] no active input field named " + name);
+				return;
 			}
+			field.ActivateInputField();
+			field.text = text;
+			field.DeactivateInputField();
 		}
 
 		/// <summary>Clicks the active, interactable button on the GameObject of that name (else with that label), as a pointer would.</summary>

@@ -7,9 +7,10 @@
 // The host also plays the physics part these jobs need (there is no physics here): `reach <object or character>
 // [player]` puts a player at an object and sends its interact sensor the trigger message walking in would send, and
 // `progress <key> <value>` sets an adventure progress key as the gym's targets, buttons and bags would; the rooms lay a
-// floor (Physics.floor) and the bodies on it move at their velocity. `adventure` prints the day, the quests, the
-// progress keys, the open dialogue and its choices, the quest tasks and where the players and NPCs are; `seed <n>`
-// seeds the engine's random numbers so a run's random picks (the finale's tie-breaker modes) repeat.
+// floor (Physics.floor) and the bodies on it move at their velocity. `adventure` prints the scene, the day, the
+// quests, the progress keys, the open dialogue and its choices, the quest tasks, an open unlock book's entries, where
+// the players and NPCs are and which biome gates are open; `seed <n>` seeds the engine's random numbers so a run's
+// random picks (quest matches' modes, the finale's tie-breaker modes) repeat.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -276,8 +277,8 @@ namespace Host
 
 		/// <summary>
 		/// The hub: the hat cart, the entrance sets (one per level the hub is entered from), the doors to the side
-		/// rooms and arenas, one gate per biome, the explore zones, a quest location with its sub-locations for
-		/// every hub and biome location, respawn points, the tutorial payload and the hub activities.
+		/// rooms and arenas, one gate and one wander path per biome, the explore zones, a quest location with its
+		/// sub-locations for every hub and biome location, respawn points, the tutorial payload and the hub activities.
 		/// </summary>
 		static void BuildOverworld()
 		{
@@ -308,6 +309,15 @@ namespace Host
 				gate.transform.position = new Vector3((int)biome * 30f, 0f, 50f);
 				gate.AddComponent<BoxCollider>();
 				SceneFiller.Add<BiomeGate>(gate, ("_biome", biome));
+			}
+
+			// Each biome's wander path (its spline runs along the biome's strip of the hub).
+			foreach (Biome biome in Enum.GetValues(typeof(Biome)).Cast<Biome>())
+			{
+				GameObject path = SceneFiller.Child(root, biome + "Path");
+				path.transform.position = new Vector3((int)biome * 12f - 42f, 0f, 30f);
+				path.AddComponent<BezierSpline>();
+				SceneFiller.Add<BiomeSplineTag>(path, ("_biome", biome));
 			}
 
 			var trackers = new[] { ExploreTracker.HubFront, ExploreTracker.HubCenter, ExploreTracker.JungleEntrance, ExploreTracker.SeaEntrance };
@@ -393,22 +403,30 @@ namespace Host
 			Lines(SceneFiller.Add<HatShopTutorialPayload>(SceneFiller.Child(root, "HatShopTutorialPayload"), ("_exitTrigger", exit)), CharacterType.Scout, 0);
 		}
 
-		/// <summary>The unlock hall: one book per unlock type, Scout's spot and the door back to the hub.</summary>
+		/// <summary>The unlock hall: a book for hats, characters and costumes, Scout's spot and the door back to the hub.</summary>
 		static void BuildUnlockHall()
 		{
 			Floor();
 			GameObject root = SceneFiller.Child(null, "UnlockHall");
 			SideRoomSpots(root);
 			LocationTag(root, QuestLocation.UnlockHallTutorial, new Vector3(0f, 0f, 8f));
-			UnlockType[] types = Enum.GetValues(typeof(UnlockType)).Cast<UnlockType>().ToArray();
+			// The books the widget lists: hats, characters and costumes.
+			UnlockType[] types = { UnlockType.Hat, UnlockType.Character, UnlockType.Skin };
 			for (int i = 0; i < types.Length; i++)
 			{
+				// The book model (it flies to the camera while open): its cover and its pages, whose second
+				// material shows the page the book's camera renders; the trigger rides on it.
 				GameObject book = SceneFiller.Child(root, types[i] + "Book");
 				book.transform.position = new Vector3(-6f + i * 4f, 0f, 4f);
-				book.AddComponent<BoxCollider>().isTrigger = true;
-				GameObject canvas = SceneFiller.Child(book, "BookCanvas");
+				var cover = SceneFiller.Child(book, "Cover").AddComponent<SkinnedMeshRenderer>();
+				var pages = SceneFiller.Child(book, "Pages").AddComponent<SkinnedMeshRenderer>();
+				pages.sharedMaterials = new[] { new Material((Shader)null), new Material((Shader)null) };
+				GameObject trigger = SceneFiller.Child(book, types[i] + "BookTrigger");
+				trigger.AddComponent<BoxCollider>().isTrigger = true;
+				GameObject canvas = SceneFiller.Child(trigger, "BookCanvas");
 				canvas.AddComponent<RectTransform>();
-				SceneFiller.Add<UnlockBookTrigger>(book, ("_bookCanvas", canvas.AddComponent<Canvas>()), ("_unlockType", types[i]));
+				SceneFiller.Add<UnlockBookTrigger>(trigger, ("_bookCanvas", canvas.AddComponent<Canvas>()), ("_unlockType", types[i]),
+					("_parentBook", cover), ("_childBook", pages));
 			}
 			Door(root, "UnlockHallExit", new Vector3(0f, 0f, -8f), GameScenes.Overworld, GameStateType.Overworld);
 		}
@@ -614,7 +632,10 @@ namespace Host
 			GameObject slot = SceneFiller.Child(prefab, "Slot");
 			slot.AddComponent<RectTransform>();
 			var template = SceneFiller.Add<WidgetUnlockBookSlot>(slot);
-			return SceneFiller.Add<WidgetUnlockBook>(prefab, ("_slotTemplate", template));
+			var book = SceneFiller.Add<WidgetUnlockBook>(prefab, ("_slotTemplate", template));
+			// Switched off in the prefab: the trigger switches it on once it has handed the widget its book.
+			book.enabled = false;
+			return book;
 		}
 
 		/// <summary>Puts a ScaleTween on the objects of the named fields, as the code looks one up there.</summary>
@@ -777,13 +798,13 @@ namespace Host
 		}
 
 		/// <summary>
-		/// adventure: the day, the quests of the day (started, done), the progress keys and each human player's place,
-		/// hat and hat coins.
+		/// adventure: the active scene, the day, the quests of the day (started, done), the progress keys, each player's place, hat and
+		/// hat coins, the biome gates and the NPCs.
 		/// </summary>
 		static string Describe(string[] args)
 		{
 			var lines = new List<string>();
-			lines.Add("day " + AdventureManager.GetCurrentDay() + ", quests today: "
+			lines.Add("scene " + SceneManager.GetActiveScene().name + ", day " + AdventureManager.GetCurrentDay() + ", quests today: "
 				+ string.Join(", ", AdventureManager.GetActiveQuestMap().Keys) + "; in progress: "
 				+ (AdventureManager.QuestInProgress ? AdventureManager.QuestInProgress.GetQuestType().ToString() : "none")
 				+ "; done today: " + string.Join(", ", AdventureManager.GetQuestTypesCompleteToday()));
@@ -801,6 +822,17 @@ namespace Host
 				PlayerInfo info = player.GetInfo();
 				lines.Add((info.IsHuman() ? "player " : "npc ") + info.character + " at " + player.GetPhysics().transform.position
 					+ (info.saveData ? ", hat " + info.hat + ", hat coins " + info.saveData.hatCoins + ", hats unlocked " + info.saveData.GetUnlockedHats().Count() : ""));
+			}
+			foreach (WidgetUnlockBook book in UnityEngine.Object.FindObjectsOfType<WidgetUnlockBook>().Where(b => b.enabled))
+			{
+				lines.Add("unlock book " + ((TextMeshProUGUI)SceneFiller.Get(book, "_pageName")).text + ": " + string.Join(", ",
+					((IEnumerable<WidgetUnlockBookSlot>)SceneFiller.Get(book, "_activeSlots")).Select(slot => ((TextMeshProUGUI)SceneFiller.Get(slot, "_name")).text)));
+			}
+			GameObject hub = GameObject.Find("Overworld");
+			if (hub)
+			{
+				BiomeGate[] gates = hub.GetComponentsInChildren<BiomeGate>(true);
+				lines.Add("biome gates: " + string.Join(", ", gates.Select(g => g.GetBiome() + (g.gameObject.activeSelf ? " closed" : " open"))));
 			}
 			foreach (PlayerNPCInput npc in AdventureManager.GetActiveNPCs())
 			{

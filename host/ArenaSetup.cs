@@ -1,8 +1,9 @@
-// The arenas the menus offer (GameManager.allowedArenas and the main menu's arena page) and what the arena states
-// find in them: per arena a spawn payload (spawn points, camera data), the lobby payload (a ModeSelectTrigger per
-// mode and the ArenaSelectTrigger) and one payload per match mode with its goals, flag goals and spawners, all
-// handed to SSCStateManager._arenaPayloadData as the Managers scene would; and the match panels wired as their
-// code reads them. Art is blank; physics is plain, so triggers are sent by the host's "trigger" verb or a test.
+// The arenas the menus offer (GameManager.allowedArenas and the main menu's arena page), the biome arenas the
+// adventure's quest matches play in, and what the arena states find in them: per arena a spawn payload (spawn points,
+// camera data), the lobby payload (a ModeSelectTrigger per mode and the ArenaSelectTrigger) and one payload per match
+// mode with its goals, flag goals and spawners, all handed to SSCStateManager._arenaPayloadData as the Managers scene
+// would; and the match panels wired as their code reads them. Art is blank; physics is plain, so triggers are sent by
+// the host's "trigger" verb or a test.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,12 +19,16 @@ namespace Host
 	{
 		public static readonly GameScenes[] Arenas = { GameScenes.AQUARIUM, GameScenes.BUG_MUSEUM, GameScenes.JUNKYARD, GameScenes.TINY_TOKYO };
 
+		/// <summary>The biomes' arenas, where quest matches play (AdventureManager.GetBiomeAssociatedArena).</summary>
+		static readonly GameScenes[] BiomeArenas = { GameScenes.ArenaLoader_Desert, GameScenes.ArenaLoader_Hollywood,
+			GameScenes.ArenaLoader_Jungle, GameScenes.ArenaLoader_Kabob, GameScenes.ArenaLoader_Sea };
+
 		static readonly GameStateType[] Modes = { GameStateType.Soccer, GameStateType.CaptureTheFlag, GameStateType.Sumo, GameStateType.PaintBall, GameStateType.Coinz };
 
 		[RegistersScenes]
 		static void Register()
 		{
-			foreach (GameScenes arena in Arenas)
+			foreach (GameScenes arena in Arenas.Concat(BiomeArenas))
 			{
 				GameScenes scene = arena;
 				UnityEngine.SceneManagement.SceneManager.RegisterScene(scene.ToString(), (int)scene, () => BuildArena(scene));
@@ -187,7 +192,7 @@ namespace Host
 			var modes = (Tweakables.GameModeVars)SceneFiller.Get(HostScenes.Tweakables, "_gameModes");
 			GameObject ball = modes.soccerBallPrefab;
 			Flag flag = modes.flagPrefab.GetComponent<Flag>();
-			foreach (GameScenes arena in Arenas)
+			foreach (GameScenes arena in Arenas.Concat(BiomeArenas))
 			{
 				object data = Activator.CreateInstance(dataType, true);
 				SceneFiller.Set(data, "scene", arena);

@@ -56,8 +56,12 @@ namespace Host
 
 			var common = (CommonVars)SceneFiller.Get(tweakables, "_common");
 			GameObject bubble = GameObject.CreatePrefab("RespawnBubble");
-			SceneFiller.Child(bubble, "Bubble").AddComponent<Animator>();
-			SceneFiller.Add<RespawnBubble>(bubble);
+			GameObject bubbleRoot = SceneFiller.Child(bubble, "Bubble");
+			bubbleRoot.AddComponent<Animator>();
+			// The trail the bubble flies on, with its shadow as the first child.
+			GameObject trail = SceneFiller.Child(bubble, "Trail");
+			SceneFiller.Child(trail, "TrailShadow");
+			SceneFiller.Add<RespawnBubble>(bubble, ("_bubbleRoot", bubbleRoot.transform), ("_trailVFX", trail.AddComponent<ParticleSystem>()));
 			common.respawnBubblePrefab = bubble;
 
 			var modes = (Tweakables.GameModeVars)SceneFiller.Get(tweakables, "_gameModes");
@@ -69,7 +73,8 @@ namespace Host
 			SceneFiller.Set(flag, "_playerSensor", sensor.AddComponent<PlayerSensor>());
 			modes.flagPrefab = flag.gameObject;
 			Coin coin = ModePrefab<Coin>("Coin", typeof(SphereCollider));
-			SceneFiller.Set(coin, "_modelRenderer", Model(SceneFiller.Child(coin.gameObject, "Model")));
+			// The model on the coin itself: the cash cloud sets a dropped coin's material through its renderer.
+			SceneFiller.Set(coin, "_modelRenderer", Model(coin.gameObject));
 			modes.coinPrefab = coin;
 			// Bronze, silver and gold; CoinDefinition reads them once per process.
 			if (modes.coinLevelMaterials == null || modes.coinLevelMaterials.Length < 3 || (object)modes.coinLevelMaterials[0] == null)
@@ -163,8 +168,8 @@ namespace Host
 
 		/// <summary>
 		/// A character's player: PlayerPhysics with its rigidbody and collider on the root; the Player on the first
-		/// child with the animator, skinned mesh and one tag per hat; the body controller with a neck piece and the
-		/// sausage head; and the physics states under a state cache.
+		/// child with the animator, skinned mesh and one tag per hat; the body controller with a neck piece, the
+		/// sausage head and the hidden props; and the physics states under a state cache.
 		/// </summary>
 		static PlayerPhysics PlayerPrefab(CharacterType character)
 		{
@@ -184,7 +189,9 @@ namespace Host
 			SceneFiller.Set(player, "_info", new PlayerInfo { character = character });
 			SceneFiller.Set(player, "_playerMeshRenderer", mesh);
 
-			GameObject body = SceneFiller.Child(root, "Body");
+			// The body (with the head bone the NPC's emotes move onto) under the object holding the Player, as the
+			// emotes look the Player up above themselves.
+			GameObject body = SceneFiller.Child(rig, "Body");
 			GameObject neck = SceneFiller.Child(body, "Neck");
 			neck.AddComponent<Rigidbody>();
 			neck.AddComponent<CapsuleCollider>();
@@ -200,6 +207,13 @@ namespace Host
 			SceneFiller.Child(head, "Mouth").AddComponent<BoneLocationTag>().boneLocation = BoneLocation.Mouth;
 			SceneFiller.Child(neck, "Hand").AddComponent<BoneLocationTag>().boneLocation = BoneLocation.Hand;
 			body.AddComponent<PlayerBodyController>();
+			// The props a quest puts on (Cast Away's foot casts), hidden until then.
+			foreach (PropType prop in new[] { PropType.LeftFootCast, PropType.RightFootCast })
+			{
+				GameObject go = SceneFiller.Child(body, prop.ToString());
+				go.AddComponent<PropTag>().propType = prop;
+				go.SetActive(false);
+			}
 
 			GameObject states = SceneFiller.Child(root, "States");
 			states.AddComponent<StateCache>();
@@ -236,6 +250,9 @@ namespace Host
 			payload.AddComponent<NPCPayload>();
 			GameObject chat = SceneFiller.Child(payload, "ChatTrigger");
 			chat.AddComponent<SphereCollider>().isTrigger = true;
+			// Its own kinematic body: the interact sensor looks the trigger up on the collider's rigidbody, which would
+			// otherwise be the NPC's.
+			chat.AddComponent<Rigidbody>().isKinematic = true;
 			var remote = SceneFiller.Child(chat, "RemoteTrigger").AddComponent<SphereCollider>();
 			remote.isTrigger = true;
 			SceneFiller.Add<ChatTrigger>(chat, ("_remoteTrigger", remote));

@@ -53,8 +53,8 @@ public class UnlockBookTrigger : InteractTrigger
 
     public override bool CanBeUsed(PlayerManualInput input)
     {
-        // Blocked while this book's menu is open or while any book is being hovered.
-        return base.CanBeUsed(input) && _waitForMenuRoutine == null && !_anyUsed;
+        // Blocked while this book's menu is open or while another book is being hovered.
+        return base.CanBeUsed(input) && _waitForMenuRoutine == null && (!_anyUsed || playerManualInput == input);
     }
 
     protected override void OnEnable()

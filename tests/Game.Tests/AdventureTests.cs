@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Host;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -109,6 +110,42 @@ namespace Game.Tests
 			Assert.Null(AdventureManager.QuestInProgress);
 			Assert.True(quest.GetHatCoins() > 0);
 			Assert.Equal(quest.GetHatCoins(), PlayerManager.GetSpawnedPlayers().Single().GetInfo().saveData.hatCoins);
+			AssertRanClean();
+		}
+
+		/// <summary>
+		/// Offending Piotr sends the quest to a match against Piotr and Peck in the biome's arena; the match's win returns
+		/// to the hub, credits the quest, and as the day's third quest it ends the day.
+		/// </summary>
+		[Fact]
+		public void AQuestMatchReturnsToTheHubAndTheThirdQuestEndsTheDay()
+		{
+			BootQuestDay(1);
+			PlayerInfo info = PlayerManager.GetPlayerInfos().Single();
+			AdventureManager.GetQuestTypesCompleteToday().AddRange(new[] { QuestType.Story_CastAway, QuestType.Story_BadWrap });
+			Program.Run("reach Piotr");
+			Program.Run("press 1 Action3");
+			Advance(6f);
+			Quest quest = AdventureManager.QuestInProgress;
+			SceneFiller.Set(quest, "_preferredGameModes", new[] { GameStateType.Soccer });
+			ReadDialogue(2);
+			Program.Run("reach Peck");
+			Advance(3f);
+			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.Soccer));
+			Advance(5f);
+			Assert.StartsWith("ArenaLoader_", GameManager.GSM.GetStackedState<GameStateGameMode>().GetLevelToLoad().ToString());
+
+			Program.Run("settimer 2");
+			Program.Run("trigger RedGoal SoccerBall(Clone)");
+			Advance(5f);
+			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.NextMatchSelect));
+			Advance(2f);
+			Program.Run("click NextMatchButton(Clone)");
+			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.AdventureDayEnd));
+
+			Assert.Contains(QuestType.Story_MiseryLovesCompany, AdventureManager.GetQuestTypesCompleteToday());
+			Assert.Equal(quest.GetHatCoins(), info.saveData.hatCoins);
+			AssertRanClean();
 		}
 
 		[Fact]
@@ -180,6 +217,81 @@ namespace Game.Tests
 			Assert.Equal(0, AdventureManager.GetCurrentDay());
 			Assert.Equal(1f, save.GetGlobalStat(GameStats.WinAdventureMode));
 			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.MainMenu));
+		}
+
+		/// <summary>
+		/// Free play from the menu: player select over the hub, the players at the hub's entrance, the gates of the
+		/// biomes the save holds open, and a door that saves and switches to its room.
+		/// </summary>
+		[Fact]
+		public void TheFreeHubSpawnsAtTheEntranceOpensSavedBiomesAndADoorSavesAndSwitches()
+		{
+			Boot();
+			((System.Collections.Generic.List<GameScenes>)SceneFiller.Get(PlatformServices.GetGameSave(), "_unlockedArenas")).Add(GameScenes.ArenaLoader_Sea);
+			Program.Run("click CloseTitleButton");
+			Advance(1f);
+			Program.Run("click FreeHubButton");
+			Advance(2f);
+			Assert.True(GameManager.GSM.IsInState(GameStateType.PlayerSelect));
+			Program.Run("stick 1 left 0 1");
+			Advance(0.65f);
+			Program.Run("stick 1 left 0 0");
+			Program.Run("press 1 Action1");
+			Program.Run("press 1 RightBumper");
+			Program.Run("press 1 Command");
+			Advance(8f);
+
+			Assert.True(GameManager.GSM.IsInState(GameStateType.Overworld));
+			Transform entrance = UnityEngine.Object.FindObjectsOfType<EntranceSpawnsTag>().Single(e => e.name == "EntranceEntranceHub").transform;
+			Assert.Equal(2, PlayerManager.GetSpawnedPlayers().Count);
+			Assert.All(PlayerManager.GetSpawnedPlayers(), p => Assert.True(Vector3.Distance(p.GetPhysics().transform.position, entrance.position) < 4f));
+			Assert.Equal(new[] { "SeaGate" }, GameObject.Find("Overworld").GetComponentsInChildren<BiomeGate>(true)
+				.Where(g => !g.gameObject.activeSelf).Select(g => g.name).ToArray());
+
+			string saveFile = Directory.GetFiles(DataPath, "*.sausage").Single();
+			File.Delete(saveFile);
+			Program.Run("reach ToHatShop_SideRoom");
+			Program.Run("press 1 Action3");
+			Advance(6f);
+			Assert.True(GameManager.GSM.IsInState(GameStateType.SideRoom));
+			Assert.True(File.Exists(saveFile));
+			AssertRanClean();
+		}
+
+		/// <summary>
+		/// The unlock hall's books: the one in reach stays usable while it blocks the others, and it lists every hat
+		/// with the locked ones as "???" until it is closed.
+		/// </summary>
+		[Fact]
+		public void AnUnlockBookBlocksTheOthersWhileHoveredAndListsLockedHatsAsUnknown()
+		{
+			BootQuestDay(1);
+			Program.Run("reach ToUnlockHall_SideRoom");
+			Program.Run("press 1 Action3");
+			Advance(6f);
+			Assert.True(GameManager.GSM.IsInState(GameStateType.SideRoom));
+			Program.Run("reach HatBook");
+			Advance(0.5f);
+
+			PlayerManualInput input = PlayerManager.GetSpawnedPlayers().Single().GetManualInput();
+			UnlockBookTrigger[] books = UnityEngine.Object.FindObjectsOfType<UnlockBookTrigger>();
+			Assert.Same(books.Single(b => b.GetUnlockType() == UnlockType.Hat), input.GetTargetInteract());
+			Assert.All(books, b => Assert.Equal(b.GetUnlockType() == UnlockType.Hat, b.CanBeUsed(input)));
+
+			Program.Run("press 1 Action3");
+			Advance(1f);
+			WidgetUnlockBook widget = UnityEngine.Object.FindObjectsOfType<WidgetUnlockBook>().Single(w => w.enabled);
+			PlayerSave save = PlayerManager.GetPlayerInfos().Single().saveData;
+			var slots = (System.Collections.Generic.List<WidgetUnlockBookSlot>)SceneFiller.Get(widget, "_activeSlots");
+			Assert.Equal(Enum.GetValues(typeof(HatType)).Length - 2, slots.Count);
+			Assert.All(slots, slot => Assert.Equal(!save.IsHatUnlocked(slot.GetUnlock().hatType),
+				((TMPro.TextMeshProUGUI)SceneFiller.Get(slot, "_name")).text == "???"));
+			Assert.Contains(slots, slot => save.IsHatUnlocked(slot.GetUnlock().hatType));
+
+			Program.Run("press 1 Action2");
+			Advance(2f);
+			Assert.False(widget.enabled);
+			AssertRanClean();
 		}
 
 		[Fact]

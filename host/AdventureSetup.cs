@@ -10,7 +10,9 @@
 // floor (Physics.floor) and the bodies on it move at their velocity. `adventure` prints the scene, the day, the
 // quests, the progress keys, the open dialogue and its choices, the quest tasks, an open unlock book's entries, where
 // the players and NPCs are and which biome gates are open; `seed <n>` seeds the engine's random numbers so a run's
-// random picks (quest matches' modes, the finale's tie-breaker modes) repeat.
+// random picks (quest matches' modes, the finale's tie-breaker modes) repeat. The hub's toys are played with
+// `collide <object> <other|pN> [speed]` (the collision two bodies report), `fling <body> vx vy vz` (a body's velocity)
+// and `spin <toy> [turns]` (a toy on a joint swung full circles round its anchor).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -82,6 +84,9 @@ namespace Host
 
 			EngineLoop.BeforeUpdate -= MoveBodies;
 			EngineLoop.BeforeUpdate += MoveBodies;
+			_spins.Clear();
+			EngineLoop.BeforeUpdate -= SpinBodies;
+			EngineLoop.BeforeUpdate += SpinBodies;
 
 			Tilde.Console.instance.AddCommands(new Dictionary<string, Tilde.Console.CommandEntry>
 			{
@@ -89,6 +94,9 @@ namespace Host
 				{ "progress", new Tilde.Console.CommandEntry(SetProgress) },
 				{ "adventure", new Tilde.Console.CommandEntry(Describe) },
 				{ "seed", new Tilde.Console.CommandEntry(Seed) },
+				{ "collide", new Tilde.Console.CommandEntry(Collide) },
+				{ "fling", new Tilde.Console.CommandEntry(Fling) },
+				{ "spin", new Tilde.Console.CommandEntry(Spin) },
 			});
 		}
 
@@ -120,6 +128,15 @@ namespace Host
 				{
 					entity.involuntaryVelocityControlCurve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 0f));
 				}
+			}
+
+			// The pickup the collectible race lays along its path.
+			var common = (CommonVars)SceneFiller.Get(tweakables, "_common");
+			if (!common.collectiblePrefab)
+			{
+				GameObject pickup = GameObject.CreatePrefab("CollectiblePickup");
+				pickup.AddComponent<SphereCollider>().isTrigger = true;
+				common.collectiblePrefab = SceneFiller.Add<CollectiblePickup>(pickup);
 			}
 
 			var adventure = (AdventureVars)SceneFiller.Get(tweakables, "_adventure");
@@ -217,6 +234,13 @@ namespace Host
 				history.AddComponent<Camera>().orthographic = true;
 				history.AddComponent<HistoryRender>().enabled = false;
 			}
+		}
+
+		/// <summary>An NPC's chat trigger is talked to again and again (a later talk repeats the chat).</summary>
+		[SetsUp(typeof(ChatTrigger))]
+		static void SetUpChatTrigger(ChatTrigger chat)
+		{
+			chat.allowMultipleUses = true;
 		}
 
 		/// <summary>The task list (one anchor template with the task widget in a vertical layout) and the quest-complete pane.</summary>
@@ -476,7 +500,8 @@ namespace Host
 		#region Scene pieces
 
 		/// <summary>
-		/// The hub's activities: an NPC-free chat post, a dig spot, a commentary bubble and the hat-coin toys.
+		/// The hub's activities: a commentary bubble, a dig spot and the hat-coin toys (hoop, target game, collectible
+		/// race, coin post, swing, tetherball).
 		/// </summary>
 		static void HubActivities(GameObject root)
 		{
@@ -495,10 +520,100 @@ namespace Host
 				("_bubble", bubble.transform), ("_bubbleTween", SceneFiller.Add<ScaleTween>(bubble)),
 				("_bubbleRenderer", bubbleRenderer), ("_bubbleShellRenderer", shell), ("_bubbleGlowVFX", glow));
 
+			// The dig spot is dug three times, so it stays usable after each dig.
 			GameObject dig = SceneFiller.Child(root, "DigTrigger");
 			dig.transform.position = new Vector3(-15f, 0f, 0f);
 			dig.AddComponent<BoxCollider>().isTrigger = true;
-			SceneFiller.Add<DigTrigger>(dig);
+			SceneFiller.Add<DigTrigger>(dig, ("allowMultipleUses", true), ("_dirtPile", SceneFiller.Child(dig, "DirtPile").transform));
+
+			// The basketball hoop (a trigger the ball drops through) and its ball.
+			GameObject hoop = SceneFiller.Child(root, "BasketballHoop");
+			hoop.transform.position = new Vector3(-20f, 3f, -10f);
+			hoop.AddComponent<BoxCollider>().isTrigger = true;
+			SceneFiller.Add<BasketballHoop>(hoop);
+			HubBall<BallPhysics>(root, "Basketball", new Vector3(-20f, 4f, -10f));
+
+			// The target game: three targets and a ball for each (a ball is spent on the target it breaks).
+			GameObject targetGame = SceneFiller.Child(root, "BallTargetGame");
+			targetGame.transform.position = new Vector3(-30f, 0f, -10f);
+			BallTarget[] targets = Enumerable.Range(0, 3).Select(i =>
+			{
+				GameObject target = SceneFiller.Child(targetGame, "BallTarget" + i);
+				target.transform.localPosition = new Vector3(i * 2f, 1f, 4f);
+				target.AddComponent<BoxCollider>();
+				return SceneFiller.Add<BallTarget>(target);
+			}).ToArray();
+			SceneFiller.Add<BallTargetGame>(targetGame, ("_ballTargets", targets), ("_autoRestart", true));
+			for (int i = 0; i < targets.Length; i++)
+			{
+				// Up in the air, where a hit sends it (a ball on the ground forgets its hitter).
+				HubBall<Ball>(root, "TargetBall" + i, new Vector3(-30f + i * 2f, 3f, -8f));
+			}
+
+			// The collectible race: a pound button (its top first, then the sensor a pounding player enters) that starts
+			// the race, and the path its pickups are laid along.
+			GameObject race = SceneFiller.Child(root, "CollectibleRace");
+			race.transform.position = new Vector3(-40f, 0f, -10f);
+			GameObject path = SceneFiller.Child(race, "RacePath");
+			var spline = path.AddComponent<BezierSpline>();
+			spline.transform.localPosition = new Vector3(0f, 0f, 5f);
+			GameObject button = SceneFiller.Child(race, "PoundButton");
+			SceneFiller.Child(button, "ButtonTop");
+			GameObject sensor = SceneFiller.Child(button, "PoundSensor");
+			sensor.AddComponent<BoxCollider>().isTrigger = true;
+			SceneFiller.Add<PlayerSensor>(sensor);
+			var raceGame = SceneFiller.Add<CollectibleRace>(race, ("_collectiblePath", spline));
+			var pound = SceneFiller.Add<PoundButton>(button);
+			((UnityEngine.Events.UnityEvent)SceneFiller.Get(pound, "_onPressEvent")).AddListener(raceGame.StartRace);
+
+			// A coin post paying 3, 2, then 1 coin for hits.
+			GameObject post = SceneFiller.Child(root, "CoinPost");
+			post.transform.position = new Vector3(-25f, 0f, -15f);
+			var postCollider = post.AddComponent<BoxCollider>();
+			post.AddComponent<Rigidbody>().isKinematic = true;
+			SceneFiller.Add<CoinHit>(post, ("_hitCoins", new[] { 3, 2, 1 }), ("_onlyHitColliders", new List<Collider> { postCollider }));
+
+			// The swing (hanging 2 below its bar, two ropes) and the tetherball (1.5 out from its pole), each counting
+			// its plays.
+			Toy<SwingPhysics>(root, "Swing", new Vector3(-35f, 1f, -15f), new Vector3(-35f, 3f, -15f), 2, ToyType.Swingset);
+			GameObject tetherball = Toy<TetherballPhysics>(root, "Tetherball", new Vector3(-38.5f, 1.5f, -15f), new Vector3(-40f, 1.5f, -15f), 1, ToyType.Tetherball);
+			SceneFiller.Set(tetherball.GetComponent<TetherballPhysics>(), "_numWrapsToWin", 2);
+		}
+
+		/// <summary>A hub ball: a body with a sphere collider and the ball's physics (and the ball actor, for T = Ball).</summary>
+		static GameObject HubBall<T>(GameObject root, string name, Vector3 position) where T : Component
+		{
+			GameObject ball = SceneFiller.Child(root, name);
+			ball.transform.position = position;
+			ball.AddComponent<Rigidbody>();
+			ball.AddComponent<SphereCollider>();
+			SceneFiller.Add<BallPhysics>(ball);
+			SceneFiller.Add<T>(ball);
+			return ball;
+		}
+
+		/// <summary>A toy on a joint (its seat hangs from the joint's anchor), with its ropes and its play counter.</summary>
+		static GameObject Toy<T>(GameObject root, string name, Vector3 position, Vector3 anchor, int ropes, ToyType toy) where T : BallPhysics
+		{
+			GameObject go = SceneFiller.Child(root, name);
+			go.transform.position = position;
+			go.AddComponent<Rigidbody>();
+			go.AddComponent<SphereCollider>();
+			go.AddComponent<ConfigurableJoint>().connectedAnchor = anchor;
+			if (ropes == 1)
+			{
+				go.AddComponent<LineRenderer>();
+			}
+			else
+			{
+				for (int i = 0; i < ropes; i++)
+				{
+					SceneFiller.Child(go, "Rope" + i).AddComponent<LineRenderer>();
+				}
+			}
+			SceneFiller.Add<T>(go);
+			SceneFiller.Add<ToyProgressOnHit>(go, ("_toyType", toy));
+			return go;
 		}
 
 		static DialogueWrapper Chat(string line, CharacterType speaker)
@@ -821,6 +936,7 @@ namespace Host
 			{
 				PlayerInfo info = player.GetInfo();
 				lines.Add((info.IsHuman() ? "player " : "npc ") + info.character + " at " + player.GetPhysics().transform.position
+					+ (info.IsHuman() ? " (" + Enum.GetValues(typeof(PhysicsStateType)).Cast<PhysicsStateType>().FirstOrDefault(t => player.GetPhysics().IsInState(t)) + ")" : "")
 					+ (info.saveData ? ", hat " + info.hat + ", hat coins " + info.saveData.hatCoins + ", hats unlocked " + info.saveData.GetUnlockedHats().Count() : ""));
 			}
 			foreach (WidgetUnlockBook book in UnityEngine.Object.FindObjectsOfType<WidgetUnlockBook>().Where(b => b.enabled))
@@ -839,6 +955,103 @@ namespace Host
 				lines.Add("npc " + npc.GetPlayer().GetInfo().character + " at " + npc.transform.position + (npc.IsGoingToTarget() ? " (walking)" : ""));
 			}
 			return string.Join("\n", lines);
+		}
+
+		/// <summary>
+		/// collide &lt;object&gt; &lt;other or pN&gt; [speed]: the collision physics would report when the two bodies meet (pN is
+		/// player N's sausage body): each side gets OnCollisionEnter with the other's collider, one contact between them
+		/// and the given closing speed (default 5).
+		/// </summary>
+		static string Collide(string[] args)
+		{
+			if (args.Length < 2)
+			{
+				return "collide <object> <other or pN> [speed]";
+			}
+			Collider first = BodyCollider(args[0]);
+			Collider second = BodyCollider(args[1]);
+			if (!first || !second)
+			{
+				return "nothing with a collider named " + (first ? args[1] : args[0]);
+			}
+			float speed = args.Length > 2 ? float.Parse(args[2], CultureInfo.InvariantCulture) : 5f;
+			Vector3 direction = (first.transform.position - second.transform.position).normalized;
+			Vector3 point = (first.transform.position + second.transform.position) * 0.5f;
+			var toFirst = new Collision(second, direction * speed, new ContactPoint(point, direction, first, second));
+			var toSecond = new Collision(first, -direction * speed, new ContactPoint(point, -direction, second, first));
+			// The message goes to the body's object (the collider's, for a collider without a body).
+			(first.attachedRigidbody ? first.attachedRigidbody.gameObject : first.gameObject).SendMessage("OnCollisionEnter", toFirst, SendMessageOptions.DontRequireReceiver);
+			(second.attachedRigidbody ? second.attachedRigidbody.gameObject : second.gameObject).SendMessage("OnCollisionEnter", toSecond, SendMessageOptions.DontRequireReceiver);
+			return args[0] + " hit " + args[1];
+		}
+
+		/// <summary>The collider of an active object by name, or of player N's sausage body for "pN".</summary>
+		static Collider BodyCollider(string name)
+		{
+			int number;
+			if (name.StartsWith("p", StringComparison.Ordinal) && int.TryParse(name.Substring(1), out number))
+			{
+				List<Player> players = PlayerManager.GetSpawnedPlayers().Where(p => p.GetInfo().IsHuman()).ToList();
+				Player player = number >= 1 && number <= players.Count ? players[number - 1] : null;
+				PlayerSausage sausage = player ? UnityEngine.Object.FindObjectsOfType<PlayerSausage>().FirstOrDefault(s => s.GetPlayer() == player) : null;
+				return sausage ? sausage.GetComponentInChildren<Collider>() : null;
+			}
+			GameObject go = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
+				.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+			return go ? go.GetComponentInChildren<Collider>() : null;
+		}
+
+		/// <summary>fling &lt;object&gt; &lt;vx&gt; &lt;vy&gt; &lt;vz&gt;: gives a body the velocity it flies at (a ball dropping through a hoop).</summary>
+		static string Fling(string[] args)
+		{
+			Collider collider = args.Length == 4 ? BodyCollider(args[0]) : null;
+			if (!collider || !collider.attachedRigidbody)
+			{
+				return "fling <body> <vx> <vy> <vz>";
+			}
+			float[] v = args.Skip(1).Select(a => float.Parse(a, CultureInfo.InvariantCulture)).ToArray();
+			collider.attachedRigidbody.velocity = new Vector3(v[0], v[1], v[2]);
+			return args[0] + " flies at " + collider.attachedRigidbody.velocity;
+		}
+
+		/// <summary>Bodies swinging round their joint's anchor: the body, the turns left (in degrees) and the step per frame.</summary>
+		static readonly List<(Transform body, Vector3 anchor, bool aroundPole, float degreesLeft)> _spins = new List<(Transform, Vector3, bool, float)>();
+
+		const float SpinStep = 20f;
+
+		/// <summary>
+		/// spin &lt;toy&gt; [turns]: swings a toy on a joint (the swing, the tetherball) full circles round its joint's anchor,
+		/// SpinStep degrees a frame, as a hard hit would send it: the swing over its bar, the tetherball round its pole.
+		/// </summary>
+		static string Spin(string[] args)
+		{
+			Collider collider = args.Length > 0 ? BodyCollider(args[0]) : null;
+			ConfigurableJoint joint = collider ? collider.GetComponent<ConfigurableJoint>() : null;
+			if (!joint)
+			{
+				return "spin <toy on a joint> [turns]";
+			}
+			float turns = args.Length > 1 ? float.Parse(args[1], CultureInfo.InvariantCulture) : 1f;
+			_spins.Add((joint.transform, joint.connectedAnchor, joint.GetComponent<TetherballPhysics>(), turns * 360f));
+			return args[0] + " spins " + turns + " turns";
+		}
+
+		static void SpinBodies()
+		{
+			for (int i = _spins.Count - 1; i >= 0; i--)
+			{
+				var spin = _spins[i];
+				if (!spin.body || spin.degreesLeft <= 0f)
+				{
+					_spins.RemoveAt(i);
+					continue;
+				}
+				Vector3 offset = spin.body.position - spin.anchor;
+				// The swing turns round the bar (the x axis), the tetherball round its pole (the y axis).
+				Quaternion step = Quaternion.AngleAxis(SpinStep, spin.aroundPole ? Vector3.up : Vector3.right);
+				spin.body.position = spin.anchor + step * offset;
+				_spins[i] = (spin.body, spin.anchor, spin.aroundPole, spin.degreesLeft - SpinStep);
+			}
 		}
 
 		/// <summary>seed &lt;int&gt;: seeds the engine's random numbers, so a run's random picks (quests, finale modes) repeat.</summary>

@@ -360,5 +360,75 @@ namespace Game.Tests
 			Assert.True(save.UnlockHat(locked));
 			Assert.Equal(6, PlayerSave.GetHatUnlockCost(save));
 		}
+
+		[Fact]
+		public void HubToysPayTheirCoinsOnceTheirConditionIsMetAndAChatPlaysAndEnds()
+		{
+			BootQuestDay(2);
+			// Through the hat shop and back: the coin post reads the finished tutorial when the hub loads.
+			Program.Run("reach ToHatShop_SideRoom");
+			Program.Run("press 1 Action3");
+			Advance(6f);
+			Program.Run("reach HatShopToHub");
+			Program.Run("press 1 Action3");
+			Advance(8f);
+			Player player = PlayerManager.GetSpawnedPlayers().First(p => p.GetInfo().IsHuman());
+			Func<int> coins = () => player.GetInfo().saveData.hatCoins;
+
+			// A chat with an NPC outside its quest plays its line and ends on the reader's press; the NPC talks again.
+			Program.Run("reach Peck");
+			Program.Run("press 1 Action3");
+			Advance(3f);
+			Assert.True(UIManager.GetPanel<PanelDialogue>().gameObject.activeSelf);
+			ReadUntil(() => !UIManager.GetPanel<PanelDialogue>().gameObject.activeSelf);
+			Program.Run("reach Peck");
+			Program.Run("press 1 Action3");
+			Advance(3f);
+			Assert.True(UIManager.GetPanel<PanelDialogue>().gameObject.activeSelf);
+			ReadUntil(() => !UIManager.GetPanel<PanelDialogue>().gameObject.activeSelf);
+
+			// The hoop pays only a ball dropping in from above.
+			Program.Run("reach Basketball");
+			Program.Run("fling Basketball 0 4 0");
+			Program.Run("trigger BasketballHoop Basketball");
+			Advance(1f);
+			Assert.Equal(0, coins());
+			Program.Run("fling Basketball 0 -4 0");
+			Program.Run("trigger BasketballHoop Basketball");
+			Advance(2f);
+			Assert.Equal(3, coins());
+
+			// The coin post pays 3, 2, 1, then nothing; a soft touch pays nothing.
+			Program.Run("reach CoinPost");
+			Program.Run("collide CoinPost p1 0.2");
+			foreach (int paid in new[] { 3, 2, 1, 0 })
+			{
+				int before = coins();
+				Program.Run("collide CoinPost p1 3");
+				Advance(1f);
+				Assert.Equal(paid, coins() - before);
+			}
+
+			// The target game pays the last hitter once every target is broken.
+			Program.Run("stick 1 right 1 0");
+			int start = coins();
+			for (int i = 0; i < 3; i++)
+			{
+				Program.Run("collide p1 TargetBall" + i);
+				Program.Run("collide BallTarget" + i + " TargetBall" + i);
+				Advance(1f);
+				Assert.Equal(start, coins());
+			}
+			Advance(2f);
+			Assert.Equal(start + 5, coins());
+
+			// The swing pays its head hitter each time it goes over the bar; the hit counts the toy's play.
+			Program.Run("collide p1 Swing");
+			Program.Run("spin Swing 1");
+			Advance(2f);
+			Assert.Equal(start + 10, coins());
+			Assert.Equal(1, AdventureManager.Progress.GetInt("PlayCountSwingset"));
+			AssertRanClean();
+		}
 	}
 }

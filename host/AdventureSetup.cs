@@ -501,7 +501,7 @@ namespace Host
 
 		/// <summary>
 		/// The hub's activities: a commentary bubble, a dig spot and the hat-coin toys (hoop, target game, collectible
-		/// race, coin post, swing, tetherball).
+		/// race, jump pad, coin post, swing, tetherball).
 		/// </summary>
 		static void HubActivities(GameObject root)
 		{
@@ -565,6 +565,12 @@ namespace Host
 			var raceGame = SceneFiller.Add<CollectibleRace>(race, ("_collectiblePath", spline));
 			var pound = SceneFiller.Add<PoundButton>(button);
 			((UnityEngine.Events.UnityEvent)SceneFiller.Get(pound, "_onPressEvent")).AddListener(raceGame.StartRace);
+
+			// A jump pad (a trigger that throws whoever enters it 10 up).
+			GameObject pad = SceneFiller.Child(root, "JumpPad");
+			pad.transform.position = new Vector3(-45f, 0f, -10f);
+			pad.AddComponent<BoxCollider>().isTrigger = true;
+			SceneFiller.Add<JumpPad>(pad);
 
 			// A coin post paying 3, 2, then 1 coin for hits.
 			GameObject post = SceneFiller.Child(root, "CoinPost");
@@ -822,8 +828,9 @@ namespace Host
 		}
 
 		/// <summary>
-		/// While a room with a floor is loaded, the players' and NPCs' bodies move across it at the velocity their
-		/// movement code gives them (the walk a physics engine would play).
+		/// While a room with a floor is loaded, the players' and NPCs' bodies move at the velocity their movement code
+		/// gives them (the walk, jump and fall a physics engine would play): above the floor a body with gravity on
+		/// falls at Physics.gravity; the floor is the lowest they go, and landing on it stops their fall.
 		/// </summary>
 		static void MoveBodies()
 		{
@@ -832,6 +839,7 @@ namespace Host
 				return;
 			}
 			float height = Physics.floor.transform.position.y;
+			float dt = Time.deltaTime;
 			foreach (PlayerPhysics body in UnityEngine.Object.FindObjectsOfType<PlayerPhysics>())
 			{
 				Rigidbody rigidbody = body.GetComponent<Rigidbody>();
@@ -840,9 +848,22 @@ namespace Host
 					continue;
 				}
 				Vector3 velocity = rigidbody.velocity;
-				Vector3 position = body.transform.position + new Vector3(velocity.x, 0f, velocity.z) * Time.deltaTime;
-				position.y = height;
+				Vector3 position = body.transform.position;
+				if (rigidbody.useGravity && position.y > height)
+				{
+					velocity += Physics.gravity * dt;
+				}
+				position += velocity * dt;
+				if (position.y <= height)
+				{
+					position.y = height;
+					velocity.y = Mathf.Max(velocity.y, 0f);
+				}
 				body.transform.position = position;
+				if (velocity != rigidbody.velocity)
+				{
+					rigidbody.velocity = velocity;
+				}
 			}
 		}
 
@@ -944,6 +965,8 @@ namespace Host
 				lines.Add("unlock book " + ((TextMeshProUGUI)SceneFiller.Get(book, "_pageName")).text + ": " + string.Join(", ",
 					((IEnumerable<WidgetUnlockBookSlot>)SceneFiller.Get(book, "_activeSlots")).Select(slot => ((TextMeshProUGUI)SceneFiller.Get(slot, "_name")).text)));
 			}
+			lines.Add("explored " + (AdventureManager.GetExploreProgress() * 100f).ToString("0", CultureInfo.InvariantCulture) + "%, OverworldFullyExplored "
+				+ PlatformServices.GetGameSave().GetGlobalStat(GameStats.OverworldFullyExplored));
 			GameObject hub = GameObject.Find("Overworld");
 			if (hub)
 			{

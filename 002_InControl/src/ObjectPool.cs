@@ -18,6 +18,13 @@ public class ObjectPool : AutoSingleton<ObjectPool>
 	/// </summary>
 	private readonly Dictionary<int, SpawnedObject> _spawnedObjects = new Dictionary<int, SpawnedObject>();
 	private readonly List<int> _recycleAllBuffer = new List<int>();
+	/// <summary>
+	/// The frame of the last recycle and the copies recycled in it: a caller may still destroy a copy it has
+	/// recycled before the frame ends (a race's pickup is recycled by the race and then destroys itself), so a copy
+	/// is handed out again only from the frame after its recycle.
+	/// </summary>
+	private int _recycleFrame = -1;
+	private readonly HashSet<int> _recycledThisFrame = new HashSet<int>();
 
 	private struct SpawnedObject
 	{
@@ -77,6 +84,12 @@ public class ObjectPool : AutoSingleton<ObjectPool>
 		}
 
 		pool._spawnedObjects.Remove(obj.GetInstanceID());
+		if (pool._recycleFrame != Time.frameCount)
+		{
+			pool._recycleFrame = Time.frameCount;
+			pool._recycledThisFrame.Clear();
+		}
+		pool._recycledThisFrame.Add(obj.GetInstanceID());
 		obj.SetActive(false);
 		obj.transform.SetParent(pool.transform, false);
 
@@ -124,7 +137,8 @@ public class ObjectPool : AutoSingleton<ObjectPool>
 	}
 
 	/// <summary>
-	/// Copies destroyed while waiting (e.g. by another script) are dropped on the way.
+	/// Copies destroyed while waiting (e.g. by another script) are dropped on the way; a copy recycled this frame
+	/// stays waiting (a new copy is made instead).
 	/// </summary>
 	private GameObject TakePooled(int prefabID)
 	{
@@ -133,6 +147,10 @@ public class ObjectPool : AutoSingleton<ObjectPool>
 		{
 			while (pooled.Count > 0)
 			{
+				if (pooled.Peek() && _recycleFrame == Time.frameCount && _recycledThisFrame.Contains(pooled.Peek().GetInstanceID()))
+				{
+					return null;
+				}
 				GameObject obj = pooled.Pop();
 				if (obj)
 				{

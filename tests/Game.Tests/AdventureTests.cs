@@ -430,5 +430,49 @@ namespace Game.Tests
 			Assert.Equal(1, AdventureManager.Progress.GetInt("PlayCountSwingset"));
 			AssertRanClean();
 		}
+			/// <summary>
+		/// The race's pound button presses only for a pounding player (jump, then jump in the air): a grounded touch
+		/// starts nothing. The race lays its ten pickups one after another and pays each taker 5 coins at the tenth.
+		/// Explore zones count by their volume; the last one posts OverworldFullyExplored.
+		/// </summary>
+		[Fact]
+		public void OnlyAPoundStartsTheRaceItsPickupsPayAndExploringEveryZonePostsTheStat()
+		{
+			BootQuestDay(2);
+			Player player = PlayerManager.GetSpawnedPlayers().First(p => p.GetInfo().IsHuman());
+			Collider body = player.GetPhysics().GetComponent<Collider>();
+			Program.Run("reach PoundSensor");
+			Program.Run("trigger PoundSensor Player0");
+			Advance(0.5f);
+			Assert.Null(UnityEngine.Object.FindObjectOfType<CollectiblePickup>());
+			GameObject.Find("PoundSensor").SendMessage("OnTriggerExit", body);
+
+			Program.Run("press 1 Action1");
+			Advance(0.2f);
+			Program.Run("press 1 Action1");
+			Advance(0.05f);
+			Assert.True(player.GetPhysics().IsInState(PhysicsStateType.Pound));
+			Program.Run("trigger PoundSensor Player0");
+			for (int i = 0; i < 10; i++)
+			{
+				Assert.Equal(0, player.GetInfo().saveData.hatCoins);
+				Program.Run("trigger CollectiblePickup(Clone) Player0");
+			}
+			Advance(1f);
+			Assert.Equal(5, player.GetInfo().saveData.hatCoins);
+			Assert.Null(UnityEngine.Object.FindObjectOfType<CollectibleRace>());
+
+			Program.Run("trigger ExploreHubFront NPCPiotr");
+			Assert.Equal(0f, AdventureManager.GetExploreProgress());
+			foreach (string zone in new[] { "ExploreHubFront", "ExploreHubCenter", "ExploreJungleEntrance" })
+			{
+				Program.Run("trigger " + zone + " Player0");
+			}
+			Assert.Equal(0.6f, AdventureManager.GetExploreProgress(), 3);
+			Assert.Equal(0f, PlatformServices.GetGameSave().GetGlobalStat(GameStats.OverworldFullyExplored));
+			Program.Run("trigger ExploreSeaEntrance Player0");
+			Assert.Equal(1f, PlatformServices.GetGameSave().GetGlobalStat(GameStats.OverworldFullyExplored));
+			AssertRanClean();
+		}
 	}
 }

@@ -12,7 +12,9 @@
 // the players and NPCs are and which biome gates are open; `seed <n>` seeds the engine's random numbers so a run's
 // random picks (quest matches' modes, the finale's tie-breaker modes) repeat. The hub's toys are played with
 // `collide <object> <other|pN> [speed]` (the collision two bodies report), `fling <body> vx vy vz` (a body's velocity)
-// and `spin <toy> [turns]` (a toy on a joint swung full circles round its anchor).
+// and `spin <toy> [turns]` (a toy on a joint swung full circles round its anchor); `leave <object> <other|pN>` sends
+// the trigger exit of walking out. Pieces of ground at floor height with their own collider (the jump posts) become
+// the floor while a player stands above one.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -97,6 +99,7 @@ namespace Host
 				{ "collide", new Tilde.Console.CommandEntry(Collide) },
 				{ "fling", new Tilde.Console.CommandEntry(Fling) },
 				{ "spin", new Tilde.Console.CommandEntry(Spin) },
+				{ "leave", new Tilde.Console.CommandEntry(Leave) },
 			});
 		}
 
@@ -137,6 +140,13 @@ namespace Host
 				GameObject pickup = GameObject.CreatePrefab("CollectiblePickup");
 				pickup.AddComponent<SphereCollider>().isTrigger = true;
 				common.collectiblePrefab = SceneFiller.Add<CollectiblePickup>(pickup);
+			}
+
+			// The hub's song, whose length the biome tracks keep in step with.
+			var audio = (AudioVars)SceneFiller.Get(tweakables, "_audio");
+			if (!audio.overworldSong)
+			{
+				audio.overworldSong = AudioClip.Create("OverworldSong", 44100 * 38, 1, 44100, false);
 			}
 
 			var adventure = (AdventureVars)SceneFiller.Get(tweakables, "_adventure");
@@ -385,6 +395,7 @@ namespace Host
 			Lines(SceneFiller.Add<AdventureTutorialPayload>(SceneFiller.Child(root, "AdventureTutorialPayload")), CharacterType.Scout, 0);
 
 			HubActivities(root);
+			HubRidesAndAmbience(root);
 		}
 
 		/// <summary>The gym: the hat cart, Scout's two spots, the highlights and the exit to the hat shop.</summary>
@@ -584,6 +595,121 @@ namespace Host
 			Toy<SwingPhysics>(root, "Swing", new Vector3(-35f, 1f, -15f), new Vector3(-35f, 3f, -15f), 2, ToyType.Swingset);
 			GameObject tetherball = Toy<TetherballPhysics>(root, "Tetherball", new Vector3(-38.5f, 1.5f, -15f), new Vector3(-40f, 1.5f, -15f), 1, ToyType.Tetherball);
 			SceneFiller.Set(tetherball.GetComponent<TetherballPhysics>(), "_numWrapsToWin", 2);
+		}
+
+		/// <summary>
+		/// The hub's rides, stat pieces and ambience: the player cannon, a low-gravity zone switched by a pound button,
+		/// three jump posts (ground of their own, see GroundUnderPlayers), two breakable buildings, a band of three
+		/// instruments, and a biome's ambience, music and culling triggers.
+		/// </summary>
+		static void HubRidesAndAmbience(GameObject root)
+		{
+			// The cannon: a trigger sphere on a joint the rider is connected to.
+			GameObject cannon = SceneFiller.Child(root, "PlayerCannon");
+			cannon.transform.position = new Vector3(-10f, 0f, -40f);
+			cannon.AddComponent<SphereCollider>().isTrigger = true;
+			cannon.AddComponent<Rigidbody>().isKinematic = true;
+			cannon.AddComponent<ConfigurableJoint>();
+			SceneFiller.Add<PlayerCannon>(cannon);
+
+			// The low-gravity zone (off until its button is pounded: component and collider start off) and its button.
+			GameObject zone = SceneFiller.Child(root, "LowGravityZone");
+			zone.transform.position = new Vector3(-20f, 0f, -40f);
+			zone.AddComponent<BoxCollider>().size = new Vector3(8f, 10f, 8f);
+			zone.GetComponent<BoxCollider>().isTrigger = true;
+			zone.GetComponent<BoxCollider>().enabled = false;
+			Transform vfx = SceneFiller.Child(zone, "LowGravVFX").transform;
+			vfx.localScale = new Vector3(8f, 10f, 8f);
+			var lowGravity = SceneFiller.Add<LowGravityTrigger>(zone, ("_soundOnLocation", SceneFiller.Child(zone, "SoundOn")),
+				("_soundOffLocation", SceneFiller.Child(zone, "SoundOff")), ("_lowGravVFX", vfx));
+			lowGravity.enabled = false;
+			GameObject moonButton = SceneFiller.Child(root, "MoonButton");
+			moonButton.transform.position = new Vector3(-26f, 0f, -40f);
+			SceneFiller.Child(moonButton, "ButtonTop");
+			GameObject moonSensor = SceneFiller.Child(moonButton, "MoonSensor");
+			moonSensor.AddComponent<BoxCollider>().isTrigger = true;
+			SceneFiller.Add<PlayerSensor>(moonSensor);
+			var moonPound = SceneFiller.Add<PoundButton>(moonButton, ("_multiPress", true));
+			((UnityEngine.Events.UnityEvent)SceneFiller.Get(moonPound, "_onPressEvent")).AddListener(lowGravity.ToggleButton);
+
+			// Three jump posts: flat tops at floor height, each the ground a player stands on above it.
+			var posts = new List<Transform>();
+			for (int i = 0; i < 3; i++)
+			{
+				GameObject post = SceneFiller.Child(root, "JumpPost" + i);
+				post.transform.position = new Vector3(-30f - i * 3f, 0f, -40f);
+				var top = post.AddComponent<BoxCollider>();
+				top.size = new Vector3(1.5f, 0.1f, 1.5f);
+				_grounds.Add(top);
+				posts.Add(post.transform);
+			}
+			SceneFiller.Add<JumpPostsAchievement>(SceneFiller.Child(root, "JumpPostsAchievement"), ("_posts", posts));
+
+			// Two breakable buildings as the arenas build them (a kinematic body on the root takes the collisions).
+			var buildings = new List<BreakableBuilding>();
+			for (int i = 0; i < 2; i++)
+			{
+				GameObject go = SceneFiller.Child(root, "HubBuilding" + i);
+				go.transform.position = new Vector3(-42f - i * 6f, 0f, -40f);
+				go.AddComponent<Rigidbody>().isKinematic = true;
+				GameObject building = SceneFiller.Child(go, "Building");
+				building.AddComponent<BoxCollider>();
+				PlayerSetup.Model(building);
+				var pieces = new Rigidbody[2];
+				for (int p = 0; p < pieces.Length; p++)
+				{
+					GameObject piece = SceneFiller.Child(go, "Piece" + p);
+					piece.transform.localPosition = new Vector3(0f, p + 0.5f, 0f);
+					piece.AddComponent<BoxCollider>();
+					PlayerSetup.Model(piece);
+					pieces[p] = piece.AddComponent<Rigidbody>();
+					pieces[p].isKinematic = true;
+				}
+				GameObject spikes = SceneFiller.Child(go, "SpikeTrap");
+				spikes.AddComponent<BoxCollider>();
+				buildings.Add(SceneFiller.Add<BreakableBuilding>(go, ("_building", building.transform), ("_breakPieces", pieces),
+					("_spikeTrap", spikes.transform), ("_hittable", null)));
+			}
+			SceneFiller.Add<BreakBuildingsAchievement>(SceneFiller.Child(root, "BreakBuildingsAchievement"), ("_buildings", buildings));
+
+			// The band: a drum, a piano key and a cymbal.
+			Hittable Instrument(string name, float x)
+			{
+				GameObject go = SceneFiller.Child(root, name);
+				go.transform.position = new Vector3(x, 0f, -46f);
+				go.AddComponent<BoxCollider>();
+				return SceneFiller.Add<Hittable>(go);
+			}
+			SceneFiller.Add<StartBandAchievement>(SceneFiller.Child(root, "StartBandAchievement"),
+				("_drumHittables", new List<Hittable> { Instrument("Drum", -10f) }),
+				("_pianoHittables", new List<Hittable> { Instrument("PianoKey", -13f) }),
+				("_otherInstrumentHittables", new List<Hittable> { Instrument("Cymbal", -16f) }));
+
+			// The jungle's ambience, its music and its culling group (a tree and a rock under its root), and the
+			// hub's culling group beside it.
+			GameObject ambience = SceneFiller.Child(root, "JungleAmbience");
+			ambience.transform.position = new Vector3(30f, 0f, 45f);
+			ambience.AddComponent<BoxCollider>().isTrigger = true;
+			SceneFiller.Add<AmbienceTrigger>(ambience, ("_sound", GameSound.SFX_OW_Jungle_Ambience));
+			GameObject music = SceneFiller.Child(root, "JungleMusic");
+			music.transform.position = new Vector3(30f, 0f, 46f);
+			music.AddComponent<BoxCollider>().isTrigger = true;
+			SceneFiller.Add<BiomeMusicTransition>(music, ("_biomeMusic", GameSound.Music_OverworldJungle));
+			foreach (Biome biome in new[] { Biome.Hub, Biome.Jungle })
+			{
+				GameObject group = SceneFiller.Child(root, biome + "Culling");
+				group.transform.position = new Vector3((int)biome * 30f, 0f, 47f);
+				group.AddComponent<BoxCollider>().isTrigger = true;
+				GameObject biomeRoot = SceneFiller.Child(group, biome + "Props");
+				foreach (string prop in new[] { "Tree", "Rock" })
+				{
+					GameObject go = SceneFiller.Child(biomeRoot, biome + prop);
+					go.AddComponent<BoxCollider>();
+					go.AddComponent<Rigidbody>();
+					SceneFiller.Add<BiomeCullable>(go);
+				}
+				SceneFiller.Add<BiomeCullingGroup>(group, ("_biomeRoot", biomeRoot.transform));
+			}
 		}
 
 		/// <summary>A hub ball: a body with a sphere collider and the ball's physics (and the ball actor, for T = Ball).</summary>
@@ -825,6 +951,33 @@ namespace Host
 			GameObject floor = SceneFiller.Child(null, "Floor");
 			floor.AddComponent<BoxCollider>().size = new Vector3(1000f, 0.1f, 1000f);
 			Physics.floor = floor.GetComponent<Collider>();
+			_roomFloor = Physics.floor;
+			_grounds.Clear();
+		}
+
+		/// <summary>The room's floor, and the pieces of ground at floor height with their own collider (the jump posts).</summary>
+		static Collider _roomFloor;
+
+		static readonly List<BoxCollider> _grounds = new List<BoxCollider>();
+
+		/// <summary>
+		/// The ground a downward ray finds this frame: the piece of ground under a human player's body (its collider is
+		/// what the player's ground check hits and stands on), else the room's floor. One floor serves every body, so
+		/// the pieces lie at floor height.
+		/// </summary>
+		static Collider GroundUnderPlayers()
+		{
+			foreach (Player player in PlayerManager.GetSpawnedPlayers().Where(p => p.GetInfo().IsHuman()))
+			{
+				Vector3 position = player.GetPhysics().transform.position;
+				BoxCollider ground = _grounds.FirstOrDefault(g => g && Mathf.Abs(position.x - g.transform.position.x) <= g.size.x * 0.5f
+					&& Mathf.Abs(position.z - g.transform.position.z) <= g.size.z * 0.5f);
+				if (ground)
+				{
+					return ground;
+				}
+			}
+			return _roomFloor;
 		}
 
 		/// <summary>
@@ -837,6 +990,10 @@ namespace Host
 			if (!Physics.floor)
 			{
 				return;
+			}
+			if (_roomFloor)
+			{
+				Physics.floor = GroundUnderPlayers();
 			}
 			float height = Physics.floor.transform.position.y;
 			float dt = Time.deltaTime;
@@ -970,6 +1127,17 @@ namespace Host
 			GameObject hub = GameObject.Find("Overworld");
 			if (hub)
 			{
+				GameSave save = PlatformServices.GetGameSave();
+				lines.Add("stats: JumpBetweenAllPosts " + save.GetGlobalStat(GameStats.JumpBetweenAllPosts) + ", DestroyAllTinyTokyoBuildings "
+					+ save.GetGlobalStat(GameStats.DestroyAllTinyTokyoBuildings) + ", StartedBand " + save.GetGlobalStat(GameStats.StartedBand)
+					+ " (achievements " + (PlatformServices.CurrentPlatform.SupportsAchievements() ? "on" : "off") + ")");
+				PlayerCannon cannon = hub.GetComponentInChildren<PlayerCannon>();
+				LowGravityTrigger lowGravity = hub.GetComponentInChildren<LowGravityTrigger>(true);
+				lines.Add("cannon tilt " + (cannon ? cannon.transform.eulerAngles.ToString() : "-") + ", low gravity "
+					+ (lowGravity && lowGravity.enabled ? "on" : "off") + ", players' gravity mod "
+					+ string.Join(" ", PlayerManager.GetSpawnedPlayers().Where(p => p.GetInfo().IsHuman())
+						.Select(p => ((float)p.GetPhysics().gravityModLens).ToString("0.00", CultureInfo.InvariantCulture)))
+					+ ", shown culling group " + (BiomeCullingGroup.GetCurrentGroup() ? BiomeCullingGroup.GetCurrentGroup().name : "none"));
 				BiomeGate[] gates = hub.GetComponentsInChildren<BiomeGate>(true);
 				lines.Add("biome gates: " + string.Join(", ", gates.Select(g => g.GetBiome() + (g.gameObject.activeSelf ? " closed" : " open"))));
 			}
@@ -1075,6 +1243,33 @@ namespace Host
 				spin.body.position = spin.anchor + step * offset;
 				_spins[i] = (spin.body, spin.anchor, spin.aroundPole, spin.degreesLeft - SpinStep);
 			}
+		}
+
+		/// <summary>
+		/// leave &lt;object&gt; &lt;other or pN&gt;: the OnTriggerExit physics sends the object's trigger when the other
+		/// walks out of it (pN is player N's body).
+		/// </summary>
+		static string Leave(string[] args)
+		{
+			GameObject go = args.Length == 2 ? UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
+				.FirstOrDefault(g => g.name == args[0] && g.activeInHierarchy) : null;
+			Collider other = null;
+			int number;
+			if (args.Length == 2 && args[1].StartsWith("p", StringComparison.Ordinal) && int.TryParse(args[1].Substring(1), out number))
+			{
+				Player player = PlayerManager.GetSpawnedPlayers().Where(p => p.GetInfo().IsHuman()).ElementAtOrDefault(number - 1);
+				other = player ? player.GetPhysics().GetComponent<Collider>() : null;
+			}
+			else if (args.Length == 2)
+			{
+				other = BodyCollider(args[1]);
+			}
+			if (!go || !other)
+			{
+				return "leave <object> <other or pN>";
+			}
+			go.SendMessage("OnTriggerExit", other, SendMessageOptions.DontRequireReceiver);
+			return args[1] + " left " + args[0];
 		}
 
 		/// <summary>seed &lt;int&gt;: seeds the engine's random numbers, so a run's random picks (quests, finale modes) repeat.</summary>

@@ -232,6 +232,12 @@ namespace Host
 				Console.WriteLine("[host] no active " + (go ? otherName + " with a collider" : name));
 				return;
 			}
+			// A switched-off trigger collider reports nothing.
+			if (go.GetComponent<Collider>() && !go.GetComponent<Collider>().enabled)
+			{
+				Console.WriteLine("[host] " + name + "'s collider is off");
+				return;
+			}
 			go.SendMessage("OnTriggerEnter", collider, SendMessageOptions.DontRequireReceiver);
 		}
 

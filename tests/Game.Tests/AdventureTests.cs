@@ -474,5 +474,85 @@ namespace Game.Tests
 			Assert.Equal(1f, PlatformServices.GetGameSave().GetGlobalStat(GameStats.OverworldFullyExplored));
 			AssertRanClean();
 		}
+
+		/// <summary>
+		/// The hub's rides and stat pieces: the cannon takes a rider into the vehicle state and launches him on the jump,
+		/// boarding nobody while it swings back; the low-gravity zone lightens a player only while switched on and he is
+		/// inside; the posts post their stat for landings on every post in one run (a landing elsewhere starts over);
+		/// breaking both buildings posts theirs; the band posts nothing without achievements; entering a biome's
+		/// culling group shows its props and hides the others'.
+		/// </summary>
+		[Fact]
+		public void TheHubsRidesAndStatPiecesKeepTheirRules()
+		{
+			BootQuestDay(2);
+			Player player = PlayerManager.GetSpawnedPlayers().First(p => p.GetInfo().IsHuman());
+			PlayerPhysics physics = player.GetPhysics();
+			GameSave save = PlatformServices.GetGameSave();
+			Program.Run("reach PlayerCannon");
+			Program.Run("trigger PlayerCannon Player0");
+			Assert.True(physics.IsInState(PhysicsStateType.Vehicle));
+			Program.Run("press 1 Action1");
+			Advance(0.3f);
+			Assert.False(physics.IsInState(PhysicsStateType.Vehicle));
+			Assert.True(physics.transform.position.y > 0.5f);
+			Assert.False(GameObject.Find("PlayerCannon").GetComponent<Collider>().enabled);
+			Advance(3f);
+			Assert.True(physics.IsInState(PhysicsStateType.Grounded));
+
+			Program.Run("trigger LowGravityZone Player0");
+			Assert.Equal(1f, (float)physics.gravityModLens);
+			GameObject.Find("LowGravityZone").GetComponent<LowGravityTrigger>().ToggleButton();
+			Advance(1.5f);
+			Program.Run("trigger LowGravityZone Player0");
+			Assert.Equal(0.4f, (float)physics.gravityModLens, 3);
+			Program.Run("leave LowGravityZone p1");
+			Assert.Equal(1f, (float)physics.gravityModLens);
+
+			void HopTo(string target)
+			{
+				Program.Run("press 1 Action1");
+				Advance(0.1f);
+				Program.Run("reach " + target);
+				Advance(1.5f);
+			}
+			Program.Run("reach JumpPost0");
+			HopTo("JumpPost1");
+			HopTo("Drum");
+			HopTo("JumpPost2");
+			HopTo("JumpPost0");
+			Assert.Equal(0f, save.GetGlobalStat(GameStats.JumpBetweenAllPosts));
+			HopTo("JumpPost1");
+			Assert.Equal(1f, save.GetGlobalStat(GameStats.JumpBetweenAllPosts));
+
+			foreach (string building in new[] { "HubBuilding0", "HubBuilding1" })
+			{
+				Assert.Equal(0f, save.GetGlobalStat(GameStats.DestroyAllTinyTokyoBuildings));
+				for (int i = 0; i < 3; i++)
+				{
+					Program.Run("collide " + building + " Player0");
+					Advance(1f);
+				}
+			}
+			Assert.Equal(1f, save.GetGlobalStat(GameStats.DestroyAllTinyTokyoBuildings));
+
+			Assert.False(PlatformServices.CurrentPlatform.SupportsAchievements());
+			foreach (string instrument in new[] { "Drum", "PianoKey", "Cymbal" })
+			{
+				Program.Run("collide " + instrument + " p1 5");
+			}
+			Assert.Equal(0f, save.GetGlobalStat(GameStats.StartedBand));
+
+			Program.Run("trigger JungleAmbience Player0");
+			Program.Run("trigger JungleMusic Player0");
+			Program.Run("trigger JungleCulling Player0");
+			Assert.False(GameObject.Find("JungleTree").GetComponent<Rigidbody>().isKinematic);
+			Assert.True(GameObject.Find("HubTree").GetComponent<Rigidbody>().isKinematic);
+			Program.Run("trigger HubCulling Player0");
+			Assert.True(GameObject.Find("JungleTree").GetComponent<Rigidbody>().isKinematic);
+			Assert.Equal("HubCulling", BiomeCullingGroup.GetCurrentGroup().name);
+			Advance(1f);
+			AssertRanClean();
+		}
 	}
 }

@@ -7,21 +7,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-	public class AdventureTests : GameTest, IDisposable
+	public class AdventureTests : GameTest
 	{
-		/// <summary>The prefs asset lives for the whole process: the quick-start values go back for the next test.</summary>
-		void IDisposable.Dispose()
-		{
-			SausageSoccerPrefs.skipMenu = false;
-			SausageSoccerPrefs.skinOverride = null;
-			SausageSoccerPrefs.adventureMode = false;
-			SausageSoccerPrefs.overrideSeasonDay = false;
-			SausageSoccerPrefs.seasonDay = 0;
-			SausageSoccerPrefs.questOverrides = new QuestType[0];
-			SausageSoccerPrefs.buildMode = BuildMode.Release;
-			Dispose();
-		}
-
 		/// <summary>Boots with the quick-start config a player without player select needs (one human from device 1).</summary>
 		void BootQuickStart(string extraConfig = "")
 		{

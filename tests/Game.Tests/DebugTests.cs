@@ -14,23 +14,8 @@ namespace Game.Tests
 	/// <summary>Stats and achievements (J30), Twitch chat (J32), the bug report (J33), the console, hotkeys and quick start (J34).</summary>
 	public class DebugTests : GameTest, IDisposable
 	{
-		// The prefs asset lives for the whole test run, so each test puts back what it changed.
-		readonly Dictionary<FieldInfo, object> _prefs = new Dictionary<FieldInfo, object>();
-
-		public DebugTests()
-		{
-			foreach (FieldInfo field in typeof(SausageSoccerPrefs).GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				_prefs[field] = field.GetValue(HostScenes.Prefs);
-			}
-		}
-
 		void IDisposable.Dispose()
 		{
-			foreach (var pref in _prefs)
-			{
-				pref.Key.SetValue(HostScenes.Prefs, pref.Value);
-			}
 			I2.Loc.LocalizationManager.CurrentLanguage = "English";
 			Environment.SetEnvironmentVariable(DebugSetup.TrelloAddressVariable, null);
 			Dispose();

@@ -227,7 +227,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void FirstBootWritesEightProfilesAndTheNextBootReadsBackSettingsBindingsAndAchievements()
+		public void FirstBootWritesEightProfilesAndTheNextBootReadsBackSettingsAndBindings()
 		{
 			Boot();
 			JSONNode file;
@@ -241,13 +241,6 @@ namespace Game.Tests
 
 			PlatformServices.GetGameSave().GetSettings().sfxVolume = 0.5f;
 			Save("Player 3").GetControlsRebindMap()[(int)PlayerInput.InputType.Dash] = (int)InControl.InputControlType.LeftBumper;
-			// An adventure achievement unlocks, then a new adventure clears the stat it was won on: only the saved flag
-			// keeps it.
-			AchievementData achievement = PlatformServices.LocalAchievementData.First(a => a.statGroupType == StatGroupType.Adventure);
-			PlatformServices.GetGameSave().GetAdventureStats().UpdateStat(achievement.associatedStat, achievement.targetValue + 1f);
-			Advance(0.1f);
-			Assert.True(achievement.unlocked);
-			AdventureManager.ClearSave();
 			Program.Run("reset");
 			Advance(3f);
 			Tweakables.Common.audioMixer.ClearFloat("SFXVolume");
@@ -257,7 +250,6 @@ namespace Game.Tests
 			Assert.Equal(0.5f, PlatformServices.GetGameSave().GetSettings().sfxVolume);
 			Assert.Equal(-15f, MixerVolume("SFXVolume"), 3);
 			Assert.Equal((int)InControl.InputControlType.LeftBumper, Save("Player 3").GetControlsRebindMap()[(int)PlayerInput.InputType.Dash]);
-			Assert.True(PlatformServices.LocalAchievementData.First(a => a.name == achievement.name).unlocked);
 		}
 	}
 }

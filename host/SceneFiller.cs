@@ -18,7 +18,7 @@ namespace Host
 
 		const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-		/// <summary>Creates an inactive-in-hierarchy child (or root) GameObject, so Awake waits until the scene activates.</summary>
+		/// <summary>Creates a GameObject under the parent (or at the root), switched off when asked so it wakes only once shown.</summary>
 		public static GameObject Child(GameObject parent, string name, bool active = true)
 		{
 			var go = new GameObject(name);

@@ -114,6 +114,67 @@ namespace Game.Tests
 			AssertRanClean();
 		}
 
+		/// <summary>
+		/// The arena change: hidden while only the stadium is unlocked; once the unlock sequence gives BUG_MUSEUM, the
+		/// picker refuses a locked arena and reloads the lobby in the unlocked one.
+		/// </summary>
+		[Fact]
+		public void ArenaSelectRefusesALockedArenaAndReloadsTheLobbyInAnUnlockedOne()
+		{
+			Join(TeamID.Red, TeamID.Blue);
+			PlayerManager.CachePlayerInfos();
+			void Lobby()
+			{
+				GameManager.GSM.ClearGameStates();
+				GameManager.GSM.PushGameState(GameStateType.ArenaModeSelect, new GameStatePlayModeParams { level = Arena, skipPlayerSelect = true });
+				Advance(3f);
+			}
+			void Press(string line)
+			{
+				Program.Run(line);
+				Advance(0.5f);
+			}
+			Lobby();
+			Assert.False(UnityEngine.Object.FindObjectOfType<ArenaModeSelectPayload>().GetComponentInChildren<ArenaSelectTrigger>(true).gameObject.activeInHierarchy);
+
+			GameSave save = PlatformServices.GetGameSave();
+			for (int i = 0; i < 4; i++)
+			{
+				save.AddUnlockXP(save.GetRequiredXP());
+				save.GetNextUnlock();
+			}
+			Assert.Equal(new[] { GameScenes.AQUARIUM, GameScenes.BUG_MUSEUM }, save.GetUnlockedArenas());
+			Lobby();
+			Trigger(Human().GetPayload().GetComponentInChildren<InteractTriggerSensor>(), UnityEngine.Object.FindObjectOfType<ArenaSelectTrigger>());
+			Advance(0.1f);
+			Press("press 1 Action3");
+			var picker = UnityEngine.Object.FindObjectOfType<WidgetArenaSelect>();
+			GameScenes Selected() => ((WidgetArenaOption)SceneFiller.Get(picker, "_selectedOption")).GetLevelToLoad();
+			Assert.Equal(Arena, Selected());
+
+			// Down to JUNKYARD (locked): refused.
+			Press("stick 1 left 0 -1");
+			Press("stick 1 left 0 0");
+			Assert.Equal(GameScenes.JUNKYARD, Selected());
+			Press("press 1 Action1");
+			Assert.True(picker.gameObject.activeSelf);
+			Assert.True(GameManager.GSM.IsInState(GameStateType.ArenaModeSelect));
+			Assert.Equal(Arena, GameManager.GSM.GetActiveState<GameStateArenaModeSelect>().GetLevelToLoad());
+
+			// Up and right to BUG_MUSEUM: saved, and the lobby loads there with the same players.
+			Press("stick 1 left 0 1");
+			Press("stick 1 left 1 0");
+			Press("stick 1 left 0 0");
+			Assert.Equal(GameScenes.BUG_MUSEUM, Selected());
+			Press("press 1 Action1");
+			Advance(4f);
+			Assert.True(GameManager.GSM.IsInState(GameStateType.ArenaModeSelect));
+			Assert.Equal(GameScenes.BUG_MUSEUM, GameManager.GSM.GetActiveState<GameStateArenaModeSelect>().GetLevelToLoad());
+			Assert.Equal("BUG_MUSEUM", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+			Assert.Equal(2, PlayerManager.GetSpawnedPlayers().Count);
+			AssertRanClean();
+		}
+
 		[Fact]
 		public void SoccerGoalScoresForTheGoalsTeamAndTheLeaderWinsWhenTimeRunsOut()
 		{

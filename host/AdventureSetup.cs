@@ -649,26 +649,9 @@ namespace Host
 			var buildings = new List<BreakableBuilding>();
 			for (int i = 0; i < 2; i++)
 			{
-				GameObject go = SceneFiller.Child(root, "HubBuilding" + i);
-				go.transform.position = new Vector3(-42f - i * 6f, 0f, -40f);
-				go.AddComponent<Rigidbody>().isKinematic = true;
-				GameObject building = SceneFiller.Child(go, "Building");
-				building.AddComponent<BoxCollider>();
-				PlayerSetup.Model(building);
-				var pieces = new Rigidbody[2];
-				for (int p = 0; p < pieces.Length; p++)
-				{
-					GameObject piece = SceneFiller.Child(go, "Piece" + p);
-					piece.transform.localPosition = new Vector3(0f, p + 0.5f, 0f);
-					piece.AddComponent<BoxCollider>();
-					PlayerSetup.Model(piece);
-					pieces[p] = piece.AddComponent<Rigidbody>();
-					pieces[p].isKinematic = true;
-				}
-				GameObject spikes = SceneFiller.Child(go, "SpikeTrap");
-				spikes.AddComponent<BoxCollider>();
-				buildings.Add(SceneFiller.Add<BreakableBuilding>(go, ("_building", building.transform), ("_breakPieces", pieces),
-					("_spikeTrap", spikes.transform), ("_hittable", null)));
+				BreakableBuilding building = ArenaHazards.Building(root, "HubBuilding" + i, new Vector3(-42f - i * 6f, 0f, -40f), 2);
+				building.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+				buildings.Add(building);
 			}
 			SceneFiller.Add<BreakBuildingsAchievement>(SceneFiller.Child(root, "BreakBuildingsAchievement"), ("_buildings", buildings));
 

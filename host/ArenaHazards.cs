@@ -242,26 +242,32 @@ namespace Host
 		{
 			for (int i = 0; i < 2; i++)
 			{
-				GameObject go = SceneFiller.Child(null, "BreakableBuilding" + i);
-				go.transform.position = new Vector3(i == 0 ? -9f : 9f, 0f, -9f);
-				GameObject building = SceneFiller.Child(go, "Building");
-				building.AddComponent<BoxCollider>();
-				PlayerSetup.Model(building);
-				var pieces = new Rigidbody[3];
-				for (int p = 0; p < pieces.Length; p++)
-				{
-					GameObject piece = SceneFiller.Child(go, "Piece" + p);
-					piece.transform.localPosition = new Vector3(0f, p + 0.5f, 0f);
-					piece.AddComponent<BoxCollider>();
-					PlayerSetup.Model(piece);
-					pieces[p] = piece.AddComponent<Rigidbody>();
-					pieces[p].isKinematic = true;
-				}
-				GameObject spikes = SceneFiller.Child(go, "SpikeTrap");
-				spikes.AddComponent<BoxCollider>();
-				SceneFiller.Add<BreakableBuilding>(go, ("_building", building.transform), ("_breakPieces", pieces),
-					("_spikeTrap", spikes.transform), ("_hittable", null));
+				Building(null, "BreakableBuilding" + i, new Vector3(i == 0 ? -9f : 9f, 0f, -9f), 3);
 			}
+		}
+
+		/// <summary>One breakable building with its standing model, break pieces and spike trap.</summary>
+		internal static BreakableBuilding Building(GameObject parent, string name, Vector3 position, int pieceCount)
+		{
+			GameObject go = SceneFiller.Child(parent, name);
+			go.transform.position = position;
+			GameObject building = SceneFiller.Child(go, "Building");
+			building.AddComponent<BoxCollider>();
+			PlayerSetup.Model(building);
+			var pieces = new Rigidbody[pieceCount];
+			for (int p = 0; p < pieces.Length; p++)
+			{
+				GameObject piece = SceneFiller.Child(go, "Piece" + p);
+				piece.transform.localPosition = new Vector3(0f, p + 0.5f, 0f);
+				piece.AddComponent<BoxCollider>();
+				PlayerSetup.Model(piece);
+				pieces[p] = piece.AddComponent<Rigidbody>();
+				pieces[p].isKinematic = true;
+			}
+			GameObject spikes = SceneFiller.Child(go, "SpikeTrap");
+			spikes.AddComponent<BoxCollider>();
+			return SceneFiller.Add<BreakableBuilding>(go, ("_building", building.transform), ("_breakPieces", pieces),
+				("_spikeTrap", spikes.transform), ("_hittable", null));
 		}
 
 		/// <summary>The trees: their bending material follows the players, and a rustle plays while a sensed player moves.</summary>

@@ -57,16 +57,7 @@ namespace UnityEngine
 		public Vector2 lightmapCoord { get; set; }
 		public Collider collider { get; set; }
 		public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
-		public Transform transform
-		{
-			get
-			{
-				Rigidbody body = rigidbody;
-				if (body != null)
-					return body.transform;
-				return collider != null ? collider.transform : null;
-			}
-		}
+		public Transform transform => Physics.BodyOrColliderTransform(collider);
 	}
 
 	/// <summary>One contact of a collision.</summary>
@@ -106,16 +97,7 @@ namespace UnityEngine
 		public Vector3 impulse { get; set; }
 		public ContactPoint[] contacts { get; set; } = new ContactPoint[0];
 		public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
-		public Transform transform
-		{
-			get
-			{
-				Rigidbody body = rigidbody;
-				if (body != null)
-					return body.transform;
-				return collider != null ? collider.transform : null;
-			}
-		}
+		public Transform transform => Physics.BodyOrColliderTransform(collider);
 		public GameObject gameObject
 		{
 			get
@@ -132,6 +114,15 @@ namespace UnityEngine
 	/// </summary>
 	public static class Physics
 	{
+		/// <summary>The transform of the collider's rigidbody, else of the collider (RaycastHit and Collision).</summary>
+		internal static Transform BodyOrColliderTransform(Collider collider)
+		{
+			if (collider == null)
+				return null;
+			Rigidbody body = collider.attachedRigidbody;
+			return body != null ? body.transform : collider.transform;
+		}
+
 		public const int DefaultRaycastLayers = ~(1 << 2);
 		public const int AllLayers = ~0;
 

@@ -141,7 +141,7 @@ namespace Host
 			camera.tag = "MainCamera";
 			camera.AddComponent<Camera>();
 			camera.AddComponent<UnityEngine.PostProcessing.PostProcessingBehaviour>().profile = new UnityEngine.PostProcessing.PostProcessingProfile();
-			SceneFiller.Add<CameraManager>(camera);
+			SceneFiller.Add<CameraManager>(camera, ("_postProcessing", camera.GetComponent<UnityEngine.PostProcessing.PostProcessingBehaviour>()));
 
 			SceneFiller.Add<ObjectPool>(SceneFiller.Child(root, "ObjectPool"));
 			SceneFiller.Add<TimeManager>(SceneFiller.Child(root, "TimeManager"));

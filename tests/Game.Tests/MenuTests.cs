@@ -180,6 +180,24 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ImageEffectsAndAntiAliasingSetTheCameraProfileAndTheNextBootLoadsThemAndTheRest()
+		{
+			BootToModePage();
+			Click("SettingsButton");
+			Click("ImageEffectsOFF");
+			Click("AntiAliasingDOWN");
+			Program.Run("type TwitchInputField streamer");
+			Program.Run("reset");
+			Advance(3f);
+
+			EngineLoop.Reset();
+			Boot();
+			Assert.Equal(UnityEngine.PostProcessing.AntialiasingModel.FxaaPreset.Quality, CameraManager.GetPostProcessing().profile.antialiasing.settings.fxaaSettings.preset);
+			Assert.Equal(new[] { "streamer" }, TwitchManager.GetChatClient().JoinedChannels);
+			AssertRanClean();
+		}
+
+		[Fact]
 		public void RebindPageRefusesToCloseWhileARequiredInputIsUnbound()
 		{
 			BootToModePage();

@@ -559,6 +559,12 @@ public class PanelDialogue : PanelBase
 
 	private bool WasAdvancePressed()
 	{
+		// The dialogue waits under the pause menu.
+		if (GameManager.GSM.IsStateActive(GameStateType.PauseMenu))
+		{
+			return false;
+		}
+
 		InputDevice reader = GetReaderDevice();
 		if (reader != null)
 		{

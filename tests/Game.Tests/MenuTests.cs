@@ -198,6 +198,33 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheTutorialDialogueWaitsUnderThePauseMenu()
+		{
+			Directory.CreateDirectory(DataPath);
+			File.WriteAllText(Path.Combine(DataPath, SausageSoccerPrefs.ConfigFileName), "skipMenu = true\nskinOverride = Scout\n");
+			BootToModePage();
+			Click("AdventureButton");
+			Advance(7f);
+			Program.Run("press 1 Command");
+			for (int i = 0; i < 3; i++)
+			{
+				Advance(1f);
+				Program.Run("press 1 Action1");
+			}
+			Assert.True(GameManager.GSM.IsInState(GameStateType.PauseMenu));
+			Assert.True(UIManager.GetPanel<PanelDialogue>().gameObject.activeSelf);
+
+			UIManager.GetPanel<PanelPauseMenu>().OnClickResume();
+			for (int i = 0; i < 3; i++)
+			{
+				Advance(1f);
+				Program.Run("press 1 Action1");
+			}
+			Advance(3f);
+			Assert.False(UIManager.GetPanel<PanelDialogue>().gameObject.activeSelf);
+		}
+
+		[Fact]
 		public void RebindPageRefusesToCloseWhileARequiredInputIsUnbound()
 		{
 			BootToModePage();

@@ -789,13 +789,13 @@ public class PanelPlayerSelect : PanelCursorTokenBase
 
 	private void OnDeviceDetached(InputDevice inputDevice)
 	{
-		for (int i = 0; i < _playerSlots.Count; i++)
+		for (int i = _playerSlots.Count - 1; i >= 0; i--)
 		{
-			// RemoveSlot changes _playerSlots during this loop, so the entry that slides into
-			// index i is skipped. The device is also deregistered twice, here and in RemoveSlot.
-			if (this._playerSlots[i].GetPlayerInfo() && this._playerSlots[i].GetPlayerInfo().inputDevice == inputDevice)
+			// PlayerManager's own handler has already taken the device from its player, so the slot
+			// is found by the device it last used; the device is handed back for RemoveSlot to deregister.
+			if (this._playerSlots[i].GetPlayerInfo() && !this._playerSlots[i].GetPlayerInfo().HasInputDevice() && this._playerSlots[i].GetPlayerInfo().GetPrevInputGUI() == inputDevice.GUID)
 			{
-				PlayerManager.DeregisterDevice(inputDevice);
+				this._playerSlots[i].GetPlayerInfo().inputDevice = inputDevice;
 				this.RemoveSlot(this._playerSlots[i]);
 			}
 		}

@@ -185,6 +185,22 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void UnpluggingAJoinedControllerTakesAwayOnlyItsSlotAndPlayer()
+		{
+			QuickPlay();
+			Program.Run("press 1 RightBumper");
+			Program.AttachDevice("Controller 2");
+			Program.Run("press 2 Action1");
+			PlayerInfo[] stay = { Player(InputManager.Devices[0]), PlayerManager.GetPlayerInfos().Single(p => !p.IsHuman()) };
+
+			Program.Run("detach 2");
+			Advance(0.5f);
+			Assert.Equal(stay, PlayerManager.GetPlayerInfos());
+			Assert.Equal(stay, PlayerSelect.GetPlayerSlots().Select(s => s.GetPlayerInfo()).Where(i => i));
+			AssertRanClean();
+		}
+
+		[Fact]
 		public void ADropInTakesOverTheLowestBotAndItsControllerComesBackToIt()
 		{
 			ArenaLobby();

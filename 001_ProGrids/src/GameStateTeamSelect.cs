@@ -46,7 +46,7 @@ public class GameStateTeamSelect : SSCGameState
 
 	public override IEnumerator OnEnterStateRoutine()
 	{
-		if (GetLoadSavePanel().gameObject.activeSelf && GetLoadSavePanel().HideRoutine() == null)
+		if (GetLoadSavePanel().gameObject.activeSelf)
 			yield return GetLoadSavePanel().Hide();
 	}
 

@@ -249,6 +249,7 @@ namespace Game.Tests
 			soccer.Interact(PlayerManager.GetSpawnedPlayers().First(p => p.GetInfo().IsHuman()).GetManualInput());
 			Advance(3f);
 			Assert.True(IsOnTop(GameStateType.TeamSelect));
+			Assert.False(UIManager.GetPanel<PanelLoadSave>().gameObject.activeSelf);
 			PanelTeamSelect panel = UIManager.GetPanel<PanelTeamSelect>();
 			PlayerInfo first = Player(InputManager.Devices[0]);
 			PlayerInfo second = Player(InputManager.Devices[1]);

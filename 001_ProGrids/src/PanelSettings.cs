@@ -230,8 +230,6 @@ public class PanelSettings : PanelBase
 		OnChangeVSync(GetSettings().vsyncCount);
         OnChangeCommentary(GetSettings().commentaryEnabled ? 0 : 1);
 		OnChangeImageEffects(GetSettings().imageEffects ? 0 : 1);
-		// The sanitised name is what the field shows, but the raw argument is what gets stored, so
-		// a pasted "twitch.tv/" prefix stays in the saved settings.
 		OnChangeTwitchUsername(GetSettings().twitchUsername);
 		OnChangeWindowMode((int)GetSettings().windowMode);
 
@@ -934,7 +932,7 @@ public class PanelSettings : PanelBase
 		// sanitize
 		_twitchInputField.text = twitchUsername.Replace("twitch.tv/", string.Empty);
 
-        GetSettings().twitchUsername = twitchUsername;
+        GetSettings().twitchUsername = _twitchInputField.text;
     }
 
     public void OnChangeWindowMode(int buttonIndex)

@@ -180,13 +180,13 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ImageEffectsAndAntiAliasingSetTheCameraProfileAndTheNextBootLoadsThemAndTheRest()
+		public void ImageEffectsAntiAliasingAndTheTwitchNameWithoutItsPrefixApplyAndTheNextBootLoadsThemAll()
 		{
 			BootToModePage();
 			Click("SettingsButton");
 			Click("ImageEffectsOFF");
 			Click("AntiAliasingDOWN");
-			Program.Run("type TwitchInputField streamer");
+			Program.Run("type TwitchInputField twitch.tv/streamer");
 			Program.Run("reset");
 			Advance(3f);
 

@@ -140,8 +140,8 @@ public abstract class SSCGameState : GameStateBase
 			playerInfo.character = playerInfo.skinData.GetCharacter();
 			playerInfo.hat = SausageSoccerPrefs.hatOverride;
 			playerInfo.saveData = PlatformServices.GetPlayerSaves()[0];
-			// The saved last-worn hat replaces the hat override set two lines above.
-			playerInfo.hat = playerInfo.saveData.lastWornHat;
+			if (SausageSoccerPrefs.hatOverride == HatType.None)
+				playerInfo.hat = playerInfo.saveData.lastWornHat;
 			humanCount++;
 		}
 

@@ -160,10 +160,11 @@ namespace Game.Tests
 		public void QuickStartBootsIntoAModeAndTheConsoleAndHotkeysDriveTheGame()
 		{
 			BootWithConfig("buildMode = Dev", "skipMenu = true", "initGameState = Soccer", "levelOverride = AQUARIUM", "skinOverride = Scout",
-				"botCount = 1", "skipCountdowns = true", "gameTimeOverride = 30", "botCount = many", "no_such_pref = 1");
+				"hatOverride = Afro", "botCount = 1", "skipCountdowns = true", "gameTimeOverride = 30", "botCount = many", "no_such_pref = 1");
 			Assert.True(GameManager.GSM.GetActiveState<GameStateGameMode>().GetStartedMatch());
 			Assert.True(GameManager.GSM.IsInState(GameStateType.Soccer));
 			Assert.Equal(2, PlayerManager.GetSpawnedPlayers().Count); // the player on the Scout skin and one bot
+			Assert.Equal(HatType.Afro, PlayerManager.GetPlayerInfos()[0].hat); // over the save's last-worn hat
 			Assert.Equal(30f, SausageSoccerPrefs.gameTimeOverride);
 
 			Program.Run("loadmode menu");

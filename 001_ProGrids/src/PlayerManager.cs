@@ -774,13 +774,13 @@ public class PlayerManager : Singleton<PlayerManager>
   }
 
   /// <summary>
-  /// This only deregisters players from the spawned list. Their objects stay in the scene.
+  /// Kills every active player as a death in play does (Kill also deregisters it).
   /// </summary>
   [Tilde.ConsoleCommand("killplayers", "Kill all active players.")]
   public static void KillPlayers() {
     var playerPhysicsArray = GameObject.FindObjectsOfType<PlayerPhysics>();
     foreach (var playerPhysics in playerPhysicsArray) {
-      DeregisterSpawnedPlayer(playerPhysics.GetPlayer());
+      playerPhysics.GetPlayer().Kill();
     }
   }
 

@@ -166,6 +166,10 @@ namespace Game.Tests
 			Assert.Equal(2, PlayerManager.GetSpawnedPlayers().Count); // the player on the Scout skin and one bot
 			Assert.Equal(HatType.Afro, PlayerManager.GetPlayerInfos()[0].hat); // over the save's last-worn hat
 			Assert.Equal(30f, SausageSoccerPrefs.gameTimeOverride);
+			var killed = new List<Player>();
+			GameEvents.AddListener<GameEventPlayerKilled>(e => killed.Add(e.GetPlayer()));
+			Program.Run("killplayers");
+			Assert.Equal(2, killed.Count);
 
 			Program.Run("loadmode menu");
 			Assert.True(GameManager.GSM.IsInState(GameStateType.MainMenu));

@@ -325,11 +325,13 @@ namespace Host
 			{
 				GameObject set = SceneFiller.Child(root, "Entrance" + entrances[i]);
 				set.transform.position = new Vector3(i * 3f, 0f, -3f);
-				for (int j = 0; j < 4; j++)
+				// One point per player slot, eight in two rows.
+				Transform[] points = Enumerable.Range(0, 8).Select(j => SceneFiller.Child(set, "Spawn" + j).transform).ToArray();
+				for (int j = 0; j < points.Length; j++)
 				{
-					SceneFiller.Child(set, "Spawn" + j).transform.localPosition = new Vector3(j, 0f, 0f);
+					points[j].localPosition = new Vector3(j % 4, 0f, -(j / 4));
 				}
-				SceneFiller.Add<EntranceSpawnsTag>(set, ("_level", entrances[i]));
+				SceneFiller.Add<EntranceSpawnsTag>(set, ("_level", entrances[i]), ("_spawnPoints", points));
 			}
 
 			foreach (var door in HubDoors)
@@ -785,11 +787,11 @@ namespace Host
 			return SceneFiller.Add<T>(go);
 		}
 
-		/// <summary>A room's spawn payload prefab: four spawn points in a row and the room's camera settings.</summary>
+		/// <summary>A room's spawn payload prefab: eight spawn points in a row (one per player) and the room's camera settings.</summary>
 		static ArenaSpawnPayload SpawnPayloadPrefab(GameScenes scene)
 		{
 			GameObject prefab = GameObject.CreatePrefab(scene + "SpawnPayload");
-			SpawnPoint[] points = Enumerable.Range(0, 4).Select(i => SpawnPoint<SpawnPoint>(prefab, "Spawn" + i, new Vector3(i * 1.5f, 0f, 0f))).ToArray();
+			SpawnPoint[] points = Enumerable.Range(0, 8).Select(i => SpawnPoint<SpawnPoint>(prefab, "Spawn" + i, new Vector3(i * 1.5f, 0f, 0f))).ToArray();
 			return SceneFiller.Add<ArenaSpawnPayload>(prefab, ("_spawnPoints", points));
 		}
 

@@ -207,8 +207,8 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// Free play from the menu: player select over the hub, the players at the hub's entrance, the gates of the
-		/// biomes the save holds open, and a door that saves and switches to its room.
+		/// Free play from the menu: player select over the hub, the eight players on separate spots at the hub's
+		/// entrance, the gates of the biomes the save holds open, and a door that saves and switches to its room.
 		/// </summary>
 		[Fact]
 		public void TheFreeHubSpawnsAtTheEntranceOpensSavedBiomesAndADoorSavesAndSwitches()
@@ -224,14 +224,24 @@ namespace Game.Tests
 			Advance(0.65f);
 			Program.Run("stick 1 left 0 0");
 			Program.Run("press 1 Action1");
-			Program.Run("press 1 RightBumper");
+			for (int i = 0; i < 7; i++)
+			{
+				Program.Run("press 1 RightBumper");
+			}
 			Program.Run("press 1 Command");
-			Advance(8f);
+			// Looked at as they land, before the bots wander off.
+			for (int i = 0; i < 80 && PlayerManager.GetSpawnedPlayers().Count < 8; i++)
+			{
+				Advance(0.1f);
+			}
 
 			Assert.True(GameManager.GSM.IsInState(GameStateType.Overworld));
 			Transform entrance = UnityEngine.Object.FindObjectsOfType<EntranceSpawnsTag>().Single(e => e.name == "EntranceEntranceHub").transform;
-			Assert.Equal(2, PlayerManager.GetSpawnedPlayers().Count);
-			Assert.All(PlayerManager.GetSpawnedPlayers(), p => Assert.True(Vector3.Distance(p.GetPhysics().transform.position, entrance.position) < 4f));
+			Vector3[] spots = PlayerManager.GetSpawnedPlayers().Select(p => p.GetPhysics().transform.position).ToArray();
+			Assert.Equal(8, spots.Length);
+			Assert.All(spots, spot => Assert.True(Vector3.Distance(spot, entrance.position) < 4f));
+			Assert.All(spots, spot => Assert.Single(spots, other => Vector3.Distance(spot, other) < 0.5f));
+			Advance(5f);
 			Assert.Equal(new[] { "SeaGate" }, GameObject.Find("Overworld").GetComponentsInChildren<BiomeGate>(true)
 				.Where(g => !g.gameObject.activeSelf).Select(g => g.name).ToArray());
 

@@ -1128,7 +1128,7 @@ namespace Host
 			}
 			foreach (PlayerNPCInput npc in AdventureManager.GetActiveNPCs())
 			{
-				lines.Add("npc " + npc.GetPlayer().GetInfo().character + " at " + npc.transform.position + (npc.IsGoingToTarget() ? " (walking)" : ""));
+				lines.Add("npc " + npc.GetPlayer().GetInfo().character + " at " + npc.transform.position + " " + npc.location + (npc.IsGoingToTarget() ? " (walking)" : ""));
 			}
 			return string.Join("\n", lines);
 		}

@@ -111,6 +111,10 @@ namespace Host
 		static void SetUpUnlockProgress(PanelUnlockProgress panel)
 		{
 			SceneFiller.Set(panel, "_continueTween", Widget<ScaleTween>(panel.gameObject, "Continue"));
+			// The meter's fill sounds, low to full, each with its clip.
+			GameSound[] sounds = { GameSound.SFX_UI_FillMeter_Low, GameSound.SFX_UI_FillMeter_Medium, GameSound.SFX_UI_FillMeter_Full };
+			SceneFiller.Set(panel, "_fillMeterSounds", sounds);
+			SceneFiller.Set(panel, "_fillMeterClips", sounds.Select(s => AudioClip.Create(s.ToString(), 44100, 1, 44100, false)).ToArray());
 		}
 
 		/// <summary>The loot box stage (a prefab), the smash bar and instruction tweens, and one trophy per arena.</summary>

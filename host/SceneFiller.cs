@@ -225,7 +225,8 @@ namespace Host
 				// Game behaviours in arrays are prefabs or scene links the host sets itself.
 				return element.Assembly == typeof(Object).Assembly || element.Assembly.GetName().Name == "Plugins";
 			}
-			return element.IsValueType || element == typeof(string);
+			// An empty array or list of values (enums, numbers, strings) stays empty, as Unity leaves it.
+			return false;
 		}
 
 		/// <summary>A blank stand-in for a referenced object: a child GameObject with the component, or an empty asset.</summary>

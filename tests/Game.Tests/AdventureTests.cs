@@ -120,7 +120,8 @@ namespace Game.Tests
 			Advance(3f);
 			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.Soccer));
 			Advance(5f);
-			Assert.StartsWith("ArenaLoader_", GameManager.GSM.GetStackedState<GameStateGameMode>().GetLevelToLoad().ToString());
+			// Day 1's quest goes to the day's new biome, the jungle, and its match to the jungle's arena.
+			Assert.Equal(GameScenes.ArenaLoader_Jungle, GameManager.GSM.GetStackedState<GameStateGameMode>().GetLevelToLoad());
 
 			Program.Run("settimer 2");
 			Program.Run("trigger RedGoal SoccerBall(Clone)");

@@ -279,9 +279,11 @@ namespace Host
 			}
 		}
 
+		/// <summary>The stat rows' reveal tweens and the curve the counters tick up along (0 to 1).</summary>
 		[SetsUp(typeof(PanelDayEnd))]
 		static void SetUpPanelDayEnd(PanelDayEnd panel)
 		{
+			SceneFiller.Set(panel, "_tickUpStatCurve", AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
 			Tweens(panel, "_islandExploredProgressText", "_matchesPlayedProgressText", "_stuffUnlockedProgressText", "_winRatingProgressText");
 			foreach (string field in new[] { "_islandExploredTween", "_matchesPlayedTween", "_stuffUnlockedTween", "_winRatingTween", "_continueButtonTween" })
 			{
@@ -1076,7 +1078,7 @@ namespace Host
 		}
 
 		/// <summary>
-		/// adventure: the active scene, the day, the quests of the day (started, done), the progress keys, each player's place, hat and
+		/// adventure: the active scene, the day, the quests of the day (started, done), the progress keys, the day end's rows, each player's place, hat and
 		/// hat coins, the biome gates and the NPCs.
 		/// </summary>
 		static string Describe(string[] args)
@@ -1092,6 +1094,12 @@ namespace Host
 			if (dialogue.gameObject.activeInHierarchy)
 			{
 				lines.Add("dialogue: " + string.Join(" | ", dialogue.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text).Where(t => t.Length > 0)));
+			}
+			PanelDayEnd dayEnd = UIManager.GetPanel<PanelDayEnd>();
+			if (dayEnd.gameObject.activeInHierarchy)
+			{
+				lines.Add("day end: " + string.Join(" ", new[] { "_islandExploredProgressText", "_matchesPlayedProgressText", "_stuffUnlockedProgressText", "_winRatingProgressText" }
+					.Select(f => ((TextMeshProUGUI)SceneFiller.Get(dayEnd, f)).text)));
 			}
 			var tasks = (IEnumerable<QuestTask>)SceneFiller.Get(TaskManager.instance, "_activeTasks");
 			lines.Add("tasks: " + string.Join(", ", tasks.Select(t => SceneFiller.Get(t, "_text") + (t.IsFinished() ? " (done)" : ""))));

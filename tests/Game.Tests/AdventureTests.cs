@@ -140,12 +140,16 @@ namespace Game.Tests
 		public void EndingTheDayCreditsItsQuestsAndTheNewsShowLeadsToTheNextDay()
 		{
 			BootQuestDay(1);
+			Program.Run("trigger ExploreHubFront Player0");
 			Program.Run("key LeftShift Y");
 			Advance(8f);
 
 			Assert.True(GameManager.GSM.IsInState(GameStateType.AdventureDayEnd));
 			Assert.Equal(new[] { QuestType.Story_MiseryLovesCompany }, AdventureManager.GetQuestTypesCompleteToday());
 			ReadUntil(() => UIManager.GetPanel<PanelDayEnd>().gameObject.activeSelf);
+			// The results count up to the day's figures: a tenth of the island explored.
+			Advance(6f);
+			Assert.Equal("10%", ((TMPro.TextMeshProUGUI)SceneFiller.Get(UIManager.GetPanel<PanelDayEnd>(), "_islandExploredProgressText")).text);
 			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.Overworld));
 			Advance(3f);
 

@@ -116,10 +116,12 @@ namespace Host
 			ui.unlockBookPrefab = ui.unlockBookPrefab ? ui.unlockBookPrefab : UnlockBookPrefab();
 			if (!ui.physicsTextPrefab)
 			{
+				// A letter or word of the credits: its collider, its body (still until a hit sets it dynamic) and its text.
 				GameObject text = UIPrefab("PhysicsText");
 				text.AddComponent<BoxCollider>();
-				text.AddComponent<Rigidbody>();
-				text.AddComponent<DynamicOnHit>();
+				Rigidbody body = text.AddComponent<Rigidbody>();
+				body.isKinematic = true;
+				SceneFiller.Add<DynamicOnHit>(text, ("_rbsToSetDynamic", new[] { body }));
 				ui.physicsTextPrefab = text.AddComponent<TextMeshProUGUI>();
 			}
 
@@ -291,7 +293,7 @@ namespace Host
 			}
 		}
 
-		/// <summary>The credit panes (a layout of names) and the spawn points the players drop in at.</summary>
+		/// <summary>The credit panes (a layout of a title and a few lines) and the spawn points the players drop in at.</summary>
 		[SetsUp(typeof(PanelCredits))]
 		static void SetUpPanelCredits(PanelCredits panel)
 		{
@@ -300,7 +302,13 @@ namespace Host
 			GameObject pane = SceneFiller.Child(panes, "Pane");
 			pane.AddComponent<RectTransform>();
 			pane.AddComponent<VerticalLayoutGroup>();
-			SceneFiller.Child(pane, "Title").AddComponent<TextMeshProUGUI>().text = "Credits";
+			var title = SceneFiller.Child(pane, "Title").AddComponent<TextMeshProUGUI>();
+			title.text = "Credits";
+			var lines = SceneFiller.Child(pane, "Lines").AddComponent<TextMeshProUGUI>();
+			lines.text = "Thanks for playing\nSee you next season";
+			// The title breaks into hittable letters, the lines into hittable words.
+			SceneFiller.Set(panel, "_perCharPhysicsTexts", new[] { title });
+			SceneFiller.Set(panel, "_perWordPhysicsTexts", new[] { lines });
 			SceneFiller.Set(panel, "_creditPanesRoot", panesRect);
 			SceneFiller.Set(panel, "_spawnPoints", Enumerable.Range(0, 4)
 				.Select(i => SpawnPoint<SpawnPoint>(panel.gameObject, "CreditsSpawn" + i, new Vector3(i * 2f, 0f, 0f))).ToArray());
@@ -1078,7 +1086,7 @@ namespace Host
 		}
 
 		/// <summary>
-		/// adventure: the active scene, the day, the quests of the day (started, done), the progress keys, the day end's rows, each player's place, hat and
+		/// adventure: the active scene, the day, the quests of the day (started, done), the progress keys, the day end's rows, the credits' hittable letters and words, each player's place, hat and
 		/// hat coins, the biome gates and the NPCs.
 		/// </summary>
 		static string Describe(string[] args)
@@ -1100,6 +1108,12 @@ namespace Host
 			{
 				lines.Add("day end: " + string.Join(" ", new[] { "_islandExploredProgressText", "_matchesPlayedProgressText", "_stuffUnlockedProgressText", "_winRatingProgressText" }
 					.Select(f => ((TextMeshProUGUI)SceneFiller.Get(dayEnd, f)).text)));
+			}
+			PanelCredits credits = UIManager.GetPanel<PanelCredits>();
+			if (credits.gameObject.activeInHierarchy)
+			{
+				lines.Add("credits: " + string.Join(" ", ((List<TextMeshProUGUI>)SceneFiller.Get(credits, "_creditPhysicsTexts"))
+					.Select(t => t.text + (t.GetComponent<Rigidbody>().isKinematic ? "" : " (hit)"))));
 			}
 			var tasks = (IEnumerable<QuestTask>)SceneFiller.Get(TaskManager.instance, "_activeTasks");
 			lines.Add("tasks: " + string.Join(", ", tasks.Select(t => SceneFiller.Get(t, "_text") + (t.IsFinished() ? " (done)" : ""))));

@@ -130,8 +130,9 @@ namespace Host
 			// again for this boot.
 			SceneFiller.ResetFields(Tweakables);
 			SceneFiller.ResetFields(Prefs);
-			SceneFiller.Fill(Tweakables, null, 0);
+			// The setups give the fields that carry meaning first; the blanks fill only what they leave.
 			SetupHooks.SetUp(Tweakables);
+			SceneFiller.Fill(Tweakables, null, 0);
 			SetupHooks.SetUp(Prefs);
 
 			GameObject audio = SceneFiller.Child(root, "Fabric");

@@ -161,7 +161,8 @@ namespace Game.Tests
 		/// <summary>
 		/// Medals: athleticism by matches won per played (over .8 first), sportsmanship by the share of NPCs helped
 		/// (over .5 first, over .4 second), curiosity by the island explored (none: third), style by hats unlocked
-		/// (over 8 first); first pays 15 coins, second 10, third 5. Winning the tie-breaker pays 20 more.
+		/// (over 8 first); first pays 15 coins, second 10, third 5. Winning the tie-breaker pays 20 more. The credits'
+		/// words can be hit loose.
 		/// </summary>
 		[Fact]
 		public void TheFinaleAwardsMedalsByTheSeasonsStatsThenTheCreditsReturnToTheMenu()
@@ -208,7 +209,17 @@ namespace Game.Tests
 			Assert.Equal(15 + 10 + 5 + 15 + 20, info.saveData.hatCoins);
 			Assert.Equal(0, AdventureManager.GetCurrentDay());
 			Assert.Equal(1f, save.GetGlobalStat(GameStats.WinAdventureMode));
+			// The credits' words break out as hittable pieces; a hit sets one loose from the scroll.
+			for (int i = 0; i < 25 && !GameObject.Find("ThanksText"); i++)
+			{
+				Advance(1f);
+			}
+			Program.Run("collide ThanksText p1 5");
+			GameObject word = GameObject.Find("ThanksText");
+			Assert.False(word.GetComponent<Rigidbody>().isKinematic);
+			Assert.False(word.transform.IsChildOf(GameObject.Find("CreditPanes").transform));
 			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.MainMenu));
+			AssertRanClean();
 		}
 
 		/// <summary>

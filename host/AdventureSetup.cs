@@ -758,7 +758,8 @@ namespace Host
 			GameObject cart = SceneFiller.Child(root, "HatSelectTrigger");
 			cart.transform.position = position;
 			cart.AddComponent<BoxCollider>().isTrigger = true;
-			SceneFiller.Add<HatSelectTrigger>(cart, ("_hatCartRoot", SceneFiller.Child(cart, "HatCart")), ("_ignoreColliders", new Collider[0]));
+			// Hats are changed at the cart again and again.
+			SceneFiller.Add<HatSelectTrigger>(cart, ("allowMultipleUses", true), ("_hatCartRoot", SceneFiller.Child(cart, "HatCart")), ("_ignoreColliders", new Collider[0]));
 		}
 
 		static GoToLevelTrigger Door(GameObject root, string name, Vector3 position, GameScenes level, GameStateType state)

@@ -307,6 +307,28 @@ namespace Game.Tests
 			AssertRanClean();
 		}
 
+		/// <summary>The hat cart opens again after a pick: the stick steps right (a page on) and down to another hat each time.</summary>
+		[Fact]
+		public void TheHatCartChangesHatsAgainInOneVisit()
+		{
+			BootQuestDay(1);
+			PlayerInfo info = PlayerManager.GetPlayerInfos().Single();
+			foreach (string stick in new[] { "1 0", "0 -1" })
+			{
+				Program.Run("reach HatSelectTrigger");
+				Program.Run("press 1 Action3");
+				Advance(1f);
+				HatType before = info.hat;
+				Program.Run("stick 1 left " + stick);
+				Program.Run("stick 1 left 0 0");
+				Advance(1f);
+				Assert.NotEqual(before, info.hat);
+				Program.Run("press 1 Action1");
+				Advance(1f);
+			}
+			AssertRanClean();
+		}
+
 		[Fact]
 		public void TheDashPressAtACommentaryBubblePlaysItAndMarksItHeard()
 		{

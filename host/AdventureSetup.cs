@@ -528,7 +528,11 @@ namespace Host
 		/// </summary>
 		static void HubActivities(GameObject root)
 		{
-			GameObject commentary = SceneFiller.Child(root, "CommentaryTrigger");
+			// The commentary bubbles sit under the commentary root, which shows them only while the setting is on.
+			GameObject commentaryRoot = SceneFiller.Child(root, "CommentaryRoot");
+			GameObject bubbles = SceneFiller.Child(commentaryRoot, "Commentary");
+			SceneFiller.Add<CommentaryRoot>(commentaryRoot, ("_commentaryGO", bubbles));
+			GameObject commentary = SceneFiller.Child(bubbles, "CommentaryTrigger");
 			commentary.transform.position = new Vector3(-10f, 0f, 0f);
 			commentary.AddComponent<BoxCollider>().isTrigger = true;
 			GameObject bubble = SceneFiller.Child(commentary, "Bubble");
@@ -539,7 +543,7 @@ namespace Host
 			{
 				renderer.sharedMaterial = new Material((Shader)null);
 			}
-			SceneFiller.Add<CommentaryTrigger>(commentary, ("_commentarySound", FirstSound("SFX_Commentary_")),
+			SceneFiller.Add<CommentaryTrigger>(commentary, ("allowMultipleUses", true), ("_commentarySound", FirstSound("SFX_Commentary_")),
 				("_bubble", bubble.transform), ("_bubbleTween", SceneFiller.Add<ScaleTween>(bubble)),
 				("_bubbleRenderer", bubbleRenderer), ("_bubbleShellRenderer", shell), ("_bubbleGlowVFX", glow));
 
@@ -1088,7 +1092,7 @@ namespace Host
 
 		/// <summary>
 		/// adventure: the active scene, the day, the quests of the day (started, done), the progress keys, the day end's rows, the credits' hittable letters and words, each player's place, hat and
-		/// hat coins, the biome gates and the NPCs.
+		/// hat coins, the commentary bubble, the biome gates and the NPCs.
 		/// </summary>
 		static string Describe(string[] args)
 		{
@@ -1146,6 +1150,9 @@ namespace Host
 					+ string.Join(" ", PlayerManager.GetSpawnedPlayers().Where(p => p.GetInfo().IsHuman())
 						.Select(p => ((float)p.GetPhysics().gravityModLens).ToString("0.00", CultureInfo.InvariantCulture)))
 					+ ", shown culling group " + (BiomeCullingGroup.GetCurrentGroup() ? BiomeCullingGroup.GetCurrentGroup().name : "none"));
+				CommentaryTrigger bubble = hub.GetComponentInChildren<CommentaryTrigger>(true);
+				lines.Add("commentary bubble " + (!bubble.gameObject.activeInHierarchy ? "hidden" : bubble.CanBeUsed(null) ? "shown, usable" : "shown, used up")
+					+ ", last played " + CommentaryTrigger._lastPlayedSound);
 				BiomeGate[] gates = hub.GetComponentsInChildren<BiomeGate>(true);
 				lines.Add("biome gates: " + string.Join(", ", gates.Select(g => g.GetBiome() + (g.gameObject.activeSelf ? " closed" : " open"))));
 			}

@@ -30,10 +30,10 @@ namespace Game.Tests
 		/// The quick start into the hub on the given season day with one story quest (Misery Loves Company) and the
 		/// dev build's day-end shortcut (left shift + Y).
 		/// </summary>
-		void BootQuestDay(int day)
+		void BootQuestDay(int day, string extraConfig = "")
 		{
 			BootQuickStart("adventureMode = true\noverrideSeasonDay = true\nseasonDay = " + day
-				+ "\nquestOverrides = Story_MiseryLovesCompany\nbuildMode = Dev\n");
+				+ "\nquestOverrides = Story_MiseryLovesCompany\nbuildMode = Dev\n" + extraConfig);
 			Program.Run("loadmode overworld");
 			Advance(8f);
 		}
@@ -224,7 +224,8 @@ namespace Game.Tests
 
 		/// <summary>
 		/// Free play from the menu: player select over the hub, the eight players on separate spots at the hub's
-		/// entrance, the gates of the biomes the save holds open, and a door that saves and switches to its room.
+		/// entrance, the gates of the biomes the save holds open, no commentary bubble, and a door that saves and switches
+		/// to its room.
 		/// </summary>
 		[Fact]
 		public void TheFreeHubSpawnsAtTheEntranceOpensSavedBiomesAndADoorSavesAndSwitches()
@@ -260,6 +261,8 @@ namespace Game.Tests
 			Advance(5f);
 			Assert.Equal(new[] { "SeaGate" }, GameObject.Find("Overworld").GetComponentsInChildren<BiomeGate>(true)
 				.Where(g => !g.gameObject.activeSelf).Select(g => g.name).ToArray());
+			// A fresh save has commentary locked and off: the commentary root hides the bubbles.
+			Assert.Null(UnityEngine.Object.FindObjectOfType<CommentaryTrigger>());
 
 			string saveFile = Directory.GetFiles(DataPath, "*.sausage").Single();
 			File.Delete(saveFile);
@@ -329,17 +332,24 @@ namespace Game.Tests
 			AssertRanClean();
 		}
 
+		/// <summary>With commentary on (the dev build's unlock), the dash press at a bubble plays it, marks it heard, and plays it again.</summary>
 		[Fact]
 		public void TheDashPressAtACommentaryBubblePlaysItAndMarksItHeard()
 		{
-			BootQuestDay(1);
+			BootQuestDay(1, "unlockCommentary = true\n");
 			CommentaryTrigger bubble = UnityEngine.Object.FindObjectOfType<CommentaryTrigger>();
 			var sound = (GameSound)SceneFiller.Get(bubble, "_commentarySound");
 			Assert.False(PlatformServices.GetGameSave().HasHeardCommentary(sound));
+			int plays = 0;
+			bubble.InteractCallback += () => plays++;
 
-			Program.Run("reach CommentaryTrigger");
-			Program.Run("press 1 Action3");
-			Advance(1f);
+			for (int i = 1; i <= 2; i++)
+			{
+				Program.Run("reach CommentaryTrigger");
+				Program.Run("press 1 Action3");
+				Advance(1f);
+				Assert.Equal(i, plays);
+			}
 
 			Assert.True(PlatformServices.GetGameSave().HasHeardCommentary(sound));
 			Assert.Equal(sound, CommentaryTrigger._lastPlayedSound);

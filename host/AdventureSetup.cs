@@ -5,16 +5,16 @@
 // and NPC friends; the adventure widgets in Tweakables; the quest, day-end and credits panels. Dialogue lines are
 // one placeholder line per dialogue the scene would hold. Art is blank.
 // The host also plays the physics part these jobs need (there is no physics here): `reach <object or character>
-// [player]` puts a player at an object and sends its interact sensor the trigger message walking in would send, and
-// `progress <key> <value>` sets an adventure progress key as the gym's targets, buttons and bags would; the rooms lay a
-// floor (Physics.floor) and the bodies on it move at their velocity. `adventure` prints the scene, the day, the
-// quests, the progress keys, the open dialogue and its choices, the quest tasks, an open unlock book's entries, where
-// the players and NPCs are and which biome gates are open; `seed <n>` seeds the engine's random numbers so a run's
-// random picks (quest matches' modes, the finale's tie-breaker modes) repeat. The hub's toys are played with
-// `collide <object> <other|pN> [speed]` (the collision two bodies report), `fling <body> vx vy vz` (a body's velocity)
-// and `spin <toy> [turns]` (a toy on a joint swung full circles round its anchor); `leave <object> <other|pN>` sends
-// the trigger exit of walking out. Pieces of ground at floor height with their own collider (the jump posts) become
-// the floor while a player stands above one.
+// [player]` puts a player at an object and sends its interact sensor the trigger message walking in would send; the
+// rooms lay a floor (Physics.floor) and the bodies on it move at their velocity. `adventure` prints the scene, the day, the
+// quests, the progress keys, the open dialogue and its choices, the day end's rows, the credits' hittable letters and
+// words, the quest tasks, an open unlock book's entries, where the players and NPCs are (an NPC's quest location too),
+// the commentary bubble and which biome gates are open; `seed <n>` seeds the engine's random numbers so a run's
+// random picks (quest matches' modes, the finale's tie-breaker modes) repeat. The hub's toys and the gym's targets and
+// bags are played with `collide <object> <other|pN> [speed]` (the collision two bodies report), `fling <body> vx vy vz`
+// (a body's velocity) and `spin <toy> [turns]` (a toy on a joint swung full circles round its anchor); `leave <object>
+// <other|pN>` sends the trigger exit of walking out. Pieces of ground at floor height with their own collider (the jump
+// posts) become the floor while a player stands above one.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -93,7 +93,6 @@ namespace Host
 			Tilde.Console.instance.AddCommands(new Dictionary<string, Tilde.Console.CommandEntry>
 			{
 				{ "reach", new Tilde.Console.CommandEntry(Reach) },
-				{ "progress", new Tilde.Console.CommandEntry(SetProgress) },
 				{ "adventure", new Tilde.Console.CommandEntry(Describe) },
 				{ "seed", new Tilde.Console.CommandEntry(Seed) },
 				{ "collide", new Tilde.Console.CommandEntry(Collide) },
@@ -410,7 +409,10 @@ namespace Host
 			HubRidesAndAmbience(root);
 		}
 
-		/// <summary>The gym: the hat cart, Scout's two spots, the highlights and the exit to the hat shop.</summary>
+		/// <summary>
+		/// The gym: the hat cart, Scout's two spots, the tutorial's pieces (the spots, the stomp button, the targets and
+		/// the punching bags, each counting toward its step), the highlights and the exit to the hat shop.
+		/// </summary>
 		static void BuildGym()
 		{
 			Floor();
@@ -419,6 +421,22 @@ namespace Host
 			SideRoomSpots(root);
 			LocationTag(root, QuestLocation.GymTutorialTargetGame, new Vector3(0f, 0f, 10f));
 			LocationTag(root, QuestLocation.GymTutorialPunchingBags, new Vector3(10f, 0f, 10f));
+			GymPiece(root, "TargetGameSpot", new Vector3(0f, 0f, 10f), "GymGoToTargetGame", true);
+			GymPiece(root, "PunchingBagsSpot", new Vector3(10f, 0f, 10f), "GymGoToPunchingBags", true);
+			for (int i = 0; i < 2; i++)
+			{
+				GymPiece(root, "GymTarget" + i, new Vector3(-2f + i * 4f, 1f, 14f), "GymHitTargets", false);
+				GymPiece(root, "PunchingBag" + i, new Vector3(8f + i * 4f, 1f, 13f), "GymHitPunchingBags", false);
+			}
+			// The stomp button (its top first, then the sensor a pounding player enters) sets its key when pressed.
+			GameObject button = SceneFiller.Child(root, "StompButton");
+			button.transform.position = new Vector3(-4f, 0f, 10f);
+			SceneFiller.Child(button, "ButtonTop");
+			GameObject sensor = SceneFiller.Child(button, "StompSensor");
+			sensor.AddComponent<BoxCollider>().isTrigger = true;
+			SceneFiller.Add<PlayerSensor>(sensor);
+			var stomp = SceneFiller.Add<GymProgressOnHit>(button, ("_progressKey", "GymStompButton"));
+			((UnityEngine.Events.UnityEvent)SceneFiller.Get(SceneFiller.Add<PoundButton>(button), "_onPressEvent")).AddListener(stomp.SetProgress);
 			GoToLevelTrigger exit = Door(root, "GymExit", new Vector3(0f, 0f, -8f), GameScenes.HatShop, GameStateType.HatShopTutorial);
 			var payload = SceneFiller.Add<GymTutorialPayload>(SceneFiller.Child(root, "GymTutorialPayload"), ("_exitTrigger", exit));
 			Lines(payload, CharacterType.Scout, 0);
@@ -764,6 +782,15 @@ namespace Host
 			cart.AddComponent<BoxCollider>().isTrigger = true;
 			// Hats are changed at the cart again and again.
 			SceneFiller.Add<HatSelectTrigger>(cart, ("allowMultipleUses", true), ("_hatCartRoot", SceneFiller.Child(cart, "HatCart")), ("_ignoreColliders", new Collider[0]));
+		}
+
+		/// <summary>A piece of the gym tutorial counting toward a key: a spot (a trigger) or a target or bag (a solid).</summary>
+		static void GymPiece(GameObject root, string name, Vector3 position, string key, bool spot)
+		{
+			GameObject go = SceneFiller.Child(root, name);
+			go.transform.position = position;
+			go.AddComponent<BoxCollider>().isTrigger = spot;
+			SceneFiller.Add<GymProgressOnHit>(go, ("_progressKey", key));
 		}
 
 		static GoToLevelTrigger Door(GameObject root, string name, Vector3 position, GameScenes level, GameStateType state)
@@ -1296,25 +1323,6 @@ namespace Host
 			}
 			UnityEngine.Random.InitState(int.Parse(args[0], CultureInfo.InvariantCulture));
 			return "seed " + args[0];
-		}
-
-		/// <summary>progress &lt;key&gt; &lt;int or true/false&gt;: sets an adventure progress key.</summary>
-		static string SetProgress(string[] args)
-		{
-			if (args.Length < 2)
-			{
-				return "progress <key> <value>";
-			}
-			bool flag;
-			if (bool.TryParse(args[1], out flag))
-			{
-				AdventureManager.Progress.Set(args[0], flag);
-			}
-			else
-			{
-				AdventureManager.Progress.Set(args[0], int.Parse(args[1], CultureInfo.InvariantCulture));
-			}
-			return args[0] + " = " + args[1];
 		}
 
 		#endregion

@@ -49,8 +49,12 @@ namespace Game.Tests
 			Assert.True(condition());
 		}
 
+		/// <summary>
+		/// A new adventure: Scout's welcome, the dash press at the gym door, and the gym's tutorial, completed by the
+		/// gym's own pieces as the player meets Scout, stomps the button, kicks at the targets and punches the bags.
+		/// </summary>
 		[Fact]
-		public void NewAdventureWelcomesThePlayerAndTheDashPressEntersTheGym()
+		public void NewAdventureWelcomesThePlayerAndTheGymTutorialCompletesStepByStep()
 		{
 			BootQuickStart();
 			Program.Run("click CloseTitleButton");
@@ -71,53 +75,66 @@ namespace Game.Tests
 
 			Assert.True(GameManager.GSM.IsInState(GameStateType.GymTutorial));
 			Assert.True(AdventureManager.Progress.GetBool("AdventureVisitGym"));
+
+			ReadDialogue(2);
+			Program.Run("press 1 Action1");
+			Program.Run("reach TargetGameSpot");
+			Program.Run("trigger TargetGameSpot Player0");
+			ReadDialogue(2);
+			// The stomp: a jump, then a pound in the air onto the button.
+			Program.Run("reach StompSensor");
+			Program.Run("press 1 Action1");
+			Advance(0.2f);
+			Program.Run("press 1 Action1");
+			Advance(0.05f);
+			Program.Run("trigger StompSensor Player0");
+			Advance(1f);
+			Program.Run("collide GymTarget0 p1 5");
+			Program.Run("collide GymTarget1 p1 5");
+			Advance(1f);
+			ReadDialogue(2);
+			Program.Run("reach PunchingBagsSpot");
+			Program.Run("trigger PunchingBagsSpot Player0");
+			Advance(1f);
+			ReadDialogue(2);
+			for (int i = 0; i < 6; i++)
+			{
+				Assert.False(GameObject.Find("GymExit"));
+				Program.Run("collide PunchingBag" + i % 2 + " p1 5");
+			}
+			Advance(1f);
+			ReadDialogue(2);
+
+			Program.Run("reach GymExit");
+			Program.Run("press 1 Action3");
+			Advance(6f);
+			Assert.True(GameManager.GSM.IsInState(GameStateType.HatShopTutorial));
+			AssertRanClean();
 		}
 
+		/// <summary>
+		/// A quest starts at its giver and sets its task; meeting Peck ends the task, and offending Piotr (the branch a
+		/// new season takes) sends the quest to a match against Piotr and Peck in the biome's arena; the match's win
+		/// returns to the hub, credits the quest's hat coins, and as the day's third quest it ends the day.
+		/// </summary>
 		[Fact]
-		public void AQuestStartedAtItsGiverCreditsItsHatCoinsOnceItsTaskIsDone()
+		public void AQuestMatchReturnsToTheHubCreditsItsCoinsAndTheThirdQuestEndsTheDay()
 		{
 			BootQuestDay(1);
-			// Agreeing with Piotr earlier (the key his chat sets) skips this quest's match.
-			Program.Run("progress MiseryLovesCompanyQuest.HelpPiotr true");
+			PlayerInfo info = PlayerManager.GetPlayerInfos().Single();
+			AdventureManager.GetQuestTypesCompleteToday().AddRange(new[] { QuestType.Story_CastAway, QuestType.Story_BadWrap });
+			// The seed makes the match's random mode Soccer.
+			Program.Run("seed 5");
 			Program.Run("reach Piotr");
 			Program.Run("press 1 Action3");
 			Advance(6f);
 			Quest quest = AdventureManager.QuestInProgress;
 			Assert.Equal(QuestType.Story_MiseryLovesCompany, quest.GetQuestType());
-
 			ReadDialogue(2);
 			Assert.True(TaskManager.AnyTasksWithContext(quest));
 			Program.Run("reach Peck");
 			Advance(3f);
 			Assert.False(TaskManager.AnyTasksWithContext(quest));
-			ReadDialogue(5);
-			Advance(5f);
-
-			Assert.Equal(new[] { QuestType.Story_MiseryLovesCompany }, AdventureManager.GetQuestTypesCompleteToday());
-			Assert.Null(AdventureManager.QuestInProgress);
-			Assert.True(quest.GetHatCoins() > 0);
-			Assert.Equal(quest.GetHatCoins(), PlayerManager.GetSpawnedPlayers().Single().GetInfo().saveData.hatCoins);
-			AssertRanClean();
-		}
-
-		/// <summary>
-		/// Offending Piotr sends the quest to a match against Piotr and Peck in the biome's arena; the match's win returns
-		/// to the hub, credits the quest, and as the day's third quest it ends the day.
-		/// </summary>
-		[Fact]
-		public void AQuestMatchReturnsToTheHubAndTheThirdQuestEndsTheDay()
-		{
-			BootQuestDay(1);
-			PlayerInfo info = PlayerManager.GetPlayerInfos().Single();
-			AdventureManager.GetQuestTypesCompleteToday().AddRange(new[] { QuestType.Story_CastAway, QuestType.Story_BadWrap });
-			Program.Run("reach Piotr");
-			Program.Run("press 1 Action3");
-			Advance(6f);
-			Quest quest = AdventureManager.QuestInProgress;
-			SceneFiller.Set(quest, "_preferredGameModes", new[] { GameStateType.Soccer });
-			ReadDialogue(2);
-			Program.Run("reach Peck");
-			Advance(3f);
 			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.Soccer));
 			Advance(5f);
 			// Day 1's quest goes to the day's new biome, the jungle, and its match to the jungle's arena.
@@ -132,6 +149,8 @@ namespace Game.Tests
 			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.AdventureDayEnd));
 
 			Assert.Contains(QuestType.Story_MiseryLovesCompany, AdventureManager.GetQuestTypesCompleteToday());
+			Assert.Null(AdventureManager.QuestInProgress);
+			Assert.True(quest.GetHatCoins() > 0);
 			Assert.Equal(quest.GetHatCoins(), info.saveData.hatCoins);
 			AssertRanClean();
 		}
@@ -175,7 +194,7 @@ namespace Game.Tests
 			PlayerInfo info = PlayerManager.GetPlayerInfos().Single();
 			// Ending the day credits the quest: Piotr helped, Peck hurt (one of two NPCs helped). The seed makes the
 			// three tie-breaker modes on offer (three of the four allowed, CTF aside) include Soccer.
-			Program.Run("seed 3");
+			Program.Run("seed 5");
 			Program.Run("key LeftShift Y");
 			Advance(8f);
 			Assert.True(GameManager.GSM.IsInState(GameStateType.AdventureFinale));

@@ -5,16 +5,16 @@
 // and NPC friends; the adventure widgets in Tweakables; the quest, day-end and credits panels. Dialogue lines are
 // one placeholder line per dialogue the scene would hold. Art is blank.
 // The host also plays the physics part these jobs need (there is no physics here): `reach <object or character>
-// [player]` puts a player at an object and sends its interact sensor the trigger message walking in would send, and
-// `progress <key> <value>` sets an adventure progress key as the gym's targets, buttons and bags would; the rooms lay a
-// floor (Physics.floor) and the bodies on it move at their velocity. `adventure` prints the scene, the day, the
-// quests, the progress keys, the open dialogue and its choices, the quest tasks, an open unlock book's entries, where
-// the players and NPCs are and which biome gates are open; `seed <n>` seeds the engine's random numbers so a run's
-// random picks (quest matches' modes, the finale's tie-breaker modes) repeat. The hub's toys are played with
-// `collide <object> <other|pN> [speed]` (the collision two bodies report), `fling <body> vx vy vz` (a body's velocity)
-// and `spin <toy> [turns]` (a toy on a joint swung full circles round its anchor); `leave <object> <other|pN>` sends
-// the trigger exit of walking out. Pieces of ground at floor height with their own collider (the jump posts) become
-// the floor while a player stands above one.
+// [player]` puts a player at an object and sends its interact sensor the trigger message walking in would send; the
+// rooms lay a floor (Physics.floor) and the bodies on it move at their velocity. `adventure` prints the scene, the day, the
+// quests, the progress keys, the open dialogue and its choices, the day end's rows, the credits' hittable letters and
+// words, the quest tasks, an open unlock book's entries, where the players and NPCs are (an NPC's quest location too),
+// the commentary bubble and which biome gates are open; `seed <n>` seeds the engine's random numbers so a run's
+// random picks (quest matches' modes, the finale's tie-breaker modes) repeat. The hub's toys and the gym's targets and
+// bags are played with `collide <object> <other|pN> [speed]` (the collision two bodies report), `fling <body> vx vy vz`
+// (a body's velocity) and `spin <toy> [turns]` (a toy on a joint swung full circles round its anchor); `leave <object>
+// <other|pN>` sends the trigger exit of walking out. Pieces of ground at floor height with their own collider (the jump
+// posts) become the floor while a player stands above one.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -93,7 +93,6 @@ namespace Host
 			Tilde.Console.instance.AddCommands(new Dictionary<string, Tilde.Console.CommandEntry>
 			{
 				{ "reach", new Tilde.Console.CommandEntry(Reach) },
-				{ "progress", new Tilde.Console.CommandEntry(SetProgress) },
 				{ "adventure", new Tilde.Console.CommandEntry(Describe) },
 				{ "seed", new Tilde.Console.CommandEntry(Seed) },
 				{ "collide", new Tilde.Console.CommandEntry(Collide) },
@@ -116,10 +115,12 @@ namespace Host
 			ui.unlockBookPrefab = ui.unlockBookPrefab ? ui.unlockBookPrefab : UnlockBookPrefab();
 			if (!ui.physicsTextPrefab)
 			{
+				// A letter or word of the credits: its collider, its body (still until a hit sets it dynamic) and its text.
 				GameObject text = UIPrefab("PhysicsText");
 				text.AddComponent<BoxCollider>();
-				text.AddComponent<Rigidbody>();
-				text.AddComponent<DynamicOnHit>();
+				Rigidbody body = text.AddComponent<Rigidbody>();
+				body.isKinematic = true;
+				SceneFiller.Add<DynamicOnHit>(text, ("_rbsToSetDynamic", new[] { body }));
 				ui.physicsTextPrefab = text.AddComponent<TextMeshProUGUI>();
 			}
 
@@ -279,9 +280,11 @@ namespace Host
 			}
 		}
 
+		/// <summary>The stat rows' reveal tweens and the curve the counters tick up along (0 to 1).</summary>
 		[SetsUp(typeof(PanelDayEnd))]
 		static void SetUpPanelDayEnd(PanelDayEnd panel)
 		{
+			SceneFiller.Set(panel, "_tickUpStatCurve", AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
 			Tweens(panel, "_islandExploredProgressText", "_matchesPlayedProgressText", "_stuffUnlockedProgressText", "_winRatingProgressText");
 			foreach (string field in new[] { "_islandExploredTween", "_matchesPlayedTween", "_stuffUnlockedTween", "_winRatingTween", "_continueButtonTween" })
 			{
@@ -289,7 +292,7 @@ namespace Host
 			}
 		}
 
-		/// <summary>The credit panes (a layout of names) and the spawn points the players drop in at.</summary>
+		/// <summary>The credit panes (a layout of a title and a few lines) and the spawn points the players drop in at.</summary>
 		[SetsUp(typeof(PanelCredits))]
 		static void SetUpPanelCredits(PanelCredits panel)
 		{
@@ -298,7 +301,13 @@ namespace Host
 			GameObject pane = SceneFiller.Child(panes, "Pane");
 			pane.AddComponent<RectTransform>();
 			pane.AddComponent<VerticalLayoutGroup>();
-			SceneFiller.Child(pane, "Title").AddComponent<TextMeshProUGUI>().text = "Credits";
+			var title = SceneFiller.Child(pane, "Title").AddComponent<TextMeshProUGUI>();
+			title.text = "Credits";
+			var lines = SceneFiller.Child(pane, "Lines").AddComponent<TextMeshProUGUI>();
+			lines.text = "Thanks for playing\nSee you next season";
+			// The title breaks into hittable letters, the lines into hittable words.
+			SceneFiller.Set(panel, "_perCharPhysicsTexts", new[] { title });
+			SceneFiller.Set(panel, "_perWordPhysicsTexts", new[] { lines });
 			SceneFiller.Set(panel, "_creditPanesRoot", panesRect);
 			SceneFiller.Set(panel, "_spawnPoints", Enumerable.Range(0, 4)
 				.Select(i => SpawnPoint<SpawnPoint>(panel.gameObject, "CreditsSpawn" + i, new Vector3(i * 2f, 0f, 0f))).ToArray());
@@ -325,11 +334,13 @@ namespace Host
 			{
 				GameObject set = SceneFiller.Child(root, "Entrance" + entrances[i]);
 				set.transform.position = new Vector3(i * 3f, 0f, -3f);
-				for (int j = 0; j < 4; j++)
+				// One point per player slot, eight in two rows.
+				Transform[] points = Enumerable.Range(0, 8).Select(j => SceneFiller.Child(set, "Spawn" + j).transform).ToArray();
+				for (int j = 0; j < points.Length; j++)
 				{
-					SceneFiller.Child(set, "Spawn" + j).transform.localPosition = new Vector3(j, 0f, 0f);
+					points[j].localPosition = new Vector3(j % 4, 0f, -(j / 4));
 				}
-				SceneFiller.Add<EntranceSpawnsTag>(set, ("_level", entrances[i]));
+				SceneFiller.Add<EntranceSpawnsTag>(set, ("_level", entrances[i]), ("_spawnPoints", points));
 			}
 
 			foreach (var door in HubDoors)
@@ -398,7 +409,10 @@ namespace Host
 			HubRidesAndAmbience(root);
 		}
 
-		/// <summary>The gym: the hat cart, Scout's two spots, the highlights and the exit to the hat shop.</summary>
+		/// <summary>
+		/// The gym: the hat cart, Scout's two spots, the tutorial's pieces (the spots, the stomp button, the targets and
+		/// the punching bags, each counting toward its step), the highlights and the exit to the hat shop.
+		/// </summary>
 		static void BuildGym()
 		{
 			Floor();
@@ -407,6 +421,22 @@ namespace Host
 			SideRoomSpots(root);
 			LocationTag(root, QuestLocation.GymTutorialTargetGame, new Vector3(0f, 0f, 10f));
 			LocationTag(root, QuestLocation.GymTutorialPunchingBags, new Vector3(10f, 0f, 10f));
+			GymPiece(root, "TargetGameSpot", new Vector3(0f, 0f, 10f), "GymGoToTargetGame", true);
+			GymPiece(root, "PunchingBagsSpot", new Vector3(10f, 0f, 10f), "GymGoToPunchingBags", true);
+			for (int i = 0; i < 2; i++)
+			{
+				GymPiece(root, "GymTarget" + i, new Vector3(-2f + i * 4f, 1f, 14f), "GymHitTargets", false);
+				GymPiece(root, "PunchingBag" + i, new Vector3(8f + i * 4f, 1f, 13f), "GymHitPunchingBags", false);
+			}
+			// The stomp button (its top first, then the sensor a pounding player enters) sets its key when pressed.
+			GameObject button = SceneFiller.Child(root, "StompButton");
+			button.transform.position = new Vector3(-4f, 0f, 10f);
+			SceneFiller.Child(button, "ButtonTop");
+			GameObject sensor = SceneFiller.Child(button, "StompSensor");
+			sensor.AddComponent<BoxCollider>().isTrigger = true;
+			SceneFiller.Add<PlayerSensor>(sensor);
+			var stomp = SceneFiller.Add<GymProgressOnHit>(button, ("_progressKey", "GymStompButton"));
+			((UnityEngine.Events.UnityEvent)SceneFiller.Get(SceneFiller.Add<PoundButton>(button), "_onPressEvent")).AddListener(stomp.SetProgress);
 			GoToLevelTrigger exit = Door(root, "GymExit", new Vector3(0f, 0f, -8f), GameScenes.HatShop, GameStateType.HatShopTutorial);
 			var payload = SceneFiller.Add<GymTutorialPayload>(SceneFiller.Child(root, "GymTutorialPayload"), ("_exitTrigger", exit));
 			Lines(payload, CharacterType.Scout, 0);
@@ -516,7 +546,11 @@ namespace Host
 		/// </summary>
 		static void HubActivities(GameObject root)
 		{
-			GameObject commentary = SceneFiller.Child(root, "CommentaryTrigger");
+			// The commentary bubbles sit under the commentary root, which shows them only while the setting is on.
+			GameObject commentaryRoot = SceneFiller.Child(root, "CommentaryRoot");
+			GameObject bubbles = SceneFiller.Child(commentaryRoot, "Commentary");
+			SceneFiller.Add<CommentaryRoot>(commentaryRoot, ("_commentaryGO", bubbles));
+			GameObject commentary = SceneFiller.Child(bubbles, "CommentaryTrigger");
 			commentary.transform.position = new Vector3(-10f, 0f, 0f);
 			commentary.AddComponent<BoxCollider>().isTrigger = true;
 			GameObject bubble = SceneFiller.Child(commentary, "Bubble");
@@ -527,7 +561,7 @@ namespace Host
 			{
 				renderer.sharedMaterial = new Material((Shader)null);
 			}
-			SceneFiller.Add<CommentaryTrigger>(commentary, ("_commentarySound", FirstSound("SFX_Commentary_")),
+			SceneFiller.Add<CommentaryTrigger>(commentary, ("allowMultipleUses", true), ("_commentarySound", FirstSound("SFX_Commentary_")),
 				("_bubble", bubble.transform), ("_bubbleTween", SceneFiller.Add<ScaleTween>(bubble)),
 				("_bubbleRenderer", bubbleRenderer), ("_bubbleShellRenderer", shell), ("_bubbleGlowVFX", glow));
 
@@ -746,7 +780,17 @@ namespace Host
 			GameObject cart = SceneFiller.Child(root, "HatSelectTrigger");
 			cart.transform.position = position;
 			cart.AddComponent<BoxCollider>().isTrigger = true;
-			SceneFiller.Add<HatSelectTrigger>(cart, ("_hatCartRoot", SceneFiller.Child(cart, "HatCart")), ("_ignoreColliders", new Collider[0]));
+			// Hats are changed at the cart again and again.
+			SceneFiller.Add<HatSelectTrigger>(cart, ("allowMultipleUses", true), ("_hatCartRoot", SceneFiller.Child(cart, "HatCart")), ("_ignoreColliders", new Collider[0]));
+		}
+
+		/// <summary>A piece of the gym tutorial counting toward a key: a spot (a trigger) or a target or bag (a solid).</summary>
+		static void GymPiece(GameObject root, string name, Vector3 position, string key, bool spot)
+		{
+			GameObject go = SceneFiller.Child(root, name);
+			go.transform.position = position;
+			go.AddComponent<BoxCollider>().isTrigger = spot;
+			SceneFiller.Add<GymProgressOnHit>(go, ("_progressKey", key));
 		}
 
 		static GoToLevelTrigger Door(GameObject root, string name, Vector3 position, GameScenes level, GameStateType state)
@@ -785,11 +829,11 @@ namespace Host
 			return SceneFiller.Add<T>(go);
 		}
 
-		/// <summary>A room's spawn payload prefab: four spawn points in a row and the room's camera settings.</summary>
+		/// <summary>A room's spawn payload prefab: eight spawn points in a row (one per player) and the room's camera settings.</summary>
 		static ArenaSpawnPayload SpawnPayloadPrefab(GameScenes scene)
 		{
 			GameObject prefab = GameObject.CreatePrefab(scene + "SpawnPayload");
-			SpawnPoint[] points = Enumerable.Range(0, 4).Select(i => SpawnPoint<SpawnPoint>(prefab, "Spawn" + i, new Vector3(i * 1.5f, 0f, 0f))).ToArray();
+			SpawnPoint[] points = Enumerable.Range(0, 8).Select(i => SpawnPoint<SpawnPoint>(prefab, "Spawn" + i, new Vector3(i * 1.5f, 0f, 0f))).ToArray();
 			return SceneFiller.Add<ArenaSpawnPayload>(prefab, ("_spawnPoints", points));
 		}
 
@@ -1074,8 +1118,8 @@ namespace Host
 		}
 
 		/// <summary>
-		/// adventure: the active scene, the day, the quests of the day (started, done), the progress keys, each player's place, hat and
-		/// hat coins, the biome gates and the NPCs.
+		/// adventure: the active scene, the day, the quests of the day (started, done), the progress keys, the day end's rows, the credits' hittable letters and words, each player's place, hat and
+		/// hat coins, the commentary bubble, the biome gates and the NPCs.
 		/// </summary>
 		static string Describe(string[] args)
 		{
@@ -1090,6 +1134,18 @@ namespace Host
 			if (dialogue.gameObject.activeInHierarchy)
 			{
 				lines.Add("dialogue: " + string.Join(" | ", dialogue.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text).Where(t => t.Length > 0)));
+			}
+			PanelDayEnd dayEnd = UIManager.GetPanel<PanelDayEnd>();
+			if (dayEnd.gameObject.activeInHierarchy)
+			{
+				lines.Add("day end: " + string.Join(" ", new[] { "_islandExploredProgressText", "_matchesPlayedProgressText", "_stuffUnlockedProgressText", "_winRatingProgressText" }
+					.Select(f => ((TextMeshProUGUI)SceneFiller.Get(dayEnd, f)).text)));
+			}
+			PanelCredits credits = UIManager.GetPanel<PanelCredits>();
+			if (credits.gameObject.activeInHierarchy)
+			{
+				lines.Add("credits: " + string.Join(" ", ((List<TextMeshProUGUI>)SceneFiller.Get(credits, "_creditPhysicsTexts"))
+					.Select(t => t.text + (t.GetComponent<Rigidbody>().isKinematic ? "" : " (hit)"))));
 			}
 			var tasks = (IEnumerable<QuestTask>)SceneFiller.Get(TaskManager.instance, "_activeTasks");
 			lines.Add("tasks: " + string.Join(", ", tasks.Select(t => SceneFiller.Get(t, "_text") + (t.IsFinished() ? " (done)" : ""))));
@@ -1121,12 +1177,15 @@ namespace Host
 					+ string.Join(" ", PlayerManager.GetSpawnedPlayers().Where(p => p.GetInfo().IsHuman())
 						.Select(p => ((float)p.GetPhysics().gravityModLens).ToString("0.00", CultureInfo.InvariantCulture)))
 					+ ", shown culling group " + (BiomeCullingGroup.GetCurrentGroup() ? BiomeCullingGroup.GetCurrentGroup().name : "none"));
+				CommentaryTrigger bubble = hub.GetComponentInChildren<CommentaryTrigger>(true);
+				lines.Add("commentary bubble " + (!bubble.gameObject.activeInHierarchy ? "hidden" : bubble.CanBeUsed(null) ? "shown, usable" : "shown, used up")
+					+ ", last played " + CommentaryTrigger._lastPlayedSound);
 				BiomeGate[] gates = hub.GetComponentsInChildren<BiomeGate>(true);
 				lines.Add("biome gates: " + string.Join(", ", gates.Select(g => g.GetBiome() + (g.gameObject.activeSelf ? " closed" : " open"))));
 			}
 			foreach (PlayerNPCInput npc in AdventureManager.GetActiveNPCs())
 			{
-				lines.Add("npc " + npc.GetPlayer().GetInfo().character + " at " + npc.transform.position + (npc.IsGoingToTarget() ? " (walking)" : ""));
+				lines.Add("npc " + npc.GetPlayer().GetInfo().character + " at " + npc.transform.position + " " + npc.location + (npc.IsGoingToTarget() ? " (walking)" : ""));
 			}
 			return string.Join("\n", lines);
 		}
@@ -1264,25 +1323,6 @@ namespace Host
 			}
 			UnityEngine.Random.InitState(int.Parse(args[0], CultureInfo.InvariantCulture));
 			return "seed " + args[0];
-		}
-
-		/// <summary>progress &lt;key&gt; &lt;int or true/false&gt;: sets an adventure progress key.</summary>
-		static string SetProgress(string[] args)
-		{
-			if (args.Length < 2)
-			{
-				return "progress <key> <value>";
-			}
-			bool flag;
-			if (bool.TryParse(args[1], out flag))
-			{
-				AdventureManager.Progress.Set(args[0], flag);
-			}
-			else
-			{
-				AdventureManager.Progress.Set(args[0], int.Parse(args[1], CultureInfo.InvariantCulture));
-			}
-			return args[0] + " = " + args[1];
 		}
 
 		#endregion

@@ -30,10 +30,10 @@ namespace Game.Tests
 		/// The quick start into the hub on the given season day with one story quest (Misery Loves Company) and the
 		/// dev build's day-end shortcut (left shift + Y).
 		/// </summary>
-		void BootQuestDay(int day)
+		void BootQuestDay(int day, string extraConfig = "")
 		{
 			BootQuickStart("adventureMode = true\noverrideSeasonDay = true\nseasonDay = " + day
-				+ "\nquestOverrides = Story_MiseryLovesCompany\nbuildMode = Dev\n");
+				+ "\nquestOverrides = Story_MiseryLovesCompany\nbuildMode = Dev\n" + extraConfig);
 			Program.Run("loadmode overworld");
 			Advance(8f);
 		}
@@ -49,8 +49,12 @@ namespace Game.Tests
 			Assert.True(condition());
 		}
 
+		/// <summary>
+		/// A new adventure: Scout's welcome, the dash press at the gym door, and the gym's tutorial, completed by the
+		/// gym's own pieces as the player meets Scout, stomps the button, kicks at the targets and punches the bags.
+		/// </summary>
 		[Fact]
-		public void NewAdventureWelcomesThePlayerAndTheDashPressEntersTheGym()
+		public void NewAdventureWelcomesThePlayerAndTheGymTutorialCompletesStepByStep()
 		{
 			BootQuickStart();
 			Program.Run("click CloseTitleButton");
@@ -71,56 +75,70 @@ namespace Game.Tests
 
 			Assert.True(GameManager.GSM.IsInState(GameStateType.GymTutorial));
 			Assert.True(AdventureManager.Progress.GetBool("AdventureVisitGym"));
+
+			ReadDialogue(2);
+			Program.Run("press 1 Action1");
+			Program.Run("reach TargetGameSpot");
+			Program.Run("trigger TargetGameSpot Player0");
+			ReadDialogue(2);
+			// The stomp: a jump, then a pound in the air onto the button.
+			Program.Run("reach StompSensor");
+			Program.Run("press 1 Action1");
+			Advance(0.2f);
+			Program.Run("press 1 Action1");
+			Advance(0.05f);
+			Program.Run("trigger StompSensor Player0");
+			Advance(1f);
+			Program.Run("collide GymTarget0 p1 5");
+			Program.Run("collide GymTarget1 p1 5");
+			Advance(1f);
+			ReadDialogue(2);
+			Program.Run("reach PunchingBagsSpot");
+			Program.Run("trigger PunchingBagsSpot Player0");
+			Advance(1f);
+			ReadDialogue(2);
+			for (int i = 0; i < 6; i++)
+			{
+				Assert.False(GameObject.Find("GymExit"));
+				Program.Run("collide PunchingBag" + i % 2 + " p1 5");
+			}
+			Advance(1f);
+			ReadDialogue(2);
+
+			Program.Run("reach GymExit");
+			Program.Run("press 1 Action3");
+			Advance(6f);
+			Assert.True(GameManager.GSM.IsInState(GameStateType.HatShopTutorial));
+			AssertRanClean();
 		}
 
+		/// <summary>
+		/// A quest starts at its giver and sets its task; meeting Peck ends the task, and offending Piotr (the branch a
+		/// new season takes) sends the quest to a match against Piotr and Peck in the biome's arena; the match's win
+		/// returns to the hub, credits the quest's hat coins, and as the day's third quest it ends the day.
+		/// </summary>
 		[Fact]
-		public void AQuestStartedAtItsGiverCreditsItsHatCoinsOnceItsTaskIsDone()
+		public void AQuestMatchReturnsToTheHubCreditsItsCoinsAndTheThirdQuestEndsTheDay()
 		{
 			BootQuestDay(1);
-			// Agreeing with Piotr earlier (the key his chat sets) skips this quest's match.
-			Program.Run("progress MiseryLovesCompanyQuest.HelpPiotr true");
+			PlayerInfo info = PlayerManager.GetPlayerInfos().Single();
+			AdventureManager.GetQuestTypesCompleteToday().AddRange(new[] { QuestType.Story_CastAway, QuestType.Story_BadWrap });
+			// The seed makes the match's random mode Soccer.
+			Program.Run("seed 5");
 			Program.Run("reach Piotr");
 			Program.Run("press 1 Action3");
 			Advance(6f);
 			Quest quest = AdventureManager.QuestInProgress;
 			Assert.Equal(QuestType.Story_MiseryLovesCompany, quest.GetQuestType());
-
 			ReadDialogue(2);
 			Assert.True(TaskManager.AnyTasksWithContext(quest));
 			Program.Run("reach Peck");
 			Advance(3f);
 			Assert.False(TaskManager.AnyTasksWithContext(quest));
-			ReadDialogue(5);
-			Advance(5f);
-
-			Assert.Equal(new[] { QuestType.Story_MiseryLovesCompany }, AdventureManager.GetQuestTypesCompleteToday());
-			Assert.Null(AdventureManager.QuestInProgress);
-			Assert.True(quest.GetHatCoins() > 0);
-			Assert.Equal(quest.GetHatCoins(), PlayerManager.GetSpawnedPlayers().Single().GetInfo().saveData.hatCoins);
-			AssertRanClean();
-		}
-
-		/// <summary>
-		/// Offending Piotr sends the quest to a match against Piotr and Peck in the biome's arena; the match's win returns
-		/// to the hub, credits the quest, and as the day's third quest it ends the day.
-		/// </summary>
-		[Fact]
-		public void AQuestMatchReturnsToTheHubAndTheThirdQuestEndsTheDay()
-		{
-			BootQuestDay(1);
-			PlayerInfo info = PlayerManager.GetPlayerInfos().Single();
-			AdventureManager.GetQuestTypesCompleteToday().AddRange(new[] { QuestType.Story_CastAway, QuestType.Story_BadWrap });
-			Program.Run("reach Piotr");
-			Program.Run("press 1 Action3");
-			Advance(6f);
-			Quest quest = AdventureManager.QuestInProgress;
-			SceneFiller.Set(quest, "_preferredGameModes", new[] { GameStateType.Soccer });
-			ReadDialogue(2);
-			Program.Run("reach Peck");
-			Advance(3f);
 			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.Soccer));
 			Advance(5f);
-			Assert.StartsWith("ArenaLoader_", GameManager.GSM.GetStackedState<GameStateGameMode>().GetLevelToLoad().ToString());
+			// Day 1's quest goes to the day's new biome, the jungle, and its match to the jungle's arena.
+			Assert.Equal(GameScenes.ArenaLoader_Jungle, GameManager.GSM.GetStackedState<GameStateGameMode>().GetLevelToLoad());
 
 			Program.Run("settimer 2");
 			Program.Run("trigger RedGoal SoccerBall(Clone)");
@@ -131,6 +149,8 @@ namespace Game.Tests
 			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.AdventureDayEnd));
 
 			Assert.Contains(QuestType.Story_MiseryLovesCompany, AdventureManager.GetQuestTypesCompleteToday());
+			Assert.Null(AdventureManager.QuestInProgress);
+			Assert.True(quest.GetHatCoins() > 0);
 			Assert.Equal(quest.GetHatCoins(), info.saveData.hatCoins);
 			AssertRanClean();
 		}
@@ -139,12 +159,16 @@ namespace Game.Tests
 		public void EndingTheDayCreditsItsQuestsAndTheNewsShowLeadsToTheNextDay()
 		{
 			BootQuestDay(1);
+			Program.Run("trigger ExploreHubFront Player0");
 			Program.Run("key LeftShift Y");
 			Advance(8f);
 
 			Assert.True(GameManager.GSM.IsInState(GameStateType.AdventureDayEnd));
 			Assert.Equal(new[] { QuestType.Story_MiseryLovesCompany }, AdventureManager.GetQuestTypesCompleteToday());
 			ReadUntil(() => UIManager.GetPanel<PanelDayEnd>().gameObject.activeSelf);
+			// The results count up to the day's figures: a tenth of the island explored.
+			Advance(6f);
+			Assert.Equal("10%", ((TMPro.TextMeshProUGUI)SceneFiller.Get(UIManager.GetPanel<PanelDayEnd>(), "_islandExploredProgressText")).text);
 			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.Overworld));
 			Advance(3f);
 
@@ -156,7 +180,8 @@ namespace Game.Tests
 		/// <summary>
 		/// Medals: athleticism by matches won per played (over .8 first), sportsmanship by the share of NPCs helped
 		/// (over .5 first, over .4 second), curiosity by the island explored (none: third), style by hats unlocked
-		/// (over 8 first); first pays 15 coins, second 10, third 5. Winning the tie-breaker pays 20 more.
+		/// (over 8 first); first pays 15 coins, second 10, third 5. Winning the tie-breaker pays 20 more. The credits'
+		/// words can be hit loose.
 		/// </summary>
 		[Fact]
 		public void TheFinaleAwardsMedalsByTheSeasonsStatsThenTheCreditsReturnToTheMenu()
@@ -169,7 +194,7 @@ namespace Game.Tests
 			PlayerInfo info = PlayerManager.GetPlayerInfos().Single();
 			// Ending the day credits the quest: Piotr helped, Peck hurt (one of two NPCs helped). The seed makes the
 			// three tie-breaker modes on offer (three of the four allowed, CTF aside) include Soccer.
-			Program.Run("seed 3");
+			Program.Run("seed 5");
 			Program.Run("key LeftShift Y");
 			Advance(8f);
 			Assert.True(GameManager.GSM.IsInState(GameStateType.AdventureFinale));
@@ -203,12 +228,23 @@ namespace Game.Tests
 			Assert.Equal(15 + 10 + 5 + 15 + 20, info.saveData.hatCoins);
 			Assert.Equal(0, AdventureManager.GetCurrentDay());
 			Assert.Equal(1f, save.GetGlobalStat(GameStats.WinAdventureMode));
+			// The credits' words break out as hittable pieces; a hit sets one loose from the scroll.
+			for (int i = 0; i < 25 && !GameObject.Find("ThanksText"); i++)
+			{
+				Advance(1f);
+			}
+			Program.Run("collide ThanksText p1 5");
+			GameObject word = GameObject.Find("ThanksText");
+			Assert.False(word.GetComponent<Rigidbody>().isKinematic);
+			Assert.False(word.transform.IsChildOf(GameObject.Find("CreditPanes").transform));
 			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.MainMenu));
+			AssertRanClean();
 		}
 
 		/// <summary>
-		/// Free play from the menu: player select over the hub, the players at the hub's entrance, the gates of the
-		/// biomes the save holds open, and a door that saves and switches to its room.
+		/// Free play from the menu: player select over the hub, the eight players on separate spots at the hub's
+		/// entrance, the gates of the biomes the save holds open, no commentary bubble, and a door that saves and switches
+		/// to its room.
 		/// </summary>
 		[Fact]
 		public void TheFreeHubSpawnsAtTheEntranceOpensSavedBiomesAndADoorSavesAndSwitches()
@@ -224,16 +260,28 @@ namespace Game.Tests
 			Advance(0.65f);
 			Program.Run("stick 1 left 0 0");
 			Program.Run("press 1 Action1");
-			Program.Run("press 1 RightBumper");
+			for (int i = 0; i < 7; i++)
+			{
+				Program.Run("press 1 RightBumper");
+			}
 			Program.Run("press 1 Command");
-			Advance(8f);
+			// Looked at as they land, before the bots wander off.
+			for (int i = 0; i < 80 && PlayerManager.GetSpawnedPlayers().Count < 8; i++)
+			{
+				Advance(0.1f);
+			}
 
 			Assert.True(GameManager.GSM.IsInState(GameStateType.Overworld));
 			Transform entrance = UnityEngine.Object.FindObjectsOfType<EntranceSpawnsTag>().Single(e => e.name == "EntranceEntranceHub").transform;
-			Assert.Equal(2, PlayerManager.GetSpawnedPlayers().Count);
-			Assert.All(PlayerManager.GetSpawnedPlayers(), p => Assert.True(Vector3.Distance(p.GetPhysics().transform.position, entrance.position) < 4f));
+			Vector3[] spots = PlayerManager.GetSpawnedPlayers().Select(p => p.GetPhysics().transform.position).ToArray();
+			Assert.Equal(8, spots.Length);
+			Assert.All(spots, spot => Assert.True(Vector3.Distance(spot, entrance.position) < 4f));
+			Assert.All(spots, spot => Assert.Single(spots, other => Vector3.Distance(spot, other) < 0.5f));
+			Advance(5f);
 			Assert.Equal(new[] { "SeaGate" }, GameObject.Find("Overworld").GetComponentsInChildren<BiomeGate>(true)
 				.Where(g => !g.gameObject.activeSelf).Select(g => g.name).ToArray());
+			// A fresh save has commentary locked and off: the commentary root hides the bubbles.
+			Assert.Null(UnityEngine.Object.FindObjectOfType<CommentaryTrigger>());
 
 			string saveFile = Directory.GetFiles(DataPath, "*.sausage").Single();
 			File.Delete(saveFile);
@@ -281,17 +329,46 @@ namespace Game.Tests
 			AssertRanClean();
 		}
 
+		/// <summary>The hat cart opens again after a pick: the stick steps right (a page on) and down to another hat each time.</summary>
+		[Fact]
+		public void TheHatCartChangesHatsAgainInOneVisit()
+		{
+			BootQuestDay(1);
+			PlayerInfo info = PlayerManager.GetPlayerInfos().Single();
+			foreach (string stick in new[] { "1 0", "0 -1" })
+			{
+				Program.Run("reach HatSelectTrigger");
+				Program.Run("press 1 Action3");
+				Advance(1f);
+				HatType before = info.hat;
+				Program.Run("stick 1 left " + stick);
+				Program.Run("stick 1 left 0 0");
+				Advance(1f);
+				Assert.NotEqual(before, info.hat);
+				Program.Run("press 1 Action1");
+				Advance(1f);
+			}
+			AssertRanClean();
+		}
+
+		/// <summary>With commentary on (the dev build's unlock), the dash press at a bubble plays it, marks it heard, and plays it again.</summary>
 		[Fact]
 		public void TheDashPressAtACommentaryBubblePlaysItAndMarksItHeard()
 		{
-			BootQuestDay(1);
+			BootQuestDay(1, "unlockCommentary = true\n");
 			CommentaryTrigger bubble = UnityEngine.Object.FindObjectOfType<CommentaryTrigger>();
 			var sound = (GameSound)SceneFiller.Get(bubble, "_commentarySound");
 			Assert.False(PlatformServices.GetGameSave().HasHeardCommentary(sound));
+			int plays = 0;
+			bubble.InteractCallback += () => plays++;
 
-			Program.Run("reach CommentaryTrigger");
-			Program.Run("press 1 Action3");
-			Advance(1f);
+			for (int i = 1; i <= 2; i++)
+			{
+				Program.Run("reach CommentaryTrigger");
+				Program.Run("press 1 Action3");
+				Advance(1f);
+				Assert.Equal(i, plays);
+			}
 
 			Assert.True(PlatformServices.GetGameSave().HasHeardCommentary(sound));
 			Assert.Equal(sound, CommentaryTrigger._lastPlayedSound);

@@ -39,11 +39,12 @@ namespace Host
 			Resources.Register("Paintmaps/Paintmap-0", paintMap);
 		}
 
-		/// <summary>The arena's own ground: a lightmapped floor the paint lands on, the cash cloud's path and the arena's hazards.</summary>
+		/// <summary>The arena's own ground: a lightmapped floor the players stand on and the paint lands on, the cash cloud's path and the arena's hazards.</summary>
 		static void BuildArena(GameScenes arena)
 		{
 			GameObject ground = SceneFiller.Child(null, "Ground");
-			ground.AddComponent<BoxCollider>();
+			ground.AddComponent<BoxCollider>().size = new Vector3(40f, 0.1f, 40f);
+			Physics.floor = ground.GetComponent<Collider>();
 			MeshRenderer floor = PlayerSetup.Model(ground);
 			floor.lightmapIndex = 0;
 			// The floor's paint shader: the paint mode writes its mask into these.

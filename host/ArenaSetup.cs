@@ -268,12 +268,12 @@ namespace Host
 				("_poolPayload", null));
 		}
 
-		/// <summary>A ball spawner in the middle and a goal at each end; a goal scores for its own team.</summary>
+		/// <summary>A ball spawner in the middle (a scored ball comes back) and a goal at each end; a goal scores for its own team.</summary>
 		static SoccerPayload SoccerPayload(GameScenes arena, bool bigMatch, GameObject ball)
 		{
 			GameObject root = GameObject.CreatePrefab(arena + (bigMatch ? "_Soccer4v4Payload" : "_SoccerPayload"));
 			GameObject spawner = SceneFiller.Child(root, "BallSpawner");
-			var ballSpawner = SceneFiller.Add<BallSpawner>(spawner, ("_actorPrefab", ball.GetComponent<Ball>()));
+			var ballSpawner = SceneFiller.Add<BallSpawner>(spawner, ("_actorPrefab", ball.GetComponent<Ball>()), ("_respawnOnActorDestroyed", true));
 			Goal(root, "RedGoal", TeamID.Red, new Vector3(12f, 0f, 0f));
 			Goal(root, "BlueGoal", TeamID.Blue, new Vector3(-12f, 0f, 0f));
 			return ModePayload<SoccerPayload>(root, bigMatch, 2, 90f, new List<GenericSpawner> { ballSpawner });
@@ -295,7 +295,7 @@ namespace Host
 			return ModePayload<SumoPayload>(root, false, 8, 90f, new List<GenericSpawner>());
 		}
 
-		/// <summary>A flag spawner with its flag goal per team slot (two, or four for the four-team payload).</summary>
+		/// <summary>A flag spawner with its flag goal per team slot (two, or four for the four-team payload); a flag comes back once killed.</summary>
 		static CaptureTheFlagPayload FlagPayload(GameScenes arena, bool fourTeams, Flag flag)
 		{
 			GameObject root = GameObject.CreatePrefab(arena + (fourTeams ? "_CTF4Payload" : "_CTFPayload"));
@@ -311,7 +311,7 @@ namespace Host
 				goal.AddComponent<BoxCollider>().isTrigger = true;
 				PlayerSetup.Model(goal);
 				SceneFiller.Add<FlagGoal>(goal);
-				spawners.Add(SceneFiller.Add<FlagSpawner>(go, ("_actorPrefab", flag)));
+				spawners.Add(SceneFiller.Add<FlagSpawner>(go, ("_actorPrefab", flag), ("_respawnOnActorDestroyed", true)));
 			}
 			return ModePayload<CaptureTheFlagPayload>(root, fourTeams, 4, 90f, spawners);
 		}

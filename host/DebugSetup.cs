@@ -110,7 +110,7 @@ namespace Host
 			return go.AddComponent<T>();
 		}
 
-		/// <summary>The host's "debug" verb: build mode, time scale, gravity, language, the match clock, players and hats, Twitch channels and overlay, the platform and achievements.</summary>
+		/// <summary>The host's "debug" verb: build mode, time scale, gravity, language, the match clock and team scores, players and hats, Twitch channels and overlay, the platform and achievements.</summary>
 		public static void PrintStatus()
 		{
 			Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "[debug] build {0}, time scale {1:0.###}, gravity {2}, language {3}",
@@ -118,7 +118,8 @@ namespace Host
 			GameStateGameMode match = GameManager.DoesExist() ? GameManager.GSM.GetStackedState<GameStateGameMode>() : null;
 			if (match)
 			{
-				Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "[debug] match time left {0:0.0} s", SceneFiller.Get(match, "_modeTimeRemaining")));
+				Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "[debug] match time left {0:0.0} s, scores {1}", SceneFiller.Get(match, "_modeTimeRemaining"),
+					string.Join(", ", GameManager.GetTeamList().Where(t => PlayerManager.GetPlayerInfos().Any(p => p.teamID == t.teamID)).Select(t => t.teamID + " " + t.currentScore))));
 			}
 			if (PlayerManager.DoesExist() && PlayerManager.GetSpawnedPlayers().Count > 0)
 			{

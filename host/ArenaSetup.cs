@@ -39,7 +39,7 @@ namespace Host
 			Resources.Register("Paintmaps/Paintmap-0", paintMap);
 		}
 
-		/// <summary>The arena's own ground: a lightmapped floor the players stand on and the paint lands on, the cash cloud's path and the arena's hazards.</summary>
+		/// <summary>The arena's own ground: a lightmapped floor the players stand on and the paint lands on, the kill zone under it, the cash cloud's path and the arena's hazards.</summary>
 		static void BuildArena(GameScenes arena)
 		{
 			GameObject ground = SceneFiller.Child(null, "Ground");
@@ -50,6 +50,13 @@ namespace Host
 			// The floor's paint shader: the paint mode writes its mask into these.
 			floor.sharedMaterial.SetTexture("_PaintMaskTex", null);
 			floor.sharedMaterial.SetTexture("_PaintBumpTex", null);
+			// The kill zone under the ground: whoever falls off the arena (a sumo ring-out) is killed there.
+			GameObject killZone = SceneFiller.Child(null, "KillZone");
+			killZone.transform.position = new Vector3(0f, -5f, 0f);
+			BoxCollider zone = killZone.AddComponent<BoxCollider>();
+			zone.isTrigger = true;
+			zone.size = new Vector3(200f, 1f, 200f);
+			SceneFiller.Add<KillActorZone>(killZone, ("_ignoreTypes", new string[0]));
 			GameObject path = SceneFiller.Child(null, "CashCloudPath");
 			path.AddComponent<BezierSpline>();
 			SceneFiller.Add<CashCloudPath>(path);

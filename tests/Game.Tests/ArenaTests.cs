@@ -280,19 +280,31 @@ namespace Game.Tests
 			Assert.Equal(TeamID.Red, EndMatch().teamID);
 		}
 
+		/// <summary>
+		/// The sausages' foot rays paint their track and a ball paints where it lies in the team of the player who hit
+		/// it; the painted area is the score.
+		/// </summary>
 		[Fact]
-		public void PaintedPixelsOverAHundredAreTheTeamScore()
+		public void PaintBallsAndSausagesPaintTheFloorAndTheBiggerAreaWins()
 		{
 			Join(TeamID.Red, TeamID.Blue);
 			Play(GameStateType.PaintBall);
-			var hit = new RaycastHit { lightmapCoord = new Vector2(0.5f, 0.5f) };
-
-			PaintManager.PaintRenderer(GameObject.Find("Ground").transform, hit, 10, TeamID.Blue);
-			Advance(0.1f);
-
+			Program.Run("toggleai");
+			Program.Run("stick 1 left 1 0");
+			Advance(2f);
+			Program.Run("stick 1 left 0 0");
+			Assert.True(Score(TeamID.Red) > Score(TeamID.Blue));
 			Assert.True(Score(TeamID.Blue) > 0);
-			Assert.Equal(0, Score(TeamID.Red));
-			Assert.Equal(TeamID.Blue, EndMatch().teamID);
+			// The ball lies in the middle of the floor, on the paint map's middle pixel.
+			Texture2D paintMap = Resources.Load<Texture2D>("Paintmaps/Paintmap-0");
+			Assert.Equal(Color.clear, paintMap.GetPixel(128, 128));
+
+			Ball ball = UnityEngine.Object.FindObjectOfType<PaintBall>();
+			Collider body = Human().GetPhysics().GetComponent<Collider>();
+			ball.gameObject.SendMessage("OnCollisionEnter", new Collision(body, Vector3.right, new ContactPoint(ball.transform.position, Vector3.up, ball.GetComponent<Collider>(), body)));
+			Advance(0.5f);
+			Assert.Equal(Color.red, paintMap.GetPixel(128, 128));
+			Assert.Equal(TeamID.Red, EndMatch().teamID);
 		}
 
 		/// <summary>A won soccer match, its game over screen passed.</summary>

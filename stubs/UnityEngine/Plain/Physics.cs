@@ -47,7 +47,7 @@ namespace UnityEngine
 		public PhysicMaterial(string name) { this.name = name; }
 	}
 
-	/// <summary>What a ray or sweep hit; built by the host or tests (the casts here never hit).</summary>
+	/// <summary>What a ray or sweep hit; built by the host or tests, or by a ray that reaches the floor.</summary>
 	public struct RaycastHit
 	{
 		public Vector3 point { get; set; }
@@ -128,22 +128,30 @@ namespace UnityEngine
 
 		/// <summary>
 		/// Host hook: a flat floor at the height of this collider's transform, the only body in the world. While it is
-		/// set and alive, a ray cast straight down from at or above that height, within its length, hits it; every
+		/// set and alive, a downward ray cast from at or above that height, within its length, hits it; every
 		/// other query still finds nothing. It goes with its scene.
 		/// </summary>
 		public static Collider floor;
 
-		/// <summary>The floor hit of a downward ray, if the ray reaches it.</summary>
+		/// <summary>
+		/// The floor hit of a downward ray, if the ray reaches it; its texture (and lightmap) coordinate is where the
+		/// point lies across the floor's bounds.
+		/// </summary>
 		static bool HitFloor(Vector3 origin, Vector3 direction, float maxDistance, out RaycastHit hit)
 		{
 			hit = new RaycastHit();
-			if (floor == null || direction.y >= 0f || Mathf.Abs(direction.x) > 1e-4f || Mathf.Abs(direction.z) > 1e-4f)
+			Vector3 dir = direction.normalized;
+			if (floor == null || dir.y >= 0f)
 				return false;
 			float height = floor.transform.position.y;
-			float distance = (origin.y - height) / -direction.normalized.y;
+			float distance = Mathf.Max(0f, (origin.y - height) / -dir.y);
 			if (origin.y < height - 1e-4f || distance > maxDistance)
 				return false;
-			hit = new RaycastHit { point = new Vector3(origin.x, height, origin.z), normal = Vector3.up, distance = Mathf.Max(0f, distance), collider = floor };
+			Vector3 point = origin + dir * distance;
+			point.y = height;
+			Bounds bounds = floor.bounds;
+			var coord = new Vector2((point.x - bounds.min.x) / bounds.size.x, (point.z - bounds.min.z) / bounds.size.z);
+			hit = new RaycastHit { point = point, normal = Vector3.up, distance = distance, collider = floor, textureCoord = coord, lightmapCoord = coord };
 			return true;
 		}
 

@@ -52,7 +52,7 @@ namespace Host
 		static void SetUpTweakables(Tweakables tweakables)
 		{
 			var vfx = (VFXVars)SceneFiller.Get(tweakables, "_vfx");
-			vfx.hitReact = GameObject.CreatePrefab("HitReact").AddComponent<ParticleReferencer>();
+			vfx.hitReact = SceneFiller.Add<ParticleReferencer>(GameObject.CreatePrefab("HitReact"));
 
 			var common = (CommonVars)SceneFiller.Get(tweakables, "_common");
 			GameObject bubble = GameObject.CreatePrefab("RespawnBubble");

@@ -261,22 +261,32 @@ namespace Game.Tests
 			Assert.Equal(TeamID.Red, EndMatch().teamID);
 		}
 
+		/// <summary>A dash into the other player knocks coins out of them; the dasher beside them picks them up for their value.</summary>
 		[Fact]
-		public void CoinsCollectedAddTheirValueAndDamageDropsThem()
+		public void ADashHitDropsCoinsThatThePlayerBesideThemPicksUp()
 		{
 			Join(TeamID.Red, TeamID.Blue);
 			Play(GameStateType.Coinz);
-			Player human = Human();
-			Assert.NotNull(human.GetCoinCollector());
+			Program.Run("toggleai");
+			Transform human = Human().GetPhysics().transform;
+			Transform bot = PlayerManager.GetSpawnedPlayers().First(p => !p.GetInfo().IsHuman()).GetPhysics().transform;
+			Vector3 toBot = (bot.position - human.position).normalized;
+			Program.Run(FormattableString.Invariant($"stick 1 left {toBot.x} {toBot.z}"));
+			for (int i = 0; i < 120 && Vector3.Distance(human.position, bot.position) > 1.5f; i++)
+			{
+				Advance(Program.FrameTime);
+			}
+			Program.Run("stick 1 left 0 0");
 
-			Coin coin = Tweakables.GameModes.coinPrefab.Spawn(ObjectPool.instance.transform, human.GetPhysics().transform.position);
-			coin.coinDefinition = CoinDefinition.Gold;
-			Advance(3f);
-			Assert.Equal(CoinDefinition.Gold.scoreValue, Score(TeamID.Red));
-
-			int coins = UnityEngine.Object.FindObjectsOfType<Coin>().Length;
-			human.GetPhysics().DealDamage(4);
-			Assert.True(UnityEngine.Object.FindObjectsOfType<Coin>().Length > coins);
+			Program.Run("press 1 Action3");
+			Program.Run("collide Player0 Player1");
+			Coin[] coins = UnityEngine.Object.FindObjectsOfType<Coin>();
+			Assert.NotEmpty(coins);
+			int value = coins.Sum(c => c.coinDefinition.scoreValue);
+			Advance(2f);
+			Assert.Equal(value, Score(TeamID.Red));
+			Assert.Equal(0, Score(TeamID.Blue));
+			Assert.Empty(UnityEngine.Object.FindObjectsOfType<Coin>());
 			Assert.Equal(TeamID.Red, EndMatch().teamID);
 		}
 

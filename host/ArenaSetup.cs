@@ -115,10 +115,15 @@ namespace Host
 			SceneFiller.Set(panel, "_scoreWidgetTemplate", TeamScore(panel.gameObject, "ScoreTemplate"));
 		}
 
+		/// <summary>The continue prompt, and the fill: a low, medium and full meter sound (1, 1.5 and 2 s) and its curves.</summary>
 		[SetsUp(typeof(PanelUnlockProgress))]
 		static void SetUpUnlockProgress(PanelUnlockProgress panel)
 		{
 			SceneFiller.Set(panel, "_continueTween", Widget<ScaleTween>(panel.gameObject, "Continue"));
+			SceneFiller.Set(panel, "_fillMeterClips", new[] { 1f, 1.5f, 2f }.Select(s => AudioClip.Create("FillMeter", (int)(s * 44100), 1, 44100, false)).ToArray());
+			SceneFiller.Set(panel, "_fillMeterSounds", new[] { GameSound.SFX_UI_FillMeter_Low, GameSound.SFX_UI_FillMeter_Medium, GameSound.SFX_UI_FillMeter_Full });
+			SceneFiller.Set(panel, "_progressFillCurve", AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
+			SceneFiller.Set(panel, "_fillTimeScaleCurve", AnimationCurve.Linear(0f, 0.5f, 1f, 1f));
 		}
 
 		/// <summary>The loot box stage (a prefab), the smash bar and instruction tweens, and one trophy per arena.</summary>

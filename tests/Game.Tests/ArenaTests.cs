@@ -190,26 +190,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ATiedMatchGoesToOvertimeUntilFirstPlaceIsAlone()
-		{
-			Join(TeamID.Red, TeamID.Blue);
-			Play(GameStateType.Soccer);
-
-			Program.Run("settimer 0");
-			Advance(1f);
-			Assert.True(GameManager.GSM.IsInState(GameStateType.Soccer));
-			Assert.True(((TMPro.TextMeshProUGUI)SceneFiller.Get(UIManager.GetPanel<PanelGameMode>(), "_suddenDeathText")).gameObject.activeSelf);
-			// Sudden death: each ball spawner adds a ball every 4 to 6 seconds.
-			Assert.Single(UnityEngine.Object.FindObjectsOfType<Ball>());
-			Advance(6f);
-			Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<Ball>().Length);
-
-			Trigger(GameObject.Find("BlueGoal").GetComponent<BallGoal>(), UnityEngine.Object.FindObjectOfType<Ball>());
-			Advance(0.1f);
-			Assert.True(GameManager.GSM.IsInState(GameStateType.GameOver));
-		}
-
-		[Fact]
 		public void MoreThanFourPlayersPlaySoccerOnTheArenas4v4Payload()
 		{
 			Join(TeamID.Red, TeamID.Blue, TeamID.Red, TeamID.Blue, TeamID.Red);
@@ -328,41 +308,54 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void GameOverShowsTheRankingAndCountsTheWin()
+		public void GameOverShowsTheRankingCountsTheWinFillsTheXPBarAndMovesToNextMatch()
 		{
 			WinSoccerMatch();
-
 			var winner = (WidgetTextDisplay)SceneFiller.Get(UIManager.GetPanel<PanelGameOver>(), "_winnerText");
 			Assert.Equal("RED TEAM WINS!", winner.GetDisplayText().text);
-			Assert.Equal(1f, PlatformServices.GetGameSave().GetGlobalStat(GameStats.MatchesPlayed));
-			Assert.Equal(1f, PlatformServices.GetGameSave().GetGlobalStat(GameStats.MatchesWon));
-			Assert.True(GameManager.GSM.IsInState(GameStateType.GameOver));
-		}
-
-		[Fact]
-		public void GameOverGivesTheMatchXPAndMovesToNextMatch()
-		{
-			WinSoccerMatch();
-			Program.Run("press 1 Action1");
-			Advance(2f);
-
 			GameSave save = PlatformServices.GetGameSave();
-			Assert.Equal(1200f / save.GetRequiredXP(), save.GetCurrentXPRatio(), 3);
+			Assert.Equal(1f, save.GetGlobalStat(GameStats.MatchesPlayed));
+			Assert.Equal(1f, save.GetGlobalStat(GameStats.MatchesWon));
+
+			// A match that ends at its game time gives the least XP, 1200 of the first bar's 2500.
+			Program.Run("press 1 Action1");
+			Advance(4f);
+			var progress = UIManager.GetPanel<PanelUnlockProgress>();
+			Assert.Equal(1200f / 2500f, save.GetCurrentXPRatio(), 3);
+			Assert.Equal(save.GetCurrentXPRatio(), ((UnityEngine.UI.Image)SceneFiller.Get(progress, "_progressFill")).fillAmount, 3);
+			Assert.Equal("1200/2500", ((TMPro.TextMeshProUGUI[])SceneFiller.Get(progress, "_progressTexts"))[0].text);
 			Program.Run("press 1 Action1");
 			Advance(1f);
 			Assert.True(GameManager.GSM.IsInState(GameStateType.NextMatchSelect));
 		}
 
+		/// <summary>
+		/// A tie when time runs out goes to overtime, where each ball spawner adds a ball every 4 to 6 seconds, until
+		/// first place is alone. A match that lasts twice its game time gives the most XP, which fills the first bar:
+		/// the smash reveals the next unlock and commits it.
+		/// </summary>
 		[Fact]
-		public void AFullBarRevealsTheNextUnlockAfterTheSmashAndCommitsIt()
+		public void ATiedMatchGoesToOvertimeAndALongOneFillsTheBarForTheNextUnlock()
 		{
-			WinSoccerMatch();
+			Join(TeamID.Red, TeamID.Blue);
+			Play(GameStateType.Soccer);
+			Advance(90f);
+			Assert.True(GameManager.GSM.IsInState(GameStateType.Soccer));
+			Assert.True(((TMPro.TextMeshProUGUI)SceneFiller.Get(UIManager.GetPanel<PanelGameMode>(), "_suddenDeathText")).gameObject.activeSelf);
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<Ball>());
+			Advance(6f);
+			Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<Ball>().Length);
+
+			Advance(88f);
+			Trigger(GameObject.Find("BlueGoal").GetComponent<BallGoal>(), UnityEngine.Object.FindObjectOfType<Ball>());
+			Advance(2.1f);
+			Assert.True(GameManager.GSM.IsInState(GameStateType.GameOver));
 			GameSave save = PlatformServices.GetGameSave();
-			save.AddUnlockXP(save.GetRequiredXP() - 100);
 			Program.Run("press 1 Action1");
-			Advance(2f);
+			Advance(4f);
 			Assert.True(GameManager.GSM.IsInState(GameStateType.UnlockReward));
 			Assert.Equal(1, save.GetProgressLevel());
+			Assert.Equal(1f, ((UnityEngine.UI.Image)SceneFiller.Get(UIManager.GetPanel<PanelUnlockProgress>(), "_progressFill")).fillAmount);
 
 			var panel = UIManager.GetPanel<PanelUnlockReward>();
 			var rewardPane = (RectTransform)SceneFiller.Get(panel, "_rewardPane");
@@ -387,7 +380,7 @@ namespace Game.Tests
 		{
 			WinSoccerMatch();
 			Program.Run("press 1 Action1");
-			Advance(2f);
+			Advance(4f);
 			Program.Run("press 1 Action1");
 			Advance(2f);
 

@@ -190,7 +190,7 @@ namespace Host
 			}
 		}
 
-		/// <summary>A trash bot: the body, four legs (an IK chain each with a foot collider), the eye mesh and its states.</summary>
+		/// <summary>A trash bot: the body, four legs (an IK chain each with a foot collider), the eye mesh, its growth curve and its states.</summary>
 		static TrashBot TrashBotPrefab()
 		{
 			GameObject go = Body(GameObject.CreatePrefab("TrashBot"));
@@ -207,7 +207,7 @@ namespace Host
 				legs[i] = leg.AddComponent<CCDIK>();
 				legs[i].solver.bones = new[] { new IKSolverCCD.Bone { transform = leg.transform }, new IKSolverCCD.Bone { transform = foot.transform } };
 			}
-			var bot = SceneFiller.Add<TrashBot>(go);
+			var bot = SceneFiller.Add<TrashBot>(go, ("_scaleCurve", AnimationCurve.EaseInOut(0f, 0f, 1f, 1f)));
 			SceneFiller.Add<TrashBotLegController>(go, ("_legIKs", legs));
 			GameObject states = SceneFiller.Child(go, "States");
 			states.AddComponent<StateCache>();

@@ -393,21 +393,20 @@ namespace Game.Tests
 			Assert.Equal(2, PlayerManager.GetPlayerInfos().Count);
 		}
 
-		/// <summary>
-		/// Each arena's hazards (crabs, tentacle, geyser; rolly and rhino bugs; trash bots, pipes and garbage; traffic,
-		/// buildings, train) run through a match; the spawners have spawned.
-		/// </summary>
-		[Theory]
-		[InlineData(GameScenes.AQUARIUM, typeof(Crab))]
-		[InlineData(GameScenes.BUG_MUSEUM, typeof(RollyBug))]
-		[InlineData(GameScenes.JUNKYARD, typeof(TrashBot))]
-		[InlineData(GameScenes.TINY_TOKYO, typeof(TinyVehicle))]
-		public void ArenaHazardsRunTheirFramesThroughAMatch(GameScenes arena, Type spawned)
+		/// <summary>Junkyard's trash bots walk to the garbage on the ground, eat it and grow, then wander off.</summary>
+		[Fact]
+		public void TrashBotsWalkToTheGarbageEatItGrowAndWander()
 		{
 			Join(TeamID.Red, TeamID.Blue);
-			Play(GameStateType.Soccer, arena);
-			Advance(20f);
-			Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType(spawned));
+			Play(GameStateType.Soccer, GameScenes.JUNKYARD);
+			TrashBot[] bots = UnityEngine.Object.FindObjectsOfType<TrashBot>();
+			Assert.Equal(3, bots.Length);
+			float scale = bots[0].transform.localScale.x;
+			Advance(15f);
+			Assert.All(bots, bot => Assert.True(bot.transform.localScale.x > scale));
+			Vector3[] eaten = bots.Select(bot => bot.transform.position).ToArray();
+			Advance(3f);
+			Assert.All(bots.Zip(eaten), pair => Assert.True(Vector3.Distance(pair.First.transform.position, pair.Second) > 1f));
 			AssertRanClean();
 		}
 

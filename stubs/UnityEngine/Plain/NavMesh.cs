@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.AI (NavMesh, NavMeshHit, NavMeshPath, NavMeshPathStatus, NavMeshAgent,
 // NavMeshObstacle): there is no baked navigation mesh, so the whole world counts as walkable:
 // sampling finds the point asked for, a path is the straight line from start to end, and an
-// agent holds its settings and destination without walking.
+// agent walks that line to its destination at its speed, once a frame.
 using System.Collections.Generic;
 
 namespace UnityEngine.AI
@@ -76,8 +76,17 @@ namespace UnityEngine.AI
 
 	public class NavMeshAgent : Behaviour
 	{
+		/// <summary>The agents given a destination, walked once a frame before the scripts' updates.</summary>
+		private static readonly List<NavMeshAgent> s_walking = new List<NavMeshAgent>();
+
+		static NavMeshAgent()
+		{
+			EngineLoop.BeforeUpdate += WalkAll;
+		}
+
 		private Vector3? _nextPosition;
 		private Vector3? _destination;
+		private Vector3 _velocity;
 
 		public float speed = 3.5f;
 		public float angularSpeed = 120f;
@@ -92,8 +101,8 @@ namespace UnityEngine.AI
 		public bool isStopped;
 		public int areaMask = NavMesh.AllAreas;
 
-		/// <summary>Nothing moves the agent, so its velocity is zero.</summary>
-		public Vector3 velocity => Vector3.zero;
+		/// <summary>The agent's motion in the last frame, per second.</summary>
+		public Vector3 velocity => _velocity;
 
 		/// <summary>Paths are worked out at once.</summary>
 		public bool pathPending => false;
@@ -139,7 +148,30 @@ namespace UnityEngine.AI
 			if (!isOnNavMesh)
 				return false;
 			_destination = target;
+			if (!s_walking.Contains(this))
+				s_walking.Add(this);
 			return true;
+		}
+
+		/// <summary>
+		/// Each walking agent that is on and not stopped moves along the straight line toward its destination at its
+		/// speed (the floor is flat), until it is within its stopping distance. One that is off leaves the mesh, and is
+		/// placed where its transform is once it is on again.
+		/// </summary>
+		private static void WalkAll()
+		{
+			s_walking.RemoveAll(agent => agent == null);
+			foreach (NavMeshAgent agent in s_walking)
+			{
+				agent._velocity = Vector3.zero;
+				if (!agent.isActiveAndEnabled)
+					agent._nextPosition = null;
+				if (!agent.isActiveAndEnabled || agent.isStopped || !agent._destination.HasValue || agent.remainingDistance <= agent.stoppingDistance || Time.deltaTime <= 0f)
+					continue;
+				Vector3 from = agent.nextPosition;
+				agent.nextPosition = Vector3.MoveTowards(from, agent._destination.Value, agent.speed * Time.deltaTime);
+				agent._velocity = (agent.nextPosition - from) / Time.deltaTime;
+			}
 		}
 
 		public void ResetPath() { _destination = null; }

@@ -138,7 +138,7 @@ namespace Host
 			SceneFiller.Set(panel, "_unlockScreenPayloadPrefab", stage.GetComponent<UnlockRewardPayload>());
 			SceneFiller.Set(panel, "_smashBarTween", Widget<ScaleTween>(panel.gameObject, "SmashBar"));
 			SceneFiller.Set(panel, "_smashInstructionTween", Widget<ScaleTween>(panel.gameObject, "SmashInstruction"));
-			foreach (GameScenes arena in Arenas)
+			foreach (GameScenes arena in Arenas.Concat(BiomeArenas))
 			{
 				Resources.Register("ArenaDioramas/" + arena + "Trophy", GameObject.CreatePrefab(arena + "Trophy"));
 			}

@@ -8,7 +8,7 @@ namespace Game.Tests
 {
 	/// <summary>
 	/// The arena lobby, the five match modes, game over with unlock XP and rewards, next match, pause and bots, driven
-	/// through the game's states with the host's arena scenes. Triggers are sent as the physics engine would.
+	/// through the game's states with the host's arena scenes. Triggers and collisions are sent as the physics engine would.
 	/// </summary>
 	public class ArenaTests : GameTest
 	{
@@ -115,12 +115,15 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The arena change: hidden while only the stadium is unlocked; once the unlock sequence gives BUG_MUSEUM, the
-		/// picker refuses a locked arena and reloads the lobby in the unlocked one.
+		/// The arena change: hidden while only the stadium is unlocked; once the unlock sequence gives BUG_MUSEUM (the
+		/// XP from the dev build's unlock key, the rewards smashed open), the picker refuses a locked arena and reloads
+		/// the lobby in the unlocked one.
 		/// </summary>
 		[Fact]
 		public void ArenaSelectRefusesALockedArenaAndReloadsTheLobbyInAnUnlockedOne()
 		{
+			System.IO.Directory.CreateDirectory(DataPath);
+			System.IO.File.WriteAllText(System.IO.Path.Combine(DataPath, SausageSoccerPrefs.ConfigFileName), "buildMode = Dev");
 			Join(TeamID.Red, TeamID.Blue);
 			PlayerManager.CachePlayerInfos();
 			void Lobby()
@@ -138,10 +141,18 @@ namespace Game.Tests
 			Assert.False(UnityEngine.Object.FindObjectOfType<ArenaModeSelectPayload>().GetComponentInChildren<ArenaSelectTrigger>(true).gameObject.activeInHierarchy);
 
 			GameSave save = PlatformServices.GetGameSave();
-			for (int i = 0; i < 4; i++)
+			for (int round = 0; round < 10 && save.GetUnlockedArenas().Count < 2; round++)
 			{
-				save.AddUnlockXP(save.GetRequiredXP());
-				save.GetNextUnlock();
+				Press("key LeftShift U");
+				Advance(3f);
+				for (int i = 0; i < 14; i++)
+				{
+					Press("press 1 Action2");
+				}
+				Advance(3f);
+				Press("press 1 Action1");
+				Advance(3f);
+				Press("press 1 Action1");
 			}
 			Assert.Equal(new[] { GameScenes.AQUARIUM, GameScenes.BUG_MUSEUM }, save.GetUnlockedArenas());
 			Lobby();
@@ -175,17 +186,29 @@ namespace Game.Tests
 			AssertRanClean();
 		}
 
+		/// <summary>
+		/// The bot walks to the ball; a goal scores for the goal's team, the ball comes back at its spawner, and the
+		/// leader wins when time runs out.
+		/// </summary>
 		[Fact]
-		public void SoccerGoalScoresForTheGoalsTeamAndTheLeaderWinsWhenTimeRunsOut()
+		public void SoccerGoalScoresForTheGoalsTeamTheBallRespawnsAndTheLeaderWinsWhenTimeRunsOut()
 		{
 			Join(TeamID.Red, TeamID.Blue);
 			Play(GameStateType.Soccer);
-			Ball ball = UnityEngine.Object.FindObjectOfType<Ball>();
+			Player bot = PlayerManager.GetSpawnedPlayers().First(p => !p.GetInfo().IsHuman());
+			Transform ball = UnityEngine.Object.FindObjectOfType<Ball>().transform;
+			float distance = Vector3.Distance(bot.GetPhysics().transform.position, ball.position);
+			Advance(1f);
+			Assert.True(Vector3.Distance(bot.GetPhysics().transform.position, ball.position) < distance - 1f);
+			BallGoal redGoal = GameObject.Find("RedGoal").GetComponent<BallGoal>();
 
-			Trigger(GameObject.Find("RedGoal").GetComponent<BallGoal>(), ball);
-
+			Trigger(redGoal, UnityEngine.Object.FindObjectOfType<Ball>());
 			Assert.Equal(1, Score(TeamID.Red));
 			Assert.Equal(0, Score(TeamID.Blue));
+			Assert.Empty(UnityEngine.Object.FindObjectsOfType<Ball>());
+			Advance(2f);
+			Trigger(redGoal, UnityEngine.Object.FindObjectOfType<Ball>());
+			Assert.Equal(2, Score(TeamID.Red));
 			Assert.Equal(TeamID.Red, EndMatch().teamID);
 		}
 
@@ -198,15 +221,17 @@ namespace Game.Tests
 			Assert.True(UnityEngine.Object.FindObjectOfType<SoccerPayload>().IsBigMatch());
 		}
 
+		/// <summary>A ring-out (the arena's kill zone) costs a life and the player comes back; the last team standing wins.</summary>
 		[Fact]
-		public void SumoDeathsCostLivesAndTheLastTeamStandingWins()
+		public void SumoRingOutsCostLivesAndTheLastTeamStandingWins()
 		{
 			Join(TeamID.Red, TeamID.Blue);
 			Play(GameStateType.Sumo);
 			Assert.Equal(4, Score(TeamID.Blue));
 			Player bot = PlayerManager.GetSpawnedPlayers().First(p => !p.GetInfo().IsHuman());
+			KillActorZone killZone = UnityEngine.Object.FindObjectOfType<KillActorZone>();
 
-			bot.Kill();
+			Trigger(killZone, bot.GetPhysics());
 			Advance(0.1f);
 			Assert.Equal(3, Score(TeamID.Blue));
 			Assert.Contains(bot, PlayerManager.GetSpawnedPlayers());
@@ -215,7 +240,7 @@ namespace Game.Tests
 			for (int i = 0; i < 3; i++)
 			{
 				Advance(4f);
-				bot.Kill();
+				Trigger(killZone, bot.GetPhysics());
 			}
 			Advance(0.1f);
 			Assert.True(GameManager.GSM.IsInState(GameStateType.GameOver));
@@ -223,21 +248,24 @@ namespace Game.Tests
 			Assert.Equal(TeamID.Red, results.GetWinner().teamID);
 		}
 
+		/// <summary>Carrying the enemy flag to your goal scores, and the flag comes back at its spawner to be taken again.</summary>
 		[Fact]
-		public void CapturingTheEnemyFlagAtYourGoalScores()
+		public void CapturingTheEnemyFlagAtYourGoalScoresAndTheFlagReturns()
 		{
 			Join(TeamID.Red, TeamID.Blue);
 			Play(GameStateType.CaptureTheFlag);
 			Player human = Human();
-			Flag blueFlag = UnityEngine.Object.FindObjectsOfType<Flag>().First(f => f.GetTeamID() == TeamID.Blue);
 			FlagGoal redGoal = UnityEngine.Object.FindObjectsOfType<FlagGoal>().First(g => g.GetTeamID() == TeamID.Red);
-
-			Trigger(blueFlag.GetComponentInChildren<PlayerSensor>(), human.GetPhysics());
-			Assert.Same(blueFlag, human.GetCarriedFlag());
-			Trigger(redGoal, human.GetPhysics());
-
-			Assert.Equal(1, Score(TeamID.Red));
-			Assert.False(human.HasCarryingFlag());
+			for (int capture = 1; capture <= 2; capture++)
+			{
+				Flag blueFlag = UnityEngine.Object.FindObjectsOfType<Flag>().Single(f => f.GetTeamID() == TeamID.Blue);
+				Trigger(blueFlag.GetComponentInChildren<PlayerSensor>(), human.GetPhysics());
+				Assert.Same(blueFlag, human.GetCarriedFlag());
+				Trigger(redGoal, human.GetPhysics());
+				Assert.Equal(capture, Score(TeamID.Red));
+				Assert.False(human.HasCarryingFlag());
+				Advance(2f);
+			}
 			Assert.Equal(TeamID.Red, EndMatch().teamID);
 		}
 
@@ -468,6 +496,7 @@ namespace Game.Tests
 			Play(GameStateType.Soccer);
 
 			Assert.Equal(new[] { "RESUME", "MODE SELECT", "MAIN MENU", "SETTINGS" }, Pause());
+			Assert.Equal(0f, Time.timeScale);
 			ClickPauseButton("SETTINGS");
 			Assert.True(UIManager.GetPanel<PanelSettings>().gameObject.activeSelf);
 			ClickPauseButton("RESUME");
@@ -475,6 +504,10 @@ namespace Game.Tests
 			Program.Run("press 1 Action2");
 			Advance(1f);
 			Assert.False(UIManager.GetPanel<PanelSettings>().gameObject.activeSelf);
+			ClickPauseButton("RESUME");
+			Assert.True(GameManager.GSM.IsInState(GameStateType.Soccer));
+			Assert.Equal(1f, Time.timeScale);
+			Pause();
 
 			// Mode select: the lobby of the same arena with the same players.
 			ClickPauseButton("MODE SELECT");
@@ -495,23 +528,6 @@ namespace Game.Tests
 			ClickPauseButton("MAIN MENU");
 			Assert.True(GameManager.GSM.IsInState(GameStateType.MainMenu));
 			AssertRanClean();
-		}
-
-		[Fact]
-		public void PauseStopsTimeUntilResumed()
-		{
-			Join(TeamID.Red, TeamID.Blue);
-			Play(GameStateType.Soccer);
-
-			Program.Run("press 1 Command");
-			Advance(1f);
-			Assert.True(GameManager.GSM.IsInState(GameStateType.PauseMenu));
-			Assert.Equal(0f, Time.timeScale);
-
-			UIManager.GetPanel<PanelPauseMenu>().OnClickResume();
-			Advance(1f);
-			Assert.True(GameManager.GSM.IsInState(GameStateType.Soccer));
-			Assert.Equal(1f, Time.timeScale);
 		}
 
 	}

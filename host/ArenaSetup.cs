@@ -39,16 +39,24 @@ namespace Host
 			Resources.Register("Paintmaps/Paintmap-0", paintMap);
 		}
 
-		/// <summary>The arena's own ground: a lightmapped floor the paint lands on, the cash cloud's path and the arena's hazards.</summary>
+		/// <summary>The arena's own ground: a lightmapped floor the players stand on and the paint lands on, the kill zone under it, the cash cloud's path and the arena's hazards.</summary>
 		static void BuildArena(GameScenes arena)
 		{
 			GameObject ground = SceneFiller.Child(null, "Ground");
-			ground.AddComponent<BoxCollider>();
+			ground.AddComponent<BoxCollider>().size = new Vector3(40f, 0.1f, 40f);
+			Physics.floor = ground.GetComponent<Collider>();
 			MeshRenderer floor = PlayerSetup.Model(ground);
 			floor.lightmapIndex = 0;
 			// The floor's paint shader: the paint mode writes its mask into these.
 			floor.sharedMaterial.SetTexture("_PaintMaskTex", null);
 			floor.sharedMaterial.SetTexture("_PaintBumpTex", null);
+			// The kill zone under the ground: whoever falls off the arena (a sumo ring-out) is killed there.
+			GameObject killZone = SceneFiller.Child(null, "KillZone");
+			killZone.transform.position = new Vector3(0f, -5f, 0f);
+			BoxCollider zone = killZone.AddComponent<BoxCollider>();
+			zone.isTrigger = true;
+			zone.size = new Vector3(200f, 1f, 200f);
+			SceneFiller.Add<KillActorZone>(killZone, ("_ignoreTypes", new string[0]));
 			GameObject path = SceneFiller.Child(null, "CashCloudPath");
 			path.AddComponent<BezierSpline>();
 			SceneFiller.Add<CashCloudPath>(path);
@@ -107,14 +115,16 @@ namespace Host
 			SceneFiller.Set(panel, "_scoreWidgetTemplate", TeamScore(panel.gameObject, "ScoreTemplate"));
 		}
 
+		/// <summary>The continue prompt, and the fill: a low, medium and full meter sound (1, 1.5 and 2 s) and its curves.</summary>
 		[SetsUp(typeof(PanelUnlockProgress))]
 		static void SetUpUnlockProgress(PanelUnlockProgress panel)
 		{
 			SceneFiller.Set(panel, "_continueTween", Widget<ScaleTween>(panel.gameObject, "Continue"));
 			// The meter's fill sounds, low to full, each with its clip.
-			GameSound[] sounds = { GameSound.SFX_UI_FillMeter_Low, GameSound.SFX_UI_FillMeter_Medium, GameSound.SFX_UI_FillMeter_Full };
-			SceneFiller.Set(panel, "_fillMeterSounds", sounds);
-			SceneFiller.Set(panel, "_fillMeterClips", sounds.Select(s => AudioClip.Create(s.ToString(), 44100, 1, 44100, false)).ToArray());
+			SceneFiller.Set(panel, "_fillMeterClips", new[] { 1f, 1.5f, 2f }.Select(s => AudioClip.Create("FillMeter", (int)(s * 44100), 1, 44100, false)).ToArray());
+			SceneFiller.Set(panel, "_fillMeterSounds", new[] { GameSound.SFX_UI_FillMeter_Low, GameSound.SFX_UI_FillMeter_Medium, GameSound.SFX_UI_FillMeter_Full });
+			SceneFiller.Set(panel, "_progressFillCurve", AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
+			SceneFiller.Set(panel, "_fillTimeScaleCurve", AnimationCurve.Linear(0f, 0.5f, 1f, 1f));
 		}
 
 		/// <summary>The loot box stage (a prefab), the smash bar and instruction tweens, and one trophy per arena.</summary>
@@ -129,7 +139,7 @@ namespace Host
 			SceneFiller.Set(panel, "_unlockScreenPayloadPrefab", stage.GetComponent<UnlockRewardPayload>());
 			SceneFiller.Set(panel, "_smashBarTween", Widget<ScaleTween>(panel.gameObject, "SmashBar"));
 			SceneFiller.Set(panel, "_smashInstructionTween", Widget<ScaleTween>(panel.gameObject, "SmashInstruction"));
-			foreach (GameScenes arena in Arenas)
+			foreach (GameScenes arena in Arenas.Concat(BiomeArenas))
 			{
 				Resources.Register("ArenaDioramas/" + arena + "Trophy", GameObject.CreatePrefab(arena + "Trophy"));
 			}
@@ -271,12 +281,12 @@ namespace Host
 				("_poolPayload", null));
 		}
 
-		/// <summary>A ball spawner in the middle and a goal at each end; a goal scores for its own team.</summary>
+		/// <summary>A ball spawner in the middle (a scored ball comes back) and a goal at each end; a goal scores for its own team.</summary>
 		static SoccerPayload SoccerPayload(GameScenes arena, bool bigMatch, GameObject ball)
 		{
 			GameObject root = GameObject.CreatePrefab(arena + (bigMatch ? "_Soccer4v4Payload" : "_SoccerPayload"));
 			GameObject spawner = SceneFiller.Child(root, "BallSpawner");
-			var ballSpawner = SceneFiller.Add<BallSpawner>(spawner, ("_actorPrefab", ball.GetComponent<Ball>()));
+			var ballSpawner = SceneFiller.Add<BallSpawner>(spawner, ("_actorPrefab", ball.GetComponent<Ball>()), ("_respawnOnActorDestroyed", true));
 			Goal(root, "RedGoal", TeamID.Red, new Vector3(12f, 0f, 0f));
 			Goal(root, "BlueGoal", TeamID.Blue, new Vector3(-12f, 0f, 0f));
 			return ModePayload<SoccerPayload>(root, bigMatch, 2, 90f, new List<GenericSpawner> { ballSpawner });
@@ -298,7 +308,7 @@ namespace Host
 			return ModePayload<SumoPayload>(root, false, 8, 90f, new List<GenericSpawner>());
 		}
 
-		/// <summary>A flag spawner with its flag goal per team slot (two, or four for the four-team payload).</summary>
+		/// <summary>A flag spawner with its flag goal per team slot (two, or four for the four-team payload); a flag comes back once killed.</summary>
 		static CaptureTheFlagPayload FlagPayload(GameScenes arena, bool fourTeams, Flag flag)
 		{
 			GameObject root = GameObject.CreatePrefab(arena + (fourTeams ? "_CTF4Payload" : "_CTFPayload"));
@@ -314,7 +324,7 @@ namespace Host
 				goal.AddComponent<BoxCollider>().isTrigger = true;
 				PlayerSetup.Model(goal);
 				SceneFiller.Add<FlagGoal>(goal);
-				spawners.Add(SceneFiller.Add<FlagSpawner>(go, ("_actorPrefab", flag)));
+				spawners.Add(SceneFiller.Add<FlagSpawner>(go, ("_actorPrefab", flag), ("_respawnOnActorDestroyed", true)));
 			}
 			return ModePayload<CaptureTheFlagPayload>(root, fourTeams, 4, 90f, spawners);
 		}

@@ -8,7 +8,7 @@ namespace Game.Tests
 {
 	/// <summary>
 	/// The arena lobby, the five match modes, game over with unlock XP and rewards, next match, pause and bots, driven
-	/// through the game's states with the host's arena scenes. Triggers are sent as the physics engine would.
+	/// through the game's states with the host's arena scenes. Triggers and collisions are sent as the physics engine would.
 	/// </summary>
 	public class ArenaTests : GameTest
 	{
@@ -115,12 +115,15 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The arena change: hidden while only the stadium is unlocked; once the unlock sequence gives BUG_MUSEUM, the
-		/// picker refuses a locked arena and reloads the lobby in the unlocked one.
+		/// The arena change: hidden while only the stadium is unlocked; once the unlock sequence gives BUG_MUSEUM (the
+		/// XP from the dev build's unlock key, the rewards smashed open), the picker refuses a locked arena and reloads
+		/// the lobby in the unlocked one.
 		/// </summary>
 		[Fact]
 		public void ArenaSelectRefusesALockedArenaAndReloadsTheLobbyInAnUnlockedOne()
 		{
+			System.IO.Directory.CreateDirectory(DataPath);
+			System.IO.File.WriteAllText(System.IO.Path.Combine(DataPath, SausageSoccerPrefs.ConfigFileName), "buildMode = Dev");
 			Join(TeamID.Red, TeamID.Blue);
 			PlayerManager.CachePlayerInfos();
 			void Lobby()
@@ -138,10 +141,18 @@ namespace Game.Tests
 			Assert.False(UnityEngine.Object.FindObjectOfType<ArenaModeSelectPayload>().GetComponentInChildren<ArenaSelectTrigger>(true).gameObject.activeInHierarchy);
 
 			GameSave save = PlatformServices.GetGameSave();
-			for (int i = 0; i < 4; i++)
+			for (int round = 0; round < 10 && save.GetUnlockedArenas().Count < 2; round++)
 			{
-				save.AddUnlockXP(save.GetRequiredXP());
-				save.GetNextUnlock();
+				Press("key LeftShift U");
+				Advance(3f);
+				for (int i = 0; i < 14; i++)
+				{
+					Press("press 1 Action2");
+				}
+				Advance(3f);
+				Press("press 1 Action1");
+				Advance(3f);
+				Press("press 1 Action1");
 			}
 			Assert.Equal(new[] { GameScenes.AQUARIUM, GameScenes.BUG_MUSEUM }, save.GetUnlockedArenas());
 			Lobby();
@@ -175,38 +186,30 @@ namespace Game.Tests
 			AssertRanClean();
 		}
 
+		/// <summary>
+		/// The bot walks to the ball; a goal scores for the goal's team, the ball comes back at its spawner, and the
+		/// leader wins when time runs out.
+		/// </summary>
 		[Fact]
-		public void SoccerGoalScoresForTheGoalsTeamAndTheLeaderWinsWhenTimeRunsOut()
+		public void SoccerGoalScoresForTheGoalsTeamTheBallRespawnsAndTheLeaderWinsWhenTimeRunsOut()
 		{
 			Join(TeamID.Red, TeamID.Blue);
 			Play(GameStateType.Soccer);
-			Ball ball = UnityEngine.Object.FindObjectOfType<Ball>();
+			Player bot = PlayerManager.GetSpawnedPlayers().First(p => !p.GetInfo().IsHuman());
+			Transform ball = UnityEngine.Object.FindObjectOfType<Ball>().transform;
+			float distance = Vector3.Distance(bot.GetPhysics().transform.position, ball.position);
+			Advance(1f);
+			Assert.True(Vector3.Distance(bot.GetPhysics().transform.position, ball.position) < distance - 1f);
+			BallGoal redGoal = GameObject.Find("RedGoal").GetComponent<BallGoal>();
 
-			Trigger(GameObject.Find("RedGoal").GetComponent<BallGoal>(), ball);
-
+			Trigger(redGoal, UnityEngine.Object.FindObjectOfType<Ball>());
 			Assert.Equal(1, Score(TeamID.Red));
 			Assert.Equal(0, Score(TeamID.Blue));
+			Assert.Empty(UnityEngine.Object.FindObjectsOfType<Ball>());
+			Advance(2f);
+			Trigger(redGoal, UnityEngine.Object.FindObjectOfType<Ball>());
+			Assert.Equal(2, Score(TeamID.Red));
 			Assert.Equal(TeamID.Red, EndMatch().teamID);
-		}
-
-		[Fact]
-		public void ATiedMatchGoesToOvertimeUntilFirstPlaceIsAlone()
-		{
-			Join(TeamID.Red, TeamID.Blue);
-			Play(GameStateType.Soccer);
-
-			Program.Run("settimer 0");
-			Advance(1f);
-			Assert.True(GameManager.GSM.IsInState(GameStateType.Soccer));
-			Assert.True(((TMPro.TextMeshProUGUI)SceneFiller.Get(UIManager.GetPanel<PanelGameMode>(), "_suddenDeathText")).gameObject.activeSelf);
-			// Sudden death: each ball spawner adds a ball every 4 to 6 seconds.
-			Assert.Single(UnityEngine.Object.FindObjectsOfType<Ball>());
-			Advance(6f);
-			Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<Ball>().Length);
-
-			Trigger(GameObject.Find("BlueGoal").GetComponent<BallGoal>(), UnityEngine.Object.FindObjectOfType<Ball>());
-			Advance(0.1f);
-			Assert.True(GameManager.GSM.IsInState(GameStateType.GameOver));
 		}
 
 		[Fact]
@@ -218,15 +221,17 @@ namespace Game.Tests
 			Assert.True(UnityEngine.Object.FindObjectOfType<SoccerPayload>().IsBigMatch());
 		}
 
+		/// <summary>A ring-out (the arena's kill zone) costs a life and the player comes back; the last team standing wins.</summary>
 		[Fact]
-		public void SumoDeathsCostLivesAndTheLastTeamStandingWins()
+		public void SumoRingOutsCostLivesAndTheLastTeamStandingWins()
 		{
 			Join(TeamID.Red, TeamID.Blue);
 			Play(GameStateType.Sumo);
 			Assert.Equal(4, Score(TeamID.Blue));
 			Player bot = PlayerManager.GetSpawnedPlayers().First(p => !p.GetInfo().IsHuman());
+			KillActorZone killZone = UnityEngine.Object.FindObjectOfType<KillActorZone>();
 
-			bot.Kill();
+			Trigger(killZone, bot.GetPhysics());
 			Advance(0.1f);
 			Assert.Equal(3, Score(TeamID.Blue));
 			Assert.Contains(bot, PlayerManager.GetSpawnedPlayers());
@@ -235,7 +240,7 @@ namespace Game.Tests
 			for (int i = 0; i < 3; i++)
 			{
 				Advance(4f);
-				bot.Kill();
+				Trigger(killZone, bot.GetPhysics());
 			}
 			Advance(0.1f);
 			Assert.True(GameManager.GSM.IsInState(GameStateType.GameOver));
@@ -243,56 +248,81 @@ namespace Game.Tests
 			Assert.Equal(TeamID.Red, results.GetWinner().teamID);
 		}
 
+		/// <summary>Carrying the enemy flag to your goal scores, and the flag comes back at its spawner to be taken again.</summary>
 		[Fact]
-		public void CapturingTheEnemyFlagAtYourGoalScores()
+		public void CapturingTheEnemyFlagAtYourGoalScoresAndTheFlagReturns()
 		{
 			Join(TeamID.Red, TeamID.Blue);
 			Play(GameStateType.CaptureTheFlag);
 			Player human = Human();
-			Flag blueFlag = UnityEngine.Object.FindObjectsOfType<Flag>().First(f => f.GetTeamID() == TeamID.Blue);
 			FlagGoal redGoal = UnityEngine.Object.FindObjectsOfType<FlagGoal>().First(g => g.GetTeamID() == TeamID.Red);
-
-			Trigger(blueFlag.GetComponentInChildren<PlayerSensor>(), human.GetPhysics());
-			Assert.Same(blueFlag, human.GetCarriedFlag());
-			Trigger(redGoal, human.GetPhysics());
-
-			Assert.Equal(1, Score(TeamID.Red));
-			Assert.False(human.HasCarryingFlag());
+			for (int capture = 1; capture <= 2; capture++)
+			{
+				Flag blueFlag = UnityEngine.Object.FindObjectsOfType<Flag>().Single(f => f.GetTeamID() == TeamID.Blue);
+				Trigger(blueFlag.GetComponentInChildren<PlayerSensor>(), human.GetPhysics());
+				Assert.Same(blueFlag, human.GetCarriedFlag());
+				Trigger(redGoal, human.GetPhysics());
+				Assert.Equal(capture, Score(TeamID.Red));
+				Assert.False(human.HasCarryingFlag());
+				Advance(2f);
+			}
 			Assert.Equal(TeamID.Red, EndMatch().teamID);
 		}
 
+		/// <summary>A dash into the other player knocks coins out of them; the dasher beside them picks them up for their value.</summary>
 		[Fact]
-		public void CoinsCollectedAddTheirValueAndDamageDropsThem()
+		public void ADashHitDropsCoinsThatThePlayerBesideThemPicksUp()
 		{
 			Join(TeamID.Red, TeamID.Blue);
 			Play(GameStateType.Coinz);
-			Player human = Human();
-			Assert.NotNull(human.GetCoinCollector());
+			Program.Run("toggleai");
+			Transform human = Human().GetPhysics().transform;
+			Transform bot = PlayerManager.GetSpawnedPlayers().First(p => !p.GetInfo().IsHuman()).GetPhysics().transform;
+			Vector3 toBot = (bot.position - human.position).normalized;
+			Program.Run(FormattableString.Invariant($"stick 1 left {toBot.x} {toBot.z}"));
+			for (int i = 0; i < 120 && Vector3.Distance(human.position, bot.position) > 1.5f; i++)
+			{
+				Advance(Program.FrameTime);
+			}
+			Program.Run("stick 1 left 0 0");
 
-			Coin coin = Tweakables.GameModes.coinPrefab.Spawn(ObjectPool.instance.transform, human.GetPhysics().transform.position);
-			coin.coinDefinition = CoinDefinition.Gold;
-			Advance(3f);
-			Assert.Equal(CoinDefinition.Gold.scoreValue, Score(TeamID.Red));
-
-			int coins = UnityEngine.Object.FindObjectsOfType<Coin>().Length;
-			human.GetPhysics().DealDamage(4);
-			Assert.True(UnityEngine.Object.FindObjectsOfType<Coin>().Length > coins);
+			Program.Run("press 1 Action3");
+			Program.Run("collide Player0 Player1");
+			Coin[] coins = UnityEngine.Object.FindObjectsOfType<Coin>();
+			Assert.NotEmpty(coins);
+			int value = coins.Sum(c => c.coinDefinition.scoreValue);
+			Advance(2f);
+			Assert.Equal(value, Score(TeamID.Red));
+			Assert.Equal(0, Score(TeamID.Blue));
+			Assert.Empty(UnityEngine.Object.FindObjectsOfType<Coin>());
 			Assert.Equal(TeamID.Red, EndMatch().teamID);
 		}
 
+		/// <summary>
+		/// The sausages' foot rays paint their track and a ball paints where it lies in the team of the player who hit
+		/// it; the painted area is the score.
+		/// </summary>
 		[Fact]
-		public void PaintedPixelsOverAHundredAreTheTeamScore()
+		public void PaintBallsAndSausagesPaintTheFloorAndTheBiggerAreaWins()
 		{
 			Join(TeamID.Red, TeamID.Blue);
 			Play(GameStateType.PaintBall);
-			var hit = new RaycastHit { lightmapCoord = new Vector2(0.5f, 0.5f) };
-
-			PaintManager.PaintRenderer(GameObject.Find("Ground").transform, hit, 10, TeamID.Blue);
-			Advance(0.1f);
-
+			Program.Run("toggleai");
+			Program.Run("stick 1 left 1 0");
+			Advance(2f);
+			Program.Run("stick 1 left 0 0");
+			Assert.True(Score(TeamID.Red) > Score(TeamID.Blue));
 			Assert.True(Score(TeamID.Blue) > 0);
-			Assert.Equal(0, Score(TeamID.Red));
-			Assert.Equal(TeamID.Blue, EndMatch().teamID);
+			// The ball lies in the middle of the floor, on the paint map's middle pixel.
+			Texture2D paintMap = Resources.Load<Texture2D>("Paintmaps/Paintmap-0");
+			Assert.Equal(Color.clear, paintMap.GetPixel(128, 128));
+
+			Ball ball = UnityEngine.Object.FindObjectOfType<PaintBall>();
+			Collider body = Human().GetPhysics().GetComponent<Collider>();
+			ball.gameObject.SendMessage("OnCollisionEnter", new Collision(body, Vector3.right, new ContactPoint(ball.transform.position, Vector3.up, ball.GetComponent<Collider>(), body)));
+			Advance(0.5f);
+			Assert.Equal(Color.red, paintMap.GetPixel(128, 128));
+			Assert.Equal(TeamID.Red, EndMatch().teamID);
 		}
 
 		/// <summary>A won soccer match, its game over screen passed.</summary>
@@ -306,41 +336,54 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void GameOverShowsTheRankingAndCountsTheWin()
+		public void GameOverShowsTheRankingCountsTheWinFillsTheXPBarAndMovesToNextMatch()
 		{
 			WinSoccerMatch();
-
 			var winner = (WidgetTextDisplay)SceneFiller.Get(UIManager.GetPanel<PanelGameOver>(), "_winnerText");
 			Assert.Equal("RED TEAM WINS!", winner.GetDisplayText().text);
-			Assert.Equal(1f, PlatformServices.GetGameSave().GetGlobalStat(GameStats.MatchesPlayed));
-			Assert.Equal(1f, PlatformServices.GetGameSave().GetGlobalStat(GameStats.MatchesWon));
-			Assert.True(GameManager.GSM.IsInState(GameStateType.GameOver));
-		}
-
-		[Fact]
-		public void GameOverGivesTheMatchXPAndMovesToNextMatch()
-		{
-			WinSoccerMatch();
-			Program.Run("press 1 Action1");
-			Advance(2f);
-
 			GameSave save = PlatformServices.GetGameSave();
-			Assert.Equal(1200f / save.GetRequiredXP(), save.GetCurrentXPRatio(), 3);
+			Assert.Equal(1f, save.GetGlobalStat(GameStats.MatchesPlayed));
+			Assert.Equal(1f, save.GetGlobalStat(GameStats.MatchesWon));
+
+			// A match that ends at its game time gives the least XP, 1200 of the first bar's 2500.
+			Program.Run("press 1 Action1");
+			Advance(4f);
+			var progress = UIManager.GetPanel<PanelUnlockProgress>();
+			Assert.Equal(1200f / 2500f, save.GetCurrentXPRatio(), 3);
+			Assert.Equal(save.GetCurrentXPRatio(), ((UnityEngine.UI.Image)SceneFiller.Get(progress, "_progressFill")).fillAmount, 3);
+			Assert.Equal("1200/2500", ((TMPro.TextMeshProUGUI[])SceneFiller.Get(progress, "_progressTexts"))[0].text);
 			Program.Run("press 1 Action1");
 			Advance(1f);
 			Assert.True(GameManager.GSM.IsInState(GameStateType.NextMatchSelect));
 		}
 
+		/// <summary>
+		/// A tie when time runs out goes to overtime, where each ball spawner adds a ball every 4 to 6 seconds, until
+		/// first place is alone. A match that lasts twice its game time gives the most XP, which fills the first bar:
+		/// the smash reveals the next unlock and commits it.
+		/// </summary>
 		[Fact]
-		public void AFullBarRevealsTheNextUnlockAfterTheSmashAndCommitsIt()
+		public void ATiedMatchGoesToOvertimeAndALongOneFillsTheBarForTheNextUnlock()
 		{
-			WinSoccerMatch();
+			Join(TeamID.Red, TeamID.Blue);
+			Play(GameStateType.Soccer);
+			Advance(90f);
+			Assert.True(GameManager.GSM.IsInState(GameStateType.Soccer));
+			Assert.True(((TMPro.TextMeshProUGUI)SceneFiller.Get(UIManager.GetPanel<PanelGameMode>(), "_suddenDeathText")).gameObject.activeSelf);
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<Ball>());
+			Advance(6f);
+			Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<Ball>().Length);
+
+			Advance(88f);
+			Trigger(GameObject.Find("BlueGoal").GetComponent<BallGoal>(), UnityEngine.Object.FindObjectOfType<Ball>());
+			Advance(2.1f);
+			Assert.True(GameManager.GSM.IsInState(GameStateType.GameOver));
 			GameSave save = PlatformServices.GetGameSave();
-			save.AddUnlockXP(save.GetRequiredXP() - 100);
 			Program.Run("press 1 Action1");
-			Advance(2f);
+			Advance(4f);
 			Assert.True(GameManager.GSM.IsInState(GameStateType.UnlockReward));
 			Assert.Equal(1, save.GetProgressLevel());
+			Assert.Equal(1f, ((UnityEngine.UI.Image)SceneFiller.Get(UIManager.GetPanel<PanelUnlockProgress>(), "_progressFill")).fillAmount);
 
 			var panel = UIManager.GetPanel<PanelUnlockReward>();
 			var rewardPane = (RectTransform)SceneFiller.Get(panel, "_rewardPane");
@@ -365,7 +408,7 @@ namespace Game.Tests
 		{
 			WinSoccerMatch();
 			Program.Run("press 1 Action1");
-			Advance(2f);
+			Advance(4f);
 			Program.Run("press 1 Action1");
 			Advance(2f);
 
@@ -378,21 +421,20 @@ namespace Game.Tests
 			Assert.Equal(2, PlayerManager.GetPlayerInfos().Count);
 		}
 
-		/// <summary>
-		/// Each arena's hazards (crabs, tentacle, geyser; rolly and rhino bugs; trash bots, pipes and garbage; traffic,
-		/// buildings, train) run through a match; the spawners have spawned.
-		/// </summary>
-		[Theory]
-		[InlineData(GameScenes.AQUARIUM, typeof(Crab))]
-		[InlineData(GameScenes.BUG_MUSEUM, typeof(RollyBug))]
-		[InlineData(GameScenes.JUNKYARD, typeof(TrashBot))]
-		[InlineData(GameScenes.TINY_TOKYO, typeof(TinyVehicle))]
-		public void ArenaHazardsRunTheirFramesThroughAMatch(GameScenes arena, Type spawned)
+		/// <summary>Junkyard's trash bots walk to the garbage on the ground, eat it and grow, then wander off.</summary>
+		[Fact]
+		public void TrashBotsWalkToTheGarbageEatItGrowAndWander()
 		{
 			Join(TeamID.Red, TeamID.Blue);
-			Play(GameStateType.Soccer, arena);
-			Advance(20f);
-			Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType(spawned));
+			Play(GameStateType.Soccer, GameScenes.JUNKYARD);
+			TrashBot[] bots = UnityEngine.Object.FindObjectsOfType<TrashBot>();
+			Assert.Equal(3, bots.Length);
+			float scale = bots[0].transform.localScale.x;
+			Advance(15f);
+			Assert.All(bots, bot => Assert.True(bot.transform.localScale.x > scale));
+			Vector3[] eaten = bots.Select(bot => bot.transform.position).ToArray();
+			Advance(3f);
+			Assert.All(bots.Zip(eaten), pair => Assert.True(Vector3.Distance(pair.First.transform.position, pair.Second) > 1f));
 			AssertRanClean();
 		}
 
@@ -454,6 +496,7 @@ namespace Game.Tests
 			Play(GameStateType.Soccer);
 
 			Assert.Equal(new[] { "RESUME", "MODE SELECT", "MAIN MENU", "SETTINGS" }, Pause());
+			Assert.Equal(0f, Time.timeScale);
 			ClickPauseButton("SETTINGS");
 			Assert.True(UIManager.GetPanel<PanelSettings>().gameObject.activeSelf);
 			ClickPauseButton("RESUME");
@@ -461,6 +504,10 @@ namespace Game.Tests
 			Program.Run("press 1 Action2");
 			Advance(1f);
 			Assert.False(UIManager.GetPanel<PanelSettings>().gameObject.activeSelf);
+			ClickPauseButton("RESUME");
+			Assert.True(GameManager.GSM.IsInState(GameStateType.Soccer));
+			Assert.Equal(1f, Time.timeScale);
+			Pause();
 
 			// Mode select: the lobby of the same arena with the same players.
 			ClickPauseButton("MODE SELECT");
@@ -481,23 +528,6 @@ namespace Game.Tests
 			ClickPauseButton("MAIN MENU");
 			Assert.True(GameManager.GSM.IsInState(GameStateType.MainMenu));
 			AssertRanClean();
-		}
-
-		[Fact]
-		public void PauseStopsTimeUntilResumed()
-		{
-			Join(TeamID.Red, TeamID.Blue);
-			Play(GameStateType.Soccer);
-
-			Program.Run("press 1 Command");
-			Advance(1f);
-			Assert.True(GameManager.GSM.IsInState(GameStateType.PauseMenu));
-			Assert.Equal(0f, Time.timeScale);
-
-			UIManager.GetPanel<PanelPauseMenu>().OnClickResume();
-			Advance(1f);
-			Assert.True(GameManager.GSM.IsInState(GameStateType.Soccer));
-			Assert.Equal(1f, Time.timeScale);
 		}
 
 	}

@@ -12,11 +12,9 @@ namespace RootMotion.FinalIK
 		public class Bone
 		{
 			public Transform transform;
-			public float weight = 1f;
 		}
 
 		public Vector3 IKPosition;
-		public float IKPositionWeight = 1f;
 		public Bone[] bones = new Bone[0];
 
 		/// <summary>No IK is solved in the stand-in.</summary>

@@ -30,10 +30,6 @@ namespace InControl
 		public InputControl LeftTrigger { get { return GetControl(InputControlType.LeftTrigger); } }
 		public InputControl RightTrigger { get { return GetControl(InputControlType.RightTrigger); } }
 		public InputControl RightStickButton { get { return GetControl(InputControlType.RightStickButton); } }
-		public InputControl DPadUp { get { return GetControl(InputControlType.DPadUp); } }
-		public InputControl DPadDown { get { return GetControl(InputControlType.DPadDown); } }
-		public InputControl DPadLeft { get { return GetControl(InputControlType.DPadLeft); } }
-		public InputControl DPadRight { get { return GetControl(InputControlType.DPadRight); } }
 		public TwoAxisInputControl LeftStick { get; private set; }
 		public TwoAxisInputControl RightStick { get; private set; }
 

@@ -167,26 +167,6 @@ namespace SimpleJSON
 			return value == null ? (JSONNode)new JSONNull() : new JSONString(value);
 		}
 
-		public static implicit operator JSONNode(int value)
-		{
-			return new JSONNumber(value);
-		}
-
-		public static implicit operator JSONNode(float value)
-		{
-			return new JSONNumber(value);
-		}
-
-		public static implicit operator JSONNode(double value)
-		{
-			return new JSONNumber(value);
-		}
-
-		public static implicit operator JSONNode(bool value)
-		{
-			return new JSONBool(value);
-		}
-
 		public static implicit operator string(JSONNode node)
 		{
 			return ReferenceEquals(node, null) ? null : node.Value;

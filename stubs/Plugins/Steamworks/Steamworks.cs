@@ -4,13 +4,10 @@ namespace Steamworks
 {
 	public struct UserStatsReceived_t
 	{
-		public ulong m_nGameID;
-		public int m_eResult;
 	}
 
 	public struct UserAchievementStored_t
 	{
-		public ulong m_nGameID;
 		public string m_rgchAchievementName;
 	}
 

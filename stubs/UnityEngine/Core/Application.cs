@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Application and UnityEngine.Debug: paths, platform facts and quitting (Quit raises
 // Application.quitting and sets isQuitRequested for the host); Debug.Log* writes to standard output and raises
-// Application.logMessageReceived; the Debug draw calls and Break are plain (nothing is drawn or paused).
+// Application.logMessageReceived.
 using System;
 using System.IO;
 using System.Reflection;
@@ -8,8 +8,6 @@ using System.Runtime.InteropServices;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, LinuxPlayer = 13 }
-
 	public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
 
 	public static class Application
@@ -30,25 +28,9 @@ namespace UnityEngine
 			}
 			set { s_PersistentDataPath = value; }
 		}
-
-		public static string dataPath { get { return Path.Combine(AppContext.BaseDirectory, "Data"); } }
-
-		public static RuntimePlatform platform
-		{
-			get
-			{
-				if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows)) return RuntimePlatform.WindowsPlayer;
-				if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX)) return RuntimePlatform.OSXPlayer;
-				return RuntimePlatform.LinuxPlayer;
-			}
-		}
-
-		public static bool isEditor { get { return false; } }
 		public static bool isPlaying { get { return true; } }
-		public static bool isFocused { get { return true; } }
 		public static int targetFrameRate { get; set; } = -1;
 		public static bool runInBackground { get; set; }
-		public static string version { get { return Assembly.GetEntryAssembly()?.GetName().Version?.ToString() ?? "0.0"; } }
 
 		public static event Action quitting;
 		public static event LogCallback logMessageReceived;
@@ -66,8 +48,6 @@ namespace UnityEngine
 			try { quitting?.Invoke(); }
 			catch (Exception e) { Debug.LogException(e); }
 		}
-
-		public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
 
 		internal static void RaiseLog(string condition, string stackTrace, LogType type)
 		{
@@ -89,8 +69,6 @@ namespace UnityEngine
 	{
 		static readonly object s_Lock = new object();
 
-		public static bool isDebugBuild { get { return true; } }
-
 		static void Write(LogType type, string text, string stackTrace)
 		{
 			string prefix = type == LogType.Log ? string.Empty : type == LogType.Warning ? "Warning: " : type == LogType.Exception ? "Exception: " : "Error: ";
@@ -101,15 +79,10 @@ namespace UnityEngine
 		static string Text(object message) { return message == null ? "Null" : message.ToString(); }
 
 		public static void Log(object message) { Write(LogType.Log, Text(message), null); }
-		public static void Log(object message, Object context) { Write(LogType.Log, Text(message), null); }
-		public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args), null); }
-		public static void LogFormat(Object context, string format, params object[] args) { Write(LogType.Log, string.Format(format, args), null); }
 		public static void LogWarning(object message) { Write(LogType.Warning, Text(message), null); }
 		public static void LogWarning(object message, Object context) { Write(LogType.Warning, Text(message), null); }
-		public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args), null); }
 		public static void LogError(object message) { Write(LogType.Error, Text(message), null); }
 		public static void LogError(object message, Object context) { Write(LogType.Error, Text(message), null); }
-		public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args), null); }
 		public static void LogException(Exception exception) { LogException(exception, null); }
 
 		public static void LogException(Exception exception, Object context)
@@ -117,19 +90,5 @@ namespace UnityEngine
 			if (exception == null) return;
 			Write(LogType.Exception, exception.ToString(), exception.StackTrace);
 		}
-
-		public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null); }
-		public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, Text(message), null); }
-		public static void Assert(bool condition, object message, Object context) { if (!condition) Write(LogType.Assert, Text(message), null); }
-
-		public static void DrawLine(Vector3 start, Vector3 end) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
-		public static void DrawRay(Vector3 start, Vector3 dir) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
-		public static void Break() { }
 	}
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
 	public abstract class PropertyAttribute : Attribute
 	{
-		public int order { get; set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
@@ -64,7 +63,6 @@ namespace UnityEngine
 	{
 		public string menuName { get; set; }
 		public string fileName { get; set; }
-		public int order { get; set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
@@ -112,10 +110,8 @@ namespace UnityEngine.Serialization
 
 namespace UnityEngine.Assertions
 {
-	/// <summary>Failed assertions are logged as errors (Unity's default), nothing is thrown.</summary>
+	/// <summary>The game imports this namespace but calls nothing in it.</summary>
 	public static class Assert
 	{
-		public static void IsTrue(bool condition) { IsTrue(condition, null); }
-		public static void IsTrue(bool condition, string message) { if (!condition) Debug.LogError("Assertion failed. " + (message ?? "Value was False")); }
 	}
 }

@@ -43,20 +43,9 @@ namespace UnityEngine
 
 		public bool isDone { get { return m_IsDone; } }
 		public float progress { get { return m_Progress; } }
-		public int priority { get; set; }
 
 		/// <summary>While false, a scene load stops at progress 0.9 and does not activate.</summary>
 		public bool allowSceneActivation { get; set; } = true;
-
-		public event Action<AsyncOperation> completed
-		{
-			add
-			{
-				if (m_IsDone) value?.Invoke(this);
-				else m_Completed += value;
-			}
-			remove { m_Completed -= value; }
-		}
 
 		internal void Complete()
 		{
@@ -106,13 +95,6 @@ namespace UnityEngine
 		}
 
 		internal static void Stop(Coroutine c) { Finish(c, false); }
-
-		internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-		{
-			if (routine == null || !s_ByOwner.TryGetValue(owner, out List<Coroutine> list)) return;
-			foreach (Coroutine c in list.ToArray())
-				if (ReferenceEquals(c.m_Routine, routine)) Finish(c, false);
-		}
 
 		internal static void StopAll(MonoBehaviour owner)
 		{

@@ -27,14 +27,11 @@ namespace UnityEngine
 		struct PendingDestroy { public Object Target; public double Due; }
 		static readonly List<PendingDestroy> s_PendingDestroys = new List<PendingDestroy>();
 
-		sealed class PendingInvoke { public MonoBehaviour Target; public string Method; public double Due; public float Repeat; }
-		static readonly List<PendingInvoke> s_Invokes = new List<PendingInvoke>();
-
 		// ---------------------------------------------------------------- the loop
 
 		/// <summary>
 		/// Advances one frame by deltaTime seconds: Time and Input, BeforeUpdate, Start for new scripts, fixed steps
-		/// (FixedUpdate, then WaitForFixedUpdate coroutines), Update, Invoke calls, coroutines (yield null,
+		/// (FixedUpdate, then WaitForFixedUpdate coroutines), Update, coroutines (yield null,
 		/// WaitForSeconds, AsyncOperation), LateUpdate, pending Destroy, end-of-frame coroutines, then scene loads.
 		/// </summary>
 		public static void RunFrame(float deltaTime)
@@ -69,7 +66,6 @@ namespace UnityEngine
 
 				RunStarts();
 				RunPhase(Message.Update);
-				RunInvokes();
 				Coroutines.ResumeAfterUpdate();
 				RunPhase(Message.LateUpdate);
 				ProcessDestroys();
@@ -122,7 +118,6 @@ namespace UnityEngine
 			s_Deferred.Clear();
 			s_DeferDepth = 0;
 			s_PendingDestroys.Clear();
-			s_Invokes.Clear();
 			s_FixedStep = 0;
 			Coroutines.Clear();
 			SceneManager.ResetInternal();
@@ -138,17 +133,6 @@ namespace UnityEngine
 			Shader.ResetInternal();
 			Gizmos.ResetInternal();
 			RenderTexture.ResetInternal();
-		}
-
-		/// <summary>
-		/// Runs build the way a scene load creates objects: Awake/OnEnable of everything created inside it are sent
-		/// only after it returns, so serialized fields can be set first. Objects go to the active scene.
-		/// </summary>
-		public static void Build(Action build)
-		{
-			BeginDeferAwake();
-			try { build(); }
-			finally { EndDeferAwake(); }
 		}
 
 		static void RunStarts()
@@ -541,7 +525,6 @@ namespace UnityEngine
 						if (c is MonoBehaviour mb)
 						{
 							Coroutines.StopAll(mb);
-							CancelInvoke(mb, null);
 						}
 					}
 					g.m_Destroyed = true;
@@ -556,42 +539,10 @@ namespace UnityEngine
 			{
 				DisableBehaviour(mb);
 				Coroutines.StopAll(mb);
-				CancelInvoke(mb, null);
 				if (mb.m_Awoken) Send(mb, Message.OnDestroy);
 			}
 			c.m_GameObject.m_Components.Remove(c);
 			c.m_Destroyed = true;
-		}
-
-		// ---------------------------------------------------------------- Invoke
-
-		internal static void AddInvoke(MonoBehaviour mb, string method, float delay, float repeat)
-		{
-			s_Invokes.Add(new PendingInvoke { Target = mb, Method = method, Due = Time.s_Time + Math.Max(0f, delay), Repeat = repeat });
-		}
-
-		internal static void CancelInvoke(MonoBehaviour mb, string method)
-		{
-			s_Invokes.RemoveAll(i => ReferenceEquals(i.Target, mb) && (method == null || i.Method == method));
-		}
-
-		static void RunInvokes()
-		{
-			foreach (PendingInvoke inv in s_Invokes.ToArray())
-			{
-				if (!s_Invokes.Contains(inv) || inv.Due > Time.s_Time + 1e-7) continue;
-				if (!Object.IsAlive(inv.Target)) { s_Invokes.Remove(inv); continue; }
-				if (inv.Repeat > 0f) inv.Due += inv.Repeat;
-				else s_Invokes.Remove(inv);
-				MethodInfo method = FindMethod(inv.Target.GetType(), inv.Method, 0);
-				if (method == null)
-				{
-					Debug.LogError("Trying to Invoke method: " + inv.Target.GetType().Name + "." + inv.Method + " couldn't be called.");
-					continue;
-				}
-				try { InvokeUnwrapped(method, inv.Target, null); }
-				catch (Exception e) { Debug.LogException(e, inv.Target); }
-			}
 		}
 
 		// ---------------------------------------------------------------- registry and queries

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.GameObject: a named holder of components with a Transform, active state that runs
-// Awake/OnEnable/OnDisable down the hierarchy, tags, layers, scene membership, component queries and messages.
-// Host/test extra: MarkAsPrefab() turns a root into an asset (outside every scene, never awake, only cloned).
+// Awake/OnEnable/OnDisable down the hierarchy, tags, layers, component queries and messages.
 using System;
 using System.Collections.Generic;
 
@@ -42,7 +41,6 @@ namespace UnityEngine
 		public bool isStatic { get; set; }
 
 		public string tag { get { return m_Tag; } set { m_Tag = value ?? "Untagged"; } }
-		public bool CompareTag(string tag) { return m_Tag == tag; }
 
 		public bool activeSelf { get { return m_ActiveSelf; } }
 
@@ -96,24 +94,6 @@ namespace UnityEngine
 			}
 		}
 
-		public SceneManagement.Scene scene { get { return new SceneManagement.Scene(RootObject.m_SceneHandle); } }
-
-		/// <summary>
-		/// Host/test API (not Unity's): makes this root a prefab asset. It leaves every scene, its scripts get no
-		/// messages (activeInHierarchy is false, as for a prefab asset), FindObjectOfType skips it, and
-		/// Instantiate makes live copies of it.
-		/// </summary>
-		public GameObject MarkAsPrefab()
-		{
-			if ((object)m_Transform.m_Parent != null)
-				throw new InvalidOperationException("Only a root GameObject can be marked as a prefab.");
-			bool was = activeInHierarchy;
-			m_IsPrefab = true;
-			m_SceneHandle = 0;
-			if (was) EngineLoop.DeactivateTree(this);
-			return this;
-		}
-
 		/// <summary>Host/test API (not Unity's): creates an empty prefab asset root.</summary>
 		public static GameObject CreatePrefab(string name)
 		{
@@ -163,14 +143,6 @@ namespace UnityEngine
 			return result.ToArray();
 		}
 
-		public Component[] GetComponents(Type type)
-		{
-			var result = new List<Component>();
-			foreach (Component c in m_Components)
-				if (type.IsInstanceOfType(c)) result.Add(c);
-			return result.ToArray();
-		}
-
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 
 		public T GetComponentInChildren<T>(bool includeInactive)
@@ -181,14 +153,6 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		public Component GetComponentInChildren(Type type, bool includeInactive = false)
-		{
-			foreach (GameObject go in EngineLoop.Subtree(this, includeInactive))
-				foreach (Component c in go.m_Components)
-					if (type.IsInstanceOfType(c)) return c;
-			return null;
-		}
-
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 
 		public T[] GetComponentsInChildren<T>(bool includeInactive)
@@ -197,15 +161,6 @@ namespace UnityEngine
 			foreach (GameObject go in EngineLoop.Subtree(this, includeInactive))
 				foreach (Component c in go.m_Components)
 					if (c is T found) result.Add(found);
-			return result.ToArray();
-		}
-
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-		{
-			var result = new List<Component>();
-			foreach (GameObject go in EngineLoop.Subtree(this, includeInactive))
-				foreach (Component c in go.m_Components)
-					if (type.IsInstanceOfType(c)) result.Add(c);
 			return result.ToArray();
 		}
 
@@ -221,23 +176,7 @@ namespace UnityEngine
 			}
 			return default(T);
 		}
-
-		public Component GetComponentInParent(Type type)
-		{
-			for (Transform t = m_Transform; (object)t != null; t = t.m_Parent)
-			{
-				if (!t.m_GameObject.activeInHierarchy && !t.m_GameObject.activeInPrefab) continue;
-				foreach (Component c in t.m_GameObject.m_Components)
-					if (type.IsInstanceOfType(c)) return c;
-			}
-			return null;
-		}
-
-		// ---- messages ----
-
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 
 		/// <summary>Calls the named method on every script of this object (disabled ones too; not when inactive).</summary>
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
@@ -245,19 +184,6 @@ namespace UnityEngine
 			bool received = activeInHierarchy && EngineLoop.SendMessageTo(this, methodName, value);
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, object value) { BroadcastMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-
-		/// <summary>SendMessage to this object and every active child.</summary>
-		public void BroadcastMessage(string methodName, object value, SendMessageOptions options)
-		{
-			bool received = false;
-			foreach (GameObject go in EngineLoop.Subtree(this, false))
-				received |= EngineLoop.SendMessageTo(go, methodName, value);
-			if (!received && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
 		}
 
 		// ---- finding ----

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Input (keyboard only): key state comes from the host through Input.SetKey (our API);
-// GetKeyDown/GetKeyUp are true for exactly the one frame that follows the change.
+// GetKeyDown is true for exactly the one frame that follows a press.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -35,10 +35,8 @@ namespace UnityEngine
 	{
 		static readonly HashSet<KeyCode> s_NextHeld = new HashSet<KeyCode>();
 		static readonly HashSet<KeyCode> s_PendingDown = new HashSet<KeyCode>();
-		static readonly HashSet<KeyCode> s_PendingUp = new HashSet<KeyCode>();
 		static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
 		static readonly HashSet<KeyCode> s_Down = new HashSet<KeyCode>();
-		static readonly HashSet<KeyCode> s_Up = new HashSet<KeyCode>();
 
 		/// <summary>Host/test API (not Unity's): presses or releases a key; scripts see it from the next frame on.</summary>
 		public static void SetKey(KeyCode key, bool down)
@@ -47,15 +45,14 @@ namespace UnityEngine
 			{
 				if (s_NextHeld.Add(key)) s_PendingDown.Add(key);
 			}
-			else if (s_NextHeld.Remove(key))
+			else
 			{
-				s_PendingUp.Add(key);
+				s_NextHeld.Remove(key);
 			}
 		}
 
 		public static bool GetKey(KeyCode key) { return s_Held.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return s_Down.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return s_Up.Contains(key); }
 
 		internal static void BeginFrame()
 		{
@@ -63,20 +60,15 @@ namespace UnityEngine
 			s_Held.UnionWith(s_NextHeld);
 			s_Down.Clear();
 			s_Down.UnionWith(s_PendingDown);
-			s_Up.Clear();
-			s_Up.UnionWith(s_PendingUp);
 			s_PendingDown.Clear();
-			s_PendingUp.Clear();
 		}
 
 		internal static void ResetInternal()
 		{
 			s_NextHeld.Clear();
 			s_PendingDown.Clear();
-			s_PendingUp.Clear();
 			s_Held.Clear();
 			s_Down.Clear();
-			s_Up.Clear();
 		}
 	}
 }

@@ -16,8 +16,6 @@ namespace UnityEngine
 		{
 			s_Assets.Add(new KeyValuePair<string, Object>(Normalize(path), asset));
 		}
-
-		public static Object Load(string path) { return Load(path, typeof(Object)); }
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 
 		public static Object Load(string path, Type systemTypeInstance)
@@ -40,8 +38,6 @@ namespace UnityEngine
 			}
 			return result.ToArray();
 		}
-
-		public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
 
 		public static T[] LoadAll<T>(string path) where T : Object
 		{

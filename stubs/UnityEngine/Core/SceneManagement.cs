@@ -16,20 +16,8 @@ namespace UnityEngine.SceneManagement
 
 		public int handle { get { return m_Handle; } }
 		public string name { get { return SceneManager.Record(m_Handle)?.Name; } }
-		public string path { get { return SceneManager.Record(m_Handle)?.Name; } }
 		public int buildIndex { get { return SceneManager.Record(m_Handle)?.BuildIndex ?? -1; } }
 		public bool isLoaded { get { return SceneManager.Record(m_Handle)?.IsLoaded ?? false; } }
-		public bool IsValid() { return SceneManager.Record(m_Handle) != null; }
-		public int rootCount { get { return GetRootGameObjects().Length; } }
-
-		/// <summary>The scene's root objects (none unless the scene is loaded).</summary>
-		public GameObject[] GetRootGameObjects()
-		{
-			return isLoaded ? EngineLoop.RootsOf(m_Handle) : new GameObject[0];
-		}
-
-		public static bool operator ==(Scene a, Scene b) { return a.m_Handle == b.m_Handle; }
-		public static bool operator !=(Scene a, Scene b) { return a.m_Handle != b.m_Handle; }
 		public bool Equals(Scene other) { return m_Handle == other.m_Handle; }
 		public override bool Equals(object other) { return other is Scene s && s.m_Handle == m_Handle; }
 		public override int GetHashCode() { return m_Handle; }
@@ -112,9 +100,6 @@ namespace UnityEngine.SceneManagement
 			s_Records[r.Handle] = r;
 			return r;
 		}
-
-		public static int sceneCount { get { return s_Loaded.Count; } }
-		public static Scene GetSceneAt(int index) { return new Scene(s_Loaded[index].Handle); }
 		public static Scene GetActiveScene() { return new Scene(s_Active.Handle); }
 
 		public static bool SetActiveScene(Scene scene)
@@ -177,21 +162,12 @@ namespace UnityEngine.SceneManagement
 			return op;
 		}
 
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
-		{
-			var op = new AsyncOperation();
-			Enqueue(Find(sceneBuildIndex), mode, op);
-			return op;
-		}
-
 		static void Enqueue(Registration scene, LoadSceneMode mode, AsyncOperation op)
 		{
 			s_Pending.Add(new PendingOperation { Scene = scene, Mode = mode, Operation = op });
 		}
 
 		public static AsyncOperation UnloadSceneAsync(string sceneName) { return Unload(GetSceneByName(sceneName)); }
-		public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) { return Unload(GetSceneByBuildIndex(sceneBuildIndex)); }
-		public static AsyncOperation UnloadSceneAsync(Scene scene) { return Unload(scene); }
 
 		static AsyncOperation Unload(Scene scene)
 		{

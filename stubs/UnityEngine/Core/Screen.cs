@@ -22,7 +22,6 @@ namespace UnityEngine
 		public static int width { get { return s_Width; } }
 		public static int height { get { return s_Height; } }
 		public static bool fullScreen { get; set; }
-		public static float dpi { get { return 96f; } }
 
 		/// <summary>The display's own mode (the desktop), whatever the window size.</summary>
 		public static Resolution currentResolution { get { return s_Desktop; } }
@@ -38,8 +37,6 @@ namespace UnityEngine
 				return result;
 			}
 		}
-
-		public static void SetResolution(int width, int height, bool fullscreen) { SetResolution(width, height, fullscreen, 0); }
 
 		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
 		{

@@ -12,13 +12,10 @@ namespace UnityEngine
 
 		/// <summary>Scaled game time; inside FixedUpdate it is the fixed-step time, as in Unity.</summary>
 		public static float time { get { return (float)(EngineLoop.s_InFixed ? s_FixedTime : s_Time); } }
-		public static double timeAsDouble { get { return EngineLoop.s_InFixed ? s_FixedTime : s_Time; } }
 
 		/// <summary>Scaled frame step (clamped by maximumDeltaTime); inside FixedUpdate it is fixedDeltaTime.</summary>
 		public static float deltaTime { get { return EngineLoop.s_InFixed ? s_FixedDeltaTime : s_DeltaTime; } }
-		public static float unscaledTime { get { return (float)s_UnscaledTime; } }
 		public static float unscaledDeltaTime { get { return s_UnscaledDeltaTime; } }
-		public static float fixedTime { get { return (float)s_FixedTime; } }
 		public static float fixedDeltaTime { get { return s_FixedDeltaTime; } set { s_FixedDeltaTime = Math.Max(0.0001f, value); } }
 		public static float timeScale { get { return s_TimeScale; } set { s_TimeScale = Math.Max(0f, value); } }
 		public static float maximumDeltaTime { get { return s_MaximumDeltaTime; } set { s_MaximumDeltaTime = value; } }
@@ -26,7 +23,6 @@ namespace UnityEngine
 		/// <summary>Sum of the unscaled frame steps given to EngineLoop.RunFrame.</summary>
 		public static float realtimeSinceStartup { get { return (float)s_Realtime; } }
 		public static int frameCount { get { return s_FrameCount; } }
-		public static bool inFixedTimeStep { get { return EngineLoop.s_InFixed; } }
 
 		internal static void BeginFrame(float unscaledDelta)
 		{

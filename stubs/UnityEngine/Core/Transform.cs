@@ -71,8 +71,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
-
 		// ---- conversions ----
 
 		public Vector3 TransformPoint(Vector3 position)
@@ -81,20 +79,14 @@ namespace UnityEngine
 			return (object)m_Parent == null ? p : m_Parent.TransformPoint(p);
 		}
 
-		public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
-
 		public Vector3 InverseTransformPoint(Vector3 position)
 		{
 			Vector3 p = (object)m_Parent == null ? position : m_Parent.InverseTransformPoint(position);
 			return DivideScale(Quaternion.Inverse(m_LocalRotation) * (p - GetLocalPosition()), m_LocalScale);
 		}
 
-		public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
-
 		public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
-		public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
 		public Vector3 InverseTransformDirection(Vector3 direction) { return Quaternion.Inverse(rotation) * direction; }
-		public Vector3 InverseTransformDirection(float x, float y, float z) { return InverseTransformDirection(new Vector3(x, y, z)); }
 
 		public Vector3 TransformVector(Vector3 vector)
 		{
@@ -102,15 +94,11 @@ namespace UnityEngine
 			return (object)m_Parent == null ? v : m_Parent.TransformVector(v);
 		}
 
-		public Vector3 TransformVector(float x, float y, float z) { return TransformVector(new Vector3(x, y, z)); }
-
 		public Vector3 InverseTransformVector(Vector3 vector)
 		{
 			Vector3 v = (object)m_Parent == null ? vector : m_Parent.InverseTransformVector(vector);
 			return DivideScale(Quaternion.Inverse(m_LocalRotation) * v, m_LocalScale);
 		}
-
-		public Vector3 InverseTransformVector(float x, float y, float z) { return InverseTransformVector(new Vector3(x, y, z)); }
 
 		static Vector3 DivideScale(Vector3 v, Vector3 s)
 		{
@@ -120,7 +108,6 @@ namespace UnityEngine
 		// ---- movement ----
 
 		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-		public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
 		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
 
 		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
@@ -131,22 +118,10 @@ namespace UnityEngine
 
 		/// <summary>Rotates about an axis given in local space.</summary>
 		public void Rotate(Vector3 axis, float angle) { m_LocalRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis); }
-		public void Rotate(Vector3 eulers) { m_LocalRotation = m_LocalRotation * Quaternion.Euler(eulers); }
-		public void Rotate(float xAngle, float yAngle, float zAngle) { Rotate(new Vector3(xAngle, yAngle, zAngle)); }
 
 		// ---- hierarchy ----
 
 		public Transform parent { get { return m_Parent; } set { SetParent(value, true); } }
-
-		public Transform root
-		{
-			get
-			{
-				Transform t = this;
-				while ((object)t.m_Parent != null) t = t.m_Parent;
-				return t;
-			}
-		}
 
 		public int childCount { get { return m_Children.Count; } }
 
@@ -241,11 +216,6 @@ namespace UnityEngine
 				current = next;
 			}
 			return current;
-		}
-
-		public void DetachChildren()
-		{
-			foreach (Transform child in m_Children.ToArray()) child.SetParent(null, true);
 		}
 
 		public IEnumerator GetEnumerator() { return m_Children.ToArray().GetEnumerator(); }

@@ -35,13 +35,6 @@ namespace UnityEngine
 			return -1;
 		}
 
-		/// <summary>The name of a layer index, or "" when the layer has no name.</summary>
-		public static string LayerToName(int layer)
-		{
-			string name;
-			return s_layerNames.TryGetValue(layer, out name) ? name : "";
-		}
-
 		public static int GetMask(params string[] layerNames)
 		{
 			int mask = 0;

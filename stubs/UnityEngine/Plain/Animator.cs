@@ -32,28 +32,19 @@ namespace UnityEngine
 	public class Animator : Behaviour
 	{
 		private readonly ValueTable<string, float> _floats = new ValueTable<string, float>();
-		private readonly ValueTable<string, int> _ints = new ValueTable<string, int>();
 		private readonly ValueTable<string, bool> _bools = new ValueTable<string, bool>();
 		private readonly ValueTable<int, float> _layerWeights = new ValueTable<int, float>();
 		private readonly ValueTable<int, string> _layerStates = new ValueTable<int, string>();
 
 		public float speed = 1f;
-		public bool applyRootMotion;
 		public RuntimeAnimatorController runtimeAnimatorController;
 
 		public void SetFloat(string name, float value) { _floats[name] = value; }
 		public float GetFloat(string name) => _floats.TryGetValue(name, out float value) ? value : 0f;
-		public void SetInteger(string name, int value) { _ints[name] = value; }
-		public int GetInteger(string name) => _ints.TryGetValue(name, out int value) ? value : 0;
 		public void SetBool(string name, bool value) { _bools[name] = value; }
-		public bool GetBool(string name) => _bools.TryGetValue(name, out bool value) && value;
 
 		/// <summary>Sets the trigger; with no state machine to consume it, it stays set until reset.</summary>
 		public void SetTrigger(string name) { _bools[name] = true; }
-		public void ResetTrigger(string name) { _bools[name] = false; }
-
-		/// <summary>Layer 0 weighs 1 unless set; other layers 0.</summary>
-		public float GetLayerWeight(int layerIndex) => _layerWeights.TryGetValue(layerIndex, out float weight) ? weight : (layerIndex == 0 ? 1f : 0f);
 		public void SetLayerWeight(int layerIndex, float weight) { _layerWeights[layerIndex] = weight; }
 
 		/// <summary>Records the state as the one playing on the layer (-1 = layer 0); the time is not kept.</summary>

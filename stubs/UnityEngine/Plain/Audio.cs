@@ -33,12 +33,6 @@ namespace UnityEngine
 			loadState = AudioDataLoadState.Loaded;
 			return true;
 		}
-
-		public bool UnloadAudioData()
-		{
-			loadState = AudioDataLoadState.Unloaded;
-			return true;
-		}
 	}
 }
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Camera (+ CameraClearFlags, DepthTextureMode) and UnityEngine.Graphics:
+// Stand-in for UnityEngine.Camera (+ DepthTextureMode) and UnityEngine.Graphics:
 // a camera holds its settings and does real projection maths from its transform, field of view
 // (or orthographic size), aspect and the screen or target size; nothing is rendered.
 using System;
@@ -6,14 +6,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags
-	{
-		Skybox = 1,
-		SolidColor = 2,
-		Depth = 3,
-		Nothing = 4
-	}
-
 	[Flags]
 	public enum DepthTextureMode
 	{
@@ -28,12 +20,6 @@ namespace UnityEngine
 		public float fieldOfView = 60f;
 		public bool orthographic;
 		public float orthographicSize = 5f;
-		public float nearClipPlane = 0.3f;
-		public float farClipPlane = 1000f;
-		public float depth;
-		public int cullingMask = -1;
-		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-		public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public DepthTextureMode depthTextureMode;
 		public RenderTexture targetTexture;
 		/// <summary>Normalised viewport rectangle on the target.</summary>
@@ -53,18 +39,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static Camera[] allCameras
-		{
-			get
-			{
-				List<Camera> result = new List<Camera>();
-				foreach (Camera camera in FindObjectsOfType<Camera>())
-					if (camera.isActiveAndEnabled)
-						result.Add(camera);
-				return result.ToArray();
-			}
-		}
-
 		public int pixelWidth => Mathf.RoundToInt(TargetWidth() * rect.width);
 		public int pixelHeight => Mathf.RoundToInt(TargetHeight() * rect.height);
 		public Rect pixelRect => new Rect(rect.x * TargetWidth(), rect.y * TargetHeight(), pixelWidth, pixelHeight);
@@ -75,8 +49,6 @@ namespace UnityEngine
 			get { return _aspect ?? (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f); }
 			set { _aspect = value; }
 		}
-
-		public void ResetAspect() { _aspect = null; }
 
 		/// <summary>Draws nothing here.</summary>
 		public void Render() { }
@@ -102,42 +74,13 @@ namespace UnityEngine
 			return new Vector3((ndcX + 1f) * 0.5f, (ndcY + 1f) * 0.5f, local.z);
 		}
 
-		public Vector3 ViewportToWorldPoint(Vector3 position)
-		{
-			Vector2 half = HalfExtents();
-			float ndcX = position.x * 2f - 1f;
-			float ndcY = position.y * 2f - 1f;
-			float scale = orthographic ? 1f : position.z;
-			Vector3 local = new Vector3(ndcX * half.x * scale, ndcY * half.y * scale, position.z);
-			return transform.position + transform.rotation * local;
-		}
-
 		public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreen(WorldToViewportPoint(position));
-		public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
-
-		public Vector3 ViewportToScreenPoint(Vector3 position) => ViewportToScreen(position);
-		public Vector3 ScreenToViewportPoint(Vector3 position)
-		{
-			Rect pixels = pixelRect;
-			return new Vector3(pixels.width != 0f ? (position.x - pixels.x) / pixels.width : 0f, pixels.height != 0f ? (position.y - pixels.y) / pixels.height : 0f, position.z);
-		}
 
 		private Vector3 ViewportToScreen(Vector3 viewport)
 		{
 			Rect pixels = pixelRect;
 			return new Vector3(pixels.x + viewport.x * pixels.width, pixels.y + viewport.y * pixels.height, viewport.z);
 		}
-
-		/// <summary>Ray from the near plane through a viewport point.</summary>
-		public Ray ViewportPointToRay(Vector3 position)
-		{
-			Vector3 near = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-			if (orthographic)
-				return new Ray(near, transform.rotation * Vector3.forward);
-			return new Ray(near, near - transform.position);
-		}
-
-		public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewportPoint(position));
 	}
 
 	/// <summary>Draw calls that draw nothing: there is no GPU here.</summary>

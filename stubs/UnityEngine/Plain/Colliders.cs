@@ -26,9 +26,6 @@ namespace UnityEngine
 		protected virtual Vector3 LocalCenter() => Vector3.zero;
 		protected virtual Vector3 LocalSize() => Vector3.zero;
 
-		/// <summary>The nearest point of the bounds to <paramref name="position"/>.</summary>
-		public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
-
 		private Bounds WorldBounds(Vector3 localCenter, Vector3 localSize)
 		{
 			Transform t = transform;
@@ -81,7 +78,6 @@ namespace UnityEngine
 	public class MeshCollider : Collider
 	{
 		public Mesh sharedMesh;
-		public bool convex;
 
 		protected override Vector3 LocalCenter() => sharedMesh != null ? sharedMesh.bounds.center : Vector3.zero;
 		protected override Vector3 LocalSize() => sharedMesh != null ? sharedMesh.bounds.size : Vector3.zero;
@@ -90,6 +86,5 @@ namespace UnityEngine
 	/// <summary>2D collider; the game only holds references to it.</summary>
 	public class Collider2D : Behaviour
 	{
-		public bool isTrigger;
 	}
 }

@@ -8,10 +8,6 @@ namespace UnityEngine
 		public Rigidbody connectedBody;
 		public Vector3 anchor;
 		public Vector3 connectedAnchor;
-		public Vector3 axis = Vector3.right;
-		public bool autoConfigureConnectedAnchor = true;
-		public float breakForce = Mathf.Infinity;
-		public float breakTorque = Mathf.Infinity;
 	}
 
 	public class ConfigurableJoint : Joint
@@ -22,7 +18,5 @@ namespace UnityEngine
 	{
 		public float spring = 10f;
 		public float damper = 0.2f;
-		public float minDistance;
-		public float maxDistance;
 	}
 }

@@ -62,10 +62,6 @@ namespace UnityEngine
 		public static void SetGlobalVector(int nameID, Vector4 value) { SetGlobalVector(IDToName(nameID), value); }
 		public static void SetGlobalTexture(string name, Texture value) { s_globals.values[name] = value; }
 		public static void SetGlobalTexture(int nameID, Texture value) { SetGlobalTexture(IDToName(nameID), value); }
-		public static float GetGlobalFloat(string name) => s_globals.Get(name, 0f);
-		public static Color GetGlobalColor(string name) => s_globals.Get(name, default(Color));
-		public static Vector4 GetGlobalVector(string name) => s_globals.Get(name, default(Vector4));
-		public static Texture GetGlobalTexture(string name) => s_globals.Get<Texture>(name, null);
 	}
 
 	public class Material : Object
@@ -105,29 +101,12 @@ namespace UnityEngine
 		public void SetFloat(string name, float value) { _properties.values[name] = value; }
 		public float GetFloat(string name) => _properties.Get(name, 0f);
 		public void SetInt(string name, int value) { _properties.values[name] = (float)value; }
-		public int GetInt(string name) => (int)_properties.Get(name, 0f);
 		public void SetVector(string name, Vector4 value) { _properties.values[name] = value; }
-		public Vector4 GetVector(string name) => _properties.Get(name, default(Vector4));
 		public void SetVectorArray(string name, Vector4[] values) { _properties.values[name] = values != null ? (Vector4[])values.Clone() : new Vector4[0]; }
-		public Vector4[] GetVectorArray(string name) => (Vector4[])_properties.Get(name, new Vector4[0]).Clone();
 		public void SetTexture(string name, Texture value) { _properties.values[name] = value; }
 		public Texture GetTexture(string name) => _properties.Get<Texture>(name, null);
 		public void SetTextureOffset(string name, Vector2 value) { _properties.values[name + "_ST.offset"] = value; }
 		public Vector2 GetTextureOffset(string name) => _properties.Get(name + "_ST.offset", Vector2.zero);
-
-		public void EnableKeyword(string keyword)
-		{
-			if (!_keywords.Contains(keyword))
-				_keywords.Add(keyword);
-		}
-		public void DisableKeyword(string keyword) { _keywords.Remove(keyword); }
-		public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
-
-		public void CopyPropertiesFromMaterial(Material source)
-		{
-			if (source != null)
-				source._properties.CopyTo(_properties);
-		}
 	}
 
 	/// <summary>Per-renderer property overrides.</summary>
@@ -135,16 +114,8 @@ namespace UnityEngine
 	{
 		internal readonly ShaderProperties properties = new ShaderProperties();
 
-		public bool isEmpty => properties.values.Count == 0;
-
 		public void Clear() { properties.values.Clear(); }
 		public void SetColor(string name, Color value) { properties.values[name] = value; }
-		public Color GetColor(string name) => properties.Get(name, default(Color));
-		public void SetFloat(string name, float value) { properties.values[name] = value; }
-		public float GetFloat(string name) => properties.Get(name, 0f);
 		public void SetVector(string name, Vector4 value) { properties.values[name] = value; }
-		public Vector4 GetVector(string name) => properties.Get(name, default(Vector4));
-		public void SetTexture(string name, Texture value) { properties.values[name] = value; }
-		public Texture GetTexture(string name) => properties.Get<Texture>(name, null);
 	}
 }

@@ -43,18 +43,8 @@ namespace UnityEngine
 			}
 			set { _subMeshes = new List<int[]> { value != null ? (int[])value.Clone() : new int[0] }; }
 		}
-
-		public int vertexCount => _vertices.Length;
-		public int subMeshCount => _subMeshes.Count;
 		public Bounds bounds { get { return _bounds; } set { _bounds = value; } }
 		public int blendShapeCount => _blendShapeNames.Count;
-
-		/// <summary>Adds a frame to the named blend shape (a new name adds a shape); the deltas are not kept.</summary>
-		public void AddBlendShapeFrame(string shapeName, float frameWeight, Vector3[] deltaVertices, Vector3[] deltaNormals, Vector3[] deltaTangents)
-		{
-			if (!_blendShapeNames.Contains(shapeName))
-				_blendShapeNames.Add(shapeName);
-		}
 
 		public void SetVertices(List<Vector3> inVertices) { vertices = inVertices.ToArray(); }
 		public void SetNormals(List<Vector3> inNormals) { normals = inNormals.ToArray(); }

@@ -36,12 +36,6 @@ namespace UnityEngine.AI
 			return count;
 		}
 
-		public void ClearCorners()
-		{
-			_corners = new Vector3[0];
-			status = NavMeshPathStatus.PathInvalid;
-		}
-
 		internal void SetStraight(Vector3 start, Vector3 end)
 		{
 			_corners = new[] { start, end };
@@ -89,26 +83,15 @@ namespace UnityEngine.AI
 		private Vector3 _velocity;
 
 		public float speed = 3.5f;
-		public float angularSpeed = 120f;
-		public float acceleration = 8f;
 		public float stoppingDistance;
 		public float baseOffset;
-		public float radius = 0.5f;
-		public float height = 2f;
 		public bool updatePosition = true;
-		public bool updateRotation = true;
-		public bool autoBraking = true;
 		public bool isStopped;
-		public int areaMask = NavMesh.AllAreas;
-
-		/// <summary>The agent's motion in the last frame, per second.</summary>
-		public Vector3 velocity => _velocity;
 
 		/// <summary>Paths are worked out at once.</summary>
 		public bool pathPending => false;
 
 		public bool isOnNavMesh => isActiveAndEnabled;
-		public bool hasPath => _destination.HasValue;
 
 		/// <summary>The agent's simulated position: its transform's, unless set apart from it.</summary>
 		public Vector3 nextPosition
@@ -120,12 +103,6 @@ namespace UnityEngine.AI
 				if (updatePosition)
 					transform.position = value;
 			}
-		}
-
-		public Vector3 destination
-		{
-			get { return _destination ?? nextPosition; }
-			set { SetDestination(value); }
 		}
 
 		/// <summary>The straight path from where the agent is to its destination.</summary>
@@ -173,15 +150,6 @@ namespace UnityEngine.AI
 				agent._velocity = (agent.nextPosition - from) / Time.deltaTime;
 			}
 		}
-
-		public void ResetPath() { _destination = null; }
-
-		public bool Warp(Vector3 newPosition)
-		{
-			_nextPosition = null;
-			transform.position = newPosition;
-			return true;
-		}
 	}
 
 	public class NavMeshObstacle : Behaviour
@@ -190,7 +158,5 @@ namespace UnityEngine.AI
 		public bool carveOnlyStationary = true;
 		public Vector3 center;
 		public Vector3 size = Vector3.one;
-		public float radius = 0.5f;
-		public float height = 2f;
 	}
 }

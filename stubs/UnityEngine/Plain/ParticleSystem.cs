@@ -56,16 +56,6 @@ namespace UnityEngine
 				curveMultiplier = 1f;
 			}
 
-			public MinMaxCurve(float min, float max) : this()
-			{
-				mode = ParticleSystemCurveMode.TwoConstants;
-				constantMin = min;
-				constantMax = max;
-				curveMultiplier = 1f;
-			}
-
-			public float constant { get { return constantMax; } set { constantMax = value; } }
-
 			/// <summary>The largest value the curve can give (used for how long particles live).</summary>
 			internal float Max()
 			{
@@ -94,7 +84,6 @@ namespace UnityEngine
 			public ParticleSystemGradientMode mode;
 			public Color colorMin;
 			public Color colorMax;
-			public Gradient gradientMin;
 			public Gradient gradientMax;
 
 			public MinMaxGradient(Color color) : this()
@@ -111,7 +100,6 @@ namespace UnityEngine
 			}
 
 			public Color color { get { return colorMax; } set { colorMax = value; } }
-			public Gradient gradient { get { return gradientMax; } set { gradientMax = value; } }
 
 			public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
 			public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
@@ -125,7 +113,6 @@ namespace UnityEngine
 			public float remainingLifetime;
 			public float startSize;
 			public Color32 startColor;
-			public float rotation;
 		}
 
 		public struct MainModule
@@ -133,18 +120,9 @@ namespace UnityEngine
 			internal ParticleSystem m_ParticleSystem;
 
 			internal MainModule(ParticleSystem particleSystem) { m_ParticleSystem = particleSystem; }
-
-			public float duration { get { return m_ParticleSystem._duration; } set { m_ParticleSystem._duration = value; } }
 			public bool loop { get { return m_ParticleSystem._loop; } set { m_ParticleSystem._loop = value; } }
-			public bool playOnAwake { get { return m_ParticleSystem._playOnAwake; } set { m_ParticleSystem._playOnAwake = value; } }
 			public MinMaxCurve startDelay { get { return m_ParticleSystem._startDelay; } set { m_ParticleSystem._startDelay = value; } }
-			public MinMaxCurve startLifetime { get { return m_ParticleSystem._startLifetime; } set { m_ParticleSystem._startLifetime = value; } }
-			public MinMaxCurve startSpeed { get { return m_ParticleSystem._startSpeed; } set { m_ParticleSystem._startSpeed = value; } }
-			public MinMaxCurve startSize { get { return m_ParticleSystem._startSize; } set { m_ParticleSystem._startSize = value; } }
 			public MinMaxGradient startColor { get { return m_ParticleSystem._startColor; } set { m_ParticleSystem._startColor = value; } }
-			public float simulationSpeed { get { return m_ParticleSystem._simulationSpeed; } set { m_ParticleSystem._simulationSpeed = value; } }
-			public ParticleSystemSimulationSpace simulationSpace { get { return m_ParticleSystem._simulationSpace; } set { m_ParticleSystem._simulationSpace = value; } }
-			public int maxParticles { get { return m_ParticleSystem._maxParticles; } set { m_ParticleSystem._maxParticles = value; } }
 		}
 
 		public struct EmissionModule
@@ -154,7 +132,6 @@ namespace UnityEngine
 			internal EmissionModule(ParticleSystem particleSystem) { m_ParticleSystem = particleSystem; }
 
 			public bool enabled { get { return m_ParticleSystem._emissionEnabled; } set { m_ParticleSystem._emissionEnabled = value; } }
-			public MinMaxCurve rateOverTime { get { return m_ParticleSystem._rateOverTime; } set { m_ParticleSystem._rateOverTime = value; } }
 		}
 
 		public struct ShapeModule
@@ -162,10 +139,7 @@ namespace UnityEngine
 			internal ParticleSystem m_ParticleSystem;
 
 			internal ShapeModule(ParticleSystem particleSystem) { m_ParticleSystem = particleSystem; }
-
-			public bool enabled { get { return m_ParticleSystem._shapeEnabled; } set { m_ParticleSystem._shapeEnabled = value; } }
 			public Vector3 scale { get { return m_ParticleSystem._shapeScale; } set { m_ParticleSystem._shapeScale = value; } }
-			public float radius { get { return m_ParticleSystem._shapeRadius; } set { m_ParticleSystem._shapeRadius = value; } }
 		}
 
 		public struct ColorOverLifetimeModule
@@ -173,28 +147,20 @@ namespace UnityEngine
 			internal ParticleSystem m_ParticleSystem;
 
 			internal ColorOverLifetimeModule(ParticleSystem particleSystem) { m_ParticleSystem = particleSystem; }
-
-			public bool enabled { get { return m_ParticleSystem._colorOverLifetimeEnabled; } set { m_ParticleSystem._colorOverLifetimeEnabled = value; } }
 			public MinMaxGradient color { get { return m_ParticleSystem._colorOverLifetime; } set { m_ParticleSystem._colorOverLifetime = value; } }
 		}
 
 		private float _duration = 5f;
 		private bool _loop = true;
-		private bool _playOnAwake = true;
 		private MinMaxCurve _startDelay = 0f;
 		private MinMaxCurve _startLifetime = 5f;
-		private MinMaxCurve _startSpeed = 5f;
 		private MinMaxCurve _startSize = 1f;
 		private MinMaxGradient _startColor = Color.white;
 		private float _simulationSpeed = 1f;
 		private ParticleSystemSimulationSpace _simulationSpace;
 		private int _maxParticles = 1000;
 		private bool _emissionEnabled = true;
-		private MinMaxCurve _rateOverTime = 10f;
-		private bool _shapeEnabled = true;
 		private Vector3 _shapeScale = Vector3.one;
-		private float _shapeRadius = 1f;
-		private bool _colorOverLifetimeEnabled;
 		private MinMaxGradient _colorOverLifetime = Color.white;
 
 		private bool _playing;
@@ -223,19 +189,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool isPaused => _paused;
-		public bool isStopped => !isPlaying && !_paused && particleCount == 0;
-		public bool isEmitting => isPlaying && _emissionEnabled;
-
-		public int particleCount
-		{
-			get
-			{
-				DropDeadParticles();
-				return _particles.Count;
-			}
-		}
-
 		public void Play(bool withChildren = true)
 		{
 			foreach (ParticleSystem system in Systems(withChildren))
@@ -259,19 +212,6 @@ namespace UnityEngine
 				if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear)
 					system.ClearOwn();
 			}
-		}
-
-		public void Pause(bool withChildren = true)
-		{
-			foreach (ParticleSystem system in Systems(withChildren))
-				if (system._playing)
-					system._paused = true;
-		}
-
-		public void Clear(bool withChildren = true)
-		{
-			foreach (ParticleSystem system in Systems(withChildren))
-				system.ClearOwn();
 		}
 
 		/// <summary>Adds particles at the system's position with its start settings, up to maxParticles.</summary>

@@ -36,15 +36,10 @@ namespace UnityEngine
 		FreezeAll = 126
 	}
 
-	/// <summary>A surface material asset; holds its friction and bounce values.</summary>
+	/// <summary>A surface material asset (nothing reads its values here).</summary>
 	public class PhysicMaterial : Object
 	{
-		public float dynamicFriction = 0.6f;
-		public float staticFriction = 0.6f;
-		public float bounciness;
-
 		public PhysicMaterial() { }
-		public PhysicMaterial(string name) { this.name = name; }
 	}
 
 	/// <summary>What a ray or sweep hit; built by the host or tests, or by a ray that reaches the floor.</summary>
@@ -94,18 +89,8 @@ namespace UnityEngine
 		/// <summary>The other collider.</summary>
 		public Collider collider { get; set; }
 		public Vector3 relativeVelocity { get; set; }
-		public Vector3 impulse { get; set; }
 		public ContactPoint[] contacts { get; set; } = new ContactPoint[0];
 		public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
-		public Transform transform => Physics.BodyOrColliderTransform(collider);
-		public GameObject gameObject
-		{
-			get
-			{
-				Transform t = transform;
-				return t != null ? t.gameObject : null;
-			}
-		}
 	}
 
 	/// <summary>
@@ -168,11 +153,6 @@ namespace UnityEngine
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
 			return HitFloor(origin, direction, maxDistance, out hitInfo);
-		}
-
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return HitFloor(ray.origin, ray.direction, maxDistance, out hitInfo);
 		}
 
 		public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)

@@ -34,11 +34,9 @@ namespace UnityEngine
 		private bool _enabled = true;
 
 		public bool enabled { get { return _enabled; } set { _enabled = value; } }
-		public bool receiveShadows = true;
 		public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
 		public Rendering.LightProbeUsage lightProbeUsage = Rendering.LightProbeUsage.BlendProbes;
 		public int lightmapIndex = -1;
-		public int sortingOrder;
 
 		/// <summary>Drawn by no camera here.</summary>
 		public bool isVisible => false;
@@ -173,12 +171,6 @@ namespace UnityEngine
 	{
 		private Vector3[] _positions = new Vector3[0];
 
-		public bool useWorldSpace = true;
-		public float startWidth = 1f;
-		public float endWidth = 1f;
-		public Color startColor = Color.white;
-		public Color endColor = Color.white;
-
 		public int positionCount
 		{
 			get { return _positions.Length; }
@@ -190,48 +182,27 @@ namespace UnityEngine
 			}
 		}
 
-		public void SetPosition(int index, Vector3 position) { _positions[index] = position; }
-		public Vector3 GetPosition(int index) => _positions[index];
-
 		/// <summary>Sets as many positions as fit within positionCount.</summary>
 		public void SetPositions(Vector3[] positions)
 		{
 			System.Array.Copy(positions, _positions, Mathf.Min(positions.Length, _positions.Length));
-		}
-
-		public int GetPositions(Vector3[] positions)
-		{
-			int count = Mathf.Min(positions.Length, _positions.Length);
-			System.Array.Copy(_positions, positions, count);
-			return count;
 		}
 	}
 
 	public class ParticleSystemRenderer : Renderer
 	{
 		public float lengthScale = 2f;
-		public float velocityScale;
 	}
 
 	public struct LOD
 	{
-		public float screenRelativeTransitionHeight;
 		public Renderer[] renderers;
-
-		public LOD(float screenRelativeTransitionHeight, Renderer[] renderers)
-		{
-			this.screenRelativeTransitionHeight = screenRelativeTransitionHeight;
-			this.renderers = renderers;
-		}
 	}
 
 	public class LODGroup : Component
 	{
 		private LOD[] _lods = new LOD[0];
 
-		public bool enabled = true;
-
 		public LOD[] GetLODs() => (LOD[])_lods.Clone();
-		public void SetLODs(LOD[] lods) { _lods = lods != null ? (LOD[])lods.Clone() : new LOD[0]; }
 	}
 }

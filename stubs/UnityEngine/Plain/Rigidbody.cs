@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Rigidbody and UnityEngine.Rigidbody2D: a body that holds its values.
 // No simulation runs; forces change the held velocity at once by what one physics step would
-// give, and position/rotation (set or MovePosition/MoveRotation) move the transform.
+// give, and position/rotation (set or MovePosition) move the transform.
 
 namespace UnityEngine
 {
@@ -11,7 +11,6 @@ namespace UnityEngine
 		private bool _sleeping;
 
 		public float mass = 1f;
-		public float drag;
 		public float angularDrag = 0.05f;
 		public bool useGravity = true;
 		public bool isKinematic;
@@ -46,10 +45,8 @@ namespace UnityEngine
 		}
 
 		public void MovePosition(Vector3 position) { transform.position = position; }
-		public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
 
 		public void Sleep() { _sleeping = true; }
-		public void WakeUp() { _sleeping = false; }
 		public bool IsSleeping() => _sleeping;
 
 		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
@@ -58,8 +55,6 @@ namespace UnityEngine
 				return;
 			velocity += VelocityChange(force, mode);
 		}
-
-		public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddForce(new Vector3(x, y, z), mode);
 
 		public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
 		{
@@ -93,7 +88,5 @@ namespace UnityEngine
 	/// <summary>2D body; the game only holds references to it.</summary>
 	public class Rigidbody2D : Component
 	{
-		public Vector2 velocity;
-		public bool isKinematic;
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Texture, Texture2D, RenderTexture (+ RenderBuffer, RenderTextureFormat,
-// TextureFormat, FilterMode, TextureWrapMode) and Sprite: textures hold their size, settings and
+// TextureFormat, FilterMode) and Sprite: textures hold their size, settings and
 // (Texture2D) pixels; nothing is uploaded to or drawn on a GPU.
 using System;
 using System.Collections.Generic;
@@ -11,14 +11,6 @@ namespace UnityEngine
 		Point = 0,
 		Bilinear = 1,
 		Trilinear = 2
-	}
-
-	public enum TextureWrapMode
-	{
-		Repeat = 0,
-		Clamp = 1,
-		Mirror = 2,
-		MirrorOnce = 3
 	}
 
 	public enum TextureFormat
@@ -50,7 +42,6 @@ namespace UnityEngine
 		public virtual int width { get; set; }
 		public virtual int height { get; set; }
 		public FilterMode filterMode = FilterMode.Bilinear;
-		public TextureWrapMode wrapMode = TextureWrapMode.Repeat;
 	}
 
 	public class Texture2D : Texture
@@ -73,22 +64,6 @@ namespace UnityEngine
 		public override int height { get { return _height; } set { throw new InvalidOperationException("Texture2D size cannot be set"); } }
 
 		public Color GetPixel(int x, int y) => _pixels[Mathf.Clamp(y, 0, _height - 1) * _width + Mathf.Clamp(x, 0, _width - 1)];
-		public void SetPixel(int x, int y, Color color)
-		{
-			if (x >= 0 && x < _width && y >= 0 && y < _height)
-				_pixels[y * _width + x] = color;
-		}
-
-		public Color[] GetPixels() => (Color[])_pixels.Clone();
-		public void SetPixels(Color[] colors) { CheckLength(colors.Length); Array.Copy(colors, _pixels, _pixels.Length); }
-
-		public Color32[] GetPixels32()
-		{
-			Color32[] result = new Color32[_pixels.Length];
-			for (int i = 0; i < result.Length; i++)
-				result[i] = _pixels[i];
-			return result;
-		}
 
 		public void SetPixels32(Color32[] colors)
 		{
@@ -99,7 +74,6 @@ namespace UnityEngine
 
 		/// <summary>Would upload the pixels to the GPU; they are already held here.</summary>
 		public void Apply() { }
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
 
 		private void CheckLength(int length)
 		{
@@ -136,9 +110,6 @@ namespace UnityEngine
 			active = null;
 		}
 
-		public bool Create() => true;
-		public void Release() { }
-
 		/// <summary>A pooled texture of that shape: a released one is reused, else a new one is made.</summary>
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default)
 		{
@@ -163,14 +134,5 @@ namespace UnityEngine
 
 	public class Sprite : Object
 	{
-		public Texture2D texture { get; private set; }
-		public Rect rect { get; private set; }
-		public Vector2 pivot { get; private set; }
-		public float pixelsPerUnit { get; private set; } = 100f;
-
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
-		{
-			return new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
-		}
 	}
 }

@@ -9,8 +9,6 @@ namespace UnityEngine
 		private List<TKey> _keys = new List<TKey>();
 		private List<TValue> _values = new List<TValue>();
 
-		public int Count => _keys.Count;
-
 		public bool ContainsKey(TKey key) => _keys.IndexOf(key) >= 0;
 
 		public bool TryGetValue(TKey key, out TValue value)

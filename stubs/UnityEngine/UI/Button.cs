@@ -1,13 +1,11 @@
-// Stand-in for UnityEngine.UI.Button: onClick runs its listeners when the button is submitted or
-// clicked through the event system while active and interactable (the host may also call
-// onClick.Invoke() directly).
+// Stand-in for UnityEngine.UI.Button: holds its onClick listeners (the host's click runs them).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-	public class Button : Selectable, ISubmitHandler, IPointerClickHandler
+	public class Button : Selectable
 	{
 		[Serializable]
 		public class ButtonClickedEvent : UnityEvent { }
@@ -15,15 +13,5 @@ namespace UnityEngine.UI
 		[SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
 		public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
-
-		private void Press()
-		{
-			if (IsActive() && IsInteractable())
-				m_OnClick.Invoke();
-		}
-
-		public virtual void OnSubmit(BaseEventData eventData) { Press(); }
-
-		public virtual void OnPointerClick(PointerEventData eventData) { Press(); }
 	}
 }

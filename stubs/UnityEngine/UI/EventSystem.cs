@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.EventSystems.EventSystem: tracks the selected object and sends select,
-// deselect, move and submit events to the handlers on it. No input module runs here; the host
-// drives navigation with Move and Submit (what an input module does with a pad or keyboard).
+// deselect and move events to the handlers on it. No input module runs here; the host
+// drives navigation with Move (what an input module does with a pad or keyboard).
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -90,15 +90,6 @@ namespace UnityEngine.EventSystems
 				return;
 			var data = new AxisEventData(this) { moveDir = direction };
 			Execute<IMoveHandler>(_currentSelected, h => h.OnMove(data));
-		}
-
-		/// <summary>Host hook: a submit press (pad confirm or Enter) on the selected object.</summary>
-		public void Submit()
-		{
-			if (!sendNavigationEvents || !_currentSelected)
-				return;
-			var data = new BaseEventData(this);
-			Execute<ISubmitHandler>(_currentSelected, h => h.OnSubmit(data));
 		}
 
 		private static void Execute<T>(GameObject target, System.Action<T> call) where T : class

@@ -8,7 +8,7 @@ namespace UnityEngine.EventSystems
 {
 	public enum EventTriggerType { PointerClick = 4, Move = 8, Select = 10, Deselect = 11, Submit = 15 }
 
-	public class EventTrigger : MonoBehaviour, ISelectHandler, IDeselectHandler, IMoveHandler, ISubmitHandler, IPointerClickHandler
+	public class EventTrigger : MonoBehaviour, ISelectHandler, IDeselectHandler, IMoveHandler
 	{
 		[Serializable]
 		public class TriggerEvent : UnityEvent<BaseEventData> { }
@@ -40,7 +40,5 @@ namespace UnityEngine.EventSystems
 		public virtual void OnSelect(BaseEventData eventData) { Execute(EventTriggerType.Select, eventData); }
 		public virtual void OnDeselect(BaseEventData eventData) { Execute(EventTriggerType.Deselect, eventData); }
 		public virtual void OnMove(AxisEventData eventData) { Execute(EventTriggerType.Move, eventData); }
-		public virtual void OnSubmit(BaseEventData eventData) { Execute(EventTriggerType.Submit, eventData); }
-		public virtual void OnPointerClick(PointerEventData eventData) { Execute(EventTriggerType.PointerClick, eventData); }
 	}
 }

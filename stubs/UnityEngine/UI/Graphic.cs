@@ -11,8 +11,6 @@ namespace UnityEngine.UI
 	{
 		private readonly List<UIVertex> _verts = new List<UIVertex>();
 
-		public int currentVertCount { get { return _verts.Count; } }
-
 		public void Clear() { _verts.Clear(); }
 
 		public void AddUIVertexQuad(UIVertex[] verts)

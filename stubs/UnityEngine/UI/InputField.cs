@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-	public class InputField : Selectable, IPointerClickHandler, ISubmitHandler
+	public class InputField : Selectable
 	{
 		[Serializable]
 		public class SubmitEvent : UnityEvent<string> { }
@@ -35,14 +35,6 @@ namespace UnityEngine.UI
 		}
 
 		public virtual void OnPointerClick(PointerEventData eventData) { ActivateInputField(); }
-
-		public virtual void OnSubmit(BaseEventData eventData)
-		{
-			if (isFocused)
-				DeactivateInputField();
-			else
-				ActivateInputField();
-		}
 
 		public override void OnDeselect(BaseEventData eventData)
 		{

@@ -19,8 +19,6 @@ namespace UnityEngine.Events
 
 		protected void AddCall(Delegate call) { if (call != null) Calls.Add(call); }
 
-		protected void RemoveCall(Delegate call) { Calls.Remove(call); }
-
 		public void RemoveAllListeners() { Calls.Clear(); }
 
 		/// <summary>A copy, so listeners may add or remove listeners while being called.</summary>
@@ -31,7 +29,6 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { AddCall(call); }
-		public void RemoveListener(UnityAction call) { RemoveCall(call); }
 
 		public void Invoke()
 		{
@@ -44,7 +41,6 @@ namespace UnityEngine.Events
 	public class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { AddCall(call); }
-		public void RemoveListener(UnityAction<T0> call) { RemoveCall(call); }
 
 		public void Invoke(T0 arg0)
 		{

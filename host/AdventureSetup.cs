@@ -1063,12 +1063,11 @@ namespace Host
 				return "reach <object or character> [player]";
 			}
 			int number = args.Length > 1 ? int.Parse(args[1], CultureInfo.InvariantCulture) : 1;
-			List<Player> players = PlayerManager.GetSpawnedPlayers().Where(p => p.GetInfo().IsHuman()).ToList();
-			if (number < 1 || number > players.Count)
+			Player player = HumanPlayer(number);
+			if (!player)
 			{
 				return "no player " + number;
 			}
-			Player player = players[number - 1];
 
 			Transform target = null;
 			CharacterType character;
@@ -1079,8 +1078,7 @@ namespace Host
 			}
 			if (!target)
 			{
-				GameObject go = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
-					.FirstOrDefault(g => g.name == args[0] && g.activeInHierarchy);
+				GameObject go = Program.FindNamed(args[0]);
 				target = go ? go.transform : null;
 			}
 			if (!target)
@@ -1218,20 +1216,30 @@ namespace Host
 			return args[0] + " hit " + args[1];
 		}
 
-		/// <summary>The collider of an active object by name, or of player N's sausage body for "pN".</summary>
+		/// <summary>The collider of an active object by name, or of player N's sausage body (what a player hits with) for "pN".</summary>
 		static Collider BodyCollider(string name)
 		{
-			int number;
-			if (name.StartsWith("p", StringComparison.Ordinal) && int.TryParse(name.Substring(1), out number))
+			Player player = NamedPlayer(name);
+			if (player)
 			{
-				List<Player> players = PlayerManager.GetSpawnedPlayers().Where(p => p.GetInfo().IsHuman()).ToList();
-				Player player = number >= 1 && number <= players.Count ? players[number - 1] : null;
-				PlayerSausage sausage = player ? UnityEngine.Object.FindObjectsOfType<PlayerSausage>().FirstOrDefault(s => s.GetPlayer() == player) : null;
+				PlayerSausage sausage = UnityEngine.Object.FindObjectsOfType<PlayerSausage>().FirstOrDefault(s => s.GetPlayer() == player);
 				return sausage ? sausage.GetComponentInChildren<Collider>() : null;
 			}
-			GameObject go = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
-				.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+			GameObject go = Program.FindNamed(name);
 			return go ? go.GetComponentInChildren<Collider>() : null;
+		}
+
+		/// <summary>Human player N (1 = the first spawned), or null.</summary>
+		static Player HumanPlayer(int number)
+		{
+			return PlayerManager.GetSpawnedPlayers().Where(p => p.GetInfo().IsHuman()).ElementAtOrDefault(number - 1);
+		}
+
+		/// <summary>The human player a "pN" names, or null for another name.</summary>
+		static Player NamedPlayer(string name)
+		{
+			int number;
+			return name.StartsWith("p", StringComparison.Ordinal) && int.TryParse(name.Substring(1), out number) ? HumanPlayer(number) : null;
 		}
 
 		/// <summary>fling &lt;object&gt; &lt;vx&gt; &lt;vy&gt; &lt;vz&gt;: gives a body the velocity it flies at (a ball dropping through a hoop).</summary>
@@ -1293,19 +1301,10 @@ namespace Host
 		/// </summary>
 		static string Leave(string[] args)
 		{
-			GameObject go = args.Length == 2 ? UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
-				.FirstOrDefault(g => g.name == args[0] && g.activeInHierarchy) : null;
-			Collider other = null;
-			int number;
-			if (args.Length == 2 && args[1].StartsWith("p", StringComparison.Ordinal) && int.TryParse(args[1].Substring(1), out number))
-			{
-				Player player = PlayerManager.GetSpawnedPlayers().Where(p => p.GetInfo().IsHuman()).ElementAtOrDefault(number - 1);
-				other = player ? player.GetPhysics().GetComponent<Collider>() : null;
-			}
-			else if (args.Length == 2)
-			{
-				other = BodyCollider(args[1]);
-			}
+			GameObject go = args.Length == 2 ? Program.FindNamed(args[0]) : null;
+			// A player walks out with the body it walked in with (PlayerPhysics's collider), not the sausage it hits with.
+			Player player = args.Length == 2 ? NamedPlayer(args[1]) : null;
+			Collider other = player ? player.GetPhysics().GetComponent<Collider>() : args.Length == 2 ? BodyCollider(args[1]) : null;
 			if (!go || !other)
 			{
 				return "leave <object> <other or pN>";

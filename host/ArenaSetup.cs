@@ -66,15 +66,12 @@ namespace Host
 		/// <summary>A UI child on a RectTransform with the component, its fields filled as the scene holds them.</summary>
 		static T Widget<T>(GameObject parent, string name, params (string field, object value)[] values) where T : Component
 		{
-			GameObject go = SceneFiller.Child(parent, name);
-			go.AddComponent<RectTransform>();
-			return SceneFiller.Add<T>(go, values);
+			return SceneFiller.Add<T>(SceneFiller.Ui(parent, name), values);
 		}
 
 		static WidgetTeamScore TeamScore(GameObject parent, string name)
 		{
-			GameObject go = SceneFiller.Child(parent, name);
-			go.AddComponent<RectTransform>();
+			GameObject go = SceneFiller.Ui(parent, name);
 			SceneFiller.Add<ScaleTween>(go);
 			return SceneFiller.Add<WidgetTeamScore>(go);
 		}
@@ -161,8 +158,7 @@ namespace Host
 
 		static void ShuffleButton(GameObject parent, string name, UnityEngine.Events.UnityAction action)
 		{
-			GameObject go = SceneFiller.Child(parent, name);
-			go.AddComponent<RectTransform>();
+			GameObject go = SceneFiller.Ui(parent, name);
 			SceneFiller.Child(go, "Text").AddComponent<TextMeshProUGUI>().text = name;
 			go.AddComponent<Button>().onClick.AddListener(action);
 		}

@@ -46,7 +46,7 @@ namespace Host
 		[SetsUp(typeof(TwitchManager))]
 		static void SetUpTwitchManager(TwitchManager twitch)
 		{
-			DestroyChildren(twitch.gameObject);
+			SceneFiller.DestroyChildren(twitch.gameObject);
 			SceneFiller.Set(twitch, "_spikesPrefab", Prefab("Spikes"));
 			SceneFiller.Set(twitch, "_groundSpawnables", new List<GameObject> { Prefab("Ball"), Prefab("Crate") });
 			SceneFiller.Set(twitch, "_airSpawnables", new List<GameObject> { Prefab("Balloon") });
@@ -64,7 +64,7 @@ namespace Host
 		[SetsUp(typeof(PanelTwitch))]
 		static void SetUpPanelTwitch(PanelTwitch panel)
 		{
-			DestroyChildren(panel.gameObject);
+			SceneFiller.DestroyChildren(panel.gameObject);
 			GameObject layout = SceneFiller.Child(panel.gameObject, "Notifications");
 			GameObject line = SceneFiller.Child(layout, "NotificationText");
 			SceneFiller.Set(panel, "_layout", layout.AddComponent<VerticalLayoutGroup>());
@@ -88,7 +88,7 @@ namespace Host
 		[SetsUp(typeof(PanelBelroRen))]
 		static void SetUpPanelBelroRen(PanelBelroRen panel)
 		{
-			DestroyChildren(panel.gameObject);
+			SceneFiller.DestroyChildren(panel.gameObject);
 			SceneFiller.Set(panel, "_inputFieldTitle", Field<InputField>(panel, "InputFieldTitle"));
 			SceneFiller.Set(panel, "_inputFieldEmail", Field<InputField>(panel, "InputFieldEmail"));
 			SceneFiller.Set(panel, "_inputFieldDescription", Field<InputField>(panel, "InputFieldDescription"));
@@ -138,15 +138,6 @@ namespace Host
 					+ ", start-up finished " + GameManager.finishedStartUp);
 				Console.WriteLine("[debug] achievements: " + string.Join(", ",
 					PlatformServices.LocalAchievementData.Select(a => a.name + (a.unlocked ? " unlocked" : " locked"))));
-			}
-		}
-
-		/// <summary>Drops the blank placeholders made for the fields set here.</summary>
-		static void DestroyChildren(GameObject go)
-		{
-			for (int i = go.transform.childCount - 1; i >= 0; i--)
-			{
-				UnityEngine.Object.DestroyImmediate(go.transform.GetChild(i).gameObject);
 			}
 		}
 	}

@@ -34,7 +34,7 @@ namespace Host
 		[SetsUp(typeof(PanelMainMenu))]
 		static void SetUpMainMenu(PanelMainMenu menu)
 		{
-			DestroyChildren(menu.gameObject);
+			SceneFiller.DestroyChildren(menu.gameObject);
 
 			GameObject title = SceneFiller.Child(menu.gameObject, "TitlePanel");
 			SceneFiller.Set(menu, "_titlePanel", title);
@@ -43,7 +43,7 @@ namespace Host
 			closeTitle.onClick.AddListener(menu.OnCloseTitle);
 			SceneFiller.Set(menu, "_closeTitleButton", closeTitle);
 			SceneFiller.Set(menu, "_rawImages", Enumerable.Range(0, 2)
-				.Select(i => Ui(title, "Pattern" + i).AddComponent<RawImage>()).ToArray());
+				.Select(i => SceneFiller.Ui(title, "Pattern" + i).AddComponent<RawImage>()).ToArray());
 
 			GameObject panel = SceneFiller.Child(menu.gameObject, "MenuPanel");
 			SceneFiller.Set(menu, "_menuPanel", panel);
@@ -56,11 +56,11 @@ namespace Host
 			SceneFiller.Set(menu, "_backTerm", "BACK");
 			SceneFiller.Set(menu, "_quitTerm", "QUIT");
 
-			GameObject preview = Ui(panel, "PreviewPane");
+			GameObject preview = SceneFiller.Ui(panel, "PreviewPane");
 			SceneFiller.Set(menu, "_previewPane", preview.GetComponent<RectTransform>());
 			SceneFiller.Set(menu, "_previewName", Text(preview, "PreviewName", ""));
 			SceneFiller.Set(menu, "_previewDescription", Text(preview, "PreviewDescription", ""));
-			SceneFiller.Set(menu, "_lockedPreviewImage", Ui(preview, "LockedPreview").AddComponent<Image>());
+			SceneFiller.Set(menu, "_lockedPreviewImage", SceneFiller.Ui(preview, "LockedPreview").AddComponent<Image>());
 
 			Page(menu, "_modePage", "Mode", panel, preview, ModeOptions);
 			Page(menu, "_adventurePage", "Adventure", panel, preview, AdventureOptions);
@@ -78,7 +78,7 @@ namespace Host
 			{
 				buttons.Add(NewButton(root, options[i].button, options[i].label, new Vector2(0f, -120f * i)));
 				OnSelect(buttons[i], menu);
-				previews[i] = Ui(preview, options[i].button.Replace("Button", "Preview")).AddComponent<Image>();
+				previews[i] = SceneFiller.Ui(preview, options[i].button.Replace("Button", "Preview")).AddComponent<Image>();
 			}
 			// The column navigates up and down with the pad.
 			for (int i = 0; i < buttons.Count; i++)
@@ -110,7 +110,7 @@ namespace Host
 		[SetsUp(typeof(PanelSettings))]
 		static void SetUpSettings(PanelSettings settings)
 		{
-			DestroyChildren(settings.gameObject);
+			SceneFiller.DestroyChildren(settings.gameObject);
 
 			GameObject main = SceneFiller.Child(settings.gameObject, "MainPage");
 			SceneFiller.Set(settings, "_mainPage", main);
@@ -180,9 +180,9 @@ namespace Host
 		/// <summary>A scroll view under the parent, set into the panel's field; returns its layout (the rows' parent).</summary>
 		static GameObject Content(PanelSettings settings, string field, GameObject parent, string name)
 		{
-			GameObject scroll = Ui(parent, name);
+			GameObject scroll = SceneFiller.Ui(parent, name);
 			SceneFiller.Set(settings, field, scroll.AddComponent<ScrollRect>());
-			GameObject content = Ui(scroll, name.Replace("Scroll", "Content"));
+			GameObject content = SceneFiller.Ui(scroll, name.Replace("Scroll", "Content"));
 			content.AddComponent<VerticalLayoutGroup>();
 			return content;
 		}
@@ -191,7 +191,7 @@ namespace Host
 		static GameObject Row(GameObject layout, string name)
 		{
 			Vector2 position = Position(layout);
-			GameObject row = Ui(layout, name);
+			GameObject row = SceneFiller.Ui(layout, name);
 			row.GetComponent<RectTransform>().anchoredPosition = position;
 			return row;
 		}
@@ -215,7 +215,7 @@ namespace Host
 		/// <summary>A button with its label as a child text, as a scene's buttons carry.</summary>
 		static Button NewButton(GameObject parent, string name, string label, Vector2 position)
 		{
-			GameObject go = Ui(parent, name);
+			GameObject go = SceneFiller.Ui(parent, name);
 			var rect = go.GetComponent<RectTransform>();
 			rect.anchoredPosition = position;
 			rect.sizeDelta = new Vector2(400f, 80f);
@@ -225,26 +225,10 @@ namespace Host
 
 		static TextMeshProUGUI Text(GameObject parent, string name, string text)
 		{
-			var label = Ui(parent, name).AddComponent<TextMeshProUGUI>();
+			var label = SceneFiller.Ui(parent, name).AddComponent<TextMeshProUGUI>();
 			label.text = text;
 			label.fontSize = 36f;
 			return label;
-		}
-
-		static GameObject Ui(GameObject parent, string name)
-		{
-			GameObject go = SceneFiller.Child(parent, name);
-			go.AddComponent<RectTransform>();
-			return go;
-		}
-
-		/// <summary>Drops the blank placeholders made for the fields set here.</summary>
-		static void DestroyChildren(GameObject go)
-		{
-			for (int i = go.transform.childCount - 1; i >= 0; i--)
-			{
-				UnityEngine.Object.DestroyImmediate(go.transform.GetChild(i).gameObject);
-			}
 		}
 	}
 }

@@ -87,7 +87,7 @@ namespace Host
 		[SetsUp(typeof(PanelCursorTokenBase))]
 		static void SetUpCursorTokenPanel(PanelCursorTokenBase panel)
 		{
-			DestroyChildren(panel.gameObject);
+			SceneFiller.DestroyChildren(panel.gameObject);
 			Rect(panel.gameObject, PanelSize, Vector2.zero);
 			SceneFiller.Set(panel, "_tokenRoot", Ui(panel.gameObject, "TokenRoot", PanelSize, Vector2.zero));
 			SceneFiller.Set(panel, "_cursorRoot", Ui(panel.gameObject, "CursorRoot", PanelSize, Vector2.zero));
@@ -308,7 +308,7 @@ namespace Host
 
 		static RectTransform Ui(GameObject parent, string name, Vector2 size, Vector2 position)
 		{
-			return Rect(SceneFiller.Child(parent, name), size, position);
+			return Rect(SceneFiller.Ui(parent, name), size, position);
 		}
 
 		static RectTransform Rect(GameObject go, Vector2 size, Vector2 position)
@@ -324,15 +324,6 @@ namespace Host
 			var label = Ui(parent, name, new Vector2(200f, 30f), Vector2.zero).gameObject.AddComponent<TextMeshProUGUI>();
 			label.text = text;
 			return label;
-		}
-
-		/// <summary>Drops the blank placeholders made for the fields set here.</summary>
-		static void DestroyChildren(GameObject go)
-		{
-			for (int i = go.transform.childCount - 1; i >= 0; i--)
-			{
-				Object.DestroyImmediate(go.transform.GetChild(i).gameObject);
-			}
 		}
 	}
 

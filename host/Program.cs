@@ -242,7 +242,7 @@ namespace Host
 		}
 
 		/// <summary>An active object by name, or "Name/Part" for the first active object named Part below it.</summary>
-		static GameObject FindNamed(string path)
+		public static GameObject FindNamed(string path)
 		{
 			string[] parts = path.Split('/');
 			GameObject go = GameObject.Find(parts[0]);

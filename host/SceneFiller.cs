@@ -33,6 +33,23 @@ namespace Host
 			return go;
 		}
 
+		/// <summary>A UI object: a child on a RectTransform.</summary>
+		public static GameObject Ui(GameObject parent, string name)
+		{
+			GameObject go = Child(parent, name);
+			go.AddComponent<RectTransform>();
+			return go;
+		}
+
+		/// <summary>Drops the blank placeholders made for the fields a setup sets itself.</summary>
+		public static void DestroyChildren(GameObject go)
+		{
+			for (int i = go.transform.childCount - 1; i >= 0; i--)
+			{
+				Object.DestroyImmediate(go.transform.GetChild(i).gameObject);
+			}
+		}
+
 		/// <summary>Adds a component of type T, fills its serialized fields and runs the setup hooks for its type.</summary>
 		public static T Add<T>(GameObject go, params (string field, object value)[] values) where T : Component
 		{

@@ -144,7 +144,8 @@ namespace Host
 			camera.AddComponent<UnityEngine.PostProcessing.PostProcessingBehaviour>().profile = new UnityEngine.PostProcessing.PostProcessingProfile();
 			SceneFiller.Add<CameraManager>(camera, ("_postProcessing", camera.GetComponent<UnityEngine.PostProcessing.PostProcessingBehaviour>()));
 
-			SceneFiller.Add<ObjectPool>(SceneFiller.Child(root, "ObjectPool"));
+			// The pool keeps its own object across loads (AutoSingleton), which only a root can be.
+			SceneFiller.Add<ObjectPool>(SceneFiller.Child(null, "ObjectPool"));
 			SceneFiller.Add<TimeManager>(SceneFiller.Child(root, "TimeManager"));
 			SceneFiller.Add<TildeManager>(SceneFiller.Child(root, "TildeManager"));
 			SceneFiller.Add<TaskManager>(SceneFiller.Child(root, "TaskManager"));

@@ -140,8 +140,8 @@ public class SausageSoccerPrefs : ScriptableObjectSingleton<SausageSoccerPrefs>
 	#endregion // Properties
 
 	/// <summary>
-	/// Release (0) matches only a release build; any other mode matches when all of its flags are
-	/// set, e.g. Dev in a Dev | DebugCommands build.
+	/// Release (0) matches only a release build; any other mode matches when all of its bits are
+	/// set in the build's mode, e.g. Dev in a Dev build.
 	/// </summary>
 	public static bool IsInBuildMode(BuildMode mode)
 	{

@@ -49,9 +49,21 @@ namespace Game.Tests
 			Assert.True(condition());
 		}
 
+		/// <summary>Scores for red with two seconds left, waits for the match select and goes on with Next Match.</summary>
+		static void WinTheSoccerMatchAndGoOn()
+		{
+			Program.Run("settimer 2");
+			Program.Run("trigger RedGoal SoccerBall(Clone)");
+			Advance(5f);
+			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.NextMatchSelect));
+			Advance(2f);
+			Program.Run("click NextMatchButton(Clone)");
+		}
+
 		/// <summary>
 		/// A new adventure: Scout's welcome, the dash press at the gym door, and the gym's tutorial, completed by the
-		/// gym's own pieces as the player meets Scout, stomps the button, kicks at the targets and punches the bags.
+		/// gym's own pieces as the player meets Scout, stomps the button, kicks at the targets and punches the bags;
+		/// each step's task waits on its progress key, counted from the task's default.
 		/// </summary>
 		[Fact]
 		public void NewAdventureWelcomesThePlayerAndTheGymTutorialCompletesStepByStep()
@@ -88,10 +100,17 @@ namespace Game.Tests
 			Program.Run("press 1 Action1");
 			Advance(0.05f);
 			Program.Run("trigger StompSensor Player0");
-			Advance(1f);
+			Advance(2f);
+			// The targets' task shows its key from the default 0, counts each hit, and ends at two.
+			Func<string, bool> taskShows = text => UIManager.GetPanel<PanelQuest>().GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(t => t.text == text);
+			Assert.True(taskShows("Hit the targets! 0/2"));
 			Program.Run("collide GymTarget0 p1 5");
-			Program.Run("collide GymTarget1 p1 5");
 			Advance(1f);
+			Assert.True(taskShows("Hit the targets! 1/2"));
+			Assert.False(UIManager.GetPanel<PanelDialogue>().gameObject.activeSelf);
+			Program.Run("collide GymTarget1 p1 5");
+			Advance(2f);
+			Assert.True(UIManager.GetPanel<PanelDialogue>().gameObject.activeSelf);
 			ReadDialogue(2);
 			Program.Run("reach PunchingBagsSpot");
 			Program.Run("trigger PunchingBagsSpot Player0");
@@ -140,12 +159,7 @@ namespace Game.Tests
 			// Day 1's quest goes to the day's new biome, the jungle, and its match to the jungle's arena.
 			Assert.Equal(GameScenes.ArenaLoader_Jungle, GameManager.GSM.GetStackedState<GameStateGameMode>().GetLevelToLoad());
 
-			Program.Run("settimer 2");
-			Program.Run("trigger RedGoal SoccerBall(Clone)");
-			Advance(5f);
-			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.NextMatchSelect));
-			Advance(2f);
-			Program.Run("click NextMatchButton(Clone)");
+			WinTheSoccerMatchAndGoOn();
 			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.AdventureDayEnd));
 
 			Assert.Contains(QuestType.Story_MiseryLovesCompany, AdventureManager.GetQuestTypesCompleteToday());
@@ -216,12 +230,7 @@ namespace Game.Tests
 			Program.Run("press 1 Action1");
 			Advance(8f);
 			Assert.True(GameManager.GSM.IsInState(GameStateType.Soccer));
-			Program.Run("settimer 2");
-			Program.Run("trigger RedGoal SoccerBall(Clone)");
-			Advance(5f);
-			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.NextMatchSelect));
-			Advance(2f);
-			Program.Run("click NextMatchButton(Clone)");
+			WinTheSoccerMatchAndGoOn();
 			Advance(8f);
 
 			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.Credits));
@@ -391,26 +400,6 @@ namespace Game.Tests
 
 			Assert.Equal(new[] { QuestType.Story_CastAway, QuestType.Story_ArtIsSuffering },
 				AdventureManager.GetActiveQuestMap().Keys.OrderBy(t => t).ToArray());
-		}
-
-		[Fact]
-		public void TaskConditionsCompareTheProgressKeyWithItsDefaultUntilSet()
-		{
-			var progress = new ProgressKVP();
-			var hits = new ProgressCondition("GymHitTargets", CompareType.GEqual, 2, 0);
-			var visited = new ProgressCondition("AdventureVisitGym", CompareType.Equal, true, false);
-
-			progress.SetConditionDefault(hits);
-			progress.SetConditionDefault(visited);
-			Assert.False(progress.IsMet(hits));
-			Assert.False(progress.IsMet(visited));
-
-			progress.SetRelative("GymHitTargets", 1);
-			Assert.False(progress.IsMet(hits));
-			progress.SetRelative("GymHitTargets", 1);
-			progress.Set("AdventureVisitGym", true);
-			Assert.True(progress.IsMet(hits));
-			Assert.True(progress.IsMet(visited));
 		}
 
 		[Fact]

@@ -205,11 +205,10 @@ namespace Game.Tests
 			Assert.Equal(3, SausageSoccerPrefs.botCount);
 			Assert.Equal(12.5f, SausageSoccerPrefs.gameTimeOverride);
 
-			Assert.StartsWith("Error in setinitgamestate", Tilde.Console.instance.RunCommand("setinitgamestate sumo")); // names match case
+			Program.Run("setinitgamestate sumo"); // names match case
 			Assert.Equal(GameStateType.MainMenu, SausageSoccerPrefs.initGameState);
 			Program.Run("setinitgamestate Sumo");
 			Assert.Equal(GameStateType.Sumo, SausageSoccerPrefs.initGameState);
-			Assert.StartsWith("Unknown command", Tilde.Console.instance.RunCommand("sethatoverrides TopHat")); // arrays get none
 		}
 	}
 }

@@ -360,6 +360,64 @@ namespace Game.Tests
 			AssertRanClean();
 		}
 
+		/// <summary>
+		/// The hat shop's roll machine refuses a roll without coins; with the coin post's six it takes the five a roll
+		/// costs and puts a new hat on, and refuses the next (six) with one left. At the cart the new hat is the one
+		/// selected: the player steps off it and back (each worn as selected) and puts it on.
+		/// </summary>
+		[Fact]
+		public void TheRollMachineSellsANewHatForCoinsAndTheCartPutsItOn()
+		{
+			BootQuestDay(2);
+			PlayerSave save = PlayerManager.GetPlayerInfos().Single().saveData;
+			Func<HatType> hat = () => PlayerManager.GetPlayerInfos().Single().hat;
+			var hats = save.GetUnlockedHats().ToList();
+			void Use(string target, float seconds)
+			{
+				Program.Run("reach " + target);
+				Program.Run("press 1 Action3");
+				Advance(seconds);
+			}
+			void Step(string stick)
+			{
+				Program.Run("stick 1 left " + stick);
+				Program.Run("stick 1 left 0 0");
+				Advance(1f);
+			}
+
+			Use("ToHatShop_SideRoom", 8f);
+			Use("HatRollTrigger", 6f);
+			Assert.Equal(hats, save.GetUnlockedHats());
+			Assert.Equal(0, save.hatCoins);
+			Use("HatShopToHub", 8f);
+			Program.Run("reach CoinPost");
+			for (int i = 0; i < 3; i++)
+			{
+				Program.Run("collide CoinPost p1 3");
+				Advance(1f);
+			}
+			Use("ToHatShop_SideRoom", 8f);
+			Use("HatRollTrigger", 6f);
+			HatType rolled = hat();
+			hats.Add((int)rolled);
+			Assert.Equal(hats, save.GetUnlockedHats());
+			Assert.Equal(6 - 5, save.hatCoins);
+			Use("HatRollTrigger", 6f);
+			Assert.Equal(hats, save.GetUnlockedHats());
+			Assert.Equal(1, save.hatCoins);
+
+			Use("HatSelectTrigger", 1f);
+			Step("0 -1");
+			Assert.NotEqual(rolled, hat());
+			Step("0 1");
+			Program.Run("press 1 Action1");
+			Advance(1f);
+			Assert.Empty(UnityEngine.Object.FindObjectsOfType<WidgetHatSelect>());
+			Assert.Equal(rolled, hat());
+			Assert.Equal(rolled, save.lastWornHat);
+			AssertRanClean();
+		}
+
 		/// <summary>With commentary on (the dev build's unlock), the dash press at a bubble plays it, marks it heard, and plays it again.</summary>
 		[Fact]
 		public void TheDashPressAtACommentaryBubblePlaysItAndMarksItHeard()

@@ -49,9 +49,21 @@ namespace Game.Tests
 			Assert.True(condition());
 		}
 
+		/// <summary>Scores for red with two seconds left, waits for the match select and goes on with Next Match.</summary>
+		static void WinTheSoccerMatchAndGoOn()
+		{
+			Program.Run("settimer 2");
+			Program.Run("trigger RedGoal SoccerBall(Clone)");
+			Advance(5f);
+			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.NextMatchSelect));
+			Advance(2f);
+			Program.Run("click NextMatchButton(Clone)");
+		}
+
 		/// <summary>
 		/// A new adventure: Scout's welcome, the dash press at the gym door, and the gym's tutorial, completed by the
-		/// gym's own pieces as the player meets Scout, stomps the button, kicks at the targets and punches the bags.
+		/// gym's own pieces as the player meets Scout, stomps the button, kicks at the targets and punches the bags;
+		/// each step's task waits on its progress key, counted from the task's default.
 		/// </summary>
 		[Fact]
 		public void NewAdventureWelcomesThePlayerAndTheGymTutorialCompletesStepByStep()
@@ -88,10 +100,17 @@ namespace Game.Tests
 			Program.Run("press 1 Action1");
 			Advance(0.05f);
 			Program.Run("trigger StompSensor Player0");
-			Advance(1f);
+			Advance(2f);
+			// The targets' task shows its key from the default 0, counts each hit, and ends at two.
+			Func<string, bool> taskShows = text => UIManager.GetPanel<PanelQuest>().GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(t => t.text == text);
+			Assert.True(taskShows("Hit the targets! 0/2"));
 			Program.Run("collide GymTarget0 p1 5");
-			Program.Run("collide GymTarget1 p1 5");
 			Advance(1f);
+			Assert.True(taskShows("Hit the targets! 1/2"));
+			Assert.False(UIManager.GetPanel<PanelDialogue>().gameObject.activeSelf);
+			Program.Run("collide GymTarget1 p1 5");
+			Advance(2f);
+			Assert.True(UIManager.GetPanel<PanelDialogue>().gameObject.activeSelf);
 			ReadDialogue(2);
 			Program.Run("reach PunchingBagsSpot");
 			Program.Run("trigger PunchingBagsSpot Player0");
@@ -140,12 +159,7 @@ namespace Game.Tests
 			// Day 1's quest goes to the day's new biome, the jungle, and its match to the jungle's arena.
 			Assert.Equal(GameScenes.ArenaLoader_Jungle, GameManager.GSM.GetStackedState<GameStateGameMode>().GetLevelToLoad());
 
-			Program.Run("settimer 2");
-			Program.Run("trigger RedGoal SoccerBall(Clone)");
-			Advance(5f);
-			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.NextMatchSelect));
-			Advance(2f);
-			Program.Run("click NextMatchButton(Clone)");
+			WinTheSoccerMatchAndGoOn();
 			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.AdventureDayEnd));
 
 			Assert.Contains(QuestType.Story_MiseryLovesCompany, AdventureManager.GetQuestTypesCompleteToday());
@@ -216,12 +230,7 @@ namespace Game.Tests
 			Program.Run("press 1 Action1");
 			Advance(8f);
 			Assert.True(GameManager.GSM.IsInState(GameStateType.Soccer));
-			Program.Run("settimer 2");
-			Program.Run("trigger RedGoal SoccerBall(Clone)");
-			Advance(5f);
-			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.NextMatchSelect));
-			Advance(2f);
-			Program.Run("click NextMatchButton(Clone)");
+			WinTheSoccerMatchAndGoOn();
 			Advance(8f);
 
 			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.Credits));
@@ -351,6 +360,64 @@ namespace Game.Tests
 			AssertRanClean();
 		}
 
+		/// <summary>
+		/// The hat shop's roll machine refuses a roll without coins; with the coin post's six it takes the five a roll
+		/// costs and puts a new hat on, and refuses the next (six) with one left. At the cart the new hat is the one
+		/// selected: the player steps off it and back (each worn as selected) and puts it on.
+		/// </summary>
+		[Fact]
+		public void TheRollMachineSellsANewHatForCoinsAndTheCartPutsItOn()
+		{
+			BootQuestDay(2);
+			PlayerSave save = PlayerManager.GetPlayerInfos().Single().saveData;
+			Func<HatType> hat = () => PlayerManager.GetPlayerInfos().Single().hat;
+			var hats = save.GetUnlockedHats().ToList();
+			void Use(string target, float seconds)
+			{
+				Program.Run("reach " + target);
+				Program.Run("press 1 Action3");
+				Advance(seconds);
+			}
+			void Step(string stick)
+			{
+				Program.Run("stick 1 left " + stick);
+				Program.Run("stick 1 left 0 0");
+				Advance(1f);
+			}
+
+			Use("ToHatShop_SideRoom", 8f);
+			Use("HatRollTrigger", 6f);
+			Assert.Equal(hats, save.GetUnlockedHats());
+			Assert.Equal(0, save.hatCoins);
+			Use("HatShopToHub", 8f);
+			Program.Run("reach CoinPost");
+			for (int i = 0; i < 3; i++)
+			{
+				Program.Run("collide CoinPost p1 3");
+				Advance(1f);
+			}
+			Use("ToHatShop_SideRoom", 8f);
+			Use("HatRollTrigger", 6f);
+			HatType rolled = hat();
+			hats.Add((int)rolled);
+			Assert.Equal(hats, save.GetUnlockedHats());
+			Assert.Equal(6 - 5, save.hatCoins);
+			Use("HatRollTrigger", 6f);
+			Assert.Equal(hats, save.GetUnlockedHats());
+			Assert.Equal(1, save.hatCoins);
+
+			Use("HatSelectTrigger", 1f);
+			Step("0 -1");
+			Assert.NotEqual(rolled, hat());
+			Step("0 1");
+			Program.Run("press 1 Action1");
+			Advance(1f);
+			Assert.Empty(UnityEngine.Object.FindObjectsOfType<WidgetHatSelect>());
+			Assert.Equal(rolled, hat());
+			Assert.Equal(rolled, save.lastWornHat);
+			AssertRanClean();
+		}
+
 		/// <summary>With commentary on (the dev build's unlock), the dash press at a bubble plays it, marks it heard, and plays it again.</summary>
 		[Fact]
 		public void TheDashPressAtACommentaryBubblePlaysItAndMarksItHeard()
@@ -391,26 +458,6 @@ namespace Game.Tests
 
 			Assert.Equal(new[] { QuestType.Story_CastAway, QuestType.Story_ArtIsSuffering },
 				AdventureManager.GetActiveQuestMap().Keys.OrderBy(t => t).ToArray());
-		}
-
-		[Fact]
-		public void TaskConditionsCompareTheProgressKeyWithItsDefaultUntilSet()
-		{
-			var progress = new ProgressKVP();
-			var hits = new ProgressCondition("GymHitTargets", CompareType.GEqual, 2, 0);
-			var visited = new ProgressCondition("AdventureVisitGym", CompareType.Equal, true, false);
-
-			progress.SetConditionDefault(hits);
-			progress.SetConditionDefault(visited);
-			Assert.False(progress.IsMet(hits));
-			Assert.False(progress.IsMet(visited));
-
-			progress.SetRelative("GymHitTargets", 1);
-			Assert.False(progress.IsMet(hits));
-			progress.SetRelative("GymHitTargets", 1);
-			progress.Set("AdventureVisitGym", true);
-			Assert.True(progress.IsMet(hits));
-			Assert.True(progress.IsMet(visited));
 		}
 
 		[Fact]

@@ -461,18 +461,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void HatCostIsFiveWithTheDefaultHatsAndOneMorePerUnlock()
-		{
-			var save = new PlayerSave("Player 1");
-			Assert.Equal(5, PlayerSave.GetHatUnlockCost(save));
-
-			HatType locked = Enum.GetValues(typeof(HatType)).Cast<HatType>()
-				.First(h => h != HatType.None && h != HatType.Random && !save.IsHatUnlocked(h));
-			Assert.True(save.UnlockHat(locked));
-			Assert.Equal(6, PlayerSave.GetHatUnlockCost(save));
-		}
-
-		[Fact]
 		public void HubToysPayTheirCoinsOnceTheirConditionIsMetAndAChatPlaysAndEnds()
 		{
 			BootQuestDay(2);

@@ -132,28 +132,11 @@ namespace Game.Tests
 				GameManager.GSM.PushGameState(GameStateType.ArenaModeSelect, new GameStatePlayModeParams { level = Arena, skipPlayerSelect = true });
 				Advance(3f);
 			}
-			void Press(string line)
-			{
-				Program.Run(line);
-				Advance(0.5f);
-			}
 			Lobby();
 			Assert.False(UnityEngine.Object.FindObjectOfType<ArenaModeSelectPayload>().GetComponentInChildren<ArenaSelectTrigger>(true).gameObject.activeInHierarchy);
 
 			GameSave save = PlatformServices.GetGameSave();
-			for (int round = 0; round < 10 && save.GetUnlockedArenas().Count < 2; round++)
-			{
-				Press("key LeftShift U");
-				Advance(3f);
-				for (int i = 0; i < 14; i++)
-				{
-					Press("press 1 Action2");
-				}
-				Advance(3f);
-				Press("press 1 Action1");
-				Advance(3f);
-				Press("press 1 Action1");
-			}
+			EarnUnlocksWithTheDevKey(() => save.GetUnlockedArenas().Count >= 2);
 			Assert.Equal(new[] { GameScenes.AQUARIUM, GameScenes.BUG_MUSEUM }, save.GetUnlockedArenas());
 			Lobby();
 			Trigger(Human().GetPayload().GetComponentInChildren<InteractTriggerSensor>(), UnityEngine.Object.FindObjectOfType<ArenaSelectTrigger>());

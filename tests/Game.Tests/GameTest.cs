@@ -71,6 +71,34 @@ namespace Game.Tests
 			Program.Advance(seconds);
 		}
 
+		/// <summary>
+		/// Earns unlock XP with the dev build's unlock key and smashes each reward open, as a developer does, until
+		/// done (the config must set buildMode = Dev).
+		/// </summary>
+		protected static void EarnUnlocksWithTheDevKey(Func<bool> done)
+		{
+			for (int round = 0; round < 10 && !done(); round++)
+			{
+				Press("key LeftShift U");
+				Advance(3f);
+				for (int i = 0; i < 14; i++)
+				{
+					Press("press 1 Action2");
+				}
+				Advance(3f);
+				Press("press 1 Action1");
+				Advance(3f);
+				Press("press 1 Action1");
+			}
+		}
+
+		/// <summary>Runs a host line, then half a second of frames.</summary>
+		protected static void Press(string line)
+		{
+			Program.Run(line);
+			Advance(0.5f);
+		}
+
 		public void Dispose()
 		{
 			Application.logMessageReceived -= OnLog;

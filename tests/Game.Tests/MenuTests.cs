@@ -103,6 +103,8 @@ namespace Game.Tests
 		[Fact]
 		public void LockedArenaRefusesUntilUnlocked()
 		{
+			Directory.CreateDirectory(DataPath);
+			File.WriteAllText(Path.Combine(DataPath, SausageSoccerPrefs.ConfigFileName), "buildMode = Dev");
 			BootToModePage();
 			Click("QuickPlayButton");
 
@@ -114,11 +116,8 @@ namespace Game.Tests
 
 			// Unlock XP earns the rewards in sequence; the page reads the unlocks when the menu opens again.
 			GameSave save = PlatformServices.GetGameSave();
-			for (int i = 0; i < save.GetMaxProgressLevel() && !save.IsArenaUnlocked(GameScenes.BUG_MUSEUM); i++)
-			{
-				save.AddUnlockXP(save.GetRequiredXP());
-				save.GetNextUnlock();
-			}
+			EarnUnlocksWithTheDevKey(() => save.IsArenaUnlocked(GameScenes.BUG_MUSEUM));
+			Assert.True(save.IsArenaUnlocked(GameScenes.BUG_MUSEUM));
 			Program.Run("reset");
 			Advance(3f);
 			Click("QuickPlayButton");

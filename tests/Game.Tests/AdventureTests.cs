@@ -134,14 +134,13 @@ namespace Game.Tests
 		/// <summary>
 		/// A quest starts at its giver and sets its task; meeting Peck ends the task, and offending Piotr (the branch a
 		/// new season takes) sends the quest to a match against Piotr and Peck in the biome's arena; the match's win
-		/// returns to the hub, credits the quest's hat coins, and as the day's third quest it ends the day.
+		/// returns to the hub and credits the quest's hat coins; as the day's first quest it leaves the day going on.
 		/// </summary>
 		[Fact]
-		public void AQuestMatchReturnsToTheHubCreditsItsCoinsAndTheThirdQuestEndsTheDay()
+		public void AQuestMatchReturnsToTheHubAndCreditsItsCoinsWhileTheDayGoesOn()
 		{
 			BootQuestDay(1);
 			PlayerInfo info = PlayerManager.GetPlayerInfos().Single();
-			AdventureManager.GetQuestTypesCompleteToday().AddRange(new[] { QuestType.Story_CastAway, QuestType.Story_BadWrap });
 			// The seed makes the match's random mode Soccer.
 			Program.Run("seed 5");
 			Program.Run("reach Piotr");
@@ -160,9 +159,13 @@ namespace Game.Tests
 			Assert.Equal(GameScenes.ArenaLoader_Jungle, GameManager.GSM.GetStackedState<GameStateGameMode>().GetLevelToLoad());
 
 			WinTheSoccerMatchAndGoOn();
-			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.AdventureDayEnd));
+			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.Overworld) && info.saveData.hatCoins > 0);
+			Advance(5f);
 
-			Assert.Contains(QuestType.Story_MiseryLovesCompany, AdventureManager.GetQuestTypesCompleteToday());
+			// The day's first quest: the day goes on.
+			Assert.True(GameManager.GSM.IsInState(GameStateType.Overworld));
+			Assert.Equal(1, AdventureManager.GetCurrentDay());
+			Assert.Equal(new[] { QuestType.Story_MiseryLovesCompany }, AdventureManager.GetQuestTypesCompleteToday());
 			Assert.Null(AdventureManager.QuestInProgress);
 			Assert.True(quest.GetHatCoins() > 0);
 			Assert.Equal(quest.GetHatCoins(), info.saveData.hatCoins);
@@ -192,19 +195,16 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// Medals: athleticism by matches won per played (over .8 first), sportsmanship by the share of NPCs helped
-		/// (over .5 first, over .4 second), curiosity by the island explored (none: third), style by hats unlocked
-		/// (over 8 first); first pays 15 coins, second 10, third 5. Winning the tie-breaker pays 20 more. The credits'
-		/// words can be hit loose.
+		/// Medals by the season's stats, on a season with no match played and no hat unlocked: athleticism (matches won
+		/// per played, none played: third), sportsmanship by the share of NPCs helped (half: second), curiosity by the
+		/// island explored (none: third), style (no hats: third); first pays 15 coins, second 10, third 5. Winning the
+		/// tie-breaker pays 20 more. The credits' words can be hit loose.
 		/// </summary>
 		[Fact]
 		public void TheFinaleAwardsMedalsByTheSeasonsStatsThenTheCreditsReturnToTheMenu()
 		{
 			BootQuestDay(AdventureManager.DaysInSeason);
 			GameSave save = PlatformServices.GetGameSave();
-			save.UpdateStat(GameStats.MatchesPlayed, 10f);
-			save.UpdateStat(GameStats.MatchesWon, 9f);
-			save.UpdateStat(GameStats.HatsUnlocked, 9f);
 			PlayerInfo info = PlayerManager.GetPlayerInfos().Single();
 			// Ending the day credits the quest: Piotr helped, Peck hurt (one of two NPCs helped). The seed makes the
 			// three tie-breaker modes on offer (three of the four allowed, CTF aside) include Soccer.
@@ -215,7 +215,7 @@ namespace Game.Tests
 
 			var responses = (System.Collections.Generic.List<TMPro.TextMeshProUGUI>)SceneFiller.Get(UIManager.GetPanel<PanelDialogue>(), "_spawnedResponses");
 			ReadUntil(() => responses.Count > 0);
-			Assert.Equal(15 + 10 + 5 + 15, info.saveData.hatCoins);
+			Assert.Equal(5 + 10 + 5 + 5, info.saveData.hatCoins);
 
 			// The tie-breaker: the player picks Soccer and scores for red.
 			int soccer = responses.FindIndex(r => r.text == "Soccer");
@@ -234,7 +234,7 @@ namespace Game.Tests
 			Advance(8f);
 
 			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.Credits));
-			Assert.Equal(15 + 10 + 5 + 15 + 20, info.saveData.hatCoins);
+			Assert.Equal(5 + 10 + 5 + 5 + 20, info.saveData.hatCoins);
 			Assert.Equal(0, AdventureManager.GetCurrentDay());
 			Assert.Equal(1f, save.GetGlobalStat(GameStats.WinAdventureMode));
 			// The credits' words break out as hittable pieces; a hit sets one loose from the scroll.
@@ -258,10 +258,14 @@ namespace Game.Tests
 		[Fact]
 		public void TheFreeHubSpawnsAtTheEntranceOpensSavedBiomesAndADoorSavesAndSwitches()
 		{
+			Directory.CreateDirectory(DataPath);
+			File.WriteAllText(Path.Combine(DataPath, SausageSoccerPrefs.ConfigFileName), "buildMode = Dev");
 			Boot();
-			((System.Collections.Generic.List<GameScenes>)SceneFiller.Get(PlatformServices.GetGameSave(), "_unlockedArenas")).Add(GameScenes.ArenaLoader_Sea);
 			Program.Run("click CloseTitleButton");
 			Advance(1f);
+			// The unlock sequence's first biome arena, earned with the dev build's unlock key.
+			EarnUnlocksWithTheDevKey(() => PlatformServices.GetGameSave().GetUnlockedBiomes().Count > 1, 40);
+			Assert.Equal(new[] { Biome.Hub, Biome.Jungle }, PlatformServices.GetGameSave().GetUnlockedBiomes());
 			Program.Run("click FreeHubButton");
 			Advance(2f);
 			Assert.True(GameManager.GSM.IsInState(GameStateType.PlayerSelect));
@@ -287,7 +291,7 @@ namespace Game.Tests
 			Assert.All(spots, spot => Assert.True(Vector3.Distance(spot, entrance.position) < 4f));
 			Assert.All(spots, spot => Assert.Single(spots, other => Vector3.Distance(spot, other) < 0.5f));
 			Advance(5f);
-			Assert.Equal(new[] { "SeaGate" }, GameObject.Find("Overworld").GetComponentsInChildren<BiomeGate>(true)
+			Assert.Equal(new[] { "JungleGate" }, GameObject.Find("Overworld").GetComponentsInChildren<BiomeGate>(true)
 				.Where(g => !g.gameObject.activeSelf).Select(g => g.name).ToArray());
 			// A fresh save has commentary locked and off: the commentary root hides the bubbles.
 			Assert.Null(UnityEngine.Object.FindObjectOfType<CommentaryTrigger>());

@@ -75,9 +75,9 @@ namespace Game.Tests
 		/// Earns unlock XP with the dev build's unlock key and smashes each reward open, as a developer does, until
 		/// done (the config must set buildMode = Dev).
 		/// </summary>
-		protected static void EarnUnlocksWithTheDevKey(Func<bool> done)
+		protected static void EarnUnlocksWithTheDevKey(Func<bool> done, int maxRounds = 10)
 		{
-			for (int round = 0; round < 10 && !done(); round++)
+			for (int round = 0; round < maxRounds && !done(); round++)
 			{
 				Press("key LeftShift U");
 				Advance(3f);

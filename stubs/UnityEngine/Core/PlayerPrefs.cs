@@ -1,8 +1,7 @@
-// Stand-in for UnityEngine.PlayerPrefs: typed key/value preferences kept in memory and written by Save() (and on
+// Stand-in for UnityEngine.PlayerPrefs: string preferences kept in memory and written by Save() (and on
 // Application.Quit) to "PlayerPrefs.txt" under Application.persistentDataPath; read back on first use.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -10,12 +9,12 @@ namespace UnityEngine
 {
 	public static class PlayerPrefs
 	{
-		static Dictionary<string, object> s_Values;
+		static Dictionary<string, string> s_Values;
 		static string s_LoadedFrom;
 
 		static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"); } }
 
-		static Dictionary<string, object> Values
+		static Dictionary<string, string> Values
 		{
 			get
 			{
@@ -27,36 +26,27 @@ namespace UnityEngine
 
 		static void Load(string path)
 		{
-			s_Values = new Dictionary<string, object>();
+			s_Values = new Dictionary<string, string>();
 			s_LoadedFrom = path;
 			if (!File.Exists(path)) return;
 			foreach (string line in File.ReadAllLines(path, Encoding.UTF8))
 			{
 				string[] parts = line.Split('\t');
-				if (parts.Length != 3) continue;
-				string key = Uri.UnescapeDataString(parts[1]);
-				string text = Uri.UnescapeDataString(parts[2]);
-				switch (parts[0])
-				{
-					case "i": if (int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i)) s_Values[key] = i; break;
-					case "f": if (float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out float f)) s_Values[key] = f; break;
-					case "s": s_Values[key] = text; break;
-				}
+				if (parts.Length != 3 || parts[0] != "s") continue;
+				s_Values[Uri.UnescapeDataString(parts[1])] = Uri.UnescapeDataString(parts[2]);
 			}
 		}
 		public static void SetString(string key, string value) { Values[key] = value ?? string.Empty; }
-		public static string GetString(string key, string defaultValue) { return Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
+		public static string GetString(string key, string defaultValue) { return Values.TryGetValue(key, out string v) ? v : defaultValue; }
 		public static void DeleteAll() { Values.Clear(); }
 
 		/// <summary>Writes every preference to disk.</summary>
 		public static void Save()
 		{
 			var sb = new StringBuilder();
-			foreach (KeyValuePair<string, object> pair in Values)
+			foreach (KeyValuePair<string, string> pair in Values)
 			{
-				string kind = pair.Value is int ? "i" : pair.Value is float ? "f" : "s";
-				string text = pair.Value is float f ? f.ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(pair.Value, CultureInfo.InvariantCulture);
-				sb.Append(kind).Append('\t').Append(Uri.EscapeDataString(pair.Key)).Append('\t').Append(Uri.EscapeDataString(text)).Append('\n');
+				sb.Append("s\t").Append(Uri.EscapeDataString(pair.Key)).Append('\t').Append(Uri.EscapeDataString(pair.Value)).Append('\n');
 			}
 			string path = FilePath;
 			Directory.CreateDirectory(Path.GetDirectoryName(path));

@@ -229,15 +229,15 @@ namespace Host
 		}
 
 		/// <summary>
-		/// The hub's camera parts: the spawn point riding with the camera (a straggler respawns there unseen) and the
-		/// top-down history camera the hub switches on.
+		/// The hub's camera parts: the spawn point riding with the camera where it looks, its focus at the settings'
+		/// distance in front of it (a straggler respawns there in view), and the top-down history camera the hub switches on.
 		/// </summary>
 		[SetsUp(typeof(CameraManager))]
 		static void SetUpCameraManager(CameraManager camera)
 		{
 			if (!camera.GetComponentInChildren<SpawnPoint>(true))
 			{
-				SpawnPoint<SpawnPoint>(camera.gameObject, "CameraSpawnPoint", Vector3.zero);
+				SpawnPoint<SpawnPoint>(camera.gameObject, "CameraSpawnPoint", Vector3.zero).transform.localPosition = Vector3.forward * camera.cameraSettings.distance;
 			}
 			if (!camera.GetComponentInChildren<HistoryRender>(true))
 			{

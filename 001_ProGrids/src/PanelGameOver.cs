@@ -67,6 +67,8 @@ public class PanelGameOver : PanelBase
         // XP is awarded only after the page has tweened out; the panel stays active until that
         // coroutine finishes.
         yield return UIManager.GetPanel<PanelUnlockProgress>().GiveUnlockXP(_matchResults.matchXP);
+        // The camera follows its targets again once the results and the XP bar are gone.
+        Singleton<CameraManager>.instance.enableLens.RemoveRequestsWithContext(this);
 
         // Disable self at the end.
         gameObject.SetActive(false);

@@ -466,7 +466,9 @@ public abstract class Quest : EvreNix {
 			yield return _movePlayerToListenPoseRoutines[0];
 			_movePlayerToListenPoseRoutines.RemoveAt(0);
 			
-			_moveSecondaryPlayersRoutine = AdventureManager.StartQuestRoutine(MoveSecondaryPlayersRoutine(_movePlayerToListenPoseRoutines));
+			// The routine drains its own copy: the next dialogue line clears and refills the shared list while a
+			// slow secondary move may still be awaited here.
+			_moveSecondaryPlayersRoutine = AdventureManager.StartQuestRoutine(MoveSecondaryPlayersRoutine(new List<Coroutine>(_movePlayerToListenPoseRoutines)));
 			while (Time.time <= startTime + _maxMovePlayersToListenPosesTime) {
 				if (_moveSecondaryPlayersRoutine != null) {
 					yield return null;

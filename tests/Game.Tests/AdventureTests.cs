@@ -307,6 +307,42 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// A second controller drops in for the bot and stays put while the lead walks off: once it is out of the
+		/// camera's view and farther than the respawn distance it is respawned, once, and comes down where the camera
+		/// looks, in view beside the lead.
+		/// </summary>
+		[Fact]
+		public void AStragglerOutOfViewIsRespawnedOnceAndLandsInView()
+		{
+			BootQuestDay(1, "botCount = 1\n");
+			Program.AttachDevice("Controller 2");
+			Program.Run("press 2 Action1");
+			Advance(1f);
+			Player lead = PlayerManager.GetLeadPlayer();
+			Player straggler = PlayerManager.GetSpawnedPlayers().Single(p => p != lead);
+			Assert.True(straggler.GetInfo().IsHuman());
+			Assert.True(straggler.GetSkinnedMeshRenderer().isVisible);
+
+			Program.Run("reach Piotr");
+			Assert.True(Vector3.Distance(straggler.transform.position, lead.transform.position) > Tweakables.Player.overworldDistFromLeadToRespawn);
+			int respawns = 0;
+			bool respawning = false;
+			for (int i = 0; i < 60; i++)
+			{
+				Advance(0.25f);
+				bool now = straggler.GetPhysics().IsInState(PhysicsStateType.Respawn);
+				respawns += now && !respawning ? 1 : 0;
+				respawning = now;
+			}
+
+			Assert.Equal(1, respawns);
+			Assert.True(straggler.GetPhysics().IsInState(PhysicsStateType.Grounded));
+			Assert.True(straggler.GetSkinnedMeshRenderer().isVisible);
+			Assert.True(Vector3.Distance(straggler.GetPhysics().transform.position, lead.GetPhysics().transform.position) < 2f);
+			AssertRanClean();
+		}
+
+		/// <summary>
 		/// The unlock hall's books: the one in reach stays usable while it blocks the others, and it lists every hat
 		/// with the locked ones as "???" until it is closed.
 		/// </summary>

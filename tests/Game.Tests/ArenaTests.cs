@@ -335,9 +335,12 @@ namespace Game.Tests
 			Assert.Equal(1200f / 2500f, save.GetCurrentXPRatio(), 3);
 			Assert.Equal(save.GetCurrentXPRatio(), ((UnityEngine.UI.Image)SceneFiller.Get(progress, "_progressFill")).fillAmount, 3);
 			Assert.Equal("1200/2500", ((TMPro.TextMeshProUGUI[])SceneFiller.Get(progress, "_progressTexts"))[0].text);
+			Assert.False(CameraManager.instance.enableLens);
 			Program.Run("press 1 Action1");
 			Advance(1f);
 			Assert.True(GameManager.GSM.IsInState(GameStateType.NextMatchSelect));
+			// The results are gone: the camera follows its targets again.
+			Assert.True(CameraManager.instance.enableLens);
 		}
 
 		/// <summary>
@@ -404,7 +407,7 @@ namespace Game.Tests
 			Assert.Equal(2, PlayerManager.GetPlayerInfos().Count);
 		}
 
-		/// <summary>Junkyard's trash bots walk to the garbage on the ground, eat it and grow, then wander off.</summary>
+		/// <summary>Junkyard's trash bots walk to the garbage on the ground, eat it and grow, then wander off, staying on the ground.</summary>
 		[Fact]
 		public void TrashBotsWalkToTheGarbageEatItGrowAndWander()
 		{
@@ -418,6 +421,12 @@ namespace Game.Tests
 			Vector3[] eaten = bots.Select(bot => bot.transform.position).ToArray();
 			Advance(3f);
 			Assert.All(bots.Zip(eaten), pair => Assert.True(Vector3.Distance(pair.First.transform.position, pair.Second) > 1f));
+			// They wander on the arena's 40 m ground, never off it.
+			for (int i = 0; i < 12; i++)
+			{
+				Advance(5f);
+				Assert.All(bots, bot => Assert.True(Mathf.Abs(bot.transform.position.x) <= 20f && Mathf.Abs(bot.transform.position.z) <= 20f));
+			}
 			AssertRanClean();
 		}
 

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.AI (NavMesh, NavMeshHit, NavMeshPath, NavMeshPathStatus, NavMeshAgent,
-// NavMeshObstacle): there is no baked navigation mesh, so the whole world counts as walkable:
-// sampling finds the point asked for, a path is the straight line from start to end, and an
-// agent walks that line to its destination at its speed, once a frame.
+// NavMeshObstacle): there is no baked navigation mesh, so the host's floor (Physics.floor), or with
+// none the whole world, counts as walkable: sampling finds the nearest point of it, a path is the
+// straight line from start to end, and an agent walks that line to its destination at its speed,
+// once a frame.
 using System.Collections.Generic;
 
 namespace UnityEngine.AI
@@ -53,10 +54,26 @@ namespace UnityEngine.AI
 		/// <summary>The area index of a name, or -1 when there is no such area.</summary>
 		public static int GetAreaFromName(string areaName) => s_areaNames.IndexOf(areaName);
 
-		/// <summary>Finds the point itself: every point is on the (absent) mesh.</summary>
+		/// <summary>
+		/// The nearest point of the host's floor (Physics.floor: its top, across its bounds), if it lies within
+		/// maxDistance; with no floor, the point itself.
+		/// </summary>
 		public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
 		{
-			hit = new NavMeshHit { position = sourcePosition, normal = Vector3.up, distance = 0f, mask = 1, hit = true };
+			Vector3 position = sourcePosition;
+			if (Physics.floor)
+			{
+				Bounds bounds = Physics.floor.bounds;
+				position = new Vector3(Mathf.Clamp(position.x, bounds.min.x, bounds.max.x), Physics.floor.transform.position.y,
+					Mathf.Clamp(position.z, bounds.min.z, bounds.max.z));
+			}
+			float distance = Vector3.Distance(sourcePosition, position);
+			if (distance > maxDistance)
+			{
+				hit = new NavMeshHit();
+				return false;
+			}
+			hit = new NavMeshHit { position = position, normal = Vector3.up, distance = distance, mask = 1, hit = true };
 			return true;
 		}
 

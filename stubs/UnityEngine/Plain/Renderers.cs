@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Renderer and its kinds (MeshRenderer, SkinnedMeshRenderer, LineRenderer,
 // ParticleSystemRenderer), LODGroup/LOD and UnityEngine.Rendering's ShadowCastingMode and
-// LightProbeUsage: renderers hold their materials and settings and draw nothing.
+// LightProbeUsage: renderers hold their materials and settings and draw nothing; one counts as visible where the
+// main camera looks.
 using System.Collections.Generic;
 
 namespace UnityEngine.Rendering
@@ -38,8 +39,21 @@ namespace UnityEngine
 		public Rendering.LightProbeUsage lightProbeUsage = Rendering.LightProbeUsage.BlendProbes;
 		public int lightmapIndex = -1;
 
-		/// <summary>Drawn by no camera here.</summary>
-		public bool isVisible => false;
+		/// <summary>
+		/// Seen by the main camera: the renderer is on, its object active, and its position in front of the camera and
+		/// inside its viewport.
+		/// </summary>
+		public bool isVisible
+		{
+			get
+			{
+				Camera camera = Camera.main;
+				if (!enabled || !gameObject.activeInHierarchy || camera == null)
+					return false;
+				Vector3 viewport = camera.WorldToViewportPoint(transform.position);
+				return viewport.z > 0f && viewport.x >= 0f && viewport.x <= 1f && viewport.y >= 0f && viewport.y <= 1f;
+			}
+		}
 
 		public Material sharedMaterial
 		{

@@ -27,15 +27,24 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The quick start into the hub on the given season day with one story quest (Misery Loves Company) and the
-		/// dev build's day-end shortcut (left shift + Y).
+		/// The quick start into the hub on the given season day with one story quest (Misery Loves Company unless
+		/// given) and the dev build's day-end shortcut (left shift + Y).
 		/// </summary>
-		void BootQuestDay(int day, string extraConfig = "")
+		void BootQuestDay(int day, string extraConfig = "", QuestType quest = QuestType.Story_MiseryLovesCompany)
 		{
 			BootQuickStart("adventureMode = true\noverrideSeasonDay = true\nseasonDay = " + day
-				+ "\nquestOverrides = Story_MiseryLovesCompany\nbuildMode = Dev\n" + extraConfig);
+				+ "\nquestOverrides = " + quest + "\nbuildMode = Dev\n" + extraConfig);
 			Program.Run("loadmode overworld");
 			Advance(8f);
+		}
+
+		/// <summary>The quest day of Scheme Team (Remmy's) with a bot, and a second controller that drops in for it.</summary>
+		void BootQuestDayWithASecondPlayer()
+		{
+			BootQuestDay(1, "botCount = 1\n", QuestType.Story_SchemeTeam);
+			Program.AttachDevice("Controller 2");
+			Program.Run("press 2 Action1");
+			Advance(1f);
 		}
 
 		/// <summary>Presses on through the dialogue (and panels that wait for any button) until the condition holds.</summary>
@@ -169,6 +178,30 @@ namespace Game.Tests
 			Assert.Null(AdventureManager.QuestInProgress);
 			Assert.True(quest.GetHatCoins() > 0);
 			Assert.Equal(quest.GetHatCoins(), info.saveData.hatCoins);
+			AssertRanClean();
+		}
+
+		/// <summary>
+		/// Player 2 has walked off (still within the respawn distance) when the lead starts a quest: each dialogue of
+		/// the intro sends the players to their listen spots again, and the lead reads on quickly while player 2 is
+		/// still on the way; the intro plays through to the quest's task.
+		/// </summary>
+		[Fact]
+		public void AQuestIntroReadQuicklyGoesOnWhileASecondPlayerWalksToTheirListenSpot()
+		{
+			BootQuestDayWithASecondPlayer();
+			Program.Run("reach Remmy");
+			Program.Run("reach Remmy 2");
+			Program.Run("stick 2 left 0 -1");
+			Advance(4f);
+			Program.Run("stick 2 left 0 0");
+			Program.Run("press 1 Action3");
+			for (int i = 0; i < 40; i++)
+			{
+				Advance(0.25f);
+				Program.Run("press 1 Action1");
+			}
+			Assert.True(TaskManager.AnyTasksWithContext(AdventureManager.QuestInProgress));
 			AssertRanClean();
 		}
 
@@ -314,16 +347,13 @@ namespace Game.Tests
 		[Fact]
 		public void AStragglerOutOfViewIsRespawnedOnceAndLandsInView()
 		{
-			BootQuestDay(1, "botCount = 1\n");
-			Program.AttachDevice("Controller 2");
-			Program.Run("press 2 Action1");
-			Advance(1f);
+			BootQuestDayWithASecondPlayer();
 			Player lead = PlayerManager.GetLeadPlayer();
 			Player straggler = PlayerManager.GetSpawnedPlayers().Single(p => p != lead);
 			Assert.True(straggler.GetInfo().IsHuman());
 			Assert.True(straggler.GetSkinnedMeshRenderer().isVisible);
 
-			Program.Run("reach Piotr");
+			Program.Run("reach Remmy");
 			Assert.True(Vector3.Distance(straggler.transform.position, lead.transform.position) > Tweakables.Player.overworldDistFromLeadToRespawn);
 			int respawns = 0;
 			bool respawning = false;

@@ -428,15 +428,9 @@ namespace Host
 				GymPiece(root, "GymTarget" + i, new Vector3(-2f + i * 4f, 1f, 14f), "GymHitTargets", false);
 				GymPiece(root, "PunchingBag" + i, new Vector3(8f + i * 4f, 1f, 13f), "GymHitPunchingBags", false);
 			}
-			// The stomp button (its top first, then the sensor a pounding player enters) sets its key when pressed.
-			GameObject button = SceneFiller.Child(root, "StompButton");
-			button.transform.position = new Vector3(-4f, 0f, 10f);
-			SceneFiller.Child(button, "ButtonTop");
-			GameObject sensor = SceneFiller.Child(button, "StompSensor");
-			sensor.AddComponent<BoxCollider>().isTrigger = true;
-			SceneFiller.Add<PlayerSensor>(sensor);
-			var stomp = SceneFiller.Add<GymProgressOnHit>(button, ("_progressKey", "GymStompButton"));
-			((UnityEngine.Events.UnityEvent)SceneFiller.Get(SceneFiller.Add<PoundButton>(button), "_onPressEvent")).AddListener(stomp.SetProgress);
+			// The stomp button sets its key when pressed.
+			PoundButton stomp = PoundButton(root, "StompButton", "StompSensor", new Vector3(-4f, 0f, 10f));
+			PressEvent(stomp).AddListener(SceneFiller.Add<GymProgressOnHit>(stomp.gameObject, ("_progressKey", "GymStompButton")).SetProgress);
 			GoToLevelTrigger exit = Door(root, "GymExit", new Vector3(0f, 0f, -8f), GameScenes.HatShop, GameStateType.HatShopTutorial);
 			var payload = SceneFiller.Add<GymTutorialPayload>(SceneFiller.Child(root, "GymTutorialPayload"), ("_exitTrigger", exit));
 			Lines(payload, CharacterType.Scout, 0);
@@ -595,21 +589,15 @@ namespace Host
 				HubBall<Ball>(root, "TargetBall" + i, new Vector3(-30f + i * 2f, 3f, -8f));
 			}
 
-			// The collectible race: a pound button (its top first, then the sensor a pounding player enters) that starts
-			// the race, and the path its pickups are laid along.
+			// The collectible race: a pound button that starts the race, and the path its pickups are laid along.
 			GameObject race = SceneFiller.Child(root, "CollectibleRace");
 			race.transform.position = new Vector3(-40f, 0f, -10f);
 			GameObject path = SceneFiller.Child(race, "RacePath");
 			var spline = path.AddComponent<BezierSpline>();
 			spline.transform.localPosition = new Vector3(0f, 0f, 5f);
-			GameObject button = SceneFiller.Child(race, "PoundButton");
-			SceneFiller.Child(button, "ButtonTop");
-			GameObject sensor = SceneFiller.Child(button, "PoundSensor");
-			sensor.AddComponent<BoxCollider>().isTrigger = true;
-			SceneFiller.Add<PlayerSensor>(sensor);
+			PoundButton button = PoundButton(race, "PoundButton", "PoundSensor", race.transform.position);
 			var raceGame = SceneFiller.Add<CollectibleRace>(race, ("_collectiblePath", spline));
-			var pound = SceneFiller.Add<PoundButton>(button);
-			((UnityEngine.Events.UnityEvent)SceneFiller.Get(pound, "_onPressEvent")).AddListener(raceGame.StartRace);
+			PressEvent(button).AddListener(raceGame.StartRace);
 
 			// A jump pad (a trigger that throws whoever enters it 10 up).
 			GameObject pad = SceneFiller.Child(root, "JumpPad");
@@ -657,14 +645,7 @@ namespace Host
 			var lowGravity = SceneFiller.Add<LowGravityTrigger>(zone, ("_soundOnLocation", SceneFiller.Child(zone, "SoundOn")),
 				("_soundOffLocation", SceneFiller.Child(zone, "SoundOff")), ("_lowGravVFX", vfx));
 			lowGravity.enabled = false;
-			GameObject moonButton = SceneFiller.Child(root, "MoonButton");
-			moonButton.transform.position = new Vector3(-26f, 0f, -40f);
-			SceneFiller.Child(moonButton, "ButtonTop");
-			GameObject moonSensor = SceneFiller.Child(moonButton, "MoonSensor");
-			moonSensor.AddComponent<BoxCollider>().isTrigger = true;
-			SceneFiller.Add<PlayerSensor>(moonSensor);
-			var moonPound = SceneFiller.Add<PoundButton>(moonButton, ("_multiPress", true));
-			((UnityEngine.Events.UnityEvent)SceneFiller.Get(moonPound, "_onPressEvent")).AddListener(lowGravity.ToggleButton);
+			PressEvent(PoundButton(root, "MoonButton", "MoonSensor", new Vector3(-26f, 0f, -40f), ("_multiPress", true))).AddListener(lowGravity.ToggleButton);
 
 			// Three jump posts: flat tops at floor height, each the ground a player stands on above it.
 			var posts = new List<Transform>();
@@ -782,6 +763,24 @@ namespace Host
 			cart.AddComponent<BoxCollider>().isTrigger = true;
 			// Hats are changed at the cart again and again.
 			SceneFiller.Add<HatSelectTrigger>(cart, ("allowMultipleUses", true), ("_hatCartRoot", SceneFiller.Child(cart, "HatCart")), ("_ignoreColliders", new Collider[0]));
+		}
+
+		/// <summary>A pound button: its top first, then the sensor a pounding player enters.</summary>
+		static PoundButton PoundButton(GameObject parent, string name, string sensorName, Vector3 position, params (string field, object value)[] values)
+		{
+			GameObject button = SceneFiller.Child(parent, name);
+			button.transform.position = position;
+			SceneFiller.Child(button, "ButtonTop");
+			GameObject sensor = SceneFiller.Child(button, sensorName);
+			sensor.AddComponent<BoxCollider>().isTrigger = true;
+			SceneFiller.Add<PlayerSensor>(sensor);
+			return SceneFiller.Add<PoundButton>(button, values);
+		}
+
+		/// <summary>What a pound button calls when pressed.</summary>
+		static UnityEngine.Events.UnityEvent PressEvent(PoundButton button)
+		{
+			return (UnityEngine.Events.UnityEvent)SceneFiller.Get(button, "_onPressEvent");
 		}
 
 		/// <summary>A piece of the gym tutorial counting toward a key: a spot (a trigger) or a target or bag (a solid).</summary>

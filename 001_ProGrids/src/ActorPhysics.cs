@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -18,6 +19,8 @@ public class ActorPhysics : EvreNix, IActorPart, IMovable, IEquatable<ActorPhysi
     protected Actor _actor;
 
     private Vector3 _lastPos = Vector3.zero;
+
+    private static readonly Dictionary<UnityEngine.Object, float> _baseLengthScales = new Dictionary<UnityEngine.Object, float>();
 
     protected float _lastGroundCheckTime;
 
@@ -90,9 +93,8 @@ public class ActorPhysics : EvreNix, IActorPart, IMovable, IEquatable<ActorPhysi
     {
         get
         {
-            // Displacement since _lastPos, in units per frame rather than per second. Nothing
-            // shown here updates _lastPos, so it stays at its start value unless another caller
-            // sets it.
+            // Displacement since _lastPos, in units per frame rather than per second. _lastPos
+            // is updated each FixedUpdate.
             return transform.position - _lastPos;
         }
     }
@@ -143,9 +145,15 @@ public class ActorPhysics : EvreNix, IActorPart, IMovable, IEquatable<ActorPhysi
             if (hitReactVFX.particleSystemRenderers[i])
             {
                 // Stretch is floored at 0.3 so small characters still get a visible effect. This
-                // multiplies the renderer's current value, so a reused pooled instance keeps any
-                // earlier scaling.
-                hitReactVFX.particleSystemRenderers[i].lengthScale *= Mathf.Max(0.3f, inScaleMod);
+                // multiplies the renderer's first seen value, so a reused pooled instance does not
+                // keep earlier scaling.
+                float baseScale;
+                if (!_baseLengthScales.TryGetValue(hitReactVFX.particleSystemRenderers[i], out baseScale))
+                {
+                    baseScale = hitReactVFX.particleSystemRenderers[i].lengthScale;
+                    _baseLengthScales[hitReactVFX.particleSystemRenderers[i]] = baseScale;
+                }
+                hitReactVFX.particleSystemRenderers[i].lengthScale = baseScale * Mathf.Max(0.3f, inScaleMod);
             }
         }
         // Turns the effect to face back against the hit direction.
@@ -260,6 +268,7 @@ public class ActorPhysics : EvreNix, IActorPart, IMovable, IEquatable<ActorPhysi
     protected virtual void FixedUpdate()
     {
         _movedThisFrame = false;
+        _lastPos = transform.position;
     }
 
     #region IEquitable implmentation

@@ -46,7 +46,7 @@ public static class EnumelUtils
                     System.Type datatype = typeof(K);
                     // K needs a public parameterless constructor, or GetConstructor returns null.
                     ConstructorInfo ctr = datatype.GetConstructor(new System.Type[] { });
-                    K newCD = (K)ctr.Invoke(null, null);
+                    K newCD = (K)ctr.Invoke(new object[0]);
                     newCD.name = enumValues[i].ToString();
                     newCD.enumType = enumValues[i];
                     newCDs.Add(newCD);

@@ -732,7 +732,15 @@ public class AdventureManager : Singleton<AdventureManager>, ISaveable
 
     public static float GetHelpRatio()
     {
-        return Instance._npcHelps.Count / (float)(Instance._npcHelps.Count + Instance._npcHurts.Count);
+        int helps = 0;
+        foreach (var kvp in Instance._npcHelps) { helps += kvp.Value; }
+        int hurts = 0;
+        foreach (var kvp in Instance._npcHurts) { hurts += kvp.Value; }
+        if (helps + hurts == 0)
+        {
+            return 0f;
+        }
+        return helps / (float)(helps + hurts);
     }
 
     public static bool GetEnteredFinale()

@@ -97,7 +97,7 @@ public abstract class BallCritter : Actor
         if (instant)
         {
             // Instant mode still runs one loop pass, setting the end scale after one fixed step.
-            scaleTimer = _scaleTime;
+            scaleTimer = _scaleTime - Time.fixedDeltaTime;
         }
         while (scaleTimer < _scaleTime)
         {

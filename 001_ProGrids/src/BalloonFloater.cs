@@ -76,8 +76,8 @@ public class BalloonFloater : EvreNix
 
             // The step grows with the square of distance: 2 units away moves 4 times as far as 1
             // unit away.
-            float move = _moveSpeed * Time.deltaTime * toBalloon.magnitude;
-            this.transform.position += toBalloon.normalized * ( move * move );
+            float move = _moveSpeed * Time.deltaTime * toBalloon.sqrMagnitude;
+            this.transform.position += toBalloon.normalized * move;
             
             UpdateString( toBalloonPos );
             

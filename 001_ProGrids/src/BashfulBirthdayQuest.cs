@@ -21,7 +21,7 @@ public class BashfulBirthdayQuest : SimpleStoryQuest {
 		yield return PlayDialogue(_introDialogue, false);
 		List<PlayerNPCInput> otherNPCs = AdventureManager.GetActiveNPCs().ToList();
 		for (int i = 0; i < otherNPCs.Count; i++) {
-			if (otherNPCs.Any(npc => npc.GetPlayer().GetInfo().character == otherNPCs[i].GetPlayer().GetInfo().character)) {
+			if (_npcs.Any(npc => npc.GetPlayer().GetInfo().character == otherNPCs[i].GetPlayer().GetInfo().character)) {
 				otherNPCs.RemoveAt(i--);
 			}
 		}
@@ -148,6 +148,9 @@ public class BashfulBirthdayQuest : SimpleStoryQuest {
 	}
 
 	protected override IEnumerator PostMatchRoutine() {
+		// The NPCs hidden for the arena are shown again in the hub.
+		foreach (PlayerNPCInput npc in AdventureManager.GetActiveNPCs())
+			npc.GetPlayer().GetPhysics().gameObject.SetActive(true);
 		yield return AdventureManager.StartQuestRoutine(base.PostMatchRoutine());
 		SetPlayersLocked(true);
 		PlayerNPCInput peck = GetNPC(CharacterType.Peck);

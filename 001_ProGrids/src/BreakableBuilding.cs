@@ -124,7 +124,7 @@ public class BreakableBuilding : EvreNix {
     private void OnHit(Hittable hittable, Vector3 hitVec) {
         // Midpoint between this building and the hit vector taken as a point, used as the VFX
         // position.
-        var hitPos = (transform.position - hitVec) * 0.5f;
+        var hitPos = (transform.position + hitVec) * 0.5f;
         OnBreakHit(hitPos, -hitVec);
     }
     

@@ -41,7 +41,10 @@ public class ChallengeChaserQuest : SimpleStoryQuest {
 					numTalkedTo++;
 					AdventureManager.Progress.SetRelative(_challengerProgressKey, 1);
 					// A refusal line is picked at random and redrawn until it is one not yet
-					// heard, so each challenger says a different line.
+					// heard, so challengers say different lines until every line has been heard.
+					if (_heardLineIndices.Count >= _talkToLines.Length) {
+						_heardLineIndices.Clear();
+					}
 					int refuseLineIndex = Random.Range(0, _talkToLines.Length);
 					while (_heardLineIndices.Contains(refuseLineIndex)) {
 						refuseLineIndex = Random.Range(0, _talkToLines.Length);

@@ -169,7 +169,13 @@ public class ChatTrigger : InteractTrigger
     protected override void OnDisable()
     {
         base.OnDisable();
-        // Coroutines are stopped by Unity on disable, so only the handles are cleared here.
+        // Coroutines are stopped by Unity on disable, so an unfinished chat's lock and request are
+        // released and the handles cleared here.
+        if (_chatRoutine != null && PlayerManager.DoesExist())
+        {
+            PlayerManager.SetPlayersLocked(false, this);
+            UIManager.GetPanel<PanelGameNotifications>().showOffscreenWidgetsLens.RemoveRequestsWithContext(this);
+        }
         _hideTriggerOnMoveRoutine = null;
         _chatRoutine = null;
     }

@@ -49,6 +49,7 @@ public class CoinCollector : EvreNix, IPlayerPart
 
   private void OnDamaged(int inDamage) {
     inDamage = (int) ( inDamage * Tweakables.GameModes.coinzDamageToCoinNumFactor );
+    int damageToDrop = inDamage;
     _coinsToSpawn.Clear();
 
     // The last coin may overshoot, leaving inDamage at zero or below; 2 damage can yield one
@@ -73,7 +74,7 @@ public class CoinCollector : EvreNix, IPlayerPart
     }
 
     int score = GameManager.GetTeam( GetPlayer().GetInfo().teamID ).currentScore;
-    GetPlayer().GetInfo().UpdateStat( GameStats.CoinsDropped, Mathf.Min(inDamage, score) );
+    GetPlayer().GetInfo().UpdateStat( GameStats.CoinsDropped, Mathf.Min(damageToDrop, score) );
     _spawnedCoins.Clear();
 
     for(int coinIndex = 0; coinIndex < _coinsToSpawn.Count; ++coinIndex)

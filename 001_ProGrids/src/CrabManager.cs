@@ -114,7 +114,7 @@ public class CrabManager : Singleton<CrabManager>
         if (DoesExist())
         {
             // Recycles crabs that are still spawned in the pool, then empties the list.
-            for (int i = 0; i < instance._activeCrabs.Count; ++i)
+            for (int i = instance._activeCrabs.Count - 1; i >= 0; --i)
             {
                 if (instance._activeCrabs[i] && ObjectPool.IsSpawned(instance._activeCrabs[i].gameObject))
                 {

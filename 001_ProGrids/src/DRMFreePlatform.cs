@@ -28,13 +28,16 @@ public class DRMFreePlatform : Platform {
         }
 
         string path = PlatformServices.GetSaveLocation();
-        // The old file is deleted and a new one created, so a failure during writing can leave no
-        // save.
-        if (File.Exists( path )) {
-            File.Delete( path );
-        }
-        using (FileStream file = File.Create( path )) {
+        // The new data is written to a temporary file and then swapped in, so a failure during
+        // writing leaves the previous save in place.
+        string tempPath = path + ".tmp";
+        using (FileStream file = File.Create( tempPath )) {
             node.SaveToStream( file );
+        }
+        if (File.Exists( path )) {
+            File.Replace( tempPath, path, null );
+        } else {
+            File.Move( tempPath, path );
         }
     }
 

@@ -451,8 +451,8 @@ public class EntityPhysics : ActorPhysics
 
 		Vector3 totalVelocity = (_controlledVelocity + _involuntaryVelocity);
 		Vector3 terminalVelocity = GetTerminalVelocity();
-		// The clamped result is discarded, so totalVelocity is used unclamped below.
-		WadeUtils.Clamp(totalVelocity, -terminalVelocity, terminalVelocity);
+		// Each axis of the total velocity is held within the terminal velocity.
+		totalVelocity = WadeUtils.Clamp(totalVelocity, -terminalVelocity, terminalVelocity);
 
 
 		// Horizontal change is measured against the rigidbody's real velocity, but vertical

@@ -32,6 +32,6 @@ public class FlagPhysics : ActorPhysics {
     }
 
     public override bool CanBeMoved() {
-        return base.CanBeMoved() && HasFlag() && !GetFlag().HasCarrier();
+        return base.CanBeMoved() && GetFlag() && !GetFlag().HasCarrier();
     }
 }

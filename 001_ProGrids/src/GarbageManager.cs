@@ -17,12 +17,17 @@ public class GarbageManager : Singleton<GarbageManager>
 
 	public static Garbage GetGarbagePrefab()
 	{
+		var keys = new Dictionary<Garbage, float>();
+		foreach (var prefab in instance._garbagePrefabs)
+		{
+			keys[prefab] = Random.value * prefab.GetSpawnWeight();
+		}
 		instance._garbagePrefabs.Sort((x, y) =>
 		{
-			// Random comparison per pair weights the draw toward higher _spawnWeight but is not an
+			// A random key per prefab weights the draw toward higher _spawnWeight but is not an
 			// exact weighted pick; an empty list throws.
-			var valx = Random.value * x.GetSpawnWeight();
-			var valy = Random.value * y.GetSpawnWeight();
+			var valx = keys[x];
+			var valy = keys[y];
 			return valy.CompareTo(valx);
 		});
 		return instance._garbagePrefabs[0];
@@ -73,7 +78,13 @@ public class GarbageManager : Singleton<GarbageManager>
 	public static Garbage GetEatTarget(TrashBot owner)
 	{
 		// Shuffles so bots spread across garbage rather than all taking the first entry.
-		instance._activeGarbages.Sort((x, y) => Random.value.CompareTo(Random.value));
+		for (var n = instance._activeGarbages.Count - 1; n > 0; n--)
+		{
+			var k = Random.Range(0, n + 1);
+			var tmp = instance._activeGarbages[n];
+			instance._activeGarbages[n] = instance._activeGarbages[k];
+			instance._activeGarbages[k] = tmp;
+		}
 
 		for (var i = 0; i < instance._activeGarbages.Count; i++)
 		{

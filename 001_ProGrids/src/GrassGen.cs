@@ -39,6 +39,7 @@ public class GrassGen : EvreNix
 		for (var i = 0; i < _numVerts; i++)
 		{
 			var tries = 0;
+			var hit = false;
 			Vector3 worldPos;
 
 			do
@@ -61,10 +62,13 @@ public class GrassGen : EvreNix
 				{
 					break;
 				}
-			} while (!Physics.Raycast(transform.TransformPoint(worldPos) + Vector3.up, Vector3.down, out _groundHit, Mathf.Infinity, _groundHitLayer, QueryTriggerInteraction.Ignore));
+			} while (!(hit = Physics.Raycast(transform.TransformPoint(worldPos) + Vector3.up, Vector3.down, out _groundHit, Mathf.Infinity, _groundHitLayer, QueryTriggerInteraction.Ignore)));
 
-			// After 100 misses the last ground hit is reused, which may be from an earlier point.
-			worldPos = transform.InverseTransformPoint(_groundHit.point);
+			// After 100 misses the point stays at its sample position on the local placement plane.
+			if (hit)
+			{
+				worldPos = transform.InverseTransformPoint(_groundHit.point);
+			}
 			_verts.Add(worldPos);
 			_norms.Add(transform.up);
 

@@ -167,10 +167,19 @@ public class HatRollTrigger : InteractTrigger
 		CameraManager.RegisterFollowTarget(playerMiddleSpine, Vector3.up * 0.7f);
 		CameraManager.SetOverrideSettings(_camSettings, null);
 		var playerFollowWidget = ScoreManager.GetPlayerFollowWidget(player);
-		// Leaving here keeps the pause and bottom-control requests and _interactRoutine set, so
-		// this spot stays unusable.
+		// Leaving here releases the camera, the pause and bottom-control requests and
+		// _interactRoutine, and counts the roll.
 		if (!playerFollowWidget)
+		{
+			CameraManager.DeregisterFollowTarget(playerMiddleSpine);
+			CameraManager.SetOverrideSettings(null, null);
+			player.GetInput().bottomControlLens.RemoveRequestsWithContext(this);
+			if (GameManager.GSM.IsInState(GameStateType.HatShopTutorial))
+				AdventureManager.Progress.SetRelative("HatShopRollForHats", 1);
+			UIManager.GetPanel<PanelPauseMenu>().pauseAllowedLens.RemoveRequestsWithContext(this);
+			_interactRoutine = null;
 			yield break;
+		}
 		playerFollowWidget.gameObject.SetActive(false);
 
 		// Start loot box shaking

@@ -84,8 +84,8 @@ public class HitInstrument : EvreNix {
     float elasticCurve = Tweakables.Common.easeInCurve.Evaluate(lerpedRelativeVelocityMagnitude);
 
     GameSounds.PostEvent(_hitEvent, sausage.gameObject);
-    // Volume is set on the instrument object while play and pitch use the sausage object.
-    GameSounds.PostEvent(_hitEvent, Fabric.EventAction.SetVolume, elasticCurve, gameObject);
+    // Play, volume and pitch all use the sausage object.
+    GameSounds.PostEvent(_hitEvent, Fabric.EventAction.SetVolume, elasticCurve, sausage.gameObject);
     GameSounds.PostEvent(_hitEvent, Fabric.EventAction.SetPitch, _pitchMod, sausage.gameObject);
   }
   #endregion // AbstractMethods

@@ -20,7 +20,7 @@ public class HitSound : EvreNix
     {
         // The cooldown stops bursts of contacts from retriggering. OnCollisionEnter stamps the
         // time too, even when the hit is too soft to play.
-        if (Time.time > _lastHitTime + _hitCooldownTime)
+        if (enabled && Time.time > _lastHitTime + _hitCooldownTime)
         {
             float speed = relativeVelocity.magnitude;
             if (speed > _hitForceRange.min)

@@ -78,11 +78,11 @@ public class InteractTriggerSensor : Sensor<InteractTrigger>
     }
 
     /// <summary>
-    /// A disabled trigger sends no exit event, so the entry is cleared and unsensed reported here.
+    /// A disabled trigger sends no exit event, so all its entries are cleared and unsensed reported here.
     /// </summary>
     private void OnInteractDisabled(InteractTrigger interactTrigger)
     {
-        _sensedTs.Remove(interactTrigger);
+        while(_sensedTs.Remove(interactTrigger)) { }
 
         interactTrigger.DisableCallback -= OnInteractDisabled;
         UnsensedCallback(interactTrigger);

@@ -247,8 +247,8 @@ public class MenuSettings : ISaveable {
 			dialogueVolume = node["Settings"]["DialogueVolume"].AsFloat;
 			textSize = (TextSize)Enum.Parse(typeof(TextSize), node["Settings"]["TextSize"]);
 			textSpeed = (TextSpeed)Enum.Parse(typeof(TextSpeed), node["Settings"]["TextSpeed"]);
-			// Set through the field so loading does not change the screen mode by itself; the
-			// resolution setter below applies it.
+			// Set through the field so loading does not change the screen mode by itself; it is
+			// applied below together with the resolution.
 			_windowMode = (WindowMode)node["Settings"]["WindowMode"].AsInt;
 
 			string resolutionString = node["Settings"]["Resolution"];
@@ -270,7 +270,8 @@ public class MenuSettings : ISaveable {
 					smallestDifference = difference;
 				}
 			}
-			resolution = correctedResolution;
+			_resolution = correctedResolution;
+			Screen.SetResolution(_resolution.width, _resolution.height, _windowMode == WindowMode.FullScreen, _resolution.refreshRate);
 
 			shadowQuality = node["Settings"]["ShadowQuality"].AsInt;
 			imageEffects = node["Settings"]["ImageEffects"].AsBool;

@@ -92,16 +92,18 @@ public class MeshTrail : EvreNix
 			this._updateCooldownTimer += Time.deltaTime;
 			if (this._updateCooldownTimer > this._updateCooldownTime)
 			{
+				Mesh oldestMesh = this._meshTrailIterations.Count > 0 ? this._meshTrailIterations[this._meshTrailIterations.Count - 1].mesh : null;
 				for (int i = this._meshTrailIterations.Count - 1; i >= 0; i--)
 				{
 					if (i == 0)
 					{
-						this._skinnedMesh.BakeMesh(this._meshTrailIterations[i].mesh);
+						this._meshTrailIterations[i].mesh = oldestMesh;
+						this._skinnedMesh.BakeMesh(oldestMesh);
 					}
 					else
 					{
 						// Meshes shift down the chain, so older copies show older poses and only
-						// the first is rebaked.
+						// the first is rebaked, reusing the oldest copy's mesh.
 						this._meshTrailIterations[i].mesh = this._meshTrailIterations[i-1].mesh;
 					}
 				}

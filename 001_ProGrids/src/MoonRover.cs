@@ -70,7 +70,7 @@ public class MoonRover : EvreNix
 
     private void OnEnable()
     {
-        _targetArmPos = transform.TransformDirection(_defaultArmOffset);
+        _targetArmPos = transform.TransformPoint(_defaultArmOffset);
         _prevRight = transform.forward;
         _prevPos = transform.position;
         // The agent only plans the path and no longer moves the transform. FixedUpdate moves the
@@ -114,7 +114,7 @@ public class MoonRover : EvreNix
             }
         }
 
-        _targetArmPos = transform.TransformDirection(_defaultArmOffset);
+        _targetArmPos = transform.TransformPoint(_defaultArmOffset);
         // With no human target, the claw speed factor is fixed at 2.
         _playerTargetDist = 2f;
     }
@@ -182,6 +182,7 @@ public class MoonRover : EvreNix
     private void UpdateGroundAligment()
     {
         int hitCount = 0;
+        int groundedCount = 0;
         Vector3 alignPoint = Vector3.zero;
         Vector3 alignNormal = Vector3.zero;
 
@@ -205,7 +206,16 @@ public class MoonRover : EvreNix
 
                 alignPoint += nearest.point * weight;
                 alignNormal += nearest.normal * weight;
+                groundedCount++;
             }
+        }
+
+        // Rescales the sums so only the probes that hit make up the average.
+        if (groundedCount > 0)
+        {
+            float rescale = _groundHitOffsets.Length / (float)groundedCount;
+            alignPoint *= rescale;
+            alignNormal *= rescale;
         }
 
         Gizmos.color = Color.red;
@@ -214,7 +224,7 @@ public class MoonRover : EvreNix
 
         // Lifts the averaged point along the normal so the chassis rides _groundOffset above the
         // ground. Otherwise it falls back to the rover's own position, upright.
-        if (hitCount > 0)
+        if (groundedCount > 0)
         {
             alignPoint += alignNormal * _groundOffset;
         }

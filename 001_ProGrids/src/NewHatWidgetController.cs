@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -9,6 +10,7 @@ public class NewHatWidgetController : EvreNix
 	[SerializeField]
 	private WidgetFollowTarget _newHatWidgetPrefab = null;
 	private WidgetFollowTarget _newHatWidget = null;
+	private readonly List<Player> _subscribedPlayers = new List<Player>();
 	[SerializeField]
 	private Vector3 _offset = Vector3.up;
 
@@ -39,11 +41,13 @@ public class NewHatWidgetController : EvreNix
 	private void OnPlayerSpawned(GameEventPlayerSpawned inEvent)
 	{
 		inEvent.GetPlayer().OnCoinsChanged += OnCoinsChanged;
+		_subscribedPlayers.Add(inEvent.GetPlayer());
 	}
 
 	private void OnPlayerKilled(GameEventPlayerKilled inEvent)
 	{
 		inEvent.GetPlayer().OnCoinsChanged -= OnCoinsChanged;
+		_subscribedPlayers.Remove(inEvent.GetPlayer());
 	}
 
 	private void OnCoinsChanged(Player player)
@@ -77,6 +81,15 @@ public class NewHatWidgetController : EvreNix
 
 	private void OnDestroy()
 	{
+		for (int i = 0; i < _subscribedPlayers.Count; i++)
+		{
+			if (_subscribedPlayers[i] != null)
+			{
+				_subscribedPlayers[i].OnCoinsChanged -= OnCoinsChanged;
+			}
+		}
+		_subscribedPlayers.Clear();
+
 		if (_newHatWidget)
 		{
 			// The widget lives under the world UI canvas, not under this object, so it must be

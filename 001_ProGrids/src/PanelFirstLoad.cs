@@ -64,6 +64,8 @@ public class PanelFirstLoad : EvreNix
 		// from the last showing.
 		_characterIcon.transform.localScale = Vector3.one;
 		_characterIcon.transform.rotation = Quaternion.identity;
+		_text.transform.localScale = Vector3.one;
+		_backgroundImage.transform.localScale = Vector3.one;
 
 		// Randomize the character to show.
 		_characterIcon.sprite = _characterIconOptions.Random();

@@ -70,11 +70,11 @@ public class PanelGameMode : PanelBase
         {
             this._teamScoreWidgets[i].gameObject.SetActive(false);
         }
+        this._teamToScoreWidgetMap.Clear();
         for (int i = 0; i < inTeams.Count && i < this._teamScoreWidgets.Count; i++)
         {
-            // Dictionary.Add throws on a team already mapped, and this class never clears the map,
-            // so each team can be set up only once per panel. Teams beyond the anchor count get no
-            // widget.
+            // The map is cleared before each setup, so it holds only this match's teams. Teams
+            // beyond the anchor count get no widget.
             this._teamToScoreWidgetMap.Add(inTeams[i], this._teamScoreWidgets[i]);
             this._teamScoreWidgets[i].SetTeam(inTeams[i].teamID);
 

@@ -206,7 +206,7 @@ public class PanelLoadSave : PanelBase
 	private IEnumerator EllipsisRoutine()
 	{
 		bool firstRun = true;
-		_saveLoadText.text = _displayText;
+		_saveLoadText.text = LocUtils.Translate(_displayText);
 		while(true)
 		{
 			for (int i = 0; i < 4; i++)
@@ -217,7 +217,7 @@ public class PanelLoadSave : PanelBase
 				{
 					yield return _ellipsisWait;
 				}
-				_saveLoadText.text = _displayText;
+				_saveLoadText.text = LocUtils.Translate(_displayText);
 				for (int k = 0; k < i; k++)
 				{
 					_saveLoadText.text += ".";

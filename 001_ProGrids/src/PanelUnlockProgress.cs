@@ -93,7 +93,7 @@ public class PanelUnlockProgress : PanelBase
 				// Determine which clip to use
 				GameSound fillEvent = GameSound.NONE;
 				AudioClip fillClip = null;
-				for(int i = _fillMeterClips.Length - 1; i >= 0; i--)
+				for(int i = 0; i < _fillMeterClips.Length; i++)
 				{
 					// Picks the shortest clip whose step, i/(n-1), covers the target fill. With 3
 					// clips the steps are 0, 0.5 and 1.

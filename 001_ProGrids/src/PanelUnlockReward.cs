@@ -104,6 +104,7 @@ public class PanelUnlockReward : PanelBase
         // Nothing to unlock, so the panel turns itself off before it changes any state.
         if(!PlatformServices.GetGameSave().HasNextUnlock())
         {
+            _unlockPayload = null;
             gameObject.SetActive(false);
             return;   
         }
@@ -795,6 +796,12 @@ public class PanelUnlockReward : PanelBase
     void OnDisable()
     {
         _trophyTransform = null;
+
+        // Nothing was set up when the panel turned itself off without an unlock.
+        if(_unlockPayload == null)
+        {
+            return;
+        }
 
         // The singletons may already be destroyed during scene or application teardown.
         if(Singleton<CameraManager>.DoesExist() && Singleton<GameManager>.DoesExist())

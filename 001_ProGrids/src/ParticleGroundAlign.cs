@@ -64,7 +64,7 @@ public class ParticleGroundAlign : EvreNix {
 		localPos.x += 0.5f;
 		localPos.z += 0.5f;
 
-		int fieldIndex = (int)(localPos.z * _iterations * _iterations + localPos.x * _iterations);
+		int fieldIndex = Mathf.FloorToInt(localPos.z * _iterations) * _iterations + (int)(localPos.x * _iterations);
 		// Second sample is one row and one column further on.
 		int fieldIndex02 = fieldIndex + (_iterations + 1);
 

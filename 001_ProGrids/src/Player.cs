@@ -481,6 +481,7 @@ public class Player : Actor, IPlayerPart, IEquatable<Player>
 	{
 		if(inScoreChange == 0) return;
 
+		GetInfo().score += inScoreChange;
 		OnScoreChangedCallback(this);
 
 		Team team = GameManager.GetTeam(GetInfo().teamID);

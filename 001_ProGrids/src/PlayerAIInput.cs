@@ -163,6 +163,7 @@ public class PlayerAIInput : PlayerInput
 		if ( _jumpRoutine != null )
 		{
 			this.StopCoroutine( _jumpRoutine );
+			leftStickOverridenLens.RemoveRequestsWithContext( this );
 		}
 
 		if ( _poundRoutine != null )
@@ -341,7 +342,11 @@ public class PlayerAIInput : PlayerInput
 
 	private IEnumerator JumpForwardRoutine()
 	{
-		yield return StartCoroutine( JumpRoutine() );
+		IEnumerator jump = JumpRoutine();
+		while ( jump.MoveNext() )
+		{
+			yield return jump.Current;
+		}
 		leftStickOverridenLens.RemoveRequestsWithContext( this );
 	}
 

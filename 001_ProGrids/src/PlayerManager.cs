@@ -88,7 +88,7 @@ public class PlayerManager : Singleton<PlayerManager>
   public static PlayerNPCInput GetNPC(CharacterType character,
                                       bool requireActive) {
     for (int i = 0; i < instance._npcs.Count; i++) {
-      if (instance._npcs[i].gameObject.activeInHierarchy &&
+      if ((!requireActive || instance._npcs[i].gameObject.activeInHierarchy) &&
           instance._npcs[i].GetPlayer().GetInfo().character == character) {
         return instance._npcs[i];
       }

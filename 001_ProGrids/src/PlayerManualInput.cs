@@ -242,7 +242,7 @@ public class PlayerManualInput : PlayerInput
 				SelectInteract(interact);
 			}
 		}
-		else if (HasTargetInteract() && !_targetInteract.CanBeUsed(this))
+		else if (HasTargetInteract() && (!_targetInteract || !_targetInteract.CanBeUsed(this)))
 		{
 			DeselectInteract();
 		}
@@ -291,10 +291,11 @@ public class PlayerManualInput : PlayerInput
 		{
 			_targetInteract.InteractCallback -= OnInteracted;
 			_targetInteract.OnEndHover();
-			_hasTargetInteract = false;
 			_targetInteract.playerManualInput = null;
-			_targetInteract = null;
 		}
+
+		_hasTargetInteract = false;
+		_targetInteract = null;
 	}
 
 	private void OnEnterInteract(InteractTrigger inInteract)

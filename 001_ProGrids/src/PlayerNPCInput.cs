@@ -644,9 +644,9 @@ public class PlayerNPCInput : PlayerAIInput
     {
         ResetInputs();
         
-        // Waits while grounded, so the switch to kinematic happens only once the grounded check
-        // reports false.
-        while (GetPlayer().GetPhysics().IsGrounded()) // Additional delay before setting kinematic
+        // Waits while not grounded, so the switch to kinematic happens only once the grounded check
+        // reports true.
+        while (!GetPlayer().GetPhysics().IsGrounded()) // Additional delay before setting kinematic
         {
             yield return null;
         }

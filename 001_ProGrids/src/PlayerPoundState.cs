@@ -190,6 +190,7 @@ public class PlayerPoundState : PlayerPhysicsState
                                GetPhysics().transform.position + Vector3.up * 0.1f,
                                Vector3.down,
                                _groundHits,
+                               Mathf.Infinity,
                                (int)Tweakables.Player.poundPhysicsSettings.groundCheckRayLayer
                            );
             for (int i = 0; i < hitCount; i++)

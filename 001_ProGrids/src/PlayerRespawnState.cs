@@ -86,9 +86,9 @@ public class PlayerRespawnState : PlayerPhysicsState
         Vector3 vel = GetPhysics().rigidbody.velocity;
         float   hoverTargetHeight        = _groundOffsetHeight + (Mathf.Sin( Time.time * _hoverSpeed ) * _hoverOffset);
         float   hoverTargetHeightDelta   = hoverTargetHeight - transform.position.y;
-        // Moves toward the bobbing target while capping the vertical speed at _maxHoverSpeed times
-        // the fixed step (8 times 0.02 gives 0.16) so there are no sudden snaps.
-        vel.y = Mathf.Sign( hoverTargetHeightDelta ) * Mathf.Clamp( Mathf.Abs( hoverTargetHeightDelta ), 0, _maxHoverSpeed * Time.fixedDeltaTime );
+        // Moves toward the bobbing target while capping the vertical speed at _maxHoverSpeed
+        // so there are no sudden snaps.
+        vel.y = Mathf.Sign( hoverTargetHeightDelta ) * Mathf.Clamp( Mathf.Abs( hoverTargetHeightDelta ) / Time.fixedDeltaTime, 0, _maxHoverSpeed );
         GetPhysics().rigidbody.velocity = vel;
         base.FixedTick();
     }

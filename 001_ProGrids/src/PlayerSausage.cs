@@ -239,18 +239,18 @@ public class PlayerSausage : PlayerBodyPiece
                 //if we found physics on the other object
                 if (otherPhysics)
                 {
+                    PlayerPhysics otherPlayerPhysics = otherPhysics as PlayerPhysics;
+                    // A second check keyed by the other player's physics stops several of that
+                    // player's rigidbodies from each counting as a separate hit.
+                    if (otherPlayerPhysics != null && CheckOnCooldown(otherPlayerPhysics.GetInstanceID()))
+                    {
+                        return;
+                    }
+
                     HitPhysicsActor(dirToHitTarget, otherPhysics);
 
-                    PlayerPhysics otherPlayerPhysics = otherPhysics as PlayerPhysics;
                     if (otherPlayerPhysics != null)
                     {
-                        // A second check keyed by the other player's physics stops several of that
-                        // player's rigidbodies from each counting as a separate hit.
-                        if (CheckOnCooldown(otherPlayerPhysics.GetInstanceID()))
-                        {
-                            return;
-                        }
-
                         //show hit VFX here
                         ShowHitVFX(hitPos, VFXAlpha);
 

@@ -51,8 +51,11 @@ public class PlayerSave : ISaveable {
         
         this.lastWornHat = otherSave.lastWornHat;
         this.hatCoins = otherSave.hatCoins;
-        this._allStats = otherSave._allStats;
-        this._controlsRebindMap = otherSave._controlsRebindMap;
+        this._allStats = new StatGroup();
+        foreach (var statKVP in otherSave._allStats.GetStats()) {
+            this._allStats.UpdateStat((GameStats)statKVP.Key, statKVP.Value);
+        }
+        this._controlsRebindMap = new Dictionary<int, int>(otherSave._controlsRebindMap);
         this._name = name;
     }
     

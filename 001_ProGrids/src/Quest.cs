@@ -229,7 +229,7 @@ public abstract class Quest : EvreNix {
 			}
 		}
 		
-		List<CharacterType> npcFriendCharacters = null;
+		List<CharacterType> npcFriendCharacters = new List<CharacterType>();
 
 		// Walks backwards so DeregisterAI can remove entries from the list while it is being
 		// iterated.
@@ -417,7 +417,7 @@ public abstract class Quest : EvreNix {
 		// If the dialogue finishes before we finish finding head poses, just stop early
 		for (int i = 0; i < _movePlayerToListenPoseRoutines.Count; i++) {
 			if (_movePlayerToListenPoseRoutines[i] != null) {
-				StopCoroutine(_movePlayerToListenPoseRoutines[i]);
+				if (AdventureManager.DoesExist()) AdventureManager.instance.StopCoroutine(_movePlayerToListenPoseRoutines[i]);
 			}
 		}
 		
@@ -430,7 +430,7 @@ public abstract class Quest : EvreNix {
 	protected Coroutine MovePlayersToListenPose(PlayerNPCInput npc) {
 		// Only one listen-pose sequence may run at a time, so the older one is stopped.
 		if (_movePlayerToListenPoseRoutine != null) {
-			StopCoroutine(_movePlayerToListenPoseRoutine);
+			if (AdventureManager.DoesExist()) AdventureManager.instance.StopCoroutine(_movePlayerToListenPoseRoutine);
 		}
 
 		_movePlayerToListenPoseRoutine = AdventureManager.StartQuestRoutine(MovePlayersToListenPoseRoutine(npc));
@@ -596,7 +596,7 @@ public abstract class Quest : EvreNix {
 
 	void OnDestroy() {
 		for (int i = 0; i < _npcs.Count; i++) {
-			Destroy(_npcs[i].gameObject);	
+			if (_npcs[i] != null) Destroy(_npcs[i].gameObject);	
 		}
 		foreach (KeyValuePair<PlayerNPCInput, WidgetTextFollowTarget> keyValuePair in _npcToWidgetMap) {
 			if (keyValuePair.Value != null) keyValuePair.Value.Recycle();

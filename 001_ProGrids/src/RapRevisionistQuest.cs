@@ -53,9 +53,9 @@ public class RapRevisionistQuest : SimpleStoryQuest {
         foreach (PlayerNPCInput npc in PlayerManager.GetNPCs())
             npc.ResetInputs();
 
-        // Blue is Flop's team, so this flag is true when Flop's side wins; the chosen dialogue
+        // Red is BonBon's team, so this flag is true when BonBon's side wins; the chosen dialogue
         // follows that result.
-        bool bonbonWins = _matchResults.GetWinner().teamID == TeamID.Blue;
+        bool bonbonWins = _matchResults.GetWinner().teamID == TeamID.Red;
         yield return PlayDialogue(bonbonWins ? _winDialogue : _loseDialogue);
     }
 

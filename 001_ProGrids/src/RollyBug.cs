@@ -255,6 +255,7 @@ public class RollyBug : BallCritter
 			if (_flyToFrameRoutine != null)
 			{
 				StopCoroutine(_flyToFrameRoutine);
+				GameSounds.PostEvent(GameSound.SFX_Misc_LongyBugBuzz, Fabric.EventAction.StopSound, gameObject);
 			}
 
 			_frameWaitRoutine = null;

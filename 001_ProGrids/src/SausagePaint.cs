@@ -49,7 +49,7 @@ public class SausagePaint : EvreNix, IPlayerPart
     private float _minPaintSoundMovePos = 0.1f;
     private Vector3 _prevHeadPos = Vector3.zero;
     private Vector3 _prevBodyPos = Vector3.zero;
-    private ParticleSystem[] _sprayVFXs;
+    private ParticleSystem[] _sprayVFXs = new ParticleSystem[0];
 
     public Player GetPlayer()
     {
@@ -66,6 +66,12 @@ public class SausagePaint : EvreNix, IPlayerPart
         // Runs before the early-outs below, so a disabled component still starts with an empty
         // map.
         _hitRendererMap.Clear();
+
+        if (!GetPlayer())
+        {
+            enabled = false;
+            return;
+        }
 
         // get vfx
         _sprayVFXs = GetPlayer().GetPayload().GetPaintSprayVFX().GetComponentsInChildren<ParticleSystem>();

@@ -86,9 +86,14 @@ public class StartBandAchievement : EvreNix
 		bool flag3 = false;
 		// All drums share one slot and all piano keys share one. A hit replaces that group's
 		// entry. Other instruments each get their own slot. Entries older than _maxRecentHitTime
-		// are dropped only while scanning for an other-instrument hit.
+		// are dropped on every hit.
 		for (int i = 0; i < _recentHits.Count; i++)
 		{
+			if (Time.time - _recentHits[i].hitTime > _maxRecentHitTime)
+			{
+				_recentHits.RemoveAt(i--);
+				continue;
+			}
 			if (flag)
 			{
 				if (_drumHittables.Contains(_recentHits[i].hittable))

@@ -143,7 +143,8 @@ public class Tentacle : Actor
 		{
 			// Starting within hide range of the path mover hides the tentacle at once instead of
 			// animating.
-			if (_pathMover.transform.position.SetY(0f) - transform.position.SetY(0f) is var old
+			if (_tentacleRoot.activeSelf
+				&& _pathMover.transform.position.SetY(0f) - transform.position.SetY(0f) is var old
 				&& old.magnitude < _pathMoverHideDist)
 				_hideRoutine = this.StartCoroutine(HideRoutine(setHidden: true, instant: true));
 		}
@@ -400,5 +401,6 @@ public class Tentacle : Actor
 	{
 		_playerPhysicsSensor.SensedCallback -= OnSensedPlayer;
 		_playerPhysicsSensor.UnsensedCallback -= OnUnsensedPlayer;
+		_hideRoutine = null;
 	}
 }

@@ -125,7 +125,7 @@ public class TrailerBugShot : Singleton<TrailerBugShot>
 		// Index 1 makes FixedUpdate focus the bug zone on the hands.
 		Singleton<TrailerBugShot>.instance._selectionIndex = 1;
 		PlayerManager.SetAIActive(true);
-		Destroy(Singleton<TrailerBugShot>.instance._player.GetComponent<PlayerBugKickAI>());
+		Destroy(Singleton<TrailerBugShot>.instance._player.transform.parent.GetComponent<PlayerBugKickAI>());
 		// Gives the player soccer AI again in place of the kick AI.
 		PlayerManager.AssignAIForMode(Singleton<TrailerBugShot>.instance._player, GameStateType.Soccer);
 	}

@@ -58,7 +58,7 @@ public class TrailerCrabShot : Singleton<TrailerCrabShot>
             _gameZone.SetActive(true);
 
 
-            Destroy(_player.GetComponent<PlayerCrabKickAI>());
+            Destroy(_player.transform.parent.GetComponent<PlayerCrabKickAI>());
             PlayerManager.AssignAIForMode(_player, GameStateType.Sumo);
 
             MoveOnPath[] paths = FindObjectsOfType<MoveOnPath>();

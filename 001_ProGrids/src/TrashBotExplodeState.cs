@@ -54,8 +54,8 @@ public class TrashBotExplodeState : TrashBotPhysicsState
 			// Wait for the bot to turn and face the camera
 			Vector3 toCam = Singleton<CameraManager>.instance.transform.position - GetBot().transform.position;
 			toCam = toCam.SetY(0);
-			// toCam is not normalized, so the 0.8 threshold scales with camera distance.
-			while (Vector3.Dot(GetBot().transform.forward.SetY(0), toCam) < 0.8f)
+			// toCam is normalized, so the 0.8 threshold does not depend on camera distance.
+			while (Vector3.Dot(GetBot().transform.forward.SetY(0).normalized, toCam.normalized) < 0.8f)
 			{
 				yield return null;
 				toCam = Singleton<CameraManager>.instance.transform.position - GetBot().transform.position;

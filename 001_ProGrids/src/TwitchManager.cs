@@ -80,9 +80,9 @@ public class TwitchManager : Singleton<TwitchManager> {
 		for (int i = 0; i < _airSpawnables.Count; i++) {
 			_nameToSpawnableMap.Add(_airSpawnables[i].name.ToUpper(), _airSpawnables[i]);
 		}
-		// Includes inherited public methods too, and overloads are told apart only by argument
+		// Only public methods declared on this class, and overloads are told apart only by argument
 		// count.
-		_chatCommands = typeof(TwitchManager).GetMethods(BindingFlags.Instance | BindingFlags.Public);
+		_chatCommands = typeof(TwitchManager).GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly);
 		// Update only drives the cooldown meter, so it runs just while a spawn cooldown is active.
 		this.enabled = false;
 	}
@@ -108,9 +108,8 @@ public class TwitchManager : Singleton<TwitchManager> {
 				_allChatters.Add(msg.userName);
 			}
 			float lastChatterTime = 0f;
-			// A chatter who has run any command before is never found missing again, so each
-			// chatter gets at most one command.
-			if (!_chatterToTimeMap.TryGetValue(_lastChatterName, out lastChatterTime)) {
+			// A chatter who has run a command must wait out the cooldown before running another.
+			if (!_chatterToTimeMap.TryGetValue(_lastChatterName, out lastChatterTime) || Time.time > lastChatterTime + _spawnCooldownTime) {
 				_chatterToTimeMap.Remove(_lastChatterName);
 				string[] chatString = msg.chatMessagePlainText.Split(' ');
 				if (chatString.Length > 0) {
@@ -184,7 +183,7 @@ public class TwitchManager : Singleton<TwitchManager> {
 	public void Spike(float x, float z) {
 		if (AdventureManager.QuestInProgress == null) {
 			// x and z are offsets in camera space, added to the camera focus point.
-			Vector3 spikesPos = CameraManager.GetFocusPoint() + Singleton<CameraManager>.instance.transform.TransformPoint(new Vector3(x, 0f, z));
+			Vector3 spikesPos = CameraManager.GetFocusPoint() + Singleton<CameraManager>.instance.transform.TransformDirection(new Vector3(x, 0f, z));
 			SpawnPrefab(_spikesPrefab, spikesPos);
 		} else {
 			ShowNotification("No Spikes In Adventure");
@@ -201,7 +200,7 @@ public class TwitchManager : Singleton<TwitchManager> {
 	public void Spawn(string name, float x, float z) {
 		GameObject prefab = null;
 		if (_nameToSpawnableMap.TryGetValue(name.ToUpper(), out prefab)) {
-			Vector3 spawnPos = CameraManager.GetFocusPoint() + Singleton<CameraManager>.instance.transform.TransformPoint(new Vector3(x, 0f, z));
+			Vector3 spawnPos = CameraManager.GetFocusPoint() + Singleton<CameraManager>.instance.transform.TransformDirection(new Vector3(x, 0f, z));
 			SpawnPrefab(prefab, spawnPos);
 		}
 	}

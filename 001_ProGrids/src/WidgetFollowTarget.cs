@@ -122,7 +122,7 @@ public class WidgetFollowTarget : EvreNix
         }
     }
 
-    void OnDisable()
+    protected virtual void OnDisable()
     {
         if (!_hasQuit && Singleton<GameEvents>.DoesExist())
         {

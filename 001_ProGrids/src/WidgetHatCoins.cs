@@ -162,6 +162,7 @@ public class WidgetHatCoins : WidgetFollowTarget {
    private Coroutine _hideRoutine = null;
 
    private int _totalCoinChange = 0;
+   private float _coinChangeSign = 1f;
    private int _cachedCoinCount;
 
    /// <summary>
@@ -182,7 +183,7 @@ public class WidgetHatCoins : WidgetFollowTarget {
 
       // A change of sign mid-animation discards the running one and starts afresh, since slots and
       // text differ between adding and removing.
-      if (_totalCoinChange != 0 && (Mathf.Sign(numCoins) != Mathf.Sign(_totalCoinChange))) {
+      if (_totalCoinChange != 0 && (Mathf.Sign(numCoins) != _coinChangeSign)) {
          Debug.LogWarning("Somehow started losing coins during giving coins. Should be impossible.");
          if (_coinRoutine != null) {
             StopCoroutine(_coinRoutine);
@@ -195,6 +196,7 @@ public class WidgetHatCoins : WidgetFollowTarget {
          // The running total counts from the saved value; each finished coin moves it by one.
          _cachedCoinCount = _player.GetInfo().saveData.hatCoins;
          _plusTotalText.text = _cachedCoinCount.ToString();
+         _coinChangeSign = Mathf.Sign(numCoins);
          _coinRoutine = StartCoroutine(ChangeCoinsRoutine(numCoins, fast, coinSource));
       } else {
          _totalCoinChange += Mathf.Abs(numCoins);
@@ -396,12 +398,14 @@ public class WidgetHatCoins : WidgetFollowTarget {
    }
 
 
-   private void OnDisable()
+   protected override void OnDisable()
    {
       // StopAllCoroutines does not clear these handles, so they are cleared here to let the next
       // ChangeCoins or show start anew.
+      base.OnDisable();
       _coinRoutine = null;
       _showRoutine = null;
+      _totalCoinChange = 0;
       StopAllCoroutines();
    }
 }

@@ -46,6 +46,7 @@ public class WidgetOffscreenIndicator : EvreNix
             _notificationsPanel = UIManager.GetPanel<PanelGameNotifications>();
         }
         transform.localScale = Vector3.zero;
+        _playerWasOffscreen = false;
     }
 
     public void SetTarget(Player inTarget, Vector3 inOffset = default(Vector3))

@@ -233,8 +233,7 @@ public class WidgetPlayerSelectPickName : EvreNix {
         _changeSelectionRoutine = null;
     }
     void OnPickedName(PlayerInfo playerInfo, string saveName) {
-        // If no save has this name, saveData stays null and the hat is not changed.
-        playerInfo.saveData = null;
+        // If no save has this name, saveData is left as it was and the hat is not changed.
         List<PlayerSave> allNames = PlatformServices.GetPlayerSaves();
         for (int i = 0; i < allNames.Count; i++) {
             if (allNames[i].GetName() == saveName) {

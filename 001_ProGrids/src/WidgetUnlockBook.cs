@@ -248,8 +248,8 @@ public class WidgetUnlockBook : EvreNix
     {
         Vector2 startNormalizedPos = _scrollRect.normalizedPosition;
         // Scrolls so the selected row shows: 12 slots give 4 rows, and index 7 is row 2, so y = 1
-        // - 2/3 ≈ 0.33. Fewer than six slots makes the divisor zero or negative.
-        Vector2 endNormalizedPos = Vector2.up * (1f - ((float)(_selectedIndex / 3) / ((_activeSlots.Count / 3) - 1)));
+        // - 2/3 ≈ 0.33. A single row stays at the top.
+        Vector2 endNormalizedPos = Vector2.up * (((_activeSlots.Count + 2) / 3) > 1 ? 1f - ((float)(_selectedIndex / 3) / (((_activeSlots.Count + 2) / 3) - 1)) : 1f);
 
         float timer = 0f;
         while(timer < _changeSelectionTime)
@@ -392,6 +392,7 @@ public class WidgetUnlockBook : EvreNix
     private void OnDisable()
     {
         // Rows are destroyed and both lists cleared so reopening rebuilds without duplicates.
+        _selectedCursor.SetParent(transform, false);
         for (int i = 0; i < _activeRows.Count; i++) { Destroy(_activeRows[i].gameObject); }
         _activeRows.Clear();
         _activeSlots.Clear();

@@ -28,12 +28,12 @@ public class WidgetUnlockBookSlot : EvreNix
 
     public void SetUnlocked(bool unlocked)
     {
-        // Changes only on a state switch; once "???" is written, unlocking again cannot bring back
-        // the name, which only SetUnlock restores.
+        // Changes only on a state switch; unlocking restores the name from the assigned reward,
+        // locking writes "???".
         if(unlocked != _unlocked)
         {
             _icon.color = unlocked ? Color.white : Color.black;
-            _name.text = unlocked ? _name.text : "???";
+            _name.text = unlocked ? (_unlock != null ? _unlock.GetName() : _name.text) : "???";
             _unlocked = unlocked;
         }
     }

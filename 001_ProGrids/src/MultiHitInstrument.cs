@@ -49,7 +49,7 @@ public class MultiHitInstrument : HitInstrument
 		if (hitEvent != GameSound.NONE)
 		{
 			GameSounds.PostEvent(hitEvent, sausage.gameObject);
-			GameSounds.PostEvent(hitEvent, EventAction.SetVolume, num, base.gameObject);
+			GameSounds.PostEvent(hitEvent, EventAction.SetVolume, num, sausage.gameObject);
 			GameSounds.PostEvent(hitEvent, EventAction.SetPitch, 1f * _pitchMod, sausage.gameObject);
 		}
 	}

@@ -61,8 +61,12 @@ public class MixtapeMixupQuest : SimpleStoryQuest
                     // across tries.
                     AdventureManager.Progress.SetRelative(_mixtapeProgressKey, 1);
 
-                    // Rerolls until an unheard line appears; needs more lines than
-                    // _requiredTalkToCount, or this loop never exits.
+                    // Rerolls until an unheard line appears; once every line has been heard,
+                    // they are all open again.
+                    if (_heardLineIndices.Count >= _talkToLines.Length)
+                    {
+                        _heardLineIndices.Clear();
+                    }
                     int refuseLineIndex = Random.Range(0, _talkToLines.Length);
 
                     while (_heardLineIndices.Contains(refuseLineIndex))

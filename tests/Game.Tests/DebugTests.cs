@@ -106,7 +106,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void EachChatterRunsOneCommandAndUnknownWordsAreIgnored()
+		public void AChatterRunsOneCommandPerCooldownAndUnknownWordsAreIgnored()
 		{
 			Boot();
 			PlatformServices.GetGameSave().GetSettings().twitchUsername = "streamer";
@@ -120,6 +120,9 @@ namespace Game.Tests
 			Assert.Equal(Vector3.zero, Physics.gravity);
 			Program.Run("chat bob normalgravity");
 			Assert.Equal(new Vector3(0f, -9.81f, 0f), Physics.gravity);
+			Advance(5f);
+			Program.Run("chat alice NoGravity");        // her cooldown is over
+			Assert.Equal(Vector3.zero, Physics.gravity);
 		}
 
 		[Fact]

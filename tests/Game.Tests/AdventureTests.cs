@@ -181,6 +181,29 @@ namespace Game.Tests
 			AssertRanClean();
 		}
 
+		/// <summary>Rap Revisionist puts the players on Red beside BonBon against Flop: their win plays the quest's win line.</summary>
+		[Fact]
+		public void WinningBesideBonBonPlaysTheRapQuestsWinLine()
+		{
+			BootQuestDay(1, quest: QuestType.Story_RapRevisionist);
+			// The seed makes the match's random mode Soccer.
+			Program.Run("seed 13");
+			Program.Run("reach Flop");
+			Program.Run("press 1 Action3");
+			Advance(6f);
+			Quest quest = AdventureManager.QuestInProgress;
+			ReadUntil(() => TaskManager.AnyTasksWithContext(quest));
+			Program.Run("reach Flop");
+			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.Soccer));
+			Advance(5f);
+
+			WinTheSoccerMatchAndGoOn();
+			Func<string, bool> shows = line => UIManager.GetPanel<PanelDialogue>().GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(t => t.text == line);
+			ReadUntil(() => shows("SimpleStoryQuest.winDialogue") || shows("SimpleStoryQuest.loseDialogue"));
+			Assert.True(shows("SimpleStoryQuest.winDialogue"));
+			AssertRanClean();
+		}
+
 		/// <summary>
 		/// Player 2 has walked off (still within the respawn distance) when the lead starts a quest: each dialogue of
 		/// the intro sends the players to their listen spots again, and the lead reads on quickly while player 2 is

@@ -1,4 +1,4 @@
-// The arena hazards the game's code offers (jobs.md J36), placed in the arena scenes with the serialized fields their
+// The arena hazards the game's code offers, placed in the arena scenes with the serialized fields their
 // code reads: the Aquarium's crabs on their walk splines, the tentacle and a geyser; the Bug Museum's bug frames with
 // rolly bugs and a rhino bug; the Junkyard's garbage manager with its pipes, trash bots and garbage; Tiny Tokyo's
 // traffic, breakable buildings, train and trees. The prefabs the managers spawn are made once per boot. Art is blank;

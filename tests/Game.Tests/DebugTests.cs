@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>Stats and achievements (J30), Twitch chat (J32), the bug report (J33), the console, hotkeys and quick start (J34).</summary>
+	/// <summary>Stats and achievements, Twitch chat, the bug report, the console, hotkeys and quick start.</summary>
 	public class DebugTests : GameTest, IDisposable
 	{
 		void IDisposable.Dispose()

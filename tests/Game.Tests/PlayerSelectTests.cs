@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Player join with character and name select (J3), drop-in join and controller hot-plug (J4), team select (J7),
+	/// Player join with character and name select, drop-in join and controller hot-plug, team select,
 	/// and the rules that hold back a start.
 	/// </summary>
 	public class PlayerSelectTests : GameTest

@@ -78,13 +78,7 @@ public class GarbageManager : Singleton<GarbageManager>
 	public static Garbage GetEatTarget(TrashBot owner)
 	{
 		// Shuffles so bots spread across garbage rather than all taking the first entry.
-		for (var n = instance._activeGarbages.Count - 1; n > 0; n--)
-		{
-			var k = Random.Range(0, n + 1);
-			var tmp = instance._activeGarbages[n];
-			instance._activeGarbages[n] = instance._activeGarbages[k];
-			instance._activeGarbages[k] = tmp;
-		}
+		instance._activeGarbages.Shuffle();
 
 		for (var i = 0; i < instance._activeGarbages.Count; i++)
 		{

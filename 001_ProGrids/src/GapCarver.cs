@@ -50,15 +50,7 @@ public class GapCarver : EvreNix
             if (Vector3.Distance(_prevPosition, transform.position) > WadeUtils.EPSILON)
             {
                 int num = Physics.RaycastNonAlloc(transform.position, transform.forward, _hitInfos, 10f, _wallCheckLayer, QueryTriggerInteraction.Ignore);
-                for (int i = 1; i < num; i++)
-                {
-                    if (_hitInfos[i].distance < _hitInfos[0].distance)
-                    {
-                        RaycastHit nearest = _hitInfos[i];
-                        _hitInfos[i] = _hitInfos[0];
-                        _hitInfos[0] = nearest;
-                    }
-                }
+                _hitInfos[0] = _hitInfos.GetNearestTo(transform.position, num);
                 // Hits closer than 0.02 are treated as no gap, so the obstacle is turned off.
                 if (num > 0 && (_hitInfos[0].point - transform.position).magnitude > 0.02f)
                 {

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -19,8 +18,6 @@ public class ActorPhysics : EvreNix, IActorPart, IMovable, IEquatable<ActorPhysi
     protected Actor _actor;
 
     private Vector3 _lastPos = Vector3.zero;
-
-    private static readonly Dictionary<UnityEngine.Object, float> _baseLengthScales = new Dictionary<UnityEngine.Object, float>();
 
     protected float _lastGroundCheckTime;
 
@@ -145,15 +142,9 @@ public class ActorPhysics : EvreNix, IActorPart, IMovable, IEquatable<ActorPhysi
             if (hitReactVFX.particleSystemRenderers[i])
             {
                 // Stretch is floored at 0.3 so small characters still get a visible effect. This
-                // multiplies the renderer's first seen value, so a reused pooled instance does not
-                // keep earlier scaling.
-                float baseScale;
-                if (!_baseLengthScales.TryGetValue(hitReactVFX.particleSystemRenderers[i], out baseScale))
-                {
-                    baseScale = hitReactVFX.particleSystemRenderers[i].lengthScale;
-                    _baseLengthScales[hitReactVFX.particleSystemRenderers[i]] = baseScale;
-                }
-                hitReactVFX.particleSystemRenderers[i].lengthScale = baseScale * Mathf.Max(0.3f, inScaleMod);
+                // multiplies the prefab's value, so a reused pooled instance does not keep earlier
+                // scaling.
+                hitReactVFX.particleSystemRenderers[i].lengthScale = Tweakables.VFX.hitReact.particleSystemRenderers[i].lengthScale * Mathf.Max(0.3f, inScaleMod);
             }
         }
         // Turns the effect to face back against the hit direction.

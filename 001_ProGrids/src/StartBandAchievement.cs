@@ -115,10 +115,6 @@ public class StartBandAchievement : EvreNix
 				flag3 = true;
 				_recentHits[i] = new InstrumentHit(hittable, Time.time);
 			}
-			else if (Time.time - _recentHits[i].hitTime > _maxRecentHitTime)
-			{
-				_recentHits.RemoveAt(i--);
-			}
 		}
 		if (!flag3)
 		{

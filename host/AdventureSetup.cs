@@ -524,10 +524,11 @@ namespace Host
 			Lines(payload, CharacterType.Dirk, 0);
 		}
 
-		/// <summary>The credits play on PanelCredits; the scene itself only holds the floor.</summary>
+		/// <summary>The credits play on PanelCredits; the scene itself only holds the floor and a respawn point.</summary>
 		static void BuildCredits()
 		{
 			Floor();
+			SpawnPoint<RespawnPoint>(null, "RespawnPoint", new Vector3(0f, 0f, -2f));
 		}
 
 		#endregion

@@ -62,6 +62,7 @@ public class GameStateCredits : GameStatePlayMode
 		{
 			// Needs at least as many panel spawn points as players.
 			Player player = PlayerManager.SpawnPlayer(playerInfos[i], spawnPoints[i].transform, GameStateType.Credits);
+			_spawnedPlayers.Add(player);
 			GameEvents.Dispatch(GameEventPlayerSpawned.Create(player));
 		}
 		yield return GetLoadSavePanel().Hide();

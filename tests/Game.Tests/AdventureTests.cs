@@ -254,7 +254,7 @@ namespace Game.Tests
 		/// Medals by the season's stats, on a season with no match played and no hat unlocked: athleticism (matches won
 		/// per played, none played: third), sportsmanship by the share of NPCs helped (half: second), curiosity by the
 		/// island explored (none: third), style (no hats: third); first pays 15 coins, second 10, third 5. Winning the
-		/// tie-breaker pays 20 more. The credits' words can be hit loose.
+		/// tie-breaker pays 20 more. The credits' words can be hit loose, and a player who dies there respawns.
 		/// </summary>
 		[Fact]
 		public void TheFinaleAwardsMedalsByTheSeasonsStatsThenTheCreditsReturnToTheMenu()
@@ -302,6 +302,10 @@ namespace Game.Tests
 			GameObject word = GameObject.Find("ThanksText");
 			Assert.False(word.GetComponent<Rigidbody>().isKinematic);
 			Assert.False(word.transform.IsChildOf(GameObject.Find("CreditPanes").transform));
+			// A player who dies in the credits comes back at the respawn point.
+			Program.Run("killplayers");
+			Advance(3f);
+			Assert.Contains(PlayerManager.GetSpawnedPlayers(), p => p.GetInfo() == info);
 			ReadUntil(() => GameManager.GSM.IsInState(GameStateType.MainMenu));
 			AssertRanClean();
 		}

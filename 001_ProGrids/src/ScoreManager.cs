@@ -40,14 +40,12 @@ public class ScoreManager : Singleton<ScoreManager> {
 	}
 
 	public static void DeregisterPlayer(Player player) {
-		// The entry stays in the map when its widget is already destroyed, so a later register
-		// reuses that dead reference.
 		if (instance._playerUIInfos.ContainsKey(player)) {
 			WidgetTextFollowTarget playerFollowWidget = instance._playerUIInfos[player];
 			if (playerFollowWidget) {
 				playerFollowWidget.Recycle();
-				instance._playerUIInfos.Remove(player);
 			}
+			instance._playerUIInfos.Remove(player);
 		}
 	}
 }

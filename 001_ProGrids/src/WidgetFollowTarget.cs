@@ -114,9 +114,8 @@ public class WidgetFollowTarget : EvreNix
             gameObject.Recycle();
         }
 
-        // The listener is removed after any kill event, not only its target's, so later kills are
-        // ignored until it is enabled again.
-        if (Singleton<GameEvents>.DoesExist())
+        // The listener is removed only once its own target is killed.
+        if (inEvent.GetActor().transform == _target && Singleton<GameEvents>.DoesExist())
         {
             GameEvents.RemoveListener<GameEventActorKilled>(OnActorDestroyed);
         }

@@ -110,14 +110,13 @@ public class WidgetFollowTarget : EvreNix
     {
         if (inEvent.GetActor().transform == _target)
         {
-            // The marker is recycled along with its actor.
+            // The marker is recycled along with its actor, and only then stops listening.
             gameObject.Recycle();
-        }
 
-        // The listener is removed only once its own target is killed.
-        if (inEvent.GetActor().transform == _target && Singleton<GameEvents>.DoesExist())
-        {
-            GameEvents.RemoveListener<GameEventActorKilled>(OnActorDestroyed);
+            if (Singleton<GameEvents>.DoesExist())
+            {
+                GameEvents.RemoveListener<GameEventActorKilled>(OnActorDestroyed);
+            }
         }
     }
 
